@@ -1,0 +1,190 @@
+using System;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using System.Windows.Input;
+using System.Windows.Media.Animation;
+using System.ComponentModel;
+using Dorsavo.Common;
+using Dorsavo.Windows;
+using Dorsavo.DataEntity;
+using Dorsavo.DataSource;
+using System.Data;
+using Dorsavo.Utils;
+using System.Windows.Data;
+using System.Windows.Markup;
+using Dorsavo.Controls;
+using Dorsavo.AppService;
+using Dorsavo.CarSteward.Services;
+using Dorsavo.CarSteward.Utils;
+
+namespace Dorsavo.CarSteward.Business
+{
+    /// <summary>
+    /// 员工签到统计
+    /// </summary>
+	public partial class Tellera3603 : PageBase, IDisposable
+	{
+        private TelleraDataTable _userTable;
+        private Tellera3603_Detail _detailWindow = null;
+        /// <summary>
+        /// These columns are still in the result table but get no grid column; every other column
+        /// is a per-date count column.
+        /// </summary>
+        private static string[] FixedColumns = new string[] { "USER_ID", "USER_NAME", "ORGAN_NAME", "HEADSHIP_NAME" };
+
+        public Tellera3603()
+		{
+			this.InitializeComponent();
+        }
+
+        protected override void PageLoaded(RoutedEventArgs e)
+        {
+            TelleraDataTable organTable = GlobalService.GetOrganTable(LoginUserInfo.Current.EntCode, "");
+            DbUtils.AddOrganTreeToItems(cmbOrgan.Items, organTable, 0, true);
+            cmbOrgan.SelectedIndex = 0;
+
+            // Default range is seven calendar days ending today, well inside the 90-day limit.
+            edtStartTime.Value = DateTime.Now.AddDays(-6);
+            edtEndTime.Value = DateTime.Now;
+
+            dgList.AutoGenerateColumns = true;
+            dgList.AutoGeneratingColumn += new EventHandler<DataGridAutoGeneratingColumnEventArgs>(DgList_AutoGeneratingColumn);
+
+            // Runs the first query as soon as the page loads, with the default organ and dates.
+            btnQuery_Click(null, null);
+        }
+
+        private void btnQuery_Click(object sender, RoutedEventArgs e)
+        {
+            long organId = DbValueConvert.ToInt64(cmbOrgan.SelectedValue);
+            if (edtStartTime.Value == null || edtStartTime.Value <= DateUtils.DbMinValue)
+            {
+                ShowWarning("请选择开始日期！");
+                return;
+            }
+            DateTime beginDate = edtStartTime.Value.Value;
+            if (edtEndTime.Value == null || edtEndTime.Value <= DateUtils.DbMinValue)
+            {
+                ShowWarning("请选择截止日期！");
+                return;
+            }
+            DateTime endDate = edtEndTime.Value.Value;
+            if (beginDate > endDate)
+            {
+                throw new TelleraException("开始日期请选择小于截止日期！");
+            }
+            // TotalDays includes the time of day, so a range of exactly 90 days plus a few hours
+            // is still rejected.
+            if ((endDate - beginDate).TotalDays > 90)
+            {
+                throw new TelleraException("日期时间段只能为 90 天内！");
+            }
+
+            ShowWaitPromptAsync("加载数据...", ee =>
+            {
+                ee.Result = ECS_OAFlow_Service.SigninStatistByOrgan(organId, beginDate, endDate);
+            }, delegate(RunWorkerCompletedEventArgs ee)
+            {
+                _userTable = ee.Result as TelleraDataTable;
+                dgList.ItemsSource = _userTable.DefaultView;
+                if (_userTable.Rows.Count > 0)
+                {
+                    pnlNoPrompt.Visibility = Visibility.Collapsed;
+                    dgList.SelectedIndex = 0;
+                }
+                else
+                {
+                    pnlNoPrompt.Visibility = Visibility.Visible;
+                }
+            });
+        }
+
+        private void DgList_AutoGeneratingColumn(object sender, DataGridAutoGeneratingColumnEventArgs e)
+        {
+            if (FixedColumns.Contains(e.PropertyName))
+            {
+                e.Cancel = true;
+                return;
+            }
+            // Header text comes from the column Caption; a DataTable column's Caption is its
+            // ColumnName unless one was set.
+            string columnCaption = _userTable.Columns[e.PropertyName].Caption;
+            e.Column = CreateTextColumn(e.PropertyName, columnCaption);
+        }
+
+        private DataGridTextColumn CreateTextColumn(string columnName, string caption)
+        {
+            DataGridTextColumn column = new DataGridTextColumn();
+            column.Width = DataGridLength.Auto;
+            column.Header = caption;
+            column.Binding = new Binding(columnName);
+            column.SortMemberPath = columnName;
+            // The hand cursor marks these count cells as clickable to open the detail.
+            column.CellStyle = (Style)dgList.Resources["DateColumnCellStyle"];
+            return column;
+        }
+
+        private void dgList_MouseUp(object sender, MouseButtonEventArgs e)
+        {
+            if (dgList.CurrentCell.Column == null || dgList.CurrentCell.Column.IsAutoGenerated == false)
+            {
+                return;
+            }
+            try
+            {
+                string bindingPath = dgList.CurrentCell.Column.SortMemberPath;
+                DataRowView userRow = dgList.CurrentItem as DataRowView;
+                // A zero count has no sign-in records, so no detail window is opened.
+                if (DbValueConvert.ToInt32(userRow[bindingPath]) == 0)
+                {
+                    return;
+                }
+                // Only one detail window is kept; later clicks reload it instead of opening
+                // another.
+                if (_detailWindow == null)
+                {
+                    _detailWindow = new Tellera3603_Detail(userRow, bindingPath);
+                    // Clearing the reference on close makes the next click create a new window
+                    // instead of using a closed one.
+                    _detailWindow.Closed += new EventHandler(DetailWindow_Closed);
+                    _detailWindow.Show();
+                }
+                else
+                {
+                    _detailWindow.RefresList(userRow, bindingPath);
+                }
+                // Brings a minimized detail window back so the reloaded list is visible.
+                if (_detailWindow.WindowState == WindowState.Minimized)
+                {
+                    _detailWindow.WindowState = WindowState.Normal;
+                }
+            }
+            catch
+            {
+            }
+        }
+
+        private void DetailWindow_Closed(object sender, EventArgs e)
+        {
+            _detailWindow = null;
+        }
+
+        private void btnExport_Click(object sender, RoutedEventArgs e)
+        {
+            ExportUtils.ExportGridToExcel(this, dgList, "签到导出");
+        }
+
+        /// <summary>
+        /// Closes the detail window so it does not outlive the page.
+        /// </summary>
+        public void Dispose()
+        {
+            if (_detailWindow != null)
+            {
+                _detailWindow.Close();
+            }
+        }
+    }
+}
