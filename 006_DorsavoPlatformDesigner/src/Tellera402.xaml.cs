@@ -30,7 +30,7 @@ namespace Dorsavo.Platform.Designer
             var data = Dorsavo.AppService.QueryService.ExecuteSelect(
                 OQL.Select(OQL.AllProperty("SYS_HP_PAGEMASTER"))
                 .From("SYS_HP_PAGEMASTER")
-                .OrderBy(new OrderByItem("PAGE_NUM", QuerySortType.ASC)));
+                .OrderBy(new OrderByItem("PAGE_NUM", QuerySortType.Asc)));
             // The table name and key let SaveToRemoteDb in add, edit and delete find the target
             // table and rows.
             data.TableName = "SYS_HP_PAGEMASTER";

@@ -261,7 +261,7 @@ namespace Dorsavo.Business
                 .LeftJoin("SYS_DICTITEMS", "d").On((OQL.Property("d.TYPE_ID") == 2) & (OQL.Property("d.ENT_CODE") == OQL.Property("a.ENT_CODE")) & (OQL.Property("d.DICT_ID") == OQL.Property("a.HEADSHIP")))
                 .LeftJoin("SYS_DICTITEMS", "e").On((OQL.Property("e.TYPE_ID") == 3) & (OQL.Property("e.ENT_CODE") == OQL.Constant("")) & (OQL.Property("e.DICT_ID") == OQL.Property("a.SEX")))
                 .Where((OQL.Property("a.ENT_CODE") == OQL.Constant(LoginUserInfo.Current.EntCode)) & (OQL.Property("a.USER_ID") != OQL.Constant("1")) & ((OQL.Property("a.USER_ID") == OQL.Parameter("USER_ID")) | (OQL.Parameter("USER_ID") == OQL.Constant(""))) & (OQL.Property("a.STATE") == OQL.Constant(0)) & ((OQL.Property("a.USER_NAME")).Like(OQL.Constant("%' + @USER_NAME + '%"))) & (OQL.Property("b.ORGAN_NAME")).Like(OQL.Constant("%' + @ORGAN_NAME + '%")))
-                .OrderBy(new OrderByItem(OQL.Property("a.USER_ID"), QuerySortType.ASC));
+                .OrderBy(new OrderByItem(OQL.Property("a.USER_ID"), QuerySortType.Asc));
 
             // Each filter's ParameterName must equal a parameter used in the query above: USER_ID,
             // USER_NAME and ORGAN_NAME. The widths are in the same units that the window gives to

@@ -405,8 +405,8 @@ namespace Dorsavo.Platform.SysMng
                     OQL.Property("a.ENT_CODE").In(entCodeArr)
                 )
                 .OrderBy(
-                    new OrderByItem("a.CITY_ID", QuerySortType.DESC),
-                    new OrderByItem("a.CREATETIME", QuerySortType.DESC)
+                    new OrderByItem("a.CITY_ID", QuerySortType.Desc),
+                    new OrderByItem("a.CREATETIME", QuerySortType.Desc)
                 ) as QueryNode
             );
             this.dgEnterprises.ItemsSource = entTable.DefaultView;

@@ -52,11 +52,11 @@ namespace Dorsavo.Platform.SysRight
 			// enterprise.
 			QueryNode query = OQL.Select(new string[] { "ENT_CODE", "CITY_ID", "ENT_NAME" }).From("SYS_ENTERPRISEINFO");
 			if (LoginUserInfo.Current.IsAdmin)
-				query = query.OrderBy(new OrderByItem(OQL.Property("CREATETIME"), QuerySortType.DESC));
+				query = query.OrderBy(new OrderByItem(OQL.Property("CREATETIME"), QuerySortType.Desc));
 			else
 			{
 				query = query.Where(OQL.Property("ENT_CODE") == OQL.Constant(LoginUserInfo.Current.EntCode));
-				query = query.OrderBy(new OrderByItem(OQL.Property("CREATETIME"), QuerySortType.DESC));
+				query = query.OrderBy(new OrderByItem(OQL.Property("CREATETIME"), QuerySortType.Desc));
 			}
 			var dt = QueryService.ExecuteSelect(query);
 			lvEntList.ItemsSource = dt.DefaultView;

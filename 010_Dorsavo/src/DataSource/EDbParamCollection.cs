@@ -1,14 +1,13 @@
 using System;
 using System.Collections.ObjectModel;
 using Dorsavo.Serializers;
-using Dorsavo.DataSource.Sql;
 
 namespace Dorsavo.DataSource
 {
     /// <summary>
     /// 参数集合
     /// </summary>
-    public sealed class EDbParamCollection : KeyedCollection<String, EDbParameter>
+    public class EDbParamCollection : KeyedCollection<String, EDbParameter>
     {
         private static String SParamDirError = "业务类型为 [SqlText] 时，参数方向不能为 [Return]！";
 
@@ -67,6 +66,13 @@ namespace Dorsavo.DataSource
             // overload, which updates the existing parameter instead.
             base.Add(parameter);
             return Count - 1;
+        }
+        /// <summary>
+        /// 添加参数，数据类型由值决定
+        /// </summary>
+        public EDbParameter Add(String name, Object value)
+        {
+            return Add(name, GeneralDbType.Auto, 0, 0, value, ParamDir.Input);
         }
         /// <summary>
         /// 添加参数

@@ -8,7 +8,7 @@ namespace Dorsavo.DataSource
     /// <summary>
     /// 查詢語句的參數
     /// </summary>
-    public sealed class EDbParameter : IStoreBase
+    public class EDbParameter : IStoreBase
     {
         private GeneralDbType _dbType;
         private Int32 _size;

@@ -1,7 +1,5 @@
 using Dorsavo.Collections;
 using System;
-using Dorsavo.ValueConvert;
-using Dorsavo.ExpressionSerialization;
 
 namespace Dorsavo.Query
 {
