@@ -71,6 +71,11 @@ namespace Dorsavo
         [Description("游标类型(Oracle专用)")]
         Cursor = 11,
         /// <summary>
+        /// 非Unicode字符串
+        /// </summary>
+        [Description("非Unicode字符串")]
+        AnsiString = 12,
+        /// <summary>
         /// 地理空间数据类型
         /// </summary>
         [Description("地理空间数据类型")]

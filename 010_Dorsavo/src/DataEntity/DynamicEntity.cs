@@ -559,7 +559,7 @@ namespace Dorsavo.DataEntity
             for (int i = 0; i < count; i++)
             {
                 string key = StoreBase.ReadString(stream);
-                object value = StoreBase.ReadValue(stream, null);
+                object value = StoreBase.ReadValue(stream, (object)null);
                 this.DataDict[key] = value;
             }
             _rowState = (System.Data.DataRowState)StoreBase.ReadInt(stream);

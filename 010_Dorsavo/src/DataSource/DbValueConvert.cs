@@ -11,7 +11,7 @@ namespace Dorsavo.DataSource
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        public static bool IsNullOrDbNull(object value)
+        public static bool IsNullOrDbNull(this object value)
         {
             // DependencyProperty.UnsetValue counts as empty as well, so values coming from WPF
             // bindings fall back to the default.
@@ -22,7 +22,7 @@ namespace Dorsavo.DataSource
             return false;
         }
 
-        public static bool IsNullOrDbNullOrStrEmpty(object value)
+        public static bool IsNullOrDbNullOrStrEmpty(this object value)
         {
             // Only an exact empty string counts; whitespace is not treated as empty.
             if (value == null || value == DBNull.Value || value == System.Windows.DependencyProperty.UnsetValue || value is string && (string)value == string.Empty)
@@ -41,7 +41,7 @@ namespace Dorsavo.DataSource
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        public static bool ToBoolean(object value, bool defValue = false)
+        public static bool ToBoolean(this object value, bool defValue = false)
         {
             if (IsNullOrDbNull(value))
             {
@@ -95,7 +95,7 @@ namespace Dorsavo.DataSource
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        public static DateTime ToDateTime(object value, DateTime defValue = default(DateTime))
+        public static DateTime ToDateTime(this object value, DateTime defValue = default(DateTime))
         {
             if (IsNullOrDbNull(value))
             {
@@ -109,7 +109,7 @@ namespace Dorsavo.DataSource
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        public static Decimal ToDecimal(object value, Decimal defValue = Decimal.Zero)
+        public static Decimal ToDecimal(this object value, Decimal defValue = Decimal.Zero)
         {
             if (IsNullOrDbNull(value))
             {
@@ -123,7 +123,7 @@ namespace Dorsavo.DataSource
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        public static double ToDouble(object value, double defValue = 0.0)
+        public static double ToDouble(this object value, double defValue = 0.0)
         {
             if (IsNullOrDbNull(value))
             {
@@ -151,7 +151,7 @@ namespace Dorsavo.DataSource
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        public static Int32 ToInt32(object value, Int32 defValue = 0)
+        public static Int32 ToInt32(this object value, Int32 defValue = 0)
         {
             if (IsNullOrDbNull(value))
             {
@@ -165,7 +165,7 @@ namespace Dorsavo.DataSource
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        public static Int64 ToInt64(object value, Int64 defValue = 0)
+        public static Int64 ToInt64(this object value, Int64 defValue = 0)
         {
             if (IsNullOrDbNull(value))
             {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using Dorsavo.Serializers;
-using Dorsavo.DataSource.Sql;
 
 namespace Dorsavo.DataSource
 {

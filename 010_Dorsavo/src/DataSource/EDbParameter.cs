@@ -198,7 +198,7 @@ namespace Dorsavo.DataSource
             this.DbType = (GeneralDbType)StoreBase.ReadInt(stream);
             this.Size = StoreBase.ReadInt(stream);
             this.Scale = StoreBase.ReadByte(stream);
-            this.Value = StoreBase.ReadValue(stream, null);
+            this.Value = StoreBase.ReadValue(stream, (object)null);
             this.Direction = (ParamDir)StoreBase.ReadInt(stream);
         }
 

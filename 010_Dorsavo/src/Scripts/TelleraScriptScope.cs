@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using Dorsavo.Scripts.Implements;
 
 namespace Dorsavo.Scripts
 {

@@ -736,7 +736,7 @@ namespace Dorsavo.Utils
 		/// </summary>
 		/// <param name="path"></param>
 		/// <returns></returns>
-		public static string GetFileName(string path)
+		public static string GetFileName(this string path)
 		{
 			if (string.IsNullOrEmpty(path))
 			{
