@@ -1,0 +1,9 @@
+// Stand-in for the Office shared types (Office is not here): only what Dorsavo.Common.Base uses.
+namespace Microsoft.Office.Core
+{
+    public enum MsoTriState
+    {
+        msoTrue = -1,
+        msoFalse = 0
+    }
+}
