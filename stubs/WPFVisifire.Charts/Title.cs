@@ -1,0 +1,8 @@
+// Stand-in for the Visifire charts' Title, with only the members Dorsavo uses.
+namespace Visifire.Charts
+{
+    public class Title
+    {
+        public string Text { get; set; }
+    }
+}
