@@ -120,7 +120,10 @@ namespace Xceed.Wpf.Toolkit
         {
             base.OnItemsChanged(e);
             // Items added later are checked when the value held names them; removed items are unchecked.
-            SelectItemsFromValue();
+            if (!string.IsNullOrEmpty(SelectedValue))
+            {
+                SelectItemsFromValue();
+            }
         }
 
         private void CheckBox_CheckedChanged(object sender, RoutedEventArgs e)

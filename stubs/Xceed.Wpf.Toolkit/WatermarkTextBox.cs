@@ -3,7 +3,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using System.Windows.Input;
 using System.Windows.Media;
 
 namespace Xceed.Wpf.Toolkit
@@ -65,15 +64,9 @@ namespace Xceed.Wpf.Toolkit
             UpdateWatermark();
         }
 
-        protected override void OnGotKeyboardFocus(KeyboardFocusChangedEventArgs e)
+        protected override void OnIsKeyboardFocusedChanged(DependencyPropertyChangedEventArgs e)
         {
-            base.OnGotKeyboardFocus(e);
-            UpdateWatermark();
-        }
-
-        protected override void OnLostKeyboardFocus(KeyboardFocusChangedEventArgs e)
-        {
-            base.OnLostKeyboardFocus(e);
+            base.OnIsKeyboardFocusedChanged(e);
             UpdateWatermark();
         }
 

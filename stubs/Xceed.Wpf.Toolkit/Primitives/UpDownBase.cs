@@ -23,7 +23,7 @@ namespace Xceed.Wpf.Toolkit.Primitives
         public static readonly RoutedEvent ValueChangedEvent = EventManager.RegisterRoutedEvent("ValueChanged",
             RoutingStrategy.Bubble, typeof(RoutedPropertyChangedEventHandler<object>), typeof(UpDownBase<T>));
 
-        internal TextBox TextBox;
+        private TextBox _textBox;
         private ContentPresenter _watermark;
         private bool _isSyncingText;
 
@@ -59,15 +59,15 @@ namespace Xceed.Wpf.Toolkit.Primitives
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            TextBox = GetTemplateChild("PART_TextBox") as TextBox;
+            _textBox = GetTemplateChild("PART_TextBox") as TextBox;
             _watermark = GetTemplateChild("PART_Watermark") as ContentPresenter;
-            if (TextBox != null)
+            if (_textBox != null)
             {
-                TextBox.Text = Text;
-                TextBox.IsReadOnly = IsReadOnly;
-                TextBox.LostKeyboardFocus += (s, e) => CommitText();
-                TextBox.GotKeyboardFocus += (s, e) => UpdateWatermark();
-                TextBox.KeyDown += (s, e) =>
+                _textBox.Text = Text;
+                _textBox.IsReadOnly = IsReadOnly;
+                _textBox.LostKeyboardFocus += (s, e) => CommitText();
+                _textBox.IsKeyboardFocusedChanged += (s, e) => UpdateWatermark();
+                _textBox.KeyDown += (s, e) =>
                 {
                     if (e.Key == Key.Enter)
                     {
@@ -85,27 +85,27 @@ namespace Xceed.Wpf.Toolkit.Primitives
         protected override void OnGotFocus(RoutedEventArgs e)
         {
             base.OnGotFocus(e);
-            if (e.OriginalSource == this && TextBox != null)
+            if (e.OriginalSource == this && _textBox != null)
             {
-                TextBox.Focus();
+                _textBox.Focus();
             }
         }
 
         /// <summary>Takes what was typed in the text box as the new Text, and so as the new Value.</summary>
         internal void CommitText()
         {
-            if (TextBox != null && TextBox.Text != Text)
+            if (_textBox != null && _textBox.Text != Text)
             {
-                SetCurrentValue(TextProperty, TextBox.Text);
+                SetCurrentValue(TextProperty, _textBox.Text);
             }
             UpdateWatermark();
         }
 
         internal override void OnTextChanged(string oldValue, string newValue)
         {
-            if (TextBox != null && TextBox.Text != newValue)
+            if (_textBox != null && _textBox.Text != newValue)
             {
-                TextBox.Text = newValue;
+                _textBox.Text = newValue;
             }
             UpdateWatermark();
             if (_isSyncingText)
@@ -123,9 +123,9 @@ namespace Xceed.Wpf.Toolkit.Primitives
 
         internal override void OnIsReadOnlyChanged()
         {
-            if (TextBox != null)
+            if (_textBox != null)
             {
-                TextBox.IsReadOnly = IsReadOnly;
+                _textBox.IsReadOnly = IsReadOnly;
             }
         }
 
@@ -146,7 +146,7 @@ namespace Xceed.Wpf.Toolkit.Primitives
         {
             if (_watermark != null)
             {
-                bool show = string.IsNullOrEmpty(Text) && (TextBox == null || !TextBox.IsKeyboardFocused);
+                bool show = string.IsNullOrEmpty(Text) && (_textBox == null || !_textBox.IsKeyboardFocused);
                 _watermark.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
             }
         }
