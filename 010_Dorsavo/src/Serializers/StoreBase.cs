@@ -1141,6 +1141,7 @@ namespace Dorsavo.Serializers
                     using (MemoryStream wStream = new MemoryStream())
                         {
                         ObjectHelper.GZipCompress(memStream, wStream);
+                        wStream.Position = 0;
                         bytes = new byte[wStream.Length + 1];
                         bytes[0] = 1;
                         wStream.Read(bytes, 1, (int)wStream.Length);

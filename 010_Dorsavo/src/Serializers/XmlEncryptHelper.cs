@@ -33,8 +33,8 @@ namespace Dorsavo.Serializers
                 {
                     return;
                 }
-                contentString = sr.ReadToEnd();
             }
+            contentString = File.ReadAllText(filePath);
 
             var fileAttr = File.GetAttributes(filePath);
             if ((fileAttr & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)  //只读文件要设置为可修改

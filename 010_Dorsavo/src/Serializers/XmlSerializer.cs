@@ -151,7 +151,7 @@ namespace Dorsavo.Serializers
                     xmlWriter.Close();
                 }
 
-                strBuilder.Append(this.Encoding.GetString(memStream.ToArray()));
+                strBuilder.Append(this.Encoding.GetString(memStream.ToArray()).TrimStart('\uFEFF'));
             }
             return strBuilder;
         }
@@ -164,7 +164,7 @@ namespace Dorsavo.Serializers
             foreach (var property in properties)
             {
                 var propertyType = property.PropertyType;
-                if (propertyType.GetCustomAttributes(typeof(XmlIgnoreAttribute), true).Length > 0)
+                if (property.GetCustomAttributes(typeof(XmlIgnoreAttribute), true).Length > 0)
                 {
                     continue;
                 }
@@ -720,7 +720,7 @@ namespace Dorsavo.Serializers
 
         private static void ReadSimpleValue(PropertyInfo pProperty, TypeCode typeCode, object pObject, XmlReader pXmlReader)
         {
-            var strValue = pXmlReader.ReadElementContentAsString();
+            var strValue = pXmlReader.ReadString();
             ReadSimpleValue(pProperty, typeCode, pObject, strValue, pXmlReader);
         }
 

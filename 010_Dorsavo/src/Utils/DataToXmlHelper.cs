@@ -167,6 +167,7 @@ namespace Dorsavo.Utils
                 }
                 writer.WriteEndElement();
             }
+            writer.WriteEndElement();
             #endregion
 
             // Names may be separated by ',' or ';'. Empty entries are dropped.

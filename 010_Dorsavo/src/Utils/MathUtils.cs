@@ -31,18 +31,19 @@ namespace Dorsavo.Utils
 			long vInt = (long)v;
 			vNotNum = v - vInt;
 
-			// The parity of the truncated value decides ties: an odd value rounds up to its even
-			// neighbour, and an even value stays.
-			long iIsNum = vInt % 2;
+			// The parity of the truncated value decides ties: an odd value rounds away from zero
+			// to its even neighbour, and an even value stays. Negative values round the same way
+			// as their magnitude.
+			long iIsNum = Math.Abs(vInt % 2);
 
-			if (((vNotNum).CompareTo(0.5) > 0))
+			if ((Math.Abs(vNotNum).CompareTo(0.5) > 0))
 			{
-				++vInt;
+				vInt += Math.Sign(v);
 			}
-			else if (((vNotNum).CompareTo(0.5) == 0))
+			else if ((Math.Abs(vNotNum).CompareTo(0.5) == 0))
 			{
 				if (iIsNum == 1)
-					++vInt;
+					vInt += Math.Sign(v);
 			}
 			else
 			{

@@ -354,10 +354,9 @@ namespace Dorsavo.Utils
 			    temp = "负";
 			}
 
-			// The "0.##" format drops trailing zeros, so 32.10 becomes "32.1" and 32.00 becomes
-			// "32". The left padding to 12 characters then lines each digit up with its unit in
-			// strArr.
-			string strValue = tempValue.ToString("0.##");
+			// The "0.00" format always gives two decimals, so the left padding to 12 characters
+			// lines each digit up with its unit in strArr and the point at index 9.
+			string strValue = tempValue.ToString("0.00");
 			while (strValue.Length < 12)
 			{
 				strValue = " " + strValue;
@@ -482,7 +481,7 @@ namespace Dorsavo.Utils
 			}
 
 			// 处理小数后两位
-			if (strValue[11] != '0')
+			if (strValue[10] != '0' || strValue[11] != '0')
 			{
 				// 三十二点一处理
 				if (isSkipZero == 15)
@@ -504,7 +503,7 @@ namespace Dorsavo.Utils
 			}
 			// temp.Remove returns a new string and its result is not stored, so temp stays
 			// unchanged here.
-			if (temp.Substring(0, 2) == "一十")
+			if (temp.StartsWith("一十"))
 			{
 				temp.Remove(0, 2);
 			}
