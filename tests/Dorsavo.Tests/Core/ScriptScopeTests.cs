@@ -1,4 +1,4 @@
-using System;
+using System.Collections.Generic;
 using Dorsavo.Scripts;
 using Xunit;
 
@@ -7,6 +7,8 @@ namespace Dorsavo.Tests.Core
     public class ScriptScopeTests
     {
         public delegate object CalcDelegate();
+
+        public delegate void ChangedDelegate(IDictionary<string, object> data, object value);
 
         [Fact]
         public void EvaluatesAnExpressionWithTheGlobalFunctions()
@@ -20,17 +22,16 @@ namespace Dorsavo.Tests.Core
         }
 
         [Fact]
-        public void CallScriptSetsAValueOnTheActiveObject()
+        public void RunsAMultiLineCallScript()
         {
             TelleraScriptScope scope = TelleraScriptScope.Create();
-            var row = new System.Collections.Generic.Dictionary<string, object>();
+            var data = new Dictionary<string, object>();
 
-            SetValueDelegate set = scope.CreateSetExpression("ActiveObject['NAME']");
-            set(row, "张三");
-            var get = scope.CreateLambda<GetValueDelegate>("NVL(ActiveObject['NAME'], '') + '!'");
+            var changed = scope.CreateCallScript<ChangedDelegate>(
+                "if IsNull(value):\r\n  data['STATE'] = 'empty'\r\nelse:\r\n  data['STATE'] = String(value) + '!'");
+            changed(data, 5);
 
-            Assert.Equal("张三!", get(row));
-            Assert.Equal(new[] { "ActiveObject.Items.Count" }, scope.GetDependencyItems("ActiveObject.Items.Count + 1"));
+            Assert.Equal("5!", data["STATE"]);
         }
     }
 }
