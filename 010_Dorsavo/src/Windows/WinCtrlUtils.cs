@@ -9,15 +9,11 @@ namespace Dorsavo.Windows
 	public static class WinCtrlUtils
 	{
 		/// <summary>
-		/// 显示警告框，标题为空时用产品名
+		/// 显示警告框，标题为产品名
 		/// </summary>
-		public static DialogResult ShowWarning(this Control owner, string text, string title = "", MessageBoxButtons buttons = MessageBoxButtons.OK)
+		public static DialogResult ShowWarning(this Control owner, string text)
 		{
-			if (string.IsNullOrWhiteSpace(title))
-			{
-				title = AboutUtils.AssemblyProduct;
-			}
-			return MessageBox.Show(owner, text, title, buttons, MessageBoxIcon.Exclamation);
+			return MessageBox.Show(owner, text, AboutUtils.AssemblyProduct, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 		}
 	}
 }
