@@ -20,6 +20,7 @@ namespace Dorsavo.Tests.Core
 
             Assert.Equal("京A12345", car.GetType().GetProperty("CAR_NUM").GetValue(car));
             Assert.Equal(7, table.Rows[0]["SEATS"]);
+            Assert.Equal(7, seats.GetValue(car));
             Assert.Same(car.GetType(), DynamicBuilder.ToDynamicEntity<DynamicData>(table.Rows[0]).GetType());
         }
     }
