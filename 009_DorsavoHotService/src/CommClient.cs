@@ -327,7 +327,7 @@ namespace Dorsavo.HotService
         /// <summary>
         ///     发送
         /// </summary>
-        public int Send(int serviceNo, string bodyString)
+        public int Send(int serviceNo, string bodyString = null)
         {
             byte[] bodyData = Encoding.GetBytes(bodyString ?? string.Empty);
             _sendParam[CommAssistant.PARAM_SERVICENO] = serviceNo.ToString();
@@ -1002,7 +1002,7 @@ namespace Dorsavo.HotService
 
                         if (compressMode == CompressMode.GZip.ToString())
                         {
-                            ObjectHelper.GZipCompress(sendBodyData, 0, count, ref sendBodyData);
+                            ObjectHelper.GZipCompress(sendBodyData, 0, count, out sendBodyData);
                             count = sendBodyData.Length;
                         }
 
@@ -1144,7 +1144,7 @@ namespace Dorsavo.HotService
             // 对数据进行解压缩
             if (headParam[PARAM_COMPRESSMODE] == CompressMode.GZip.ToString())
             {
-                ObjectHelper.GZipDecompress(tmpData, 0, tmpLength, ref tmpData);
+                ObjectHelper.GZipDecompress(tmpData, 0, tmpLength, out tmpData);
                 tmpLength = tmpData.Length;
                 headParam[PARAM_CONTENTLENGTH] = tmpLength.ToString();
                 bodyData = tmpData;

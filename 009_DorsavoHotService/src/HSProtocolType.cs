@@ -8,6 +8,7 @@ namespace Dorsavo.HotService
     public enum HSProtocolType
     {
         TCP = 0,
-        UDP = 1
+        UDP = 1,
+        PassThrough = TCP
     }
 }

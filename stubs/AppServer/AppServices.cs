@@ -1,0 +1,141 @@
+// Part of the application server stand-in (see Program.cs): ServiceNo 1100, the calls that the
+// client's service classes (GlobalService, ConfigManager, ...) send through TcpConnector.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Text;
+using Dorsavo.Serializers;
+using Dorsavo.Utils;
+
+namespace Dorsavo.Stubs.AppServer
+{
+    class AppServices
+    {
+        readonly string _dataDir;
+        readonly Dictionary<string, Dictionary<string, object>> _sessions = new Dictionary<string, Dictionary<string, object>>();
+        readonly Dictionary<string, DateTime> _heartbeats = new Dictionary<string, DateTime>();
+
+        public AppServices(string dataDir)
+        {
+            _dataDir = dataDir;
+        }
+
+        /// <summary>The body is StoreBase.ToBytes(List{typeKey, service, method, argTypes, args});
+        /// the reply body is the result the same way, or nothing for null.</summary>
+        public void Handle(byte[] body, Reply reply)
+        {
+            var call = (IList)StoreBase.FromBytes(body);
+            string service = (string)call[1];
+            string method = (string)call[2];
+            object[] args = call[4] as object[];
+            object result = Invoke(service + "." + method, args);
+            if (result != null) reply.Body = StoreBase.ToBytes(result, false);
+        }
+
+        object Invoke(string name, object[] args)
+        {
+            switch (name)
+            {
+                case "GlobalService.LoginSystem":
+                    return LoginSystem((string)args[0], (string)args[1], (bool)args[2], args[4] as IDictionary);
+                case "GlobalService.GetUserMenus":
+                    return new List<object> { true, ReadTable("menus.txt", "SYS_MENUS", true) };
+                case "GlobalService.SendHeartbeat":
+                    lock (_sessions)
+                    {
+                        if (_sessions.ContainsKey((string)args[0])) _heartbeats[(string)args[0]] = DateTime.Now;
+                    }
+                    return null;
+                case "GlobalService.GetSysParam":
+                    return new List<object> { true, ReadSetting("SysParam." + args[0]) ?? args[1] };
+                case "ConfigManager.GetAppTitle":
+                    return ReadSetting("AppTitle");
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>[1, session id, user row] when the name and password match a row of users.txt,
+        /// else [0, message]. USER_PSWD holds the MD5 digest of the password; the client sends that
+        /// digest back with IsEncrypt=1 when it logs in with the password it saved.</summary>
+        List<object> LoginSystem(string loginName, string inputPswd, bool isCheckPswd, IDictionary attachValues)
+        {
+            DataRow userRow = null;
+            foreach (DataRow row in ReadTable("users.txt", "SYS_USERS", false).Rows)
+            {
+                if (string.Equals(Convert.ToString(row["USER_ID"]), loginName, StringComparison.OrdinalIgnoreCase))
+                    userRow = row;
+            }
+            if (userRow == null)
+                return new List<object> { 0, "用户 " + loginName + " 不存在！" };
+
+            string pswd = Convert.ToString(userRow["USER_PSWD"]);
+            bool isEncrypt = attachValues != null && Convert.ToString(attachValues["IsEncrypt"]) == "1";
+            if (isCheckPswd && pswd != (isEncrypt ? inputPswd : Algorism.MD5Digest(inputPswd ?? string.Empty)))
+                return new List<object> { 0, "密码错误！" };
+
+            var user = new Dictionary<string, object>();
+            foreach (DataColumn column in userRow.Table.Columns)
+            {
+                user[column.ColumnName] = userRow[column];
+            }
+            string sessionId = Guid.NewGuid().ToString("N");
+            lock (_sessions)
+            {
+                _sessions[sessionId] = user;
+                _heartbeats[sessionId] = DateTime.Now;
+            }
+            return new List<object> { 1, sessionId, user };
+        }
+
+        /// <summary>Reads a tab-separated file whose first line names the columns. When typed, a column
+        /// whose values are all whole numbers is int, all True/False is bool; other columns are string.</summary>
+        DataTable ReadTable(string fileName, string tableName, bool typed)
+        {
+            var lines = new List<string[]>();
+            foreach (string line in File.ReadAllLines(Path.Combine(_dataDir, fileName), Encoding.UTF8))
+            {
+                if (line.Trim().Length > 0 && !line.StartsWith("#")) lines.Add(line.Split('\t'));
+            }
+            var table = new DataTable(tableName);
+            for (int c = 0; c < lines[0].Length; c++)
+            {
+                bool isInt = typed, isBool = typed;
+                for (int r = 1; r < lines.Count; r++)
+                {
+                    string value = c < lines[r].Length ? lines[r][c] : "";
+                    int i;
+                    bool b;
+                    isInt &= int.TryParse(value, out i);
+                    isBool &= bool.TryParse(value, out b);
+                }
+                Type type = lines.Count > 1 && isInt ? typeof(int) : lines.Count > 1 && isBool ? typeof(bool) : typeof(string);
+                table.Columns.Add(lines[0][c], type);
+            }
+            for (int r = 1; r < lines.Count; r++)
+            {
+                DataRow row = table.NewRow();
+                for (int c = 0; c < table.Columns.Count && c < lines[r].Length; c++)
+                {
+                    row[c] = Convert.ChangeType(lines[r][c], table.Columns[c].DataType);
+                }
+                table.Rows.Add(row);
+            }
+            return table;
+        }
+
+        /// <summary>A "name=value" line of settings.txt, or null.</summary>
+        string ReadSetting(string name)
+        {
+            foreach (string line in File.ReadAllLines(Path.Combine(_dataDir, "settings.txt"), Encoding.UTF8))
+            {
+                int index = line.IndexOf('=');
+                if (!line.StartsWith("#") && index > 0 && line.Substring(0, index).Trim() == name)
+                    return line.Substring(index + 1).Trim();
+            }
+            return null;
+        }
+    }
+}
