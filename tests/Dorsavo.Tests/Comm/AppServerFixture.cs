@@ -4,9 +4,15 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Xunit;
 
 namespace Dorsavo.Tests.Comm
 {
+    /// <summary>One application server stand-in for the test classes of this collection, which run one
+    /// after the other (the client's server address is process-wide).</summary>
+    [CollectionDefinition("AppServer")]
+    public class AppServerCollection : ICollectionFixture<AppServerFixture> { }
+
     /// <summary>Starts the application server stand-in on a free loopback port, serving a temporary
     /// upgrade folder, and stops it when the tests are done.</summary>
     public sealed class AppServerFixture : IDisposable

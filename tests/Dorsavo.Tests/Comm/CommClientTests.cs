@@ -9,7 +9,8 @@ using Xunit;
 
 namespace Dorsavo.Tests.Comm
 {
-    public class CommClientTests : IClassFixture<AppServerFixture>
+    [Collection("AppServer")]
+    public class CommClientTests
     {
         readonly AppServerFixture _server;
 
