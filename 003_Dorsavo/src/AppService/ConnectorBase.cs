@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using System.Threading;
-using Dorsavo.HotService.Client;
 
 namespace Dorsavo.AppService
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Dorsavo.Metadata;
 using Dorsavo.AppService;
 using Dorsavo.DataSource;
 

@@ -450,6 +450,12 @@ namespace Dorsavo.Controls
         /// </summary>
         [Description("撤销")]
         Revoke,
+
+        /// <summary>
+        /// 无图标
+        /// </summary>
+        [Description("")]
+        None,
     }
 
     /// <summary>
@@ -458,6 +464,12 @@ namespace Dorsavo.Controls
     [Flags]
     public enum FlowNodeType
     {
+        /// <summary>
+        /// 无(全部节点)
+        /// </summary>
+        [Description("无")]
+        None = 0,
+
         /// <summary>
         /// Values are single bits, so a node can combine a position with IsMust, for example First
         /// | IsMust = 0x0009.

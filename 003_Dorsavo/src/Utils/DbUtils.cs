@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using Dorsavo.Controls;
 using Dorsavo.Query;
 using Dorsavo.DataSource;
-using Dorsavo.Forms.Design;
 using Dorsavo.AppService;
 
 namespace Dorsavo.Utils
@@ -210,7 +209,7 @@ namespace Dorsavo.Utils
         /// </summary>
         /// <param name="connNo">数据库连接号</param>
         /// <returns>服务器的当前日期和时间</returns>
-        public static DateTime GetServerDateTime(Int32 connNo)
+        public static DateTime GetServerDateTime(Int32 connNo = 1)
         {
             // A non-positive connection number means no database, so the local clock is used.
             if (connNo <= 0)
@@ -218,10 +217,10 @@ namespace Dorsavo.Utils
 
             using (DbRemoteExecutor executor = new DbRemoteExecutor(connNo))
             {
-                executor.BusinessType = BusinessType.Select;
-                executor.RunType = RunType.Scalar;
+                executor.BusinessType = BusinessType.SqlText;
+                executor.RunType = RunType.Query;
                 executor.SqlText = "SELECT GETDATE()";
-                if (executor.Execute() != RunStatus.Succeeded)
+                if (executor.Execute() != 0)
                     throw executor.LastException;
 
                 // The scalar is cast directly; a null or non-date result throws

@@ -10,7 +10,6 @@ using Dorsavo.Utils;
 using Dorsavo.AppService;
 using System.Data;
 using Dorsavo.Common;
-using Dorsavo.Windows.Res;
 
 namespace Dorsavo.Windows
 {

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Input;
 using Dorsavo.Controls;
 using Dorsavo.DataSource;
-using Dorsavo.Windows.Res;
 using System.Data;
 using Dorsavo.Common;
 using Dorsavo.AppService;

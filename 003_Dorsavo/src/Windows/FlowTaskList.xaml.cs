@@ -7,7 +7,6 @@ using System.Windows.Media.Animation;
 using Dorsavo.Controls;
 using Dorsavo.DataEntity;
 using Dorsavo.DataSource;
-using Dorsavo.Windows.Res;
 using Dorsavo.Common;
 using Dorsavo.Query;
 using System.ComponentModel;
@@ -94,7 +93,7 @@ namespace Dorsavo.Windows
             newInstRow["ENTITY_ID"] = args.EntityId;
             newInstRow["BUSI_ID"] = args.BusiId;
             newInstRow["BUSI_NAME"] = busiName;
-            newInstRow["INST_STATE"] = (int)FlowInstanceStatus.Unsubmit;  // 流程状态
+            newInstRow["INST_STATE"] = (int)FlowInstanceStatus.Runing;  // 流程状态
             newInstRow["CURR_DEALREMARK"] = "";
             newInstRow["CURR_TIMESTAMP"] = Guid.NewGuid().ToString("N");
 
@@ -110,6 +109,30 @@ namespace Dorsavo.Windows
         }
 
         /// <summary>
+        /// Starts the empty task table of a new instance, set up as QueryTaskList sets up a loaded one.
+        /// </summary>
+        private void CreateTaskList()
+        {
+            TaskDataTable = new TelleraDataTable("WF_TASK_LIST");
+            TaskDataTable.Columns.Add("TASK_ID", typeof(string));
+            TaskDataTable.Columns.Add("CREATE_TIME", typeof(DateTime));
+            TaskDataTable.Columns.Add("INST_ID", typeof(string));
+            TaskDataTable.Columns.Add("STEP_NUMBER", typeof(int));
+            TaskDataTable.Columns.Add("NODE_ID", typeof(int));
+            TaskDataTable.Columns.Add("NODE_NAME", typeof(string));
+            TaskDataTable.Columns.Add("PARENT_TASK_ID", typeof(string));
+            TaskDataTable.Columns.Add("TASK_STATE", typeof(int));
+            TaskDataTable.Columns.Add("TASK_STATE_NAME", typeof(string));
+            TaskDataTable.Columns.Add("DEAL_USER_ID", typeof(string));
+            TaskDataTable.Columns.Add("DEAL_USER_NAME", typeof(string));
+            TaskDataTable.Columns.Add("DEAL_REMARK", typeof(string));
+            TaskDataTable.Columns.Add("END_TIME", typeof(DateTime));
+            TaskDataTable.PrimaryKey = new DataColumn[] { TaskDataTable.Columns["TASK_ID"] };
+            TaskDataTable.IgnoreColumns = new string[] { "TASK_STATE_NAME" };
+            dgTaskList.ItemsSource = TaskDataTable.DefaultView;
+        }
+
+        /// <summary>
         /// Appends the next step's task as Unsubmit and adds its insert node. With routingRow or
         /// dealUserRow null, the node and handler fall back to the main form's node and the
         /// logged-in user.
@@ -117,9 +140,8 @@ namespace Dorsavo.Windows
         private void AddNewTask(FlowMainPage mainForm, string instId, string taskId, List<QueryNode> nodes, ParameterCollection parameters,
             DataRow routingRow, DataRow dealUserRow)
         {
-            // Max gives DBNull on an empty table, which converts to 0, so the first task gets step
-            // 1.
-            int maxStepNo = DbValueConvert.ToInt32(TaskDataTable.Max("STEP_NUMBER"), 0) + 1;
+            // Max gives int.MinValue on an empty table, so the first task gets step 1.
+            int maxStepNo = DbValueConvert.ToInt32(MathUtils.Max(TaskDataTable, "STEP_NUMBER"), 0) + 1;
             if (maxStepNo < 1)
             {
                 maxStepNo = 1;
@@ -142,7 +164,7 @@ namespace Dorsavo.Windows
                 newTaskRow["NODE_NAME"] = mainForm.NodeName;
             }
             newTaskRow["PARENT_TASK_ID"] = taskId;
-            newTaskRow["TASK_STATE"] = (int)FlowTaskStatus.Unsubmit;
+            newTaskRow["TASK_STATE"] = (int)FlowTaskStatus.Runing;
             if (dealUserRow != null)
             {
                 newTaskRow["DEAL_USER_ID"] = dealUserRow["USER_ID"];
@@ -193,7 +215,7 @@ namespace Dorsavo.Windows
             // parent of the new task.
             foreach (DataRow aRow in TaskDataTable.Rows)
             {
-                if (DbValueConvert.ToInt32(aRow["TASK_STATE"], 0) == (int)FlowTaskStatus.Unsubmit)
+                if (DbValueConvert.ToInt32(aRow["TASK_STATE"], 0) == (int)FlowTaskStatus.Runing)
                 {
                     parentTaskId = DbValueConvert.ToString(aRow["TASK_ID"], "");
                     aRow["TASK_STATE"] = completeStatus;
@@ -269,16 +291,16 @@ namespace Dorsavo.Windows
             DateTime serverTime = DbUtils.GetServerDateTime();
             foreach (DataRow aRow in TaskDataTable.Rows)
             {
-                if (DbValueConvert.ToInt32(aRow["TASK_STATE"], 0) == (int)FlowTaskStatus.Unsubmit)
+                if (DbValueConvert.ToInt32(aRow["TASK_STATE"], 0) == (int)FlowTaskStatus.Runing)
                 {
-                    aRow["TASK_STATE"] = (int)FlowTaskStatus.Invalid;
+                    aRow["TASK_STATE"] = (int)FlowTaskStatus.Cancel;
                     aRow["DEAL_REMARK"] = "作废";
                     aRow["END_TIME"] = serverTime;
                     QueryNode aNode = TaskDataTable.GetUpdateNodeByValue(aRow, true);
                     nodes.Add(aNode);
                 }
             }
-            instRow["INST_STATE"] = (int)FlowInstanceStatus.Invalid;
+            instRow["INST_STATE"] = (int)FlowInstanceStatus.Cancel;
             instRow["END_TIME"] = serverTime;
 
             instRow["CURR_ENTITY_STATE"] = routingArgs.EntityState;

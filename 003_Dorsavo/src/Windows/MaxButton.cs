@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
-using Microsoft.Windows.Shell;
+using System.Windows.Shell;
 
 namespace Dorsavo.Windows
 {

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
-using Microsoft.Windows.Shell;
+using System.Windows.Shell;
 
 namespace Dorsavo.Windows
 {

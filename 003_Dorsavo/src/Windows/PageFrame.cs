@@ -359,7 +359,7 @@ namespace Dorsavo.Windows
                 {
                     foreach (var item in _dataTables)
                     {
-                        if (item.DataStatus == DataStatus.Modified)
+                        if (item.DataStatus == DataStatus.Changed)
                         {
                             return true;
                         }
@@ -468,7 +468,7 @@ namespace Dorsavo.Windows
                 foreach (var table in _dataTables)
                 {
                     string error = String.Empty;
-                    if (!table.CheckConstrain(true, out error))
+                    if (!table.CheckConstrain(true, ref error))
                     {
                         //此处的判断就是当保存处于后台线程时，出现数据异常需要中断处理，而在主线程中的保存则给出提示让用户自行处理
                         if (Thread.CurrentThread.ManagedThreadId == WindowBase.MainThread.ManagedThreadId)
@@ -485,7 +485,7 @@ namespace Dorsavo.Windows
             }
             // The flags are cleared only after the data service returns. If it throws, the data
             // stays marked as modified.
-            DataService.DataSaves(connNo, _dataEntities, _dataTables, beforeSql, afterSql, sqlParameters);
+            DataService.DataSaves(connNo, true, _dataEntities, _dataTables, beforeSql, afterSql, sqlParameters);
             _isDataModified = false;
             SetDataChangeFlag(true);
             return true;

@@ -13,7 +13,7 @@ using Dorsavo.Controls;
 using Dorsavo.DataEntity;
 using Dorsavo.DataSource;
 using Dorsavo.Skins;
-using Microsoft.Windows.Shell;
+using System.Windows.Shell;
 
 namespace Dorsavo.Windows
 {

@@ -466,7 +466,7 @@ namespace Dorsavo.Utils
         /// </summary>
         /// <param name="enumValue">枚举</param>
         /// <returns></returns>
-        public static string GetEnumDescription(Enum enumValue)
+        public static string GetEnumDescription(this Enum enumValue)
         {
             // This needs a value that matches exactly one named member. Combined flags or
             // undefined numbers have no field of that name, so GetField returns null.

@@ -1,0 +1,6 @@
+using System.Runtime.CompilerServices;
+
+// The client program and the upgrader use internals of this library (ClientEntry.Init,
+// PageBase.ShowXamlPage/ShowTabPage, LoginUserInfo's constructor and Current setter, AutoExecutor, ...).
+[assembly: InternalsVisibleTo("Dorsavo.Client.Entry")]
+[assembly: InternalsVisibleTo("Dorsavo.Client.Upgrade")]

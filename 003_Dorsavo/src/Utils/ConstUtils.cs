@@ -1,0 +1,23 @@
+namespace Dorsavo.Utils
+{
+    /// <summary>
+    /// 通讯报文头的参数名及公共常量
+    /// </summary>
+    public static class ConstUtils
+    {
+        /// <summary>登录令牌的参数名</summary>
+        public const string TokenName = "Token";
+
+        /// <summary>用户Id的参数名</summary>
+        public const string UserIdName = "UserId";
+
+        /// <summary>当前菜单Id的参数名</summary>
+        public const string MenuIdName = "MenuId";
+
+        /// <summary>客户端IP的参数名</summary>
+        public const string ClientIpName = "ClientIp";
+
+        /// <summary>文件服务的默认目标名</summary>
+        public const string FILEFTP_TARGETNAME = "Files";
+    }
+}
