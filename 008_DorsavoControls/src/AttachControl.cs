@@ -11,14 +11,9 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 
-using Assy.Widgets;
-using Dorsavo.Client.Library;
-using Dorsavo.ComponentModel;
 using Dorsavo.DataEntity;
 using Dorsavo.DataSource;
-using Dorsavo.Display;
 using Dorsavo.Utils;
-using Dorsavo.Windows.Documents;
 
 namespace Dorsavo.Controls
 {

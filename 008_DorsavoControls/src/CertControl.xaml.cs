@@ -1,4 +1,3 @@
-using Dorsavo.Client.Library;
 using Dorsavo.Common;
 using Dorsavo.DataEntity;
 using Dorsavo.DataSource;

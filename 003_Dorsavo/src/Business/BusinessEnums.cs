@@ -37,9 +37,9 @@ namespace Dorsavo.Business
     public enum ImportColumnType
     {
         /// <summary>
-        /// ByOrder maps columns by position, ByMapping by an explicit mapping.
+        /// Sequence maps columns by position, ByMapping by an explicit mapping.
         /// </summary>
-        ByOrder,
+        Sequence,
         ByMapping,
     }
 

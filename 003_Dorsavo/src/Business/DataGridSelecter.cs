@@ -5,12 +5,10 @@ using System.Data;
 using System.Windows;
 using System.Windows.Controls;
 using Dorsavo.Common;
-using Dorsavo.Window;
 using Dorsavo.AppService;
 using Dorsavo.DataEntity;
 using Dorsavo.Query;
 using Dorsavo.Utils;
-using Dorsavo.Exceptions;
 
 namespace Dorsavo.Business
 {
@@ -247,7 +245,7 @@ namespace Dorsavo.Business
             // ID is "1". An empty USER_ID parameter disables the ID filter. The name and
             // department conditions use LIKE patterns built around the USER_NAME and ORGAN_NAME
             // parameters, and these must match the filter parameter names below.
-            dataGridSelecter.QueryNode = OQL.Select(Formulas.Cast("__SELECTED", OQL.Constant(0), GeneralDbType.Integer),
+            dataGridSelecter.QueryNode = OQL.Select(Formulas.Cast("__SELECTED", OQL.Constant(0), GeneralDbType.Int32),
                 OQL.Property("a.USER_ID", "用户ID"),
                 OQL.Property("a.USER_NAME", "用户名"),
                 OQL.Property("b.ORGAN_NAME", "所属部门"),

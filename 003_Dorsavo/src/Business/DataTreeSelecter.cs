@@ -4,11 +4,9 @@ using System.Data;
 using System.Windows;
 using Dorsavo.Common;
 using Dorsavo.Controls;
-using Dorsavo.Window;
 using Dorsavo.DataEntity;
 using Dorsavo.AppService;
 using Dorsavo.Utils;
-using Dorsavo.Exceptions;
 
 namespace Dorsavo.Business
 {

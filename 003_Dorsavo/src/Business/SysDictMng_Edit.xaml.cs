@@ -108,7 +108,7 @@ namespace Dorsavo.Business
                 valueControl = new TelleraCheckBox() { IsChecked = _dictRow[fieldName].ToBoolean(false), Content = nameType[0], VerticalAlignment = VerticalAlignment.Center };
                 label.Text = string.Empty;
             }
-            else if (dataType == GeneralDbType.Datetime || dataType == GeneralDbType.DateString)
+            else if (dataType == GeneralDbType.DateTime || dataType == GeneralDbType.Date)
             {
                 DateTimePicker ctrl = new DateTimePicker();
                 if (nameType.Length > 2)

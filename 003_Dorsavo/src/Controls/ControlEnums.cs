@@ -546,10 +546,46 @@ namespace Dorsavo.Controls
         /// </summary>
         PageTitle,
 
-        PageHeader,
+        PageHeaderLabel,
 
-        PageFooter,
+        PageFooterLabel,
 
         Writermark
+    }
+
+    /// <summary>
+    /// 文件格式（取值按扩展名解析，数值存入FILETYPE字段，0为未定义）
+    /// </summary>
+    public enum TelleraFileFormat
+    {
+        Undefined = 0,
+        Doc,
+        Docx,
+        Rtf,
+        Ppt,
+        Pptx,
+        Xls,
+        Xlsx,
+        Xps,
+        Pdf,
+        Bmp,
+        Png,
+        Jpg,
+        Jpeg,
+    }
+
+    /// <summary>
+    /// 文件类别（可组合）
+    /// </summary>
+    [Flags]
+    public enum TelleraFileType
+    {
+        UNKNOW = 0,
+        DOC = 0x0001,
+        PPT = 0x0002,
+        XLS = 0x0004,
+        XPS = 0x0008,
+        PDF = 0x0010,
+        IMAGE = 0x0020,
     }
 }

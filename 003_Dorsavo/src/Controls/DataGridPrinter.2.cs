@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Dorsavo.Controls;
-using Dorsavo.Data;
 using Dorsavo.Serializers;
 
 namespace Dorsavo.Controls

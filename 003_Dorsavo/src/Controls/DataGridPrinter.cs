@@ -913,6 +913,28 @@ namespace Dorsavo.Controls
             this._previewViewer.ShowDialog();
             return true;
         }
+        void PreviewViewer_AdjustGridBegining(VisualPrintViewer viewer, DataGrid templateGrid)
+        {
+            templateGrid.AutoGenerateColumns = false;
+            templateGrid.Columns.Clear();
+            if (this.NumColumnType != NumColumnType.None)
+                templateGrid.Columns.Add(new DataGridTextColumn { Header = this.NumColumnType == NumColumnType.RowNum ? "行序号" : "总序号" });
+            foreach (var column in this._dataGrid.Columns)
+            {
+                bool printed = (this.ColumnType == ColumnPrintType.None && column.Visibility == Visibility.Visible)
+                    || (this.ColumnType == ColumnPrintType.Include && this._columnPrints.Contains(column))
+                    || (this.ColumnType == ColumnPrintType.Exclude && !this._columnPrints.Contains(column));
+                double width;
+                if (!this._adjustColumnWidths.TryGetValue(column, out width))
+                    width = column.ActualWidth;
+                var col = new DataGridTextColumn { Header = column.Header, Width = printed ? width : 20 };
+                var bound = column as DataGridBoundColumn;
+                if (bound != null)
+                    col.Binding = bound.Binding;
+                templateGrid.Columns.Add(col);
+            }
+            templateGrid.ItemsSource = this._dataGrid.ItemsSource;
+        }
         void PreviewViewer_AdjustGridEnded(VisualPrintViewer viewer, DataGrid templateGrid)
         {
             viewer.Cursor = Cursors.Arrow;

@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using Dorsavo.AppService;
 using Dorsavo.DataEntity;
 using Dorsavo.DataSource;
-using Dorsavo.Enums;
 using Dorsavo.Executer;
 using Dorsavo.Query;
 using Dorsavo.Skins;

@@ -52,7 +52,7 @@ namespace Dorsavo.Controls
             set 
             {
                 _iconStream = value;
-                // Setting the stream rebuilds the icon at once. When IconType is CustomFile, the
+                // Setting the stream rebuilds the icon at once. When IconType is Custom, the
                 // stream is used ahead of IconUri.
                 ShowButtonIcon();
             }
@@ -130,9 +130,9 @@ namespace Dorsavo.Controls
         }
         private void ShowButtonIcon()
         {
-            // A CustomFile type with neither a stream nor a URI has nothing to load, so the
+            // A Custom type with neither a stream nor a URI has nothing to load, so the
             // previous IconSource stays as it is.
-            if (_iconType == TelleraIconType.CustomFile &&
+            if (_iconType == TelleraIconType.Custom &&
                 _iconStream == null && 
                 _iconUri == null) { 
                 return;
@@ -141,7 +141,7 @@ namespace Dorsavo.Controls
             // must be chosen inside this block.
             BitmapImage tempStream = new BitmapImage();
             tempStream.BeginInit();
-            if (_iconType == TelleraIconType.CustomFile)
+            if (_iconType == TelleraIconType.Custom)
             {
                 if (_iconStream != null)
                 {

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
+using Dorsavo.DataEntity;
 
 using System.Windows;
 using System.Windows.Data;
@@ -90,8 +93,8 @@ namespace Dorsavo.Controls
                             ChangeFocus(this.Node);
                         }
                         else
-                            if (this.Node.Children.Count > 0)
-                                ChangeFocus(this.Node.Children[0]);
+                            if (this.Node.Nodes.Count > 0)
+                                ChangeFocus(this.Node.Nodes[0]);
                         break;
 
                     case Key.Left:
@@ -155,6 +158,169 @@ namespace Dorsavo.Controls
         static TreeViewColumn()
         {
 
+        }
+    }
+
+    /// <summary>
+    /// 树型列表：以ListView逐行显示模型中展开的节点，第一列带展开按钮、图标与缩进
+    /// </summary>
+    public class TreeList : ListView
+    {
+        private readonly ObservableCollection<TreeListNode> _rows = new ObservableCollection<TreeListNode>();
+        private ITreeListModel _model;
+
+        public TreeList()
+        {
+            ItemsSource = _rows;
+            ItemContainerGenerator.StatusChanged += ItemContainerGenerator_StatusChanged;
+        }
+
+        /// <summary>
+        /// 不可见的根节点，其子节点为最顶层
+        /// </summary>
+        public TreeListNode Root { get; private set; }
+
+        /// <summary>
+        /// 展开子节点后容器尚未生成时等待获得焦点的节点
+        /// </summary>
+        internal TreeListNode PendingFocusNode { get; set; }
+
+        /// <summary>
+        /// 数据模型，设置后重建全部节点
+        /// </summary>
+        public ITreeListModel Model
+        {
+            get { return _model; }
+            set
+            {
+                if (Root != null) Root.Unload();
+                _rows.Clear();
+                _model = value;
+                Root = new TreeListNode(this, null, null);
+                if (value != null)
+                    Root.IsExpanded = true;
+            }
+        }
+
+        public TreeListNode SelectedNode
+        {
+            get { return SelectedItem as TreeListNode; }
+        }
+
+        /// <summary>
+        /// 选中节点的数据项；设置时展开其上级并选中
+        /// </summary>
+        public IDynamicEntity SelectedDataItem
+        {
+            get { return SelectedNode == null ? null : SelectedNode.DataItem; }
+            set
+            {
+                TreeListNode node = FindNode(value);
+                SelectedItem = node;
+                if (node != null) ScrollIntoView(node);
+            }
+        }
+
+        private TreeListNode FindNode(IDynamicEntity item)
+        {
+            if (item == null || Root == null) return null;
+            var chain = new List<IDynamicEntity>();
+            for (var e = item; e != null; e = e.ParentEntity)
+                chain.Insert(0, e);
+            TreeListNode node = Root;
+            foreach (var e in chain)
+            {
+                node.LoadNodes();
+                TreeListNode found = null;
+                foreach (var child in node.Nodes)
+                    if (child.DataItem == e) { found = child; break; }
+                if (found == null)
+                {
+                    // Ancestors above the top level (the model's own root) are not shown.
+                    if (node == Root) continue;
+                    return null;
+                }
+                if (node != Root) node.IsExpanded = true;
+                node = found;
+            }
+            return node == Root ? null : node;
+        }
+
+        internal void ShowChildren(TreeListNode node)
+        {
+            int index = node == Root ? 0 : _rows.IndexOf(node) + 1;
+            if (node != Root && index == 0) return;
+            foreach (var child in node.Nodes)
+                index = InsertRows(child, index);
+        }
+
+        private int InsertRows(TreeListNode node, int index)
+        {
+            _rows.Insert(index++, node);
+            if (node.IsExpanded)
+                foreach (var child in node.Nodes)
+                    index = InsertRows(child, index);
+            return index;
+        }
+
+        internal void HideChildren(TreeListNode node)
+        {
+            foreach (var child in node.Nodes)
+            {
+                if (child.IsExpanded) HideChildren(child);
+                _rows.Remove(child);
+            }
+        }
+
+        protected override DependencyObject GetContainerForItemOverride()
+        {
+            return new TreeListItem();
+        }
+
+        protected override bool IsItemItsOwnContainerOverride(object item)
+        {
+            return item is TreeListItem;
+        }
+
+        protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
+        {
+            var container = (TreeListItem)element;
+            container.Node = item as TreeListNode;
+            base.PrepareContainerForItemOverride(element, item);
+            // Cells bind to the data item's fields, the first column reaches the node through the container.
+            if (container.Node != null)
+                container.DataContext = container.Node.DataItem;
+        }
+
+        protected override void OnInitialized(EventArgs e)
+        {
+            base.OnInitialized(e);
+            var view = View as GridView;
+            if (view == null)
+            {
+                view = new GridView();
+                view.Columns.Add(new TreeViewHeadColumn { Width = 300 });
+                View = view;
+            }
+            else if (view.Columns.Count > 0 && !(view.Columns[0] is TreeViewHeadColumn))
+            {
+                var first = view.Columns[0];
+                first.CellTemplate = TreeViewHeadColumn.CreateCellTemplate(first.DisplayMemberBinding);
+                first.DisplayMemberBinding = null;
+            }
+        }
+
+        private void ItemContainerGenerator_StatusChanged(object sender, EventArgs e)
+        {
+            if (ItemContainerGenerator.Status == System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated && PendingFocusNode != null)
+            {
+                var item = ItemContainerGenerator.ContainerFromItem(PendingFocusNode) as TreeListItem;
+                if (item != null)
+                {
+                    item.Focus();
+                    PendingFocusNode = null;
+                }
+            }
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.IO;
-using Dorsavo.UI;
 using System.Windows.Threading;
 using System.Windows.Media.Imaging;
 using Dorsavo.Common;

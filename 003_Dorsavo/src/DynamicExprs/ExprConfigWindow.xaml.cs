@@ -9,7 +9,6 @@ using System.Data;
 using Dorsavo.Utils;
 using Dorsavo.Query;
 using Dorsavo.AppService;
-using Dorsavo.DialogMessage;
 using Dorsavo.DataSource;
 using Dorsavo.DataEntity;
 
@@ -120,7 +119,7 @@ namespace Dorsavo.DynamicExprs
                     new SetItem(OQL.Property("CATEGORY_NAME"), OQL.Constant(_exprModel.CategoryName)),
                     new SetItem(OQL.Property("EXPR_NAME"), OQL.Constant(_exprModel.ExprName)),
                     new SetItem(OQL.Property("REMARK"), OQL.Constant(_exprModel.Remark)),
-                    new SetItem(OQL.Property("CONTENT"), OQL.Constant("0x" + StringUtils.ByteToHexStr(dataStream), GeneralDbType.Image))
+                    new SetItem(OQL.Property("CONTENT"), OQL.Constant("0x" + StringUtils.ByteToHexStr(dataStream), GeneralDbType.Blob))
                         ).Where(OQL.Property("EXPR_ID") == OQL.Constant(_exprId)));
 
                 // Marks that at least one save succeeded, so closing returns true and the list

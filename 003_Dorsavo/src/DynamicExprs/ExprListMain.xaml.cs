@@ -8,7 +8,6 @@ using Dorsavo.Utils;
 using Dorsavo.Query;
 using Dorsavo.AppService;
 using Dorsavo.AppServices;
-using Dorsavo.DialogMessage;
 using Dorsavo.DataSource;
 using Dorsavo.DataEntity;
 
@@ -55,6 +54,39 @@ namespace Dorsavo.DynamicExprs
         public List<ResultTypes> ResultShowItems { get; set; }
         public string CurrExprId { get { return _currExprId; } set { _currExprId = value; } }
         public string CurrExprName { get { return _currExprName; } set { _currExprName = value; } }
+
+        /// <summary>
+        /// Loads the tags for the left side of conditions and the expressions of this system and
+        /// category, and selects the current one.
+        /// </summary>
+        protected override void PageLoaded(RoutedEventArgs e)
+        {
+            try
+            {
+                _leftConditionTags = TagConvertService.GetTagNames(_sysId, _typeKey);
+                _allExprTable = QueryService.ExecuteSelect(
+                    OQL.Select("EXPR_ID", "SYS_ID", "CATEGORY_NAME", "EXPR_NAME", "REMARK").
+                    From("SYS_DYNAMIC_EXPRS").
+                    Where(OQL.Property("SYS_ID") == OQL.Constant(_sysId) & OQL.Property("CATEGORY_NAME") == OQL.Constant(_categoryName))
+                    );
+                _allExprTable.TableName = "SYS_DYNAMIC_EXPRS";
+                _allExprTable.SetPrimaryKey(new string[] { "EXPR_ID" });
+                dgData.ItemsSource = _allExprTable.DefaultView;
+                foreach (DataRowView row in _allExprTable.DefaultView)
+                {
+                    if (DbValueConvert.ToString(row["EXPR_ID"], "") == _currExprId)
+                    {
+                        dgData.SelectedItem = row;
+                        ScrollIntoView(_currExprId);
+                        break;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                ShowWarning(ex.Message, "", MessageBoxButton.OK);
+            }
+        }
 
         private void ScrollIntoView(string exprId)
         {

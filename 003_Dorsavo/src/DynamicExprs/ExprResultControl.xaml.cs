@@ -109,7 +109,7 @@ namespace Dorsavo.DynamicExprs
             if (e == null || string.Compare("ResultType", e.PropertyName, true) == 0)
             {
                 var resultType = _exprResult.ResultType;
-                if (resultType == ResultTypes.Boolean)
+                if (resultType == ResultTypes.LogicalValue)
                 {
                     LogicalValue lv = LogicalValue.False;
                     // A value that does not parse, including a non-string value, turns into False,
@@ -119,7 +119,7 @@ namespace Dorsavo.DynamicExprs
                 }
 
                 //控制显示
-                cmbResultBoolean.Visibility = resultType == ResultTypes.Boolean ? Visibility.Visible : Visibility.Collapsed;
+                cmbResultBoolean.Visibility = resultType == ResultTypes.LogicalValue ? Visibility.Visible : Visibility.Collapsed;
                 edtResultConst.Visibility = resultType == ResultTypes.ConstantValue ? Visibility.Visible : Visibility.Collapsed;
                 grdResultScript.Visibility = resultType == ResultTypes.PythonScript ? Visibility.Visible : Visibility.Collapsed;
                 cmbResultChildCond.Visibility = resultType == ResultTypes.SubCondition ? Visibility.Visible : Visibility.Collapsed;

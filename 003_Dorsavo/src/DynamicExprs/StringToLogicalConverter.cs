@@ -18,9 +18,8 @@ namespace Dorsavo.DynamicExprs
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // The value is returned unchanged, so the source receives the enum value itself and
-            // not its string.
-            return value;
+            // The source is a string property, so the chosen enum value goes back as its name.
+            return value == null ? null : value.ToString();
         }
     }
 }

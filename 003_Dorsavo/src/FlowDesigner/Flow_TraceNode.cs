@@ -1,6 +1,7 @@
 namespace Dorsavo.FlowDesigner {
     using System.Data;
     using Dorsavo.DataSource;
+    using Dorsavo.Controls;
     using System.Windows.Controls;
     using System.Windows;
     using System.Windows.Controls.Primitives;
@@ -33,13 +34,13 @@ namespace Dorsavo.FlowDesigner {
                 // Safeguard, and blue otherwise. Any failure falls back to white.
                 int nodeType = _nodeRow["NODE_TYPE"].ToInt32(0);
                 switch (nodeType) {
-                    case (int)TVActivityType.Start:
+                    case (int)FlowNodeType.First:
                         this.gsColor.Color = Colors.Green;
                         break;
-                    case (int)TVActivityType.End:
+                    case (int)FlowNodeType.Last:
                         this.gsColor.Color = Colors.Red;
                         break;
-                    case (int)TVActivityType.Safeguard:
+                    case (int)FlowNodeType.IsMust:
                         this.gsColor.Color = Colors.Purple;
                         break;
                     default:

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Data;
 using Dorsavo.DataSource;
+using Dorsavo.Controls;
 
 namespace Dorsavo.FlowDesigner {
     public class NodeTypeEnabledConverter : IValueConverter {
@@ -9,9 +10,9 @@ namespace Dorsavo.FlowDesigner {
             // tests are bitwise, so combined flag values count as a match.
             int type = value.ToInt32(0);
             return (
-                   !((type & (int)TVActivityType.Start) == (int)TVActivityType.Start
-                    || (type & (int)TVActivityType.End) == (int)(int)TVActivityType.End
-                    || (type & (int)TVActivityType.Safeguard) == (int)TVActivityType.Safeguard)
+                   !((type & (int)FlowNodeType.First) == (int)FlowNodeType.First
+                    || (type & (int)FlowNodeType.Last) == (int)(int)FlowNodeType.Last
+                    || (type & (int)FlowNodeType.IsMust) == (int)FlowNodeType.IsMust)
             );
         }
 

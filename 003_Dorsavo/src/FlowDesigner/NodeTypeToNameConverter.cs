@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Data;
 using Dorsavo.DataSource;
+using Dorsavo.Controls;
 
 namespace Dorsavo.FlowDesigner {
     public class NodeTypeToNameConverter : IValueConverter {
@@ -10,11 +11,11 @@ namespace Dorsavo.FlowDesigner {
         /// </summary>
         public static string GetNameById(object value) {
             int id = value.ToInt32(0);
-            if (id == (int)TVActivityType.Start) {
+            if (id == (int)FlowNodeType.First) {
                 return "首节点";
-            } else if (id == (int)TVActivityType.Activity) {
+            } else if (id == (int)FlowNodeType.Middle) {
                 return "中间节点";
-            } else if (id == (int)TVActivityType.End) {
+            } else if (id == (int)FlowNodeType.Last) {
                 return "末节点";
             } else {
                 return "其他节点";

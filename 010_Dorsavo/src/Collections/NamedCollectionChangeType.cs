@@ -22,7 +22,11 @@ namespace Dorsavo.Collections
         /// <summary>
         /// 重新设置操作
         /// </summary>
-        Reset = 4
+        Reset = 4,
+        /// <summary>
+        /// 项的值更改操作
+        /// </summary>
+        ItemChanged = 8
     } 
     #endregion
 }

@@ -25,6 +25,8 @@ namespace Dorsavo.Controls.DataGridPrinters
         public GridPrintConfig (DataGridPrinter source)
         {
             InitializeComponent();
+            foreach (var family in Fonts.SystemFontFamilies)
+                this.cmbFontFamily.Items.Add(new TextValueItem<string>(family.Source, family.Source));
             this.SelfInit(source);
         }
 

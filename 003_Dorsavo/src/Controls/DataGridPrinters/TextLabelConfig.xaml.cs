@@ -11,6 +11,10 @@ namespace Dorsavo.Controls.DataGridPrinters
         public TextLabelConfig()
         {
             InitializeComponent();
+            // The empty value stands for the table's own font.
+            cmbFontFamily.Items.Add(new Utils.TextValueItem<string>("(表格字体)", ""));
+            foreach (var family in Fonts.SystemFontFamilies)
+                cmbFontFamily.Items.Add(new Utils.TextValueItem<string>(family.Source, family.Source));
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using Dorsavo.Wpf;
 
 
 namespace Dorsavo.Controls.DataGridPrinters
