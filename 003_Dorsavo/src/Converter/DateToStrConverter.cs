@@ -51,29 +51,29 @@ namespace Dorsavo.Converter
             switch (int.Parse((parameter as string) ?? "0"))
             {
                 case 0: //日期
-                    return string.Format("{0:yyyy-MM-dd}", value);
+                    return string.Format("{0:yyyy-MM-dd}", dateTime);
                 case 1: //日期 时间
-                    return string.Format("{0:yyyy-MM-dd HH:mm:ss}", value);
+                    return string.Format("{0:yyyy-MM-dd HH:mm:ss}", dateTime);
                 case 2: //日期 时间
-                    return string.Format("{0:yyyy-MM-dd HH:mm}", value);
+                    return string.Format("{0:yyyy-MM-dd HH:mm}", dateTime);
                 case 3: //时间
-                    return string.Format("{0:HH:mm:ss}", value);
+                    return string.Format("{0:HH:mm:ss}", dateTime);
                 case 4: //时间
-                    return string.Format("{0:HH:mm}", value);
+                    return string.Format("{0:HH:mm}", dateTime);
                 case 5: //月日
-                    return string.Format("{0:MM-dd}", value);
+                    return string.Format("{0:MM-dd}", dateTime);
                 case 10: //日期
-                    return string.Format("{0:yyyy年MM月dd日}", value);
+                    return string.Format("{0:yyyy年MM月dd日}", dateTime);
                 case 11: //日期 时间
-                    return string.Format("{0:yyyy年MM月dd日HH时mm分ss秒}", value);
+                    return string.Format("{0:yyyy年MM月dd日HH时mm分ss秒}", dateTime);
                 case 12: //日期 时间
-                    return string.Format("{0:yyyy年MM月dd日HH时mm分}", value);
+                    return string.Format("{0:yyyy年MM月dd日HH时mm分}", dateTime);
                 case 13: //时间
-                    return string.Format("{0:HH时mm分ss秒}", value);
+                    return string.Format("{0:HH时mm分ss秒}", dateTime);
                 case 14: //时间
-                    return string.Format("{0:HH时mm分}", value);
+                    return string.Format("{0:HH时mm分}", dateTime);
                 case 15: //月日
-                    return string.Format("{0:MM月dd日}", value);
+                    return string.Format("{0:MM月dd日}", dateTime);
             }
             // Unknown codes fall back to the value's default ToString().
             return value.ToString();
