@@ -192,12 +192,12 @@ namespace Dorsavo.HotService
                 // The reply is an int count, then for each directory a name, a creation time and a
                 // last write time, in that order. Reading the fields out of order misaligns every
                 // later record. Directories are listed with size 0.
-                int dirCount = memoryStream.ReadValue(0);
+                int dirCount = StoreBase.ReadValue(memoryStream, 0);
                 for (int i = 0; i < dirCount; i++)
                 {
-                    var dirName = memoryStream.ReadValue("");
-                    var creationTime = memoryStream.ReadDateTime(true);
-                    var lastWriteTime = memoryStream.ReadDateTime(true);
+                    var dirName = StoreBase.ReadValue(memoryStream, "");
+                    var creationTime = StoreBase.ReadDateTime(memoryStream, true);
+                    var lastWriteTime = StoreBase.ReadDateTime(memoryStream, true);
                     container.Add(new FileRemoteInfo(dirName, true, 0, creationTime, lastWriteTime));
                 }
             }
@@ -233,13 +233,13 @@ namespace Dorsavo.HotService
             {
                 // File records have the same layout as directory records, plus a long size between
                 // the name and the timestamps.
-                int fileCount = memoryStream.ReadValue(0);
+                int fileCount = StoreBase.ReadValue(memoryStream, 0);
                 for (int i = 0; i < fileCount; i++)
                 {
-                    var fileName = memoryStream.ReadValue("");
-                    var size = memoryStream.ReadValue(0L);
-                    var creationTime = memoryStream.ReadDateTime(true);
-                    var lastWriteTime = memoryStream.ReadDateTime(true);
+                    var fileName = StoreBase.ReadValue(memoryStream, "");
+                    var size = StoreBase.ReadValue(memoryStream, 0L);
+                    var creationTime = StoreBase.ReadDateTime(memoryStream, true);
+                    var lastWriteTime = StoreBase.ReadDateTime(memoryStream, true);
                     // Files with the .scc extension, in any case, are still read so the stream
                     // advances, but they are not listed. The result can therefore hold fewer
                     // entries than fileCount.
@@ -276,22 +276,22 @@ namespace Dorsavo.HotService
             using (MemoryStream memoryStream = new MemoryStream(bytes))
             {
                 // The directory block comes first. The file block follows with its own count.
-                int dirCount = memoryStream.ReadValue(0);
+                int dirCount = StoreBase.ReadValue(memoryStream, 0);
                 for (int i = 0; i < dirCount; i++)
                 {
-                    var dirName = memoryStream.ReadValue("");
-                    var creationTime = memoryStream.ReadDateTime(true);
-                    var lastWriteTime = memoryStream.ReadDateTime(true);
+                    var dirName = StoreBase.ReadValue(memoryStream, "");
+                    var creationTime = StoreBase.ReadDateTime(memoryStream, true);
+                    var lastWriteTime = StoreBase.ReadDateTime(memoryStream, true);
                     container.Add(new FileRemoteInfo(dirName, true, 0, creationTime, lastWriteTime));
                 }
 
-                int fileCount = memoryStream.ReadValue(0);
+                int fileCount = StoreBase.ReadValue(memoryStream, 0);
                 for (int i = 0; i < fileCount; i++)
                 {
-                    var fileName = memoryStream.ReadValue("");
-                    var size = memoryStream.ReadValue(0L);
-                    var creationTime = memoryStream.ReadDateTime(true);
-                    var lastWriteTime = memoryStream.ReadDateTime(true);
+                    var fileName = StoreBase.ReadValue(memoryStream, "");
+                    var size = StoreBase.ReadValue(memoryStream, 0L);
+                    var creationTime = StoreBase.ReadDateTime(memoryStream, true);
+                    var lastWriteTime = StoreBase.ReadDateTime(memoryStream, true);
                     if( string.Compare(Path.GetExtension(fileName), ".scc", true) != 0 )
                         container.Add(new FileRemoteInfo(fileName, false, size, creationTime, lastWriteTime));
                 }
@@ -326,13 +326,13 @@ namespace Dorsavo.HotService
             var container = new BindingList<FileRemoteInfo>();
             using (MemoryStream memoryStream = new MemoryStream(bytes))
             {
-                int fileCount = memoryStream.ReadValue(0);
+                int fileCount = StoreBase.ReadValue(memoryStream, 0);
                 for (int i = 0; i < fileCount; i++)
                 {
-                    var fileName = memoryStream.ReadValue("");
-                    var size = memoryStream.ReadValue(0L);
-                    var creationTime = memoryStream.ReadDateTime(true);
-                    var lastWriteTime = memoryStream.ReadDateTime(true);
+                    var fileName = StoreBase.ReadValue(memoryStream, "");
+                    var size = StoreBase.ReadValue(memoryStream, 0L);
+                    var creationTime = StoreBase.ReadDateTime(memoryStream, true);
+                    var lastWriteTime = StoreBase.ReadDateTime(memoryStream, true);
                     if (string.Compare(Path.GetExtension(fileName), ".scc", true) != 0)
                         container.Add(new FileRemoteInfo(fileName, false, size, creationTime, lastWriteTime));
                 }

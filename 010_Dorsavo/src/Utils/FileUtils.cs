@@ -21,6 +21,15 @@ namespace Dorsavo.Utils
 		}
 
 		/// <summary>
+		/// 文件的MD5摘要（16进制字符串），文件不存在时为空串
+		/// </summary>
+		public static string GetFileMD5(string fileName)
+		{
+			if (!File.Exists(fileName)) return string.Empty;
+			return Algorism.MD5FileStr(fileName);
+		}
+
+		/// <summary>
 		/// 文件是否只读
 		/// </summary>
 		public static bool IsReadOnly(string fileName)
