@@ -30,7 +30,7 @@ namespace Dorsavo.Platform.SysMng
     /// Configuration-parameter page: a subsystem tree on the left, that subsystem's parameters in a
     /// grid, and an edit dialog guarded by a function-right check and the row's MANAGE_FLAG.
     /// </summary>
-    public class Tellera111 : Dorsavo.Windows.PageBase, IComponentConnector
+    public partial class Tellera111 : Dorsavo.Windows.PageBase
     {
         /// <summary>
         /// Parameters of the currently selected subsystem, keyed by CONFIG_ID and ENT_CODE. It is
@@ -38,14 +38,6 @@ namespace Dorsavo.Platform.SysMng
         /// </summary>
         private DataTable _configTable;
         private TelleraTreeViewItem _lastSysItem;
-        internal Grid LayoutRoot;
-        internal TelleraDataGrid dgConfig;
-        internal DataGridTextColumn dgtcIsGlobal;
-        internal TelleraToolButton btnEdit;
-        internal WatermarkTextBox edtFindName;
-        internal TelleraToolButton btnFind;
-        internal TelleraTreeView tvSystem;
-        private bool _contentLoaded;
         /// <summary>
         /// Right string for this page's menu, fetched once and then reused. Its first character '1'
         /// grants permission to edit parameters.
@@ -165,56 +157,6 @@ namespace Dorsavo.Platform.SysMng
                 // then runs as if the find button were clicked.
                 e.Handled = true;
                 this.btnFind_Click(sender, e);
-            }
-        }
-
-        [DebuggerNonUserCode, CompilerGenerated]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    this.LayoutRoot = (Grid) target;
-                    return;
-
-                case 2:
-                    this.tvSystem = (TelleraTreeView) target;
-                    return;
-
-                case 3:
-                    this.btnEdit = (TelleraToolButton) target;
-                    this.btnEdit.Click += new RoutedEventHandler(this.btnEdit_Click);
-                    return;
-
-                case 4:
-                    this.edtFindName = (WatermarkTextBox) target;
-                    this.edtFindName.KeyDown += new KeyEventHandler(this.edtFindName_KeyDown);
-                    return;
-
-                case 5:
-                    this.btnFind = (TelleraToolButton) target;
-                    this.btnFind.Click += new RoutedEventHandler(this.btnFind_Click);
-                    return;
-
-                case 6:
-                    this.dgConfig = (TelleraDataGrid) target;
-                    return;
-
-                case 7:
-                    this.dgtcIsGlobal = (DataGridTextColumn) target;
-                    return;
-            }
-            this._contentLoaded = true;
-        }
-
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (!this._contentLoaded)
-            {
-                this._contentLoaded = true;
-                Uri resourceLocator = new Uri("/Dorsavo.Platform.SysMng;component/sysmng/tellera111.xaml", UriKind.Relative);
-                Application.LoadComponent(this, resourceLocator);
             }
         }
 

@@ -25,19 +25,10 @@ namespace Dorsavo.Platform.SysMng
     /// Modal editor for a single parameter. MANAGE_TYPE chooses the input: 1 is a fixed list, 2 is
     /// an external picker window, 3 is an expression, and anything else is free text.
     /// </summary>
-    public class Tellera111_Edit : DialogWindow, IComponentConnector
+    public partial class Tellera111_Edit : DialogWindow
     {
         private DynamicData _entityRow;
         private DataTable _configTable;
-        internal Grid grdData;
-        internal TelleraTextBox edtConfigID;
-        internal TelleraTextBox edtConfigName;
-        internal TelleraComboBox cmbConfigValues;
-        internal TelleraTextBox edtConfigValue;
-        internal TelleraButton btnConfigValue;
-        internal TextBlock lblFlag;
-        internal TelleraTextBox edtConfigDesc;
-        private bool _contentLoaded;
 
         private Tellera111_Edit(DynamicData entityRow, DataTable configTable)
         {
@@ -129,58 +120,6 @@ namespace Dorsavo.Platform.SysMng
                     this._entityRow.AcceptChanges();
                     this.DialogResult = true;
                 }, null);
-            }
-        }
-
-        [DebuggerNonUserCode, CompilerGenerated]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    this.grdData = (Grid) target;
-                    return;
-
-                case 2:
-                    this.edtConfigID = (TelleraTextBox) target;
-                    return;
-
-                case 3:
-                    this.edtConfigName = (TelleraTextBox) target;
-                    return;
-
-                case 4:
-                    this.cmbConfigValues = (TelleraComboBox) target;
-                    return;
-
-                case 5:
-                    this.edtConfigValue = (TelleraTextBox) target;
-                    return;
-
-                case 6:
-                    this.btnConfigValue = (TelleraButton) target;
-                    this.btnConfigValue.Click += new RoutedEventHandler(this.btnConfigValue_Click);
-                    return;
-
-                case 7:
-                    this.lblFlag = (TextBlock) target;
-                    return;
-
-                case 8:
-                    this.edtConfigDesc = (TelleraTextBox) target;
-                    return;
-            }
-            this._contentLoaded = true;
-        }
-
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (!this._contentLoaded)
-            {
-                this._contentLoaded = true;
-                Uri resourceLocator = new Uri("/Dorsavo.Platform.SysMng;component/sysmng/tellera111_edit.xaml", UriKind.Relative);
-                Application.LoadComponent(this, resourceLocator);
             }
         }
 

@@ -24,49 +24,14 @@ namespace Dorsavo.Platform.SysMng
     /// Data-dictionary page: subsystems at the root of the tree with their dictionary types beneath
     /// them. Choosing a type loads its entries into the editor.
     /// </summary>
-    public class Tellera112 : Dorsavo.Windows.PageBase, IComponentConnector
+    public partial class Tellera112 : Dorsavo.Windows.PageBase
     {
         private TelleraTreeViewItem _lastTypeItem;
-        internal TelleraTreeView tvDictTypes;
-        internal Border bdrTypePrompt;
-        internal UserControlDictEditor ucDictEditor;
-        private bool _contentLoaded;
 
         public Tellera112()
         {
             this.InitializeComponent();
             this.SelfInit();
-        }
-
-        [DebuggerNonUserCode, CompilerGenerated]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    this.tvDictTypes = (TelleraTreeView) target;
-                    return;
-
-                case 2:
-                    this.bdrTypePrompt = (Border) target;
-                    return;
-
-                case 3:
-                    this.ucDictEditor = (UserControlDictEditor) target;
-                    return;
-            }
-            this._contentLoaded = true;
-        }
-
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (!this._contentLoaded)
-            {
-                this._contentLoaded = true;
-                Uri resourceLocator = new Uri("/Dorsavo.Platform.SysMng;component/sysmng/tellera112.xaml", UriKind.Relative);
-                Application.LoadComponent(this, resourceLocator);
-            }
         }
 
         protected override void PageLoaded(RoutedEventArgs e)

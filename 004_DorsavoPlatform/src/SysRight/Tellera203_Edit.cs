@@ -96,7 +96,7 @@ namespace Dorsavo.Platform.SysRight
         /// </summary>
         protected override void PageLoaded(RoutedEventArgs e)
         {
-            imgHeadPic.ImageButtons |= Controls.ImageButtons.Remove;
+            imgHeadPic.ImageButtons |= Dorsavo.Controls.ImageButtons.Remove;
             imgHeadPic.OnImageSelected += ImgHeadPic_OnImageSelected;
             lblUserIdPrompt.Visibility = Visibility.Collapsed;
 
@@ -143,10 +143,10 @@ namespace Dorsavo.Platform.SysRight
         {
             // The picked image is kept on the entity's LocalTag until submit; UploadHeadPic reads
             // it from there, so nothing is uploaded while the dialog is still open.
-            var imgInfo = _userEntity.LocalTag as Controls.TagImgInfo;
+            var imgInfo = _userEntity.LocalTag as Dorsavo.Controls.TagImgInfo;
             if (imgInfo == null)
             {
-                _userEntity.LocalTag = imgInfo = new Controls.TagImgInfo();
+                _userEntity.LocalTag = imgInfo = new Dorsavo.Controls.TagImgInfo();
             }
             imgInfo.HasSelected = isSelected;
             imgInfo.ImgContent = imgBytes;
@@ -316,7 +316,7 @@ namespace Dorsavo.Platform.SysRight
         /// </summary>
         private void UploadHeadPic(DynamicData data)
         {
-            var imgInfo = data.LocalTag as Controls.TagImgInfo;
+            var imgInfo = data.LocalTag as Dorsavo.Controls.TagImgInfo;
             if (imgInfo != null && imgInfo.HasSelected == true)
             {
                 String fileName = DbValueConvert.ToString(data["HEADPIC_FILENAME"], "");    // VARCHAR(80) -- 头像文件

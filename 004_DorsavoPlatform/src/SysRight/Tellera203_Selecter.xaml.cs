@@ -29,11 +29,11 @@ namespace Dorsavo.Platform.SysRight
         /// <summary>
         /// 部门转换器
         /// </summary>
-        private Converter.IdToNameConverter _organConverter;
+        private Dorsavo.Converter.IdToNameConverter _organConverter;
         /// <summary>
         /// 角色转换器
         /// </summary>
-        private Converter.IdToNameConverter _roleConverter;
+        private Dorsavo.Converter.IdToNameConverter _roleConverter;
         /// <summary>
         /// 是否显示角色Tab
         /// </summary>
@@ -100,7 +100,7 @@ namespace Dorsavo.Platform.SysRight
                 this.dgUsers.Columns.RemoveAt(0);
             }
 
-            _organConverter = LayoutRoot.Resources["OrganNameConverter"] as Converter.IdToNameConverter;
+            _organConverter = LayoutRoot.Resources["OrganNameConverter"] as Dorsavo.Converter.IdToNameConverter;
             _organConverter.IdField = "ORGAN_ID";
             _organConverter.NameField = "ORGAN_NAME";
             // The department table is loaded once here and serves both the name converter and
@@ -111,7 +111,7 @@ namespace Dorsavo.Platform.SysRight
             // is collapsed otherwise.
             if (_isShowRole)
             {
-                _roleConverter = LayoutRoot.Resources["RoleNameConverter"] as Converter.IdToNameConverter;
+                _roleConverter = LayoutRoot.Resources["RoleNameConverter"] as Dorsavo.Converter.IdToNameConverter;
                 _roleConverter.IdField = "ROLE_ID";
                 _roleConverter.NameField = "ROLE_NAME";
                 _roleTable = AppService.GlobalService.GetRoleTable(LoginUserInfo.Current.EntCode, "");
