@@ -84,17 +84,17 @@ namespace Dorsavo.Client.Entry
 
             // Custom chrome: the top 40 px act as the caption for dragging, matching the first
             // grid row. The edges keep a 4 px resize border.
-            Microsoft.Windows.Shell.WindowChrome windowChrome = new Microsoft.Windows.Shell.WindowChrome();
+            System.Windows.Shell.WindowChrome windowChrome = new System.Windows.Shell.WindowChrome();
             windowChrome.CaptionHeight        = 40d;
             windowChrome.CornerRadius         = new CornerRadius(6d);
             windowChrome.ResizeBorderThickness = new Thickness(4d);
-            Microsoft.Windows.Shell.WindowChrome.SetWindowChrome(this, windowChrome);
+            System.Windows.Shell.WindowChrome.SetWindowChrome(this, windowChrome);
 
-            this.MinWidth  = Utils.AppConfig.FormMinSize.Width;
-            this.MinHeight = Utils.AppConfig.FormMinSize.Height;
+            this.MinWidth  = AppConfig.FormMinSize.Width;
+            this.MinHeight = AppConfig.FormMinSize.Height;
 
             // Restores the saved size and position. This is why the startup location is Manual.
-            Utils.AppConfig.SetWindowInfo(this);
+            AppConfig.SetWindowInfo(this);
 
             // Called with null so only the maximized margin is applied here. The base handler is
             // skipped and the startup state is neither saved nor sent to the tray.
@@ -199,7 +199,7 @@ namespace Dorsavo.Client.Entry
             // first activation.
             Activated -= MainWindow_Activated;
 
-            if(NetworkInterface.GetIsNetworkAvailable() && Utils.AppConfig.AutoUpgrade)
+            if(NetworkInterface.GetIsNetworkAvailable() && AppConfig.AutoUpgrade)
             {
                 int delay = 2000;
                 // The first automatic upgrade check starts 2000 ms after the first activation.
@@ -229,7 +229,7 @@ namespace Dorsavo.Client.Entry
         {
             // Mode 0 with ExitToTray set turns a normal close into hiding the window. Only the
             // tray or menu Exit, which sets mode 1, really closes.
-            if(_appCloseMode == 0 && Utils.AppConfig.ExitToTray)
+            if(_appCloseMode == 0 && AppConfig.ExitToTray)
             {
                 Visibility = Visibility.Collapsed;
                 e.Cancel   = true;
@@ -259,7 +259,7 @@ namespace Dorsavo.Client.Entry
                     App.CloseAllPageFrame();
                     GlobalService.LogoutSystem(LoginUserInfo.Current.Token, false);
                 }
-                Utils.AppConfig.SaveToFile();
+                AppConfig.SaveToFile();
             }
         }
 
@@ -283,8 +283,8 @@ namespace Dorsavo.Client.Entry
             // restore position.
             if(WindowState == WindowState.Normal)
             {
-                Utils.AppConfig.FormLastLeft = Left;
-                Utils.AppConfig.FormLastTop  = Top;
+                AppConfig.FormLastLeft = Left;
+                AppConfig.FormLastTop  = Top;
             }
         }
 
@@ -296,8 +296,8 @@ namespace Dorsavo.Client.Entry
             // Same rule as the position: only normal-state sizes are kept for the next start.
             if(WindowState == WindowState.Normal)
             {
-                Utils.AppConfig.FormLastWidth  = this.Width;
-                Utils.AppConfig.FormLastHeight = this.Height;
+                AppConfig.FormLastWidth  = this.Width;
+                AppConfig.FormLastHeight = this.Height;
             }
         }
 
@@ -326,7 +326,7 @@ namespace Dorsavo.Client.Entry
             {
                 #region 最小化为小图标
                 // With MinToTray set, minimizing also hides the window and shows the tray balloon.
-                if(Utils.AppConfig.MinToTray)
+                if(AppConfig.MinToTray)
                 {
                     cmiHideToTray_Click(null, null);
                 }
@@ -336,7 +336,7 @@ namespace Dorsavo.Client.Entry
             {
                 // Remembers the last non-minimized state so restoring from the tray returns to
                 // normal or maximized as it was.
-                Utils.AppConfig.FormLastState = WindowState;
+                AppConfig.FormLastState = WindowState;
             }
 
         }
@@ -371,8 +371,8 @@ namespace Dorsavo.Client.Entry
                     // runs.
                     if(created | isManual)
                     {
-                        Upgrade.AutoUpgrader.ServerAddr = Utils.AppConfig.ServerAddr;
-                        Upgrade.AutoUpgrader.Port = Utils.AppConfig.ServerPort;
+                        Upgrade.AutoUpgrader.ServerAddr = AppConfig.ServerAddr;
+                        Upgrade.AutoUpgrader.Port = AppConfig.ServerPort;
 
                         Upgrade.AutoUpgrader upgrader = new Upgrade.AutoUpgrader();
                         upgrader.IsManual = isManual;
@@ -533,11 +533,11 @@ namespace Dorsavo.Client.Entry
                 Show();
                 // The window is shown again in its last non-minimized state rather than always
                 // normal.
-                WindowState = Utils.AppConfig.FormLastState;
+                WindowState = AppConfig.FormLastState;
             }
             else if(WindowState == WindowState.Minimized)
             {
-                WindowState = Utils.AppConfig.FormLastState;
+                WindowState = AppConfig.FormLastState;
             }
             Activate();
         }

@@ -1,9 +1,6 @@
 using Dorsavo.Serializers;
 using System.Windows;
-using Dorsavo.HotService.Client;
-using Dorsavo.Client.Library;
 using Dorsavo.Common;
-using Dorsavo.HotService.Message;
 using Dorsavo.Controls;
 using Dorsavo.Windows;
 using System.Windows.Threading;

@@ -86,7 +86,7 @@ namespace Dorsavo.Client.Entry.UserControls
 
             lblErrorHint.Text = string.Empty;
             lblProductTitle.Text = AboutUtils.AssemblyProduct;
-            ddlExpirDay.SelectedValue = Utils.AppConfig.AutoLoginExpireDay.ToString();
+            ddlExpirDay.SelectedValue = AppConfig.AutoLoginExpireDay.ToString();
 
             //强制重新登录
             btnForceOK.Visibility = System.Windows.Visibility.Collapsed;
@@ -101,7 +101,7 @@ namespace Dorsavo.Client.Entry.UserControls
             }
 
             //恢复上次输入的用户名
-            edtUserId.Text = Utils.AppConfig.LastUserId;
+            edtUserId.Text = AppConfig.LastUserId;
             if (string.IsNullOrWhiteSpace(edtUserId.Text))
                 edtUserId.Focus();
             else
@@ -109,12 +109,12 @@ namespace Dorsavo.Client.Entry.UserControls
 
             if (e == null)  //自动登录
             {
-                edtPassword.Password = Utils.AppConfig.AutoLoginPswd;
+                edtPassword.Password = AppConfig.AutoLoginPswd;
                 if (!string.IsNullOrWhiteSpace(edtUserId.Text))
                 {
                     //查看在有效登录期限内, 则自动登录
-                    int dayDiff = DateUtils.GetTimeDiff(DateTime.Now, Utils.AppConfig.LastLoginTime);
-                    if (dayDiff < Utils.AppConfig.AutoLoginExpireDay)
+                    int dayDiff = DateUtils.GetTimeDiff(DateTime.Now, AppConfig.LastLoginTime);
+                    if (dayDiff < AppConfig.AutoLoginExpireDay)
                     {
                         CheckAndLogin(false);
                     }
@@ -158,7 +158,7 @@ namespace Dorsavo.Client.Entry.UserControls
                 try
                 {
                     Dictionary<string, string> context = new Dictionary<string, string>();
-                    context["IsEncrypt"] = (pswd != "" && pswd == Utils.AppConfig.AutoLoginPswd) ? "1" : "0";
+                    context["IsEncrypt"] = (pswd != "" && pswd == AppConfig.AutoLoginPswd) ? "1" : "0";
                     
                     List<object> result = GlobalService.LoginSystem(userId, pswd, true, isForceLogin, context);
                     ConnectorBase.SynContext.Post(delegate(object state2)
@@ -176,14 +176,14 @@ namespace Dorsavo.Client.Entry.UserControls
                         {
                             //登录成功
 
-                            Utils.AppConfig.AutoLoginExpireDay = DbValueConvert.ToInt32(ddlExpirDay.SelectedValue); //自动登录有效期
-                            Utils.AppConfig.LastUserId = userId; //上次输入的UserId, 方便下次登录输入
-                            Utils.AppConfig.LastLoginTime = DateTime.Now; //上次成功登录时间
+                            AppConfig.AutoLoginExpireDay = DbValueConvert.ToInt32(ddlExpirDay.SelectedValue); //自动登录有效期
+                            AppConfig.LastUserId = userId; //上次输入的UserId, 方便下次登录输入
+                            AppConfig.LastLoginTime = DateTime.Now; //上次成功登录时间
 
                             //自动登录密码
                             string superUserId = DbValueConvert.ToString(pResult[1], "");
                             Dictionary<string, object> userInfo = pResult[2] as Dictionary<string, object>;
-                            Utils.AppConfig.AutoLoginPswd = (string)userInfo["USER_PSWD"];
+                            AppConfig.AutoLoginPswd = (string)userInfo["USER_PSWD"];
 
                             LoginUserInfo.Current = new LoginUserInfo(userInfo, superUserId);
 

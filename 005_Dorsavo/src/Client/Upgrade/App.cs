@@ -31,7 +31,7 @@ namespace Dorsavo.Client.Upgrade {
                 }
             }
             finally {
-                if (!bIsNew) mutex.ReleaseMutex();
+                if (!bIsNew) this.Shutdown();
             }
         }
     }
