@@ -450,6 +450,12 @@ namespace Dorsavo.Controls
         /// </summary>
         [Description("撤销")]
         Revoke,
+
+        /// <summary>
+        /// 无图标
+        /// </summary>
+        [Description("")]
+        None,
     }
 
     /// <summary>
@@ -458,6 +464,12 @@ namespace Dorsavo.Controls
     [Flags]
     public enum FlowNodeType
     {
+        /// <summary>
+        /// 无(全部节点)
+        /// </summary>
+        [Description("无")]
+        None = 0,
+
         /// <summary>
         /// Values are single bits, so a node can combine a position with IsMust, for example First
         /// | IsMust = 0x0009.
@@ -546,10 +558,46 @@ namespace Dorsavo.Controls
         /// </summary>
         PageTitle,
 
-        PageHeader,
+        PageHeaderLabel,
 
-        PageFooter,
+        PageFooterLabel,
 
         Writermark
+    }
+
+    /// <summary>
+    /// 文件格式（取值按扩展名解析，数值存入FILETYPE字段，0为未定义）
+    /// </summary>
+    public enum TelleraFileFormat
+    {
+        Undefined = 0,
+        Doc,
+        Docx,
+        Rtf,
+        Ppt,
+        Pptx,
+        Xls,
+        Xlsx,
+        Xps,
+        Pdf,
+        Bmp,
+        Png,
+        Jpg,
+        Jpeg,
+    }
+
+    /// <summary>
+    /// 文件类别（可组合）
+    /// </summary>
+    [Flags]
+    public enum TelleraFileType
+    {
+        UNKNOW = 0,
+        DOC = 0x0001,
+        PPT = 0x0002,
+        XLS = 0x0004,
+        XPS = 0x0008,
+        PDF = 0x0010,
+        IMAGE = 0x0020,
     }
 }

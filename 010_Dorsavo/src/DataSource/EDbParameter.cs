@@ -8,7 +8,7 @@ namespace Dorsavo.DataSource
     /// <summary>
     /// 查詢語句的參數
     /// </summary>
-    public sealed class EDbParameter : IStoreBase
+    public class EDbParameter : IStoreBase
     {
         private GeneralDbType _dbType;
         private Int32 _size;
@@ -198,7 +198,7 @@ namespace Dorsavo.DataSource
             this.DbType = (GeneralDbType)StoreBase.ReadInt(stream);
             this.Size = StoreBase.ReadInt(stream);
             this.Scale = StoreBase.ReadByte(stream);
-            this.Value = StoreBase.ReadValue(stream, null);
+            this.Value = StoreBase.ReadValue(stream, (object)null);
             this.Direction = (ParamDir)StoreBase.ReadInt(stream);
         }
 
