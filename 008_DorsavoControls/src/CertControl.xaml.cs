@@ -1,3 +1,4 @@
+using Dorsavo.AppService;
 using Dorsavo.Common;
 using Dorsavo.DataEntity;
 using Dorsavo.DataSource;
@@ -396,9 +397,9 @@ namespace Dorsavo.Controls
         {
             // Requires a prior BindCertTable with a non-null master table.
             TelleraDataTable masterTable = (dgCertList.ItemsSource as DataView).Table as TelleraDataTable;
-            // A master table still in Inserting state is saved before any file is sent. This
+            // A master table with unsaved changes is saved before any file is sent. This
             // branch returns true even when needUpRows is empty.
-            if (masterTable.DataStatus == DataStatus.Inserting)
+            if (masterTable.DataStatus == DataStatus.Changed)
             {
                 TelleraDataSet dataSet = new TelleraDataSet();
                 dataSet.Add(masterTable);

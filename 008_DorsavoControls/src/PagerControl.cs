@@ -182,12 +182,12 @@ namespace Dorsavo.Controls
                             if (!_useTopModule)
                             {
                                 dataTable= Dorsavo.AppService.QueryService.DataPagerByIdent(this._connNo, this._pageQueryNode,
-                                    this._primaryKey, this._orderStr, dpDataPager.PageIndex, dpDataPager.PageSize, out this._totalCount);
+                                    this._primaryKey, this._orderStr, dpDataPager.PageIndex, dpDataPager.PageSize, ref this._totalCount);
                             }
                             else
                             {
                                 dataTable = Dorsavo.AppService.QueryService.DataPagerByTop(this._connNo, this._pageQueryNode,
-                                    this._primaryKey, this._orderStr, dpDataPager.PageIndex, dpDataPager.PageSize, out this._totalCount);
+                                    this._primaryKey, this._orderStr, dpDataPager.PageIndex, dpDataPager.PageSize, ref this._totalCount);
                             }
                             ee.Result = new List<object>() { dataTable, this._totalCount };
                         },
@@ -205,13 +205,13 @@ namespace Dorsavo.Controls
                         {
                             dataTable = Dorsavo.AppService.QueryService.DataPagerByIdent(this._connNo, this._pageQueryNode,
                                 this._primaryKey, this._orderStr, 
-                                dpDataPager.PageIndex, dpDataPager.PageSize, out this._totalCount);
+                                dpDataPager.PageIndex, dpDataPager.PageSize, ref this._totalCount);
                         }
                         else
                         {
                             dataTable = Dorsavo.AppService.QueryService.DataPagerByTop(this._connNo, this._pageQueryNode,
                                 this._primaryKey, this._orderStr, 
-                                dpDataPager.PageIndex, dpDataPager.PageSize, out this._totalCount);
+                                dpDataPager.PageIndex, dpDataPager.PageSize, ref this._totalCount);
                         }
                         Call_PageChanged(dataTable, this._totalCount); 
                     }

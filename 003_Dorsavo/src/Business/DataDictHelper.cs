@@ -41,8 +41,8 @@ namespace Dorsavo.Business
             // not it succeeds.
             using (DbRemoteExecutor query = new DbRemoteExecutor())
             {
-                query.BusinessType = BusinessType.Select;
-                query.RunType = RunType.Scalar;
+                query.BusinessType = BusinessType.SqlProc;
+                query.RunType = RunType.Execute;
                 query.SqlText = "SP_SYS_ASSOCIATE_DELETE";
                 query.InParams.Add("UNION_TABLE", GeneralDbType.String, 50, "SYS_DICTITEMS");
                 // The type and id are sent as strings in 50-character fields, with the table fixed
@@ -83,8 +83,8 @@ namespace Dorsavo.Business
         {
             using (DbRemoteExecutor query = new DbRemoteExecutor())
             {
-                query.BusinessType = BusinessType.Select;
-                query.RunType = RunType.Scalar;
+                query.BusinessType = BusinessType.SqlProc;
+                query.RunType = RunType.Execute;
                 query.SqlText = "SP_SYS_ASSOCIATE_DELETE";
                 query.InParams.Add("UNION_TABLE", GeneralDbType.String, 50, unionTable);
                 query.InParams.Add("UNION_FIELD", GeneralDbType.String, 50, unionField);

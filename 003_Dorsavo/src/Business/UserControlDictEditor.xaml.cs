@@ -31,6 +31,17 @@ namespace Dorsavo.Business
             dgDataDicts.AutoGenerateColumns = false;
         }
 
+        /// <summary>
+        /// 显示指定字典类别的字典项
+        /// </summary>
+        internal void ShowDict(DataRow typeRow, DataTable dictTable)
+        {
+            _typeRow = typeRow;
+            _dictTable = dictTable;
+            _dictView = dictTable.DefaultView;
+            dgDataDicts.ItemsSource = _dictView;
+        }
+
         private void btnAdd_Click(object sender, RoutedEventArgs e)
         {
             // ItemsSource is null until a list type has been loaded. Without that, _dictView and

@@ -128,7 +128,7 @@ namespace Dorsavo.Controls
             {
                 IPageBaseIntf tempPage = WpfCtrlUtils.GetParentPageFrame(this);
                 String tempUniqueKey = string.Format("{0}_{1}",
-                    tempPage != null ? tempPage.GetType().FullName : LoginUserInfo.Current.LastMenuId,
+                    tempPage != null ? tempPage.GetType().FullName : LoginUserInfo.Current.LastMenuId.ToString(),
                     this.Name);
                 tempUniqueKey = Algorism.MD5Digest(tempUniqueKey);
                 _layoutHelper = new GridLayoutHelper(tempUniqueKey, this, true, HasPrintMenuItem);

@@ -207,7 +207,7 @@ namespace Dorsavo.DataSource
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        public static String ToString(object value, String defValue = "")
+        public static String ToString(this object value, String defValue = "")
         {
             if (IsNullOrDbNull(value))
             {
