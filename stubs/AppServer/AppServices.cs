@@ -23,14 +23,24 @@ namespace Dorsavo.Stubs.AppServer
         }
 
         /// <summary>The body is StoreBase.ToBytes(List{typeKey, service, method, argTypes, args});
-        /// the reply body is the result the same way, or nothing for null.</summary>
+        /// the reply body is the result (or the exception of a failing call) the same way, or nothing
+        /// for null.</summary>
         public void Handle(byte[] body, Reply reply)
         {
             var call = (IList)StoreBase.FromBytes(body);
             string service = (string)call[1];
             string method = (string)call[2];
             object[] args = call[4] as object[];
-            object result = Invoke(service + "." + method, args);
+            object result;
+            try
+            {
+                result = Invoke(service + "." + method, args);
+            }
+            catch (Exception ex)
+            {
+                // A failing service answers with its exception, which TcpConnector throws.
+                result = ex;
+            }
             if (result != null) reply.Body = StoreBase.ToBytes(result, false);
         }
 
