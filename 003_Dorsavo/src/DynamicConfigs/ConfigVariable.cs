@@ -109,6 +109,8 @@ namespace Dorsavo.DynamicConfigs
         public override void SaveToStream(Stream stream)
         {
             base.SaveToStream(stream);
+            // The name is the collection's key, so it travels with the value.
+            StoreBase.WriteValue(stream, this.Name);
             // Writes the raw field, so a variable that only has a default still reads back with
             // its value unset.
             StoreBase.WriteValue(stream, this._value);
@@ -124,6 +126,7 @@ namespace Dorsavo.DynamicConfigs
         public override void ReadFromStream(Stream stream)
         {
             base.ReadFromStream(stream);
+            this.Name = StoreBase.ReadValue(stream, this.Name);
             // The current field values are passed as the fallback values when reading; the field
             // order must match SaveToStream.
             this._value = StoreBase.ReadValue(stream, this._value);
