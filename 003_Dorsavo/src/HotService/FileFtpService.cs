@@ -5,7 +5,7 @@ using System.IO;
 using Dorsavo.Utils;
 using Dorsavo.Query;
 using System.Data;
-using Dorsavo.Collection;
+using Dorsavo.Collections;
 using Dorsavo.DataSource;
 using Dorsavo.AppService;
 
