@@ -4,3 +4,6 @@ using System.Runtime.CompilerServices;
 // PageBase.ShowXamlPage/ShowTabPage, LoginUserInfo's constructor and Current setter, AutoExecutor, ...).
 [assembly: InternalsVisibleTo("Dorsavo.Client.Entry")]
 [assembly: InternalsVisibleTo("Dorsavo.Client.Upgrade")]
+
+// The default templates of the library's controls are in Themes/Generic.xaml.
+[assembly: System.Windows.ThemeInfo(System.Windows.ResourceDictionaryLocation.None, System.Windows.ResourceDictionaryLocation.SourceAssembly)]
