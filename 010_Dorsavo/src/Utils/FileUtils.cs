@@ -25,7 +25,8 @@ namespace Dorsavo.Utils
 		/// </summary>
 		public static bool IsReadOnly(string fileName)
 		{
-			return (File.GetAttributes(fileName) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly;
+			// The upgraders ask before a file is first written: a missing file is not read-only.
+			return File.Exists(fileName) && (File.GetAttributes(fileName) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly;
 		}
 
 		/// <summary>
@@ -33,6 +34,7 @@ namespace Dorsavo.Utils
 		/// </summary>
 		public static void RemoveReadOnly(string fileName)
 		{
+			if (!File.Exists(fileName)) return;
 			FileAttributes attrs = File.GetAttributes(fileName);
 			if ((attrs & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
 			{
