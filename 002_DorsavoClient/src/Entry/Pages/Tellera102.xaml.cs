@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using Dorsavo.AppService;
 using static Dorsavo.AppService.ConfigManager;
 using Dorsavo.Common;
 using Dorsavo.Controls;

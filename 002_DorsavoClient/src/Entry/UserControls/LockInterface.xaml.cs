@@ -9,7 +9,6 @@ using Dorsavo.Windows;
 using Dorsavo.AppService;
 using Dorsavo.Controls;
 using Dorsavo.Skins;
-using Dorsavo.Platform.Utils;
 
 namespace Dorsavo.Client.Entry.UserControls
 {

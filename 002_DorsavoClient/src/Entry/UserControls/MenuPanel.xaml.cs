@@ -5,15 +5,12 @@ using System.Windows.Media.Imaging;
 using System.Windows.Media;
 using System.Windows.Input;
 
-using Dorsavo.IO;
 using Dorsavo.Common;
 using Dorsavo.Windows;
 using Dorsavo.Controls;
 using Dorsavo.Client.Entry.Windows;
-using Dorsavo.Client.Library;
 using Dorsavo.Platform.Services;
 
-using Dorsavo.Platform.Entry;
 
 namespace Dorsavo.Client.Entry.UserControls
 {

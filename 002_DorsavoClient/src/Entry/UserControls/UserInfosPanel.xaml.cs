@@ -90,7 +90,7 @@ namespace Dorsavo.Client.Entry.UserControls
         {
             if (LoginUserInfo.Current.IsLogin)
             {
-                Windows.PageBase.NavigateToXaml("Dorsavo.Platform.SysMng.dll", "Tellera203_Edit.xaml", null);
+                Dorsavo.Windows.PageBase.NavigateToXaml("Dorsavo.Platform.SysMng.dll", "Tellera203_Edit.xaml", null);
                 // Refreshes after navigation with false, so the shown login time is kept.
                 ShowUserInfo(false);
             }

@@ -48,7 +48,7 @@ namespace Dorsavo.Client.Entry.Windows
             this.HasMinimize = false;
             this.HasMaximize = false;
 
-            TelleraToolButton btnOk = base.AddBottomButton("关闭", TelleraIconType.Close1);
+            TelleraButton btnOk = base.AddBottomButton("关闭", TelleraIconType.Close);
             btnOk.Click += new RoutedEventHandler(btnClose_Click);
 
         }
@@ -57,7 +57,7 @@ namespace Dorsavo.Client.Entry.Windows
         {
             // The app icon goes in the small image next to the links; imgAbout is never given a
             // source here.
-            this.imgLogon.Source = ImageUtils.IconToImageSource(MainWindow.GetAppIcon());
+            this.imgLogon.Source = ImageUtils.IconToImageSource(Entry.MainWindow.GetAppIcon());
 
             this.lblProductName.Text = AboutUtils.AssemblyProduct;
             this.lblAppTitle.Text = AboutUtils.AssemblyTitle;
