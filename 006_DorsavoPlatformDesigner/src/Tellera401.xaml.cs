@@ -918,33 +918,33 @@ namespace Dorsavo.Platform.Designer
         /// <param name="ps">参数列表</param>
         private void AddSchemeParam(IDynamicEntity entity, List<EDbParameter> ps)
         {
-            ps.Add(new EDbParameter("MENU_ID", GeneralDbType.Int, 0, entity[DataEntityConst.FIELD_MENU_ID]));
-            ps.Add(new EDbParameter("SUB_ID", GeneralDbType.Int, 0, entity[DataEntityConst.FIELD_SUB_ID]));
+            ps.Add(new EDbParameter("MENU_ID", GeneralDbType.Int32, 0, entity[DataEntityConst.FIELD_MENU_ID]));
+            ps.Add(new EDbParameter("SUB_ID", GeneralDbType.Int32, 0, entity[DataEntityConst.FIELD_SUB_ID]));
             ps.Add(new EDbParameter("SUB_TITLE", GeneralDbType.String, 100, entity[DataEntityConst.FIELD_SUB_TITLE]));
             ps.Add(new EDbParameter("ISAUTOQUERY", GeneralDbType.Boolean, 0, entity[DataEntityConst.FIELD_ISAUTOQUERY]));
-            ps.Add(new EDbParameter("QUERYSQL", GeneralDbType.Binary, 0, DbValueConvert.ToString(entity[DataEntityConst.FIELD_QUERYSQL], "")??string.Empty));
+            ps.Add(new EDbParameter("QUERYSQL", GeneralDbType.Text, 0, DbValueConvert.ToString(entity[DataEntityConst.FIELD_QUERYSQL], "")??string.Empty));
             ps.Add(new EDbParameter("ISPOPUP", GeneralDbType.Boolean, 0, entity[DataEntityConst.FIELD_ISPOPUP]));
             ps.Add(new EDbParameter("ISPOPUPMAX", GeneralDbType.Boolean, 0, entity[DataEntityConst.FIELD_ISPOPUPMAX]));
-            ps.Add(new EDbParameter("POPUPWIDTH", GeneralDbType.Int, 0, entity[DataEntityConst.FIELD_POPUPWIDTH]));
-            ps.Add(new EDbParameter("POPUPHEIGHT", GeneralDbType.Int, 0, entity[DataEntityConst.FIELD_POPUPHEIGHT]));
-            ps.Add(new EDbParameter("CONNNO", GeneralDbType.Int, 0, entity[DataEntityConst.FIELD_CONNNO]));
+            ps.Add(new EDbParameter("POPUPWIDTH", GeneralDbType.Int32, 0, entity[DataEntityConst.FIELD_POPUPWIDTH]));
+            ps.Add(new EDbParameter("POPUPHEIGHT", GeneralDbType.Int32, 0, entity[DataEntityConst.FIELD_POPUPHEIGHT]));
+            ps.Add(new EDbParameter("CONNNO", GeneralDbType.Int32, 0, entity[DataEntityConst.FIELD_CONNNO]));
             ps.Add(new EDbParameter("SHOWPARAMAREA", GeneralDbType.Boolean, 0, entity[DataEntityConst.FIELD_SHOWPARAMAREA]));
-            ps.Add(new EDbParameter("PARAMPOS", GeneralDbType.Int, 0, entity[DataEntityConst.FIELD_PARAMPOS]));
+            ps.Add(new EDbParameter("PARAMPOS", GeneralDbType.Int32, 0, entity[DataEntityConst.FIELD_PARAMPOS]));
             ps.Add(new EDbParameter("SHOWDATAGRID", GeneralDbType.Boolean, 0, entity[DataEntityConst.FIELD_SHOWDATAGRID]));
-            ps.Add(new EDbParameter("FROZENCOL", GeneralDbType.Int, 0, entity[DataEntityConst.FIELD_FROZENCOL]));
-            ps.Add(new EDbParameter("ALTROWBG", GeneralDbType.Color, 0, entity[DataEntityConst.FIELD_ALTROWBG]));
+            ps.Add(new EDbParameter("FROZENCOL", GeneralDbType.Int32, 0, entity[DataEntityConst.FIELD_FROZENCOL]));
+            ps.Add(new EDbParameter("ALTROWBG", GeneralDbType.Int32, 0, entity[DataEntityConst.FIELD_ALTROWBG]));
             ps.Add(new EDbParameter("HASCHECKBOX", GeneralDbType.Boolean, 0, entity[DataEntityConst.FIELD_HASCHECKBOX]));
             ps.Add(new EDbParameter("CHECKBOX_FIELD", GeneralDbType.String, 100, entity[DataEntityConst.FIELD_CHECKBOX_FIELD]));
-            ps.Add(new EDbParameter("GRIDLINESTYLE", GeneralDbType.Int, 0, entity[DataEntityConst.FIELD_GRIDLINESTYLE]));
-            ps.Add(new EDbParameter("GRIDLINECOLOR", GeneralDbType.Color, 0, entity[DataEntityConst.FIELD_GRIDLINECOLOR]));
-            ps.Add(new EDbParameter("GRIDROWHEIGHT", GeneralDbType.Int, 0, entity[DataEntityConst.FIELD_GRIDROWHEIGHT]));
+            ps.Add(new EDbParameter("GRIDLINESTYLE", GeneralDbType.Int32, 0, entity[DataEntityConst.FIELD_GRIDLINESTYLE]));
+            ps.Add(new EDbParameter("GRIDLINECOLOR", GeneralDbType.Int32, 0, entity[DataEntityConst.FIELD_GRIDLINECOLOR]));
+            ps.Add(new EDbParameter("GRIDROWHEIGHT", GeneralDbType.Int32, 0, entity[DataEntityConst.FIELD_GRIDROWHEIGHT]));
             ps.Add(new EDbParameter("SHOWDETAILS", GeneralDbType.Boolean, 0, entity[DataEntityConst.FIELD_SHOWDETAILS]));
-            ps.Add(new EDbParameter("DETAILSPOS", GeneralDbType.Int, 0, entity[DataEntityConst.FIELD_DETAILSPOS]));
+            ps.Add(new EDbParameter("DETAILSPOS", GeneralDbType.Int32, 0, entity[DataEntityConst.FIELD_DETAILSPOS]));
             ps.Add(new EDbParameter("SHOWSUBAREA", GeneralDbType.Boolean, 0, entity[DataEntityConst.FIELD_SHOWSUBAREA]));
-            ps.Add(new EDbParameter("SUBAREAHEIGHT", GeneralDbType.Int, 0, entity[DataEntityConst.FIELD_SUBAREAHEIGHT]));
-            ps.Add(new EDbParameter("PREVWIDTH", GeneralDbType.Int, 0, entity[DataEntityConst.FIELD_PREVWIDTH]));
+            ps.Add(new EDbParameter("SUBAREAHEIGHT", GeneralDbType.Int32, 0, entity[DataEntityConst.FIELD_SUBAREAHEIGHT]));
+            ps.Add(new EDbParameter("PREVWIDTH", GeneralDbType.Int32, 0, entity[DataEntityConst.FIELD_PREVWIDTH]));
             ps.Add(new EDbParameter("ISDATAFROMPARENT", GeneralDbType.Boolean, 0, entity[DataEntityConst.FIELD_ISDATAFROMPARENT]));
-            ps.Add(new EDbParameter("DATAPARENTINDEX", GeneralDbType.Int, 0, entity[DataEntityConst.FIELD_DATAPARENTINDEX]));
+            ps.Add(new EDbParameter("DATAPARENTINDEX", GeneralDbType.Int32, 0, entity[DataEntityConst.FIELD_DATAPARENTINDEX]));
         }
 
         /// <summary>
@@ -955,7 +955,7 @@ namespace Dorsavo.Platform.Designer
         {
             List<EDbParameter> ps = new List<EDbParameter>();
             this.AddSchemeParam(entity, ps);
-            ps.Add(new EDbParameter("SYS_ID", GeneralDbType.Int, 0, entity[DataEntityConst.FIELD_SYS_ID]));
+            ps.Add(new EDbParameter("SYS_ID", GeneralDbType.Int32, 0, entity[DataEntityConst.FIELD_SYS_ID]));
             ps.Add(new EDbParameter("MENU_SITE", GeneralDbType.String, 6, entity[DataEntityConst.FIELD_MENU_SITE]));
             ps.Add(new EDbParameter("MENU_NAME", GeneralDbType.String, 60, entity[DataEntityConst.FIELD_MENU_NAME]));
             ps.Add(new EDbParameter("DLL_NAME", GeneralDbType.String, 100, entity[DataEntityConst.FIELD_DLL_NAME]));

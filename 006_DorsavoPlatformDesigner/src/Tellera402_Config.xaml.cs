@@ -86,7 +86,7 @@ namespace Dorsavo.Platform.Designer
                     return;
                 }
                 //检测边距
-                var margin = row["MARGIN"].ToString("");
+                var margin = DbValueConvert.ToString(row["MARGIN"], "");
                 if (!string.IsNullOrWhiteSpace(margin)) {
                     // "0,5,0,5" passes, but "5" or "0,5,0" is rejected; the four parts are not
                     // checked as numbers.

@@ -126,7 +126,7 @@ namespace Dorsavo.Platform.Designer.HomeModule
                 lblAttach.Content = DbValueConvert.ToString(row["ATTACH_NAME"], "");
                 lblAttach.Margin = new Thickness(10, 2, 0, 2);
                 lblAttach.VerticalAlignment = VerticalAlignment.Center;
-                lblAttach.LinkLabelBehavior=LinkLabelBehavior.PressedFontChange;
+                lblAttach.LinkLabelBehavior=LinkLabelBehavior.HoverUnderline;
                 lblAttach.Tag = row;
                 lblAttach.Click += new RoutedEventHandler(lbl_Attach_Click);
                 pnlAttachs.Children.Add(lblAttach);

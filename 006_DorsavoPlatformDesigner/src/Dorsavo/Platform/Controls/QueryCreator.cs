@@ -279,8 +279,8 @@ namespace Dorsavo.Platform.Controls
 
             var dbExecutor = new DbRemoteExecutor(connNo);
             dbExecutor.CommandTimeout = 120;
-            dbExecutor.BusinessType = BusinessType.QueryCreator;
-            dbExecutor.RunType = RunType.ExecSqlCommand;
+            dbExecutor.BusinessType = BusinessType.SqlText;
+            dbExecutor.RunType = RunType.Query;
 
             // All context parameters are sent as strings with size 0. A context value overrides an
             // internal variable of the same name. A name found in neither is sent as null.
@@ -457,8 +457,8 @@ namespace Dorsavo.Platform.Controls
             using (var dbExecutor = new DbRemoteExecutor(connNo))
             {
                 dbExecutor.CommandTimeout = 120;
-                dbExecutor.BusinessType = BusinessType.QueryCreator;
-                dbExecutor.RunType = RunType.ExecSqlCommand;
+                dbExecutor.BusinessType = BusinessType.SqlText;
+                dbExecutor.RunType = RunType.Query;
 
                 string sqlText = sql.Replace(ParamPrefx, '@');
                 dbExecutor.SqlText = sqlText;
@@ -1197,8 +1197,8 @@ namespace Dorsavo.Platform.Controls
             using (var dbExecutor = new DbRemoteExecutor(connNo))
             {
                 dbExecutor.CommandTimeout = 600;
-                dbExecutor.BusinessType = BusinessType.QueryCreator;
-                dbExecutor.RunType = RunType.ExecSqlCommand;
+                dbExecutor.BusinessType = BusinessType.SqlText;
+                dbExecutor.RunType = RunType.Query;
 
                 // Every ':' in the SQL becomes '@', including any ':' inside string literals or
                 // time values. GetQueryParam still scans the original text, so the parameter names
@@ -1246,7 +1246,7 @@ namespace Dorsavo.Platform.Controls
                         }
 
 
-                        ParamDir dir = ParamDir.In;
+                        ParamDir dir = ParamDir.Input;
 
                         //需要参数的值
                         foreach (var data in this._paramControls)
@@ -1271,7 +1271,7 @@ namespace Dorsavo.Platform.Controls
                                 // of this parameter's scan.
                                 if (data.InputType == 2)
                                 {
-                                    dir = ParamDir.Out;
+                                    dir = ParamDir.Output;
                                 }
 
                                 //找到参数
@@ -3551,8 +3551,8 @@ string.Format(
             // and the first result column fills the list.
             using (var econn = new DbRemoteExecutor(1))
             {
-                econn.BusinessType = BusinessType.QueryCreator;
-                econn.RunType = RunType.ExecSqlCommand;
+                econn.BusinessType = BusinessType.SqlText;
+                econn.RunType = RunType.Query;
                 econn.SqlText = (string)ctrl.Tag;
                 econn.InParams.Add("@PinyinCode", GeneralDbType.String, 8000, strCode);
                 if (econn.Execute() != 0)
