@@ -148,7 +148,7 @@ namespace Dorsavo.DynamicConfigs
             for (int i = 0; i < count; i++)
             {
                 var key = StoreBase.ReadString(stream);
-                var val = StoreBase.ReadValue(stream);
+                var val = StoreBase.ReadValue(stream, (object)null);
                 // Add throws on a key that repeats under the case-insensitive comparer.
                 _dicts.Add(key, val);
             }
