@@ -1119,7 +1119,7 @@ namespace Dorsavo.Platform.Designer
                 // Page state is reset only after the remote save succeeds. On failure the page
                 // stays in Add or Edit so the user can retry, and _isSaving is cleared on both
                 // paths.
-                _dynamicSet.SaveToRemoteDb(DataSourceAccessType.Normal, this);
+                _dynamicSet.SaveToRemoteDb();
 
                 IsDataModified = false;
                 SetButtonEnabled((int)OperStatus.Normal);

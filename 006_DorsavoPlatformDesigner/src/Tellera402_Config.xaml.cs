@@ -8,7 +8,6 @@ using Dorsavo.Windows;
 using Dorsavo.DataEntity;
 using Dorsavo.HomeModule;
 using Dorsavo.DataSource;
-using Dorsavo.Schema;
 using Dorsavo.Query;
 using System.Data;
 using Dorsavo.Platform.Services;

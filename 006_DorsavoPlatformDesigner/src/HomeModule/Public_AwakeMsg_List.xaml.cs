@@ -45,12 +45,8 @@ namespace Dorsavo.Platform.Designer.HomeModule
                         )
                         .From("SYS_AWAKEMESSAGE", "A")
                         .LeftJoin("SYS_USER", "B").On(OQL.Property("B.USER_ID") == OQL.Property("A.SENDER_USERID"));
-            QueryCondition where = OQL.Property("A.RECEIVER_USERID") == OQL.Constant(LoginUserInfo.Current.UserId);
-            if (condition != null)
-            {
-                where = where & condition;
-            }
-            QueryNode query = node.Where(where);
+            QueryCondition receiver = OQL.Property("A.RECEIVER_USERID") == OQL.Constant(LoginUserInfo.Current.UserId);
+            QueryNode query = condition == null ? node.Where(receiver) : node.Where(receiver & condition);
 
             this._parentPage.ShowWaitPromptAsync("正在加载提醒消息...",
                 (args) =>

@@ -1793,7 +1793,7 @@ namespace Dorsavo.Platform.Controls
                 // kept.
                 dlg.OpenFile();
 
-                exporter.Export(dlg.FileName);
+                exporter.Export(dlg.FileName, ExportFileType.Excel);
             }
             else
             {
