@@ -5,9 +5,7 @@ using Dorsavo.CarSteward.Services;
 using Dorsavo.Controls;
 using Dorsavo.DataEntity;
 using Dorsavo.Utils;
-using Dorsavo.Platform.SysMng.Services;
 using Dorsavo.Common;
-using Dorsavo.Platform.Services.Services;
 using Dorsavo.Windows;
 using Dorsavo.DataSource;
 
@@ -57,7 +55,7 @@ namespace Dorsavo.CarSteward.StandingBook
 
             // Each card shows its number and carries CARD_ID as value. The box is not editable, so
             // only listed cards can be chosen.
-            DataTable dtOil = ECS_AppService.QueryOilCardTable_V2(LoginUserInfo.Current.EntCode);
+            DataTable dtOil = ECS_AppService.QueryOilCardTable_V2(LoginUserInfo.Current.EntCode, "");
             foreach (DataRow row in dtOil.Rows)
             {
                 long value = DbValueConvert.ToInt64(row["CARD_ID"]);

@@ -7,12 +7,9 @@ using Dorsavo.Common;
 using Dorsavo.Controls;
 using Dorsavo.DataEntity;
 using Dorsavo.DataSource;
-using Dorsavo.Gwaa.ENT;
 using Dorsavo.Utils;
 using Dorsavo.Windows;
 using Dorsavo.HotService;
-using Dorsavo.Business.Utils.InputVerify;
-using Dorsavo.Windows.EsmUserControls;
 
 namespace Dorsavo.CarSteward.StandingBook
 {

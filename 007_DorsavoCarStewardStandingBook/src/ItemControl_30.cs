@@ -6,7 +6,6 @@ using Dorsavo.Common;
 using Dorsavo.Controls;
 using Dorsavo.DataEntity;
 using Dorsavo.DataSource;
-using Dorsavo.Gwaa.ENT;
 using Dorsavo.Utils;
 using Dorsavo.Windows;
 

@@ -5,9 +5,7 @@ using Dorsavo.CarSteward.Services;
 using Dorsavo.Controls;
 using Dorsavo.DataEntity;
 using Dorsavo.Utils;
-using Dorsavo.Platform.SysMng.Services;
 using Dorsavo.Common;
-using Dorsavo.Platform.Services.Services;
 using Dorsavo.Windows;
 using Dorsavo.DataSource;
 

@@ -80,7 +80,7 @@ namespace Dorsavo.CarSteward.StandingBook
         {
             try
             {
-                GlobalService.SetConfigValue(3207, LoginUserInfo.Current.EntCode, (string)state, 1);
+                GlobalService.SetConfigValue(3207, LoginUserInfo.Current.EntCode, (string)state, 1, "车辆台帐存档方式");
                 this.IsDataChanged = true;
             }
             catch

@@ -43,7 +43,7 @@ namespace Dorsavo.CarSteward.Controls
         {
             // The query runs once per load; later searches only filter this table's DefaultView
             // and never query again.
-            TelleraDataTable details = ECS_StandingBookService.QueryCarTableForSelect_V2(LoginUserInfo.Current.EntCode,_isSBCall, _carState);
+            TelleraDataTable details = ECS_StandingBook_Service.QueryCarTableForSelect_V2(LoginUserInfo.Current.EntCode,_isSBCall, _carState);
             if (details.Rows.Count == 0)
             {
                 pnlNoCarInfo.Visibility = Visibility.Visible;

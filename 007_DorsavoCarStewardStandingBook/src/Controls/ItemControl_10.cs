@@ -337,7 +337,7 @@ namespace Dorsavo.CarSteward.StandingBook.Controls
 			row.Row["STATE"] = 1;
 
 			// Edit type 1 is used even though the row already exists.
-			TelleraWindow editWindow1 = this.CreateEditWindow(1, row.Row);
+			Dorsavo.Windows.DialogWindow editWindow1 = this.CreateEditWindow(1, row.Row);
 
 			bool? bRes = editWindow1.ShowDialog();
 			if (bRes == true)

@@ -1,4 +1,3 @@
-using Dorsavo.CarSteward.BackCall;
 using Dorsavo.CarSteward.Controls;
 using Dorsavo.CarSteward.Services;
 using Dorsavo.CarSteward.Utils;
