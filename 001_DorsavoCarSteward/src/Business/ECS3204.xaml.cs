@@ -472,7 +472,7 @@ namespace Dorsavo.CarSteward.Business
                         var image = new AsyncImage();
                         Grid.SetRow(image, index++);
                         image.MinHeight = 40;
-                        image.InitLoad(this.imgViewer, DbValueConvert.ToString(row["CONTENT"], ""));
+                        image.InitLoad(this.imgViewer, DbValueConvert.ToString(row["CONTENT"], ""), null);
                         grdAttachs.Children.Add(image);
                     }
                 }

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Dorsavo.Common;
 using Dorsavo.AppService;
+using Dorsavo.DataSource;
 using Dorsavo.Windows;
 
 namespace Dorsavo.CarSteward.Business

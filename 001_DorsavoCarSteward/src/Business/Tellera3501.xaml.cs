@@ -314,7 +314,7 @@ namespace Dorsavo.CarSteward.Business
                     if (item.IsDir)
                     {
                         //目录下载需要搜索目录下所有文件
-                        FileRemoteInfo[] subFiles = UserFileService.GetFiles(item.Name, true, false, "");
+                        var subFiles = UserFileService.GetFiles(item.Name, true, false, "");
                         foreach (FileRemoteInfo file in subFiles) this.DownloadFile(localRootDir, svrRootDir, file.Name);
                     }
                     else
@@ -537,7 +537,7 @@ namespace Dorsavo.CarSteward.Business
                     tbLine.Text = " \\ "; this.pnlFolderPath.Children.Add(tbLine);
                     //目录名
                     TelleraLinkLabel linkDir = new TelleraLinkLabel() { VerticalAlignment = VerticalAlignment.Center };
-                    linkDir.LinkLabelBehavior = LinkLabelBehavior.TextClick;
+                    linkDir.LinkLabelBehavior = LinkLabelBehavior.HoverUnderline;
                     linkDir.Click += new RoutedEventHandler(this.DirNameLink_Click);
                     linkDir.Content = dir; linkDir.Tag = tempPath; this.pnlFolderPath.Children.Add(linkDir);
                 }
@@ -901,7 +901,7 @@ namespace Dorsavo.CarSteward.Business
                 // Folder sizes are added in just as they are stored on each item.
                 selectedSize += item.Size;
             }
-            this.lblSelectedSize.Text = Converter.FileSizeToStrConverter.GetSizeStr(selectedSize);
+            this.lblSelectedSize.Text = Dorsavo.Converter.FileSizeToStrConverter.GetSizeStr(selectedSize);
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using System.Windows;
 using Dorsavo.Windows;
 using Dorsavo.Controls;
-using Dorsavo.App;
 using Dorsavo.HotService;
 using Dorsavo.DataEntity;
 using Dorsavo.DataSource;

@@ -1,9 +1,7 @@
 using Dorsavo.CarSteward.Controls;
 using Dorsavo.CarSteward.Services;
-using Dorsavo.Client.FileSystem;
 using Dorsavo.Common;
 using Dorsavo.Controls;
-using Dorsavo.Controls.Advanced;
 using Dorsavo.Converter;
 using Dorsavo.DataEntity;
 using Dorsavo.DataSource;
@@ -414,7 +412,7 @@ namespace Dorsavo.CarSteward.Business
                 while (currNode.ParentItem != null)
                 {
                     TelleraLinkLabel linkLabel = new TelleraLinkLabel();
-                    linkLabel.LinkLabelBehavior = LinkLabelBehavior.UnderlineOnMouseover;
+                    linkLabel.LinkLabelBehavior = LinkLabelBehavior.HoverUnderline;
                     linkLabel.VerticalAlignment = VerticalAlignment.Center;
                     linkLabel.Click += this.DirNameLink_Click;
                     linkLabel.Content = currNode.Header;

@@ -124,8 +124,8 @@ namespace Dorsavo.CarSteward.ChartModule
             // and 0.
             if (dataSet[1].Rows.Count > 0)
             {
-                this.lblHeatCarName.Text = dataSet[1].Rows[0]["PLATE_NUMBER"].ToString_Ex(); //车牌号
-                this.lblHeatCarCount.Text = dataSet[1].Rows[0]["USE_COUNT"].ToString_Ex();   //用车次数
+                this.lblHeatCarName.Text = dataSet[1].Rows[0]["PLATE_NUMBER"].ToString(""); //车牌号
+                this.lblHeatCarCount.Text = dataSet[1].Rows[0]["USE_COUNT"].ToString("");   //用车次数
             }
             else
             {
@@ -141,7 +141,7 @@ namespace Dorsavo.CarSteward.ChartModule
             string minCarName = "暂无";
             foreach (TelleraDataRow item in dataSet[0].Rows)
             {
-                var plateNumber = item["PLATE_NUMBER"].ToString_Ex();
+                var plateNumber = item["PLATE_NUMBER"].ToString("");
                 var useCount = item["USE_COUNT"].ToInt32(0);
                 if (useCount > maxCount)
                 {
@@ -175,7 +175,7 @@ namespace Dorsavo.CarSteward.ChartModule
             foreach (TelleraDataRow dr in carUseTable.Rows)
             {
                 DataPoint pt = new DataPoint();
-                pt.AxisXLabel = dr["PLATE_NUMBER"].ToString_Ex();
+                pt.AxisXLabel = dr["PLATE_NUMBER"].ToString("");
                 pt.YValue = (double)dr["USE_COUNT"].ToInt32(0);
                 pt.LabelFontSize = 12.0;
                 pt.BorderThickness = new Thickness(0);
@@ -204,7 +204,7 @@ namespace Dorsavo.CarSteward.ChartModule
             foreach (TelleraDataRow dr in carUseTable.Rows)
             {
                 DataPoint pt = new DataPoint();
-                pt.AxisXLabel = dr["PLATE_NUMBER"].ToString_Ex();
+                pt.AxisXLabel = dr["PLATE_NUMBER"].ToString("");
                 var yValue = dr["MILEAGE"].ToDouble(0);
                 pt.YValue = yValue;
                 pt.LabelFontSize = 12.0;

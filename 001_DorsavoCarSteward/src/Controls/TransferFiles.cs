@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows;
 using Dorsavo.Windows;
 using Dorsavo.DataSource;
-using Dorsavo.CarSteward.Controllers;
 using Dorsavo.CarSteward.Services;
 using Dorsavo.Common;
 using System.Linq;

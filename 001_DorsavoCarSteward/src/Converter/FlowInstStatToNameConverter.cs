@@ -19,13 +19,13 @@ namespace Dorsavo.CarSteward.Converter
         {
             // The "all" entry uses 0, which ConvertToName would show as not submitted, so a filter
             // must treat 0 as no filter rather than as state 0.
-            if (hasAll) list.Add(new Utils.TextValueItem<int>("<全部>", 0));
+            if (hasAll) list.Add(new Dorsavo.Utils.TextValueItem<int>("<全部>", 0));
             // State 0 is never listed on its own, so the picker cannot select not-submitted
             // records.
-            list.Add(new Utils.TextValueItem<int>(ConvertToName(1), 1));
-            list.Add(new Utils.TextValueItem<int>(ConvertToName(2), 2));
-            list.Add(new Utils.TextValueItem<int>(ConvertToName(10), 10));
-            list.Add(new Utils.TextValueItem<int>(ConvertToName(11), 11));
+            list.Add(new Dorsavo.Utils.TextValueItem<int>(ConvertToName(1), 1));
+            list.Add(new Dorsavo.Utils.TextValueItem<int>(ConvertToName(2), 2));
+            list.Add(new Dorsavo.Utils.TextValueItem<int>(ConvertToName(10), 10));
+            list.Add(new Dorsavo.Utils.TextValueItem<int>(ConvertToName(11), 11));
         }
 
         /// <summary>

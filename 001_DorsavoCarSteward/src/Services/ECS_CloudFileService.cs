@@ -76,7 +76,7 @@ namespace Dorsavo.CarSteward.Services
         {
             Invoke("SetPrivateOptions", new string[] {
                 typeof(String).FullName,typeof(Boolean).FullName,typeof(String).FullName
-                ,typeof(String).FullName}, new object[] {
+                ,typeof(Int32).FullName}, new object[] {
                     userId,hasPswd,md5_password
                         ,maxTransferCount
                 });

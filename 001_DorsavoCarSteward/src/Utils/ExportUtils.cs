@@ -132,7 +132,7 @@ namespace Dorsavo.CarSteward.Utils
           /// Same flow as the template export, but also handles checkbox columns and lets the
           /// caller map any other column type through templateColumnCallback.
           /// </summary>
-          public static bool ExportGridToExcel(IPageBaseIntf page, DataGrid grid, string title, List<string> exportColumns, Func<DataGridColumn,ExportTemplateInfo> templateColumnCallback = null)
+          public static bool ExportGridToExcel(IPageBaseIntf page, DataGrid grid, string title, List<string> exportColumns = null, Func<DataGridColumn,ExportTemplateInfo> templateColumnCallback = null)
         {
             //写入Excel
             DataView dv = grid.ItemsSource as DataView;
@@ -278,7 +278,7 @@ namespace Dorsavo.CarSteward.Utils
         /// Exports a ListView GridView; the caller passes the DataView because a GridView has no
         /// items source of its own.
         /// </summary>
-        public static bool ExportViewToExcel(IPageBaseIntf page, GridView grid, DataView view, string title, List<string> exportColumns)
+        public static bool ExportViewToExcel(IPageBaseIntf page, GridView grid, DataView view, string title, List<string> exportColumns = null)
         {
             //写入Excel
             if (view == null)

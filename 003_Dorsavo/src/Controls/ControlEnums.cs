@@ -452,6 +452,12 @@ namespace Dorsavo.Controls
         Revoke,
 
         /// <summary>
+        /// 目录选项
+        /// </summary>
+        [Description("目录选项")]
+        FolderYellowOptions,
+
+        /// <summary>
         /// 无图标
         /// </summary>
         [Description("")]
@@ -504,6 +510,11 @@ namespace Dorsavo.Controls
         Paste = 0x0002,
 
         Camera = 0x0004,
+
+        /// <summary>
+        /// 下载（保存图像）
+        /// </summary>
+        BtnDownload = 0x0008,
     }
 
     /// <summary>

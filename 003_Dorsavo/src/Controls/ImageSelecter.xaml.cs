@@ -109,6 +109,8 @@ namespace Dorsavo.Controls
                 {
                     btnPicCamera.Visibility = Visibility.Collapsed;
                 }
+
+                btnPicDownload.Visibility = value.HasFlag(ImageButtons.BtnDownload) ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 

@@ -46,9 +46,9 @@ namespace Dorsavo.CarSteward.Business.Pages
 			_oilCardTable = ECS_AppService.QueryOilCardTable( LoginUserInfo.Current.EntCode );
 			OilCard.ItemsSource = _oilCardTable.DefaultView;
 
-			InsuranceType.Items.Add( new Utils.TextValueItem<int>( "不指定", 0 ) );
-			InsuranceType.Items.Add( new Utils.TextValueItem<int>( "商业险", 1 ) );
-			InsuranceType.Items.Add( new Utils.TextValueItem<int>( "交强险", 2 ) );
+			InsuranceType.Items.Add( new Dorsavo.Utils.TextValueItem<int>( "不指定", 0 ) );
+			InsuranceType.Items.Add( new Dorsavo.Utils.TextValueItem<int>( "商业险", 1 ) );
+			InsuranceType.Items.Add( new Dorsavo.Utils.TextValueItem<int>( "交强险", 2 ) );
 
 			// A charge id of 0 opens a new, editable record. Any other id opens an existing record
 			// read-only with no save buttons.

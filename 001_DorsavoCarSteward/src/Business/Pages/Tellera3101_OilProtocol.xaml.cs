@@ -9,9 +9,6 @@ using Dorsavo.Common;
 using Dorsavo.DataEntity;
 
 using Dorsavo.CarSteward.Services;
-using Dorsavo.CarSteward.Common;
-using Dorsavo.CarSteward.Common.UserControls;
-using Dorsavo.CarSteward.Common.HelpClasses;
 
 namespace Dorsavo.CarSteward.Business.Pages
 {

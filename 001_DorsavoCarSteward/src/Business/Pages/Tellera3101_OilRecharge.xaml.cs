@@ -11,9 +11,6 @@ using Dorsavo.DataEntity;
 using Dorsavo.DataSource;
 
 using Dorsavo.CarSteward.Services;
-using Dorsavo.CarSteward.Common;
-using Dorsavo.CarSteward.Common.UserControls;
-using Dorsavo.CarSteward.Common.HelpClasses;
 using Dorsavo.CarSteward.Business.Services;
 
 namespace Dorsavo.CarSteward.Business.Pages

@@ -14,9 +14,6 @@ using Dorsavo.DataEntity;
 using Dorsavo.DataSource;
 
 using Dorsavo.CarSteward.Services;
-using Dorsavo.CarSteward.Common;
-using Dorsavo.CarSteward.Common.UserControls;
-using Dorsavo.CarSteward.Common.HelpClasses;
 
 namespace Dorsavo.CarSteward.Business.Pages
 {

@@ -11,7 +11,6 @@ using Dorsavo.DataEntity;
 using Dorsavo.Utils;
 using Dorsavo.CarSteward.Services;
 using Dorsavo.CarSteward.Business.Services;
-using Dorsavo.WorkHost.SysMng;
 using Dorsavo.DataSource;
 using Dorsavo.Common;
 

@@ -11,7 +11,6 @@ using Dorsavo.Windows;
 using Dorsavo.Controls;
 using Dorsavo.CarSteward.Services;
 using Dorsavo.CarSteward.Business.Services;
-using Dorsavo.WorkHost.SysMng;
 using Dorsavo.DataSource;
 
 namespace Dorsavo.CarSteward.Business.Pages {

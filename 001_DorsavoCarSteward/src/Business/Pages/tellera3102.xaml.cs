@@ -1,7 +1,6 @@
 using Dorsavo.CarSteward.Services;
 using Dorsavo.DataEntity;
 using Dorsavo.DataSource;
-using Dorsavo.DataSource.Service;
 using Dorsavo.Utils;
 using Dorsavo.Windows;
 using System;
