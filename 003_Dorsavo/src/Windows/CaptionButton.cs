@@ -5,13 +5,12 @@ using System.Windows.Shell;
 namespace Dorsavo.Windows
 {
     /// <summary>
-    /// 标题栏按钮的基类(关闭、最大化、最小化、菜单)：可在 WindowChrome 的标题区点击，不取焦点
+    /// 标题栏按钮的基类(关闭、最大化、最小化、菜单)：可在 WindowChrome 的标题区点击
     /// </summary>
     internal class CaptionButton : Button
     {
         public CaptionButton()
         {
-            Focusable = false;
             WindowChrome.SetIsHitTestVisibleInChrome(this, true);
         }
     }

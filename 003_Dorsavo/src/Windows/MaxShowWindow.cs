@@ -11,7 +11,6 @@ namespace Dorsavo.Windows
         {
             Title = title;
             Content = content;
-            ShowInTaskbar = false;
             WindowState = WindowState.Maximized;
         }
     }
