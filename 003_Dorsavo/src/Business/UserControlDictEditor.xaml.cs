@@ -34,7 +34,7 @@ namespace Dorsavo.Business
         /// <summary>
         /// 显示指定字典类别的字典项
         /// </summary>
-        internal void ShowDict(DataRow typeRow, DataTable dictTable)
+        public void ShowDict(DataRow typeRow, DataTable dictTable)
         {
             _typeRow = typeRow;
             _dictTable = dictTable;

@@ -504,6 +504,8 @@ namespace Dorsavo.Controls
         Paste = 0x0002,
 
         Camera = 0x0004,
+
+        Remove = 0x0008,
     }
 
     /// <summary>

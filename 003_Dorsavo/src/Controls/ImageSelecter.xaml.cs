@@ -36,6 +36,7 @@ namespace Dorsavo.Controls
             btnPicSel.Click += btnPicSel_Click;
             btnPicPaste.Click += btnPicPaste_Click;
             this.btnPicCamera.Click += BtnPicCamera_Click;
+            this.btnPicRemove.Click += BtnPicRemove_Click;
 
             IsShowTopBar = true;
             HasAdvanced = true;
@@ -109,6 +110,8 @@ namespace Dorsavo.Controls
                 {
                     btnPicCamera.Visibility = Visibility.Collapsed;
                 }
+
+                btnPicRemove.Visibility = value.HasFlag(ImageButtons.Remove) ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
@@ -151,6 +154,7 @@ namespace Dorsavo.Controls
                 btnPicSel.IsEnabled = !value;
                 btnPicPaste.IsEnabled = !value;
                 btnPicCamera.IsEnabled = !value;
+                btnPicRemove.IsEnabled = !value;
 
                 // The same menu serves both viewers, so read-only removes save and copy along with
                 // the edit actions.
@@ -357,6 +361,16 @@ namespace Dorsavo.Controls
         private void BtnPicCamera_Click(object sender, RoutedEventArgs e)
         {
             CameraWindow.ShowWindow(CaptureCallback);
+        }
+        /// <summary>
+        /// Clears the shown picture and withdraws a picture picked earlier, so the owner has no
+        /// new picture to keep.
+        /// </summary>
+        private void BtnPicRemove_Click(object sender, RoutedEventArgs e)
+        {
+            InitShow();
+            _imgBytes = null;
+            RaiseOnImageSelected(false, string.Empty, null);
         }
         private void CaptureCallback(int flag, byte[] imgBytes)
         {

@@ -535,7 +535,7 @@ namespace Dorsavo.Platform.FlowMng
             ExprListMain win = new ExprListMain("流程转发设置", true, sysId, "WorkflowNode", schemeCode, exprId);
             win.CustomResults = nodeSites;
             win.CustomName = "流程位置";
-            win.ResultShowItems = new List<ResultTypes>() { ResultTypes.CustomKey, ResultTypes.OrderKey, ResultTypes.ResultDirect };
+            win.ResultShowItems = new List<ResultTypes>() { ResultTypes.Custom, ResultTypes.ConstantValue };
             if (win.ShowDialog() == true)
             {
                 nRow["RULE_ID"] = win.CurrExprId;

@@ -46,7 +46,7 @@ namespace Dorsavo.Platform.FlowMng
             }
             string userId = (LoginUserInfo.Current.IsAdmin) ? "" : LoginUserInfo.Current.UserId;
             var table = GlobalService.GetOrganTable(LoginUserInfo.Current.EntCode, userId);
-            this.cmbOrganId.Items.AddOrganTreeToItems(table, organId, LoginUserInfo.Current.IsAdmin);
+            DbUtils.AddOrganTreeToItems(this.cmbOrganId.Items, table, organId, LoginUserInfo.Current.IsAdmin);
             if (this.cmbOrganId.Items.Count > 0)
             {
                 // The handler is attached before the index is set, so the selection below loads
@@ -69,19 +69,20 @@ namespace Dorsavo.Platform.FlowMng
         void cmbOrganId_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             string organId = (string)this.cmbOrganId.SelectedValue;
-            var query = OQL.Select("USER_ID", "USER_NAME").From("SYS_USER");
+            var from = OQL.Select("USER_ID", "USER_NAME").From("SYS_USER");
+            QueryNode query;
             // For an admin, department "0" lists every user of the enterprise.
             if (LoginUserInfo.Current.IsAdmin && organId == "0")
             {
-                query = query.Where(OQL.Property("ENT_CODE") == OQL.Constant(LoginUserInfo.Current.EntCode));
+                query = from.Where(OQL.Property("ENT_CODE") == OQL.Constant(LoginUserInfo.Current.EntCode));
             }
             else
             {
-                query = query.Where(OQL.Property("ENT_CODE") == OQL.Constant(LoginUserInfo.Current.EntCode) &
+                query = from.Where(OQL.Property("ENT_CODE") == OQL.Constant(LoginUserInfo.Current.EntCode) &
                                     OQL.Property("ORGAN_ID") == OQL.Constant(organId));
             }
             var table = QueryService.ExecuteSelect(query);
-            this.cmbUserId.Items.AddDictToItems(table, "USER_NAME", "USER_ID");
+            DbUtils.AddDictToItems(this.cmbUserId.Items, table, "USER_NAME", "USER_ID");
         }
 
         private void ShowWorkDay()

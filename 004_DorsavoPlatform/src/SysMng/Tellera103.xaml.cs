@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Xceed.Wpf.Toolkit;
 using Dorsavo;
-using Dorsavo.Service;
 using Dorsavo.Windows;
 using Dorsavo.Controls;
 using Dorsavo.DataSource;

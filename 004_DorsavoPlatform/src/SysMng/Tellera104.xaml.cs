@@ -85,7 +85,7 @@ namespace Dorsavo.Platform.SysMng
 				return;
 			}
 			// 加载系统
-			OrderByNode sql = OQL.Select(OQL.AllProperty("SYS_SYSTEM")).From("SYS_SYSTEM").OrderBy(OQL.Property("SYS_ID"), QuerySortType.Asc);
+			OrderByNode sql = OQL.Select(OQL.AllProperty("SYS_SYSTEM")).From("SYS_SYSTEM").OrderBy(OQL.OrderBy(OQL.Property("SYS_ID"), QuerySortType.Asc));
 			try
 			{
 				_sysTable = QueryService.ExecuteSelect(sql);

@@ -176,7 +176,7 @@ namespace Dorsavo.Platform.SysMng
 				afterSql = "UPDATE SYS_MENUS SET MENU_IMAGE = @MENU_IMAGE WHERE MENU_ID = @MENU_ID";
 				ps = new List<EDbParameter>();
 				ps.Add(new EDbParameter("MENU_ID", GeneralDbType.Int32, menuId));
-				ps.Add(new EDbParameter("MENU_IMAGE", GeneralDbType.LargeBinary, tag.ImgBytes));
+				ps.Add(new EDbParameter("MENU_IMAGE", GeneralDbType.Blob, tag.ImgBytes));
 			}
 
 			ShowWaitPrompt("", () =>

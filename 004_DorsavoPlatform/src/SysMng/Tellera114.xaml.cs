@@ -13,7 +13,6 @@ using Dorsavo.Query;
 using Dorsavo.Utils;
 
 using System.Data;
-using Dorsavo.Controls.Advanced;
 
 namespace Dorsavo.Platform.SysMng
 {

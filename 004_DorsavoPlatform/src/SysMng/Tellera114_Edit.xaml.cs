@@ -15,7 +15,6 @@ using Dorsavo.Business;
 using Dorsavo.Collections;
 using Dorsavo.Converter;
 using System.Linq.Expressions;
-using Dorsavo.Web.Resources;
 
 namespace Dorsavo.Platform.SysMng
 {

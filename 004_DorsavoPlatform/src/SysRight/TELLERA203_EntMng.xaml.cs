@@ -812,7 +812,7 @@ namespace Dorsavo.Platform.SysRight
                 importer.CsvSeparator = '\t';
                 importer.IncludeTitle = true;
                 importer.SheetName = "用户信息名册";
-                importer.ImportType = ImportColumnType.InListCtrl;
+                importer.ImportType = ImportColumnType.ByMapping;
 
                 // Spreadsheet column i maps to the i-th visible, mapped grid column. The import
                 // file's columns must therefore follow the visible grid column order, without
@@ -1051,7 +1051,7 @@ namespace Dorsavo.Platform.SysRight
                 exporter.CsvSeparator = '\t';
                 exporter.IncludeTitle = true;
                 exporter.SheetName = "用户信息名册";
-                exporter.ExportType = ExportColumnType.InListCtrl;
+                exporter.ExportType = ExportColumnType.Include;
 
                 foreach (DataGridColumn column in this.dgUsers.Columns)
                 {

@@ -66,15 +66,16 @@ namespace Dorsavo.Platform.SysRight
             cvt.DataTable = cityData;
 
             //读取可访问的企业列表.
-            var mql = OQL.Select("ENT_CODE", "ENT_NAME").From("SYS_ENTERPRISEINFO");
+            var from = OQL.Select("ENT_CODE", "ENT_NAME").From("SYS_ENTERPRISEINFO");
+            QueryNode mql;
             // Admins see every enterprise, while other users see only their own. Both lists are
             // ordered by creation time.
             if (LoginUserInfo.Current.IsAdmin)
-                mql = mql.OrderBy(OQL.Property("CREATETIME").Asc());
+                mql = from.OrderBy(OQL.OrderBy("CREATETIME", QuerySortType.Asc));
             else
             {
-                mql = mql.Where(OQL.Property("ENT_CODE") == OQL.Constant(LoginUserInfo.Current.EntCode));
-                mql = mql.OrderBy(OQL.Property("CREATETIME").Asc());
+                mql = from.Where(OQL.Property("ENT_CODE") == OQL.Constant(LoginUserInfo.Current.EntCode))
+                    .OrderBy(OQL.OrderBy("CREATETIME", QuerySortType.Asc));
             }
             var entData = QueryService.ExecuteSelect(mql);
             lvEntList.ItemsSource = entData.DefaultView;

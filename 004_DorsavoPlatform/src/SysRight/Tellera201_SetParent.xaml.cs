@@ -37,7 +37,7 @@ namespace Dorsavo.Platform.SysRight
             _organTable = organTable;
             // The whole department table is loaded into the tree so any node can be picked as the
             // new parent.
-            DbUtils.ShowOrganTree(tvParentOrgan, organTable, 0);
+            DbUtils.ShowOrganTree(tvParentOrgan, organTable, 0, false);
         }
 
         protected override void PageLoaded(RoutedEventArgs e)

@@ -50,13 +50,14 @@ namespace Dorsavo.Platform.SysRight
 			}
 			// Admins list every enterprise, newest first; other users see only their own
 			// enterprise.
-			QueryNode query = OQL.Select(new string[] { "ENT_CODE", "CITY_ID", "ENT_NAME" }).From("SYS_ENTERPRISEINFO");
+			FromNode from = OQL.Select(new string[] { "ENT_CODE", "CITY_ID", "ENT_NAME" }).From("SYS_ENTERPRISEINFO");
+			QueryNode query;
 			if (LoginUserInfo.Current.IsAdmin)
-				query = query.OrderBy(new OrderByItem(OQL.Property("CREATETIME"), QuerySortType.Desc));
+				query = from.OrderBy(new OrderByItem(OQL.Property("CREATETIME"), QuerySortType.Desc));
 			else
 			{
-				query = query.Where(OQL.Property("ENT_CODE") == OQL.Constant(LoginUserInfo.Current.EntCode));
-				query = query.OrderBy(new OrderByItem(OQL.Property("CREATETIME"), QuerySortType.Desc));
+				query = from.Where(OQL.Property("ENT_CODE") == OQL.Constant(LoginUserInfo.Current.EntCode))
+					.OrderBy(new OrderByItem(OQL.Property("CREATETIME"), QuerySortType.Desc));
 			}
 			var dt = QueryService.ExecuteSelect(query);
 			lvEntList.ItemsSource = dt.DefaultView;

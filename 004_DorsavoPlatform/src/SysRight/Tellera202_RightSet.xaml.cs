@@ -12,7 +12,6 @@ using Dorsavo.Common;
 using Dorsavo.Controls;
 using Dorsavo.DataEntity;
 using Dorsavo.HotService;
-using Dorsavo.PortalConfig;
 using Dorsavo.Windows;
 using Dorsavo.Platform.SysMng.Services;
 using Dorsavo.DataSource;
@@ -429,7 +428,7 @@ namespace Dorsavo.Platform.SysRight
                 // Removing rows for values that no longer exist changes the table, and that change
                 // is sent to the database straight away, before the user saves. This step alone
                 // writes without the save button.
-                if (_menuDataSet[3].DataStatus == DataStatus.Updated)
+                if (_menuDataSet[3].DataStatus == DataStatus.Changed)
                 {
                     _menuDataSet[3].SaveToRemoteDb();
                 }

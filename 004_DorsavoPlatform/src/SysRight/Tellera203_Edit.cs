@@ -107,7 +107,7 @@ namespace Dorsavo.Platform.SysRight
                 
                 // A false first element means the config read failed and the second holds the
                 // message; on success the second holds the value.
-                List<Object> result = GlobalService.GetConfigValue(10L);
+                List<Object> result = GlobalService.GetConfigValue(10L, LoginUserInfo.Current.EntCode, "0");
                 if ((Boolean)result[0] == false)
                     throw new TelleraException((String)result[1]);
                 _userIdNewType = DbValueConvert.ToInt32(result[1], 0);
@@ -326,11 +326,11 @@ namespace Dorsavo.Platform.SysRight
                 if (String.IsNullOrEmpty(fileName))
                 {
                     data["HEADPIC_FILENAME"] = fileName = Dorsavo.HotService.FileFtpService.NewFullPath(
-                        ".jpg", "", (Int32)HotService.FileUploadType.WebSyncFile);   // 上传图片为 jpg 格式
+                        ".jpg", "", 0);   // 上传图片为 jpg 格式
                 }
 
                 Dorsavo.HotService.FileFtpService.UploadToServer(fileName, imgInfo.ImgContent,
-                    true, "", (Int32)Dorsavo.HotService.FileUploadType.WebSyncFile, false);
+                    true, "", 0, false);
             }
         }
 
@@ -386,8 +386,8 @@ namespace Dorsavo.Platform.SysRight
 
             // 数据装载
 
-            DbUtils.AddOrganTreeToItems(cmbOrganId.Items, _organTable, 0L);
-            DbUtils.AddRoleTreeToItems(cmbRoleId.Items, _roleTable, 0L);
+            DbUtils.AddOrganTreeToItems(cmbOrganId.Items, _organTable, 0L, false);
+            DbUtils.AddRoleTreeToItems(cmbRoleId.Items, _roleTable, 0L, false);
             // The role row is also hidden when the user already has a role but the table offers no
             // choices, so validation cannot demand a value that is not listed.
             if (_isShowRole == false ||

@@ -9,7 +9,6 @@ using System.Windows.Media.Animation;
 using Dorsavo.Collections;
 using Dorsavo.Common;
 using Dorsavo.Controls;
-using Dorsavo.Data;
 using Dorsavo.DataEntity;
 using Dorsavo.DataSource;
 using Dorsavo.Query;

@@ -8,6 +8,7 @@ using Dorsavo.Controls;
 using Dorsavo.DataEntity;
 using System.Text;
 using Dorsavo.AppService;
+using Dorsavo.Query;
 
 namespace Dorsavo.Platform.SysStat
 {

@@ -310,11 +310,11 @@ namespace Dorsavo.Platform.TestService
 
             using (DbRemoteExecutor remoteExecutor = new DbRemoteExecutor(1))
             {
-                remoteExecutor.BusinessType = BusinessType.OTHER;
-                remoteExecutor.RunType = RunType.DATAADAPTER_FILL;
+                remoteExecutor.BusinessType = BusinessType.SqlProc;
+                remoteExecutor.RunType = RunType.Query;
                 remoteExecutor.SqlText = "SP_TEST_TABLE_QUERY";
                 // The row limit goes as the raw text of the box.
-                remoteExecutor.InParams.Add("@TOPCOUNT", GeneralDbType.Integer, 0, edtTopCount.Text);
+                remoteExecutor.InParams.Add("@TOPCOUNT", GeneralDbType.Int32, 0, edtTopCount.Text);
 
                 if (remoteExecutor.Execute() == DoResult.SUCCESS)
                 {
@@ -393,7 +393,7 @@ namespace Dorsavo.Platform.TestService
             {
                 using (HSCommClient commClient = new HSCommClient())
                 {
-                    commClient.ProtocolType = HSProtocolType.PostBody;
+                    commClient.ProtocolType = HSProtocolType.TCP;
                     commClient.ServerAddr = "192.168.1.103";
                     commClient.Port = 8888;
                     commClient.SendTimeout = 60;
@@ -415,7 +415,7 @@ namespace Dorsavo.Platform.TestService
                 }
             }
 
-            int diff = DateUtils.GetTimeDiff(System.DateTime.Now, old, (int)TimeType.Second);
+            int diff = DateUtils.GetTimeDiff(System.DateTime.Now, old, (int)AppService.WorkTime.TimeUnitEnum.Second);
             
             this.ShowInformation(diff.ToString() + ";" + testCount.ToString());
         }
@@ -452,7 +452,7 @@ namespace Dorsavo.Platform.TestService
                 }                        
             }
 
-            int diff = DateUtils.GetTimeDiff(System.DateTime.Now, old, (int)TimeType.Second);
+            int diff = DateUtils.GetTimeDiff(System.DateTime.Now, old, (int)AppService.WorkTime.TimeUnitEnum.Second);
             
             this.ShowInformation(diff.ToString() + ";" + testCount.ToString());
         }
@@ -483,7 +483,7 @@ namespace Dorsavo.Platform.TestService
         {
             using (HSCommClient commClient = new HSCommClient())
             {
-                commClient.ProtocolType = HSProtocolType.PostBodyP;
+                commClient.ProtocolType = HSProtocolType.TCP;
 
                 commClient.ServerAddr = "192.168.1.103";
                 commClient.Port = 8888;
@@ -548,7 +548,7 @@ namespace Dorsavo.Platform.TestService
         {
             using (HSCommClient commClient = new HSCommClient())
             {
-                commClient.ProtocolType = HSProtocolType.PostBodyP;
+                commClient.ProtocolType = HSProtocolType.TCP;
                 commClient.ServerAddr = "192.168.1.103";
                 commClient.Port = 8100;
                 commClient.IsIncludeParam = false;
