@@ -46,7 +46,7 @@ namespace Dorsavo.Platform.TestService
 
         protected override void PageLoaded(RoutedEventArgs e)
         {
-            edtServerAddr.Text = "192.168.1.103";
+            edtServerAddr.Text = HSCommClient.CommHeadParams["Address"];
             edtServerPort.Text = "8888";
             edtTotalCount.Text = "100000";
             edtTopCount.Text = "1000";
@@ -394,7 +394,7 @@ namespace Dorsavo.Platform.TestService
                 using (HSCommClient commClient = new HSCommClient())
                 {
                     commClient.ProtocolType = HSProtocolType.TCP;
-                    commClient.ServerAddr = "192.168.1.103";
+                    commClient.ServerAddr = HSCommClient.CommHeadParams["Address"];
                     commClient.Port = 8888;
                     commClient.SendTimeout = 60;
                     commClient.ReceiveTimeout = 120;
@@ -485,7 +485,7 @@ namespace Dorsavo.Platform.TestService
             {
                 commClient.ProtocolType = HSProtocolType.TCP;
 
-                commClient.ServerAddr = "192.168.1.103";
+                commClient.ServerAddr = HSCommClient.CommHeadParams["Address"];
                 commClient.Port = 8888;
                 commClient.SendTimeout = 600;
                 commClient.ReceiveTimeout = 1200;
@@ -549,7 +549,7 @@ namespace Dorsavo.Platform.TestService
             using (HSCommClient commClient = new HSCommClient())
             {
                 commClient.ProtocolType = HSProtocolType.TCP;
-                commClient.ServerAddr = "192.168.1.103";
+                commClient.ServerAddr = HSCommClient.CommHeadParams["Address"];
                 commClient.Port = 8100;
                 commClient.IsIncludeParam = false;
 
