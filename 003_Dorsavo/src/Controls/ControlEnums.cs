@@ -511,10 +511,12 @@ namespace Dorsavo.Controls
 
         Camera = 0x0004,
 
+        Remove = 0x0008,
+
         /// <summary>
         /// 下载（保存图像）
         /// </summary>
-        BtnDownload = 0x0008,
+        BtnDownload = 0x0010,
     }
 
     /// <summary>
