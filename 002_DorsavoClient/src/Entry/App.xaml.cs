@@ -1,6 +1,8 @@
 using System.Windows;
+using Dorsavo.Client.Entry.UserControls;
 using Dorsavo.Client.Entry.Utils;
 using Dorsavo.Common;
+using Dorsavo.Controls;
 using Dorsavo.Skins;
 using Dorsavo.Windows;
 
@@ -61,9 +63,31 @@ namespace Dorsavo.Client.Entry
             if (MainIntf != null) PageBase.CloseAllPages(MainIntf.tabMainClient, true);
         }
 
+        /// <summary>
+        /// What is on show takes the new skin: the login, the open windows and the pages of the main interface.
+        /// </summary>
         internal static void SkinManager_OnSkinChanged(ISkinIntf skin)
         {
-            if (skin != null) skin.LoadThemes();
+            if (skin == null) return;
+            if (MainForm != null)
+            {
+                foreach (object child in MainForm.ContentRoot.Children)
+                {
+                    if (child is LoginControl) ((LoginControl)child).OnSkinChanged(skin);
+                }
+            }
+            foreach (Window window in Current.Windows)
+            {
+                if (window is WindowBase) ((WindowBase)window).OnSkinChanged(skin);
+            }
+            if (MainIntf != null)
+            {
+                foreach (object item in MainIntf.tabMainClient.Items)
+                {
+                    FabTabItem tab = item as FabTabItem;
+                    if (tab != null && tab.Content is PageBase) ((PageBase)tab.Content).OnSkinChanged(skin);
+                }
+            }
         }
     }
 }
