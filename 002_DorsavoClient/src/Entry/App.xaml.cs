@@ -1,6 +1,8 @@
+using System;
 using System.Windows;
 using Dorsavo.Client.Entry.UserControls;
 using Dorsavo.Client.Entry.Utils;
+using Dorsavo.Client.Entry.Windows;
 using Dorsavo.Common;
 using Dorsavo.Controls;
 using Dorsavo.Skins;
@@ -24,6 +26,8 @@ namespace Dorsavo.Client.Entry
             base.OnStartup(e);
 
             ClientEntry.Init();
+            // An error nobody handled is shown, and logged to the server, by the error window.
+            ClientEntry.UnhandledException += ex => Current.Dispatcher.BeginInvoke(new Action(() => ErrorWindow.ShowWindow(ex)));
             AppConfig.ReadFromFile(e.Args);
             ClientUtils.Init();
 
