@@ -1,6 +1,10 @@
+using System;
 using System.Windows;
+using Dorsavo.Client.Entry.UserControls;
 using Dorsavo.Client.Entry.Utils;
+using Dorsavo.Client.Entry.Windows;
 using Dorsavo.Common;
+using Dorsavo.Controls;
 using Dorsavo.Skins;
 using Dorsavo.Windows;
 
@@ -22,6 +26,8 @@ namespace Dorsavo.Client.Entry
             base.OnStartup(e);
 
             ClientEntry.Init();
+            // An error nobody handled is shown, and logged to the server, by the error window.
+            ClientEntry.UnhandledException += ex => Current.Dispatcher.BeginInvoke(new Action(() => ErrorWindow.ShowWindow(ex)));
             AppConfig.ReadFromFile(e.Args);
             ClientUtils.Init();
 
@@ -61,9 +67,31 @@ namespace Dorsavo.Client.Entry
             if (MainIntf != null) PageBase.CloseAllPages(MainIntf.tabMainClient, true);
         }
 
+        /// <summary>
+        /// What is on show takes the new skin: the login, the open windows and the pages of the main interface.
+        /// </summary>
         internal static void SkinManager_OnSkinChanged(ISkinIntf skin)
         {
-            if (skin != null) skin.LoadThemes();
+            if (skin == null) return;
+            if (MainForm != null)
+            {
+                foreach (object child in MainForm.ContentRoot.Children)
+                {
+                    if (child is LoginControl) ((LoginControl)child).OnSkinChanged(skin);
+                }
+            }
+            foreach (Window window in Current.Windows)
+            {
+                if (window is WindowBase) ((WindowBase)window).OnSkinChanged(skin);
+            }
+            if (MainIntf != null)
+            {
+                foreach (object item in MainIntf.tabMainClient.Items)
+                {
+                    FabTabItem tab = item as FabTabItem;
+                    if (tab != null && tab.Content is PageBase) ((PageBase)tab.Content).OnSkinChanged(skin);
+                }
+            }
         }
     }
 }
