@@ -30,7 +30,7 @@ namespace Dorsavo.CarSteward.Flows
 
         public CarUseFlowPage()
         {
-            InitializeComponent();
+            // The view is ECSUseFlowPageBase.xaml, loaded by the base constructor.
         }
 
         #endregion
@@ -125,7 +125,7 @@ namespace Dorsavo.CarSteward.Flows
             if (args.Cancel)
                 return;
 
-            if (args.RoutingMode == FlowRoutingMode.Submit)
+            if (args.RoutingMode == FlowRoutingMode.Forward)
             {
                 string msg = "";
                 if (!RoutingCheckData(ref msg))
