@@ -2270,7 +2270,7 @@ namespace Dorsavo.Platform.Controls
             var col = new DataGridTextColumn();
             var binding = new Binding(DbValueConvert.ToString(row["FIELDNAME"]));
             binding.Converter = new DateToStrConverter();
-            binding.ConverterParameter = DbValueConvert.ToInt32(row["DATETYPE"], 0);
+            binding.ConverterParameter = DbValueConvert.ToInt32(row["DATETYPE"], 0).ToString();
             col.Binding = binding;
             col.CanUserSort = true;
             col.SortMemberPath = DbValueConvert.ToString(row["FIELDNAME"]);
