@@ -13,7 +13,6 @@ using Dorsavo.DataSource;
 using Dorsavo.HotService;
 using Dorsavo.Serializers;
 using Dorsavo.Windows;
-using Dorsavo.Functions;
 
 
 namespace Dorsavo.Utils
