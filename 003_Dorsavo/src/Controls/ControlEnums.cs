@@ -515,6 +515,11 @@ namespace Dorsavo.Controls
         /// 下载（保存图像）
         /// </summary>
         BtnDownload = 0x0008,
+
+        /// <summary>
+        /// 删除
+        /// </summary>
+        Remove = 0x0010,
     }
 
     /// <summary>

@@ -46,7 +46,7 @@ namespace Dorsavo.Platform.TestService
 
         protected override void PageLoaded(RoutedEventArgs e)
         {
-            edtServerAddr.Text = "192.168.1.103";
+            edtServerAddr.Text = HSCommClient.CommHeadParams["Address"];
             edtServerPort.Text = "8888";
             edtTotalCount.Text = "100000";
             edtTopCount.Text = "1000";
@@ -310,11 +310,11 @@ namespace Dorsavo.Platform.TestService
 
             using (DbRemoteExecutor remoteExecutor = new DbRemoteExecutor(1))
             {
-                remoteExecutor.BusinessType = BusinessType.OTHER;
-                remoteExecutor.RunType = RunType.DATAADAPTER_FILL;
+                remoteExecutor.BusinessType = BusinessType.SqlProc;
+                remoteExecutor.RunType = RunType.Query;
                 remoteExecutor.SqlText = "SP_TEST_TABLE_QUERY";
                 // The row limit goes as the raw text of the box.
-                remoteExecutor.InParams.Add("@TOPCOUNT", GeneralDbType.Integer, 0, edtTopCount.Text);
+                remoteExecutor.InParams.Add("@TOPCOUNT", GeneralDbType.Int32, 0, edtTopCount.Text);
 
                 if (remoteExecutor.Execute() == DoResult.SUCCESS)
                 {
@@ -393,8 +393,8 @@ namespace Dorsavo.Platform.TestService
             {
                 using (HSCommClient commClient = new HSCommClient())
                 {
-                    commClient.ProtocolType = HSProtocolType.PostBody;
-                    commClient.ServerAddr = "192.168.1.103";
+                    commClient.ProtocolType = HSProtocolType.TCP;
+                    commClient.ServerAddr = HSCommClient.CommHeadParams["Address"];
                     commClient.Port = 8888;
                     commClient.SendTimeout = 60;
                     commClient.ReceiveTimeout = 120;
@@ -415,7 +415,7 @@ namespace Dorsavo.Platform.TestService
                 }
             }
 
-            int diff = DateUtils.GetTimeDiff(System.DateTime.Now, old, (int)TimeType.Second);
+            int diff = DateUtils.GetTimeDiff(System.DateTime.Now, old, (int)AppService.WorkTime.TimeUnitEnum.Second);
             
             this.ShowInformation(diff.ToString() + ";" + testCount.ToString());
         }
@@ -452,7 +452,7 @@ namespace Dorsavo.Platform.TestService
                 }                        
             }
 
-            int diff = DateUtils.GetTimeDiff(System.DateTime.Now, old, (int)TimeType.Second);
+            int diff = DateUtils.GetTimeDiff(System.DateTime.Now, old, (int)AppService.WorkTime.TimeUnitEnum.Second);
             
             this.ShowInformation(diff.ToString() + ";" + testCount.ToString());
         }
@@ -483,9 +483,9 @@ namespace Dorsavo.Platform.TestService
         {
             using (HSCommClient commClient = new HSCommClient())
             {
-                commClient.ProtocolType = HSProtocolType.PostBodyP;
+                commClient.ProtocolType = HSProtocolType.TCP;
 
-                commClient.ServerAddr = "192.168.1.103";
+                commClient.ServerAddr = HSCommClient.CommHeadParams["Address"];
                 commClient.Port = 8888;
                 commClient.SendTimeout = 600;
                 commClient.ReceiveTimeout = 1200;
@@ -548,8 +548,8 @@ namespace Dorsavo.Platform.TestService
         {
             using (HSCommClient commClient = new HSCommClient())
             {
-                commClient.ProtocolType = HSProtocolType.PostBodyP;
-                commClient.ServerAddr = "192.168.1.103";
+                commClient.ProtocolType = HSProtocolType.TCP;
+                commClient.ServerAddr = HSCommClient.CommHeadParams["Address"];
                 commClient.Port = 8100;
                 commClient.IsIncludeParam = false;
 
