@@ -29,7 +29,7 @@ namespace Dorsavo.CarSteward.Business
 
         protected override void PageLoaded(RoutedEventArgs e)
         {
-            list.SetIntfType(0);
+            list.SetIntfType(0, null);
             list.PageLoaded(this);
         }
     }

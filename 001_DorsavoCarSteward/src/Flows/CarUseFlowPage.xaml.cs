@@ -30,7 +30,8 @@ namespace Dorsavo.CarSteward.Flows
 
         public CarUseFlowPage()
         {
-            InitializeComponent();
+            // The view is the base page's (ECSUseFlowPageBase.xaml, loaded by its constructor): a
+            // class defined in XAML cannot be the root of another XAML file.
         }
 
         #endregion
@@ -125,7 +126,7 @@ namespace Dorsavo.CarSteward.Flows
             if (args.Cancel)
                 return;
 
-            if (args.RoutingMode == FlowRoutingMode.Submit)
+            if (args.RoutingMode == FlowRoutingMode.Forward)
             {
                 string msg = "";
                 if (!RoutingCheckData(ref msg))

@@ -112,7 +112,7 @@ namespace Dorsavo.CarSteward.Flows
                 // Reads _masterEntity and _attachControl without null checks, so it is only valid
                 // after BusiShow has run.
                 return base.IsDataModified || (_masterEntity.RowState & DataRowState.Modified) == DataRowState.Modified
-                    || (_attachControl.DataView != null && ((TelleraDataTable)_attachControl.DataView.Table).DataStatus == DataStatus.Modified);
+                    || (_attachControl.DataView != null && ((TelleraDataTable)_attachControl.DataView.Table).DataStatus == DataStatus.Changed);
             }
             set
             {
@@ -264,7 +264,7 @@ namespace Dorsavo.CarSteward.Flows
 
             List<QueryProperty> queryProperties = new List<QueryProperty>();
             //主键
-            queryProperties.Add(OQL.Property(AttachPrimaryKey).Replace(AttachForeignKeyName, args.EntityId));
+            queryProperties.Add(new FormulaQueryProperty("REPLACE", null, false, OQL.Property(AttachPrimaryKey), OQL.Property(AttachForeignKeyName), OQL.Constant(args.EntityId)));
             //外表主键常量
             queryProperties.Add(OQL.Constant(args.EntityId));
             // The destination column order must match the select list above: primary key, foreign
@@ -407,7 +407,7 @@ namespace Dorsavo.CarSteward.Flows
                 {
                     // Errors from deleting server files are swallowed so that a failed file
                     // cleanup never undoes or blocks a delete that has already succeeded.
-                    FileFtpService.DeleteFromServers(delSrvFiles, "", FtpFileType.EntityFile);
+                    FileFtpService.DeleteFromServers(delSrvFiles);
                 }
                 catch { }
             }
@@ -491,7 +491,7 @@ namespace Dorsavo.CarSteward.Flows
                     {
                         //上传附件并保存数据
                         _attachControl.DeleteAttachs();
-                        _attachControl.StartUpAttach(null);
+                        _attachControl.StartUpAttach(null, null);
                         //保存到服务器
                         newDataSet.SaveToRemoteDb();
                     }
@@ -569,7 +569,7 @@ namespace Dorsavo.CarSteward.Flows
             if (type == 0)
             {
                 string printerName = ReportConfig.GetConfigValue("ECS_USENUM_PRINTNAME","");
-                string configParam = ReportConfig.GetConfigValue("ECS_USENUM_SETUPPARAMS");
+                string configParam = ReportConfig.GetConfigValue("ECS_USENUM_SETUPPARAMS", "");
                 // The printer and setup settings are saved only when printing succeeds, so the
                 // chosen printer is remembered for the next print.
                 if (ReportPrinter.PrintReport(this, 4, rpName, ps, ref printerName, ref configParam, false,true))
@@ -584,7 +584,7 @@ namespace Dorsavo.CarSteward.Flows
             }
             else
             {
-                string configParam = ReportConfig.GetConfigValue("ECS_USENUM_SETUPPARAMS");
+                string configParam = ReportConfig.GetConfigValue("ECS_USENUM_SETUPPARAMS", "");
                 if (ReportPrinter.PageSetup(this, 4, rpName, ps, ref configParam, false))
                 {
                     ReportConfig.SetConfigValue("ECS_USENUM_SETUPPARAMS", configParam);

@@ -376,7 +376,7 @@ namespace Dorsavo.CarSteward.Business.Pages.OAFlow
                 if (!string.IsNullOrWhiteSpace(picFileName))
                 {
                     string picFilepath = FileFtpService.LoadImageFilePath(picFileName, true, picFileSize);
-                    imgUserHead.Source = File.ReadAllBytes(picFilepath).CreateBitmapImage();
+                    imgUserHead.Source = ImageUtils.CreateBitmapImage(File.ReadAllBytes(picFilepath));
                 }
                 else
                 {
