@@ -32,8 +32,20 @@ namespace Dorsavo.CarSteward.Business
             _flowId = flowId;
         }
 
+        /// <summary>
+        /// Opened from the menu: the flow is the FLOW_ID parameter of the menu's url.
+        /// </summary>
+        public Tellera3941_RuleDesign()
+            : this(0)
+        {
+        }
+
         protected override void PageLoaded(RoutedEventArgs e)
         {
+            if (_flowId == 0)
+            {
+                _flowId = DbValueConvert.ToInt32(TelleraContext["FLOW_ID"], 0);
+            }
             if (LoginUserInfo.Current.IsAdmin)
             {
                 this.tcUsers.Visibility = System.Windows.Visibility.Hidden;

@@ -33,8 +33,21 @@ namespace Dorsavo.CarSteward.Business
             _flowRow = flowRow;
         }
 
+        /// <summary>
+        /// Opened from the menu: the flow is the FLOW_ID parameter of the menu's url.
+        /// </summary>
+        public Tellera3941_FormDesign()
+            : this(null)
+        {
+        }
+
         protected override void PageLoaded(RoutedEventArgs e)
         {
+            if (_flowRow == null)
+            {
+                int flowId = DbValueConvert.ToInt32(TelleraContext["FLOW_ID"], 0);
+                _flowRow = ECS_OAFlow_Service.QueryFlowConfigs().Select("FLOW_ID=" + flowId)[0];
+            }
             // Tag 0 means no option has been added or removed since the options were last saved.
             pnlMSelect.Tag = 0;
             // Only administrators may change INTERNAL_NEED, so its checkbox panel is hidden for
