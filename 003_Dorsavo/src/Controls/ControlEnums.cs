@@ -511,15 +511,12 @@ namespace Dorsavo.Controls
 
         Camera = 0x0004,
 
+        Remove = 0x0008,
+
         /// <summary>
         /// 下载（保存图像）
         /// </summary>
-        BtnDownload = 0x0008,
-
-        /// <summary>
-        /// 删除
-        /// </summary>
-        Remove = 0x0010,
+        BtnDownload = 0x0010,
     }
 
     /// <summary>

@@ -111,8 +111,8 @@ namespace Dorsavo.Controls
                     btnPicCamera.Visibility = Visibility.Collapsed;
                 }
 
-                btnPicDownload.Visibility = value.HasFlag(ImageButtons.BtnDownload) ? Visibility.Visible : Visibility.Collapsed;
                 btnPicRemove.Visibility = value.HasFlag(ImageButtons.Remove) ? Visibility.Visible : Visibility.Collapsed;
+                btnPicDownload.Visibility = value.HasFlag(ImageButtons.BtnDownload) ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
