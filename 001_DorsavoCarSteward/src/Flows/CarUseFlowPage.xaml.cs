@@ -30,8 +30,7 @@ namespace Dorsavo.CarSteward.Flows
 
         public CarUseFlowPage()
         {
-            // The view is the base page's (ECSUseFlowPageBase.xaml, loaded by its constructor): a
-            // class defined in XAML cannot be the root of another XAML file.
+            // The view is ECSUseFlowPageBase.xaml, loaded by the base constructor.
         }
 
         #endregion

@@ -407,7 +407,7 @@ namespace Dorsavo.CarSteward.Flows
                 {
                     // Errors from deleting server files are swallowed so that a failed file
                     // cleanup never undoes or blocks a delete that has already succeeded.
-                    FileFtpService.DeleteFromServers(delSrvFiles);
+                    FileFtpService.DeleteFromServers(delSrvFiles, "");
                 }
                 catch { }
             }
