@@ -8,7 +8,6 @@ using Dorsavo.Windows;
 using Dorsavo.DataEntity;
 using Dorsavo.HomeModule;
 using Dorsavo.DataSource;
-using Dorsavo.Schema;
 using Dorsavo.Query;
 using System.Data;
 using Dorsavo.Platform.Services;
@@ -86,7 +85,7 @@ namespace Dorsavo.Platform.Designer
                     return;
                 }
                 //检测边距
-                var margin = row["MARGIN"].ToString("");
+                var margin = DbValueConvert.ToString(row["MARGIN"], "");
                 if (!string.IsNullOrWhiteSpace(margin)) {
                     // "0,5,0,5" passes, but "5" or "0,5,0" is rejected; the four parts are not
                     // checked as numbers.
