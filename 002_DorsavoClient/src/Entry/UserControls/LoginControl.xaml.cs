@@ -186,6 +186,10 @@ namespace Dorsavo.Client.Entry.UserControls
                             AppConfig.AutoLoginPswd = (string)userInfo["USER_PSWD"];
 
                             LoginUserInfo.Current = new LoginUserInfo(userInfo, superUserId);
+                            // The library's own start tasks (the session heartbeat) run at the first login; those
+                            // marked for each login run again at every later one.
+                            Dorsavo.Executer.AutoExecutor.LoginExecute();
+                            new Dorsavo.Executer.AutoExecutor().Execute(typeof(ClientEntry).Assembly);
 
                             //显示系统主界面
                             App.ShowMainInterface();
