@@ -5,7 +5,7 @@ using Dorsavo.DataSource;
 namespace Dorsavo.CarSteward.Converter
 {
     /// <summary>
-    /// 车辆使用登记状态 转换为 名称（0-出车中，1-已收车，10-已存档）
+    /// 车辆使用登记状态 转换为 名称（0-出车中，1-收车中，10-已存档）
     /// </summary>
     public class CarUseStateConverter : IValueConverter
     {
@@ -14,7 +14,7 @@ namespace Dorsavo.CarSteward.Converter
             switch (DbValueConvert.ToInt32(value, 0))
             {
                 case 0: return "出车中";
-                case 1: return "已收车";
+                case 1: return "收车中";
                 case 10: return "已存档";
                 default: return "";
             }
