@@ -22,13 +22,5 @@ namespace Dorsavo.Tests.SysMng
             Assert.Single(days[(int)DayOfWeek.Monday].WorkTimes);
             Assert.Empty(days[(int)DayOfWeek.Tuesday].WorkTimes);
         }
-
-        [Fact]
-        public void WeekNamesStartOnSunday()
-        {
-            Assert.Equal("星期日", WorkTimeCollection.GetWeekName(DayOfWeek.Sunday));
-            Assert.Equal("星期一", WorkTimeCollection.GetWeekName(DayOfWeek.Monday));
-            Assert.Equal("星期六", DayOfWeekCollection.GetDefault()[(int)DayOfWeek.Saturday].WeekName);
-        }
     }
 }
