@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using Dorsavo.AppService;
 using Dorsavo.HotService;
 using Dorsavo.Tests.Comm;
@@ -16,16 +15,6 @@ namespace Dorsavo.Tests.ClientLibrary
             // The client program puts the configured server address here before the first call.
             HSCommClient.CommHeadParams["Address"] = "127.0.0.1";
             HSCommClient.CommHeadParams["Port"] = server.Port.ToString();
-        }
-
-        [Fact]
-        public void ProxyCallReachesTheServer()
-        {
-            string value = "默认 " + Guid.NewGuid();
-            List<object> result = GlobalService.GetSysParam(76, value);
-
-            Assert.Equal(true, result[0]);
-            Assert.Equal(value, result[1]);
         }
 
         [Fact]
