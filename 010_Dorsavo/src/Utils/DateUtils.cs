@@ -38,11 +38,12 @@ namespace Dorsavo.Utils
 		}
 
 		/// <summary>
-		/// 字符串转日期（去掉时间部分）
+		/// 字符串转日期（去掉时间部分），不能解析时为DateTime.MinValue
 		/// </summary>
 		public static DateTime StrToDate(string value)
 		{
-			return StrToDateTime(value).Date;
+			DateTime result;
+			return DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.None, out result) ? result.Date : DateTime.MinValue;
 		}
 
 		/// <summary>
