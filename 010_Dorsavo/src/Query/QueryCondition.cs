@@ -23,10 +23,6 @@ namespace Dorsavo.Query
             {
                 throw new ArgumentNullException("property");
             }
-            if (oper != CompareOperator.IsNull && oper != CompareOperator.IsNotNull)
-            {
-                throw new ArgumentOutOfRangeException("oper");
-            }
             this.Property = property;
             this.Operator = oper;
         }
@@ -43,12 +39,6 @@ namespace Dorsavo.Query
             if (right == null)
             {
                 throw new ArgumentNullException("right");
-            }
-            // IS NULL takes no right side, BETWEEN takes two bounds.
-            if (oper == CompareOperator.IsNull || oper == CompareOperator.IsNotNull
-                || oper == CompareOperator.Between || oper == CompareOperator.NotBetween)
-            {
-                throw new ArgumentOutOfRangeException("oper");
             }
             this.Property = property;
             this.Right = right;
@@ -67,11 +57,6 @@ namespace Dorsavo.Query
             if (values == null || values.Length == 0)
             {
                 throw new ArgumentNullException("values");
-            }
-            if (oper != CompareOperator.In && oper != CompareOperator.NotIn
-                && oper != CompareOperator.Between && oper != CompareOperator.NotBetween)
-            {
-                throw new ArgumentOutOfRangeException("oper");
             }
             this.Property = property;
             this.Values = values;

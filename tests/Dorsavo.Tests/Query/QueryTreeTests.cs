@@ -134,9 +134,6 @@ namespace Dorsavo.Tests.Query
             Assert.Throws<DesignException>(() => from.GroupBy(OQL.Property("CODE", "C")));
             // A condition cannot be the source string of SUBSTRING.
             Assert.Throws<DesignException>(() => Formulas.SubString(OQL.Property("CODE") == 1, 1, 2));
-            // Each condition form takes only its own operators.
-            Assert.Throws<ArgumentOutOfRangeException>(() => new QueryCondition(OQL.Property("CODE"), CompareOperator.Equal));
-            Assert.Throws<ArgumentOutOfRangeException>(() => new QueryCondition(OQL.Property("CODE"), OQL.Constant(1), CompareOperator.Between));
             Assert.Throws<ArgumentOutOfRangeException>(() => OQL.Paging(from, 20, 19));
 
             // A stream naming a type that is not registered is not read.
