@@ -1,10 +1,9 @@
 // Stand-in for ICSharpCode.TextEditor's highlighting strategies, with only the members Dorsavo uses.
-// The plain text box underneath colours nothing; a strategy only carries the language's name.
+// The plain text box underneath colours nothing, so every language gets the same empty strategy.
 namespace ICSharpCode.TextEditor.Document
 {
     public interface IHighlightingStrategy
     {
-        string Name { get; }
     }
 
     public static class HighlightingStrategyFactory
@@ -12,17 +11,11 @@ namespace ICSharpCode.TextEditor.Document
         /// <summary>The strategy for a language name such as "Python" or "TSQL".</summary>
         public static IHighlightingStrategy CreateHighlightingStrategy(string name)
         {
-            return new NamedHighlightingStrategy(string.IsNullOrEmpty(name) ? "Default" : name);
+            return new PlainHighlightingStrategy();
         }
 
-        private class NamedHighlightingStrategy : IHighlightingStrategy
+        private class PlainHighlightingStrategy : IHighlightingStrategy
         {
-            public NamedHighlightingStrategy(string name)
-            {
-                Name = name;
-            }
-
-            public string Name { get; private set; }
         }
     }
 }
