@@ -10,8 +10,6 @@ namespace ICSharpCode.TextEditor
 {
     public class TextEditorControl : UserControl
     {
-        private const int TabIndent = 4;
-
         private readonly TextBox _textBox;
         private readonly TextBoxDocument _document;
 
@@ -27,8 +25,6 @@ namespace ICSharpCode.TextEditor
                 Dock = DockStyle.Fill,
                 Font = new Font(FontFamily.GenericMonospace, 10f)
             };
-            _textBox.TextChanged += (s, e) => OnTextChanged(e);
-            _textBox.KeyDown += TextBox_KeyDown;
             Controls.Add(_textBox);
             _document = new TextBoxDocument(_textBox);
             Encoding = Encoding.UTF8;
@@ -54,7 +50,6 @@ namespace ICSharpCode.TextEditor
         /// <summary>The encoding of the script text read and written through the editor.</summary>
         public Encoding Encoding { get; set; }
 
-        /// <summary>When set, the Tab key puts spaces instead of a tab.</summary>
         public bool ConvertTabsToSpaces { get; set; }
 
         public LineViewerStyle LineViewerStyle { get; set; }
@@ -76,15 +71,6 @@ namespace ICSharpCode.TextEditor
         public bool ShowTabs { get; set; }
 
         public bool ShowVRuler { get; set; }
-
-        private void TextBox_KeyDown(object sender, KeyEventArgs e)
-        {
-            if (e.KeyCode == Keys.Tab && e.Modifiers == Keys.None && ConvertTabsToSpaces && !_textBox.ReadOnly)
-            {
-                _textBox.SelectedText = new string(' ', TabIndent);
-                e.SuppressKeyPress = true;
-            }
-        }
 
         /// <summary>The document is the text of the text box.</summary>
         private class TextBoxDocument : IDocument
