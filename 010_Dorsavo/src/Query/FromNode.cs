@@ -28,7 +28,7 @@ namespace Dorsavo.Query
             if (preNode == null)
                 throw new ArgumentNullException("preNode");
 
-            if (string.IsNullOrEmpty(entityName))
+            if (string.IsNullOrEmpty("entityName"))
                 throw new ArgumentNullException("entityName");
 
             // 2012.5.11 增加WITH(NOLOCK)的支持
