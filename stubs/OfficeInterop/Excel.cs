@@ -26,18 +26,16 @@ namespace Microsoft.Office.Interop.Excel
             object writeResPassword, object ignoreReadOnlyRecommended, object origin, object delimiter,
             object editable, object notify, object converter, object addToMru, object local, object corruptLoad)
         {
-            return new Workbook(XpsExport.CheckSource(fileName));
+            XpsExport.CheckSource(fileName);
+            return new Workbook();
         }
     }
 
     public class Workbook
     {
-        internal Workbook(string path)
+        internal Workbook()
         {
-            Path = path;
         }
-
-        internal string Path { get; private set; }
 
         public void ExportAsFixedFormat(XlFixedFormatType type, object fileName, object quality,
             object includeDocProperties, object ignorePrintAreas, object from, object to,

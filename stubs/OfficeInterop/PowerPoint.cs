@@ -35,18 +35,16 @@ namespace Microsoft.Office.Interop.PowerPoint
 
         public Presentation Open(string fileName, MsoTriState readOnly, MsoTriState untitled, MsoTriState withWindow)
         {
-            return new Presentation(XpsExport.CheckSource(fileName));
+            XpsExport.CheckSource(fileName);
+            return new Presentation();
         }
     }
 
     public class Presentation
     {
-        internal Presentation(string path)
+        internal Presentation()
         {
-            Path = path;
         }
-
-        internal string Path { get; private set; }
 
         public void ExportAsFixedFormat(string path, PpFixedFormatType formatType, PpFixedFormatIntent intent,
             MsoTriState frameSlides, PpPrintHandoutOrder handoutOrder, PpPrintOutputType outputType,

@@ -42,7 +42,8 @@ namespace Microsoft.Office.Interop.Word
         /// <summary>A new document based on the template file.</summary>
         public Document Add(ref object template, ref object newTemplate, ref object documentType, ref object visible)
         {
-            Document doc = new Document(XpsExport.CheckSource((string)template));
+            XpsExport.CheckSource((string)template);
+            Document doc = new Document();
             _app.ActiveDocument = doc;
             return doc;
         }
@@ -50,12 +51,9 @@ namespace Microsoft.Office.Interop.Word
 
     public class Document
     {
-        internal Document(string path)
+        internal Document()
         {
-            Path = path;
         }
-
-        internal string Path { get; private set; }
 
         public void ExportAsFixedFormat(string outputFileName, WdExportFormat format, bool openAfterExport,
             WdExportOptimizeFor optimizeFor, WdExportRange range, int from, int to, WdExportItem item,

@@ -7,13 +7,12 @@ namespace Microsoft.Office.Interop
 {
     internal static class XpsExport
     {
-        internal static string CheckSource(string path)
+        internal static void CheckSource(string path)
         {
             if (!File.Exists(path))
             {
                 throw new FileNotFoundException("The document was not found.", path);
             }
-            return path;
         }
 
         internal static void WriteBlankPage(string xpsPath)
