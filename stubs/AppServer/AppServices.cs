@@ -15,7 +15,6 @@ namespace Dorsavo.Stubs.AppServer
     {
         readonly string _dataDir;
         readonly Dictionary<string, Dictionary<string, object>> _sessions = new Dictionary<string, Dictionary<string, object>>();
-        readonly Dictionary<string, DateTime> _heartbeats = new Dictionary<string, DateTime>();
 
         public AppServices(string dataDir)
         {
@@ -55,7 +54,9 @@ namespace Dorsavo.Stubs.AppServer
                 case "GlobalService.SendHeartbeat":
                     lock (_sessions)
                     {
-                        if (_sessions.ContainsKey((string)args[0])) _heartbeats[(string)args[0]] = DateTime.Now;
+                        // A heartbeat keeps a known session; any other is refused.
+                        if (args[0] == null || !_sessions.ContainsKey((string)args[0]))
+                            throw new KeyNotFoundException("unknown session key: " + args[0]);
                     }
                     return null;
                 case "GlobalService.GetSysParam":
@@ -95,7 +96,6 @@ namespace Dorsavo.Stubs.AppServer
             lock (_sessions)
             {
                 _sessions[sessionId] = user;
-                _heartbeats[sessionId] = DateTime.Now;
             }
             return new List<object> { 1, sessionId, user };
         }

@@ -31,17 +31,10 @@ namespace Dorsavo.Client.Entry
                 _link.GetArguments(builder, builder.Capacity);
                 return builder.ToString();
             }
-            set { _link.SetArguments(value); }
         }
 
         public string WorkingDirectory
         {
-            get
-            {
-                StringBuilder builder = new StringBuilder(260);
-                _link.GetWorkingDirectory(builder, builder.Capacity);
-                return builder.ToString();
-            }
             set { _link.SetWorkingDirectory(value); }
         }
 
