@@ -292,8 +292,8 @@ namespace Dorsavo.Windows
         }
         /// <summary>
         /// An ID from the context's MENU_ID is used first. Failing that, the class name is tried,
-        /// e.g. "Tellera1203Page" gives "Tellera1203", and Substring(3) gives 1203. A digit run beyond
-        /// Int32 range makes Int32.Parse throw.
+        /// e.g. "Tellera1203Page" gives "Tellera1203", whose digits after "Tellera" give 1203. A digit
+        /// run beyond Int32 range makes Int32.Parse throw.
         /// </summary>
         private void InternalSet()
         {
@@ -316,7 +316,7 @@ namespace Dorsavo.Windows
                 Match match = regex.Match(GetType().Name);
                 if (match.Success)
                 {
-                    PageMenuID = Int32.Parse(match.Value.Substring(3));
+                    PageMenuID = Int32.Parse(match.Value.Substring("Tellera".Length));
                 }
             }
             #endregion

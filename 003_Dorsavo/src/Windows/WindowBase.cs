@@ -643,12 +643,12 @@ namespace Dorsavo.Windows
             if (PageMenuID <= 0)
             {
                 // The first "Tellera" plus digits in the class name gives the id. For example,
-                // Tellera1203Edit gives 1203, after Substring(3) drops "Tellera".
+                // Tellera1203Edit gives 1203, the digits after "Tellera".
                 Regex reg = new Regex(@"Tellera\d+");
                 Match resultMath = reg.Match(GetType().Name);
                 if (resultMath.Success)
                 {
-                    PageMenuID = int.Parse(resultMath.Value.Substring(3));
+                    PageMenuID = int.Parse(resultMath.Value.Substring("Tellera".Length));
                 }
             }
             if (String.IsNullOrEmpty(Title))
