@@ -27,7 +27,7 @@ namespace Dorsavo.Client.Entry
 
             ClientEntry.Init();
             // An error nobody handled is shown, and logged to the server, by the error window.
-            ClientEntry.UnhandledException += ex => Current.Dispatcher.BeginInvoke(new Action(() => ErrorWindow.ShowWindow(ex)));
+            ClientEntry.UnhandledException += ex => Current.Dispatcher.BeginInvoke(new Action(() => ShowError(ex)));
             AppConfig.ReadFromFile(e.Args);
             ClientUtils.Init();
 
@@ -44,6 +44,23 @@ namespace Dorsavo.Client.Entry
             MainWindow window = new MainWindow();
             this.MainWindow = window;
             window.Show();
+        }
+
+        /// <summary>
+        /// A session the server no longer knows (TelleraTimeoutException) goes back to the login, which
+        /// shows the hint to log in again; any other error goes to the error window.
+        /// </summary>
+        private static void ShowError(Exception ex)
+        {
+            if (!(ex is TelleraTimeoutException))
+            {
+                ErrorWindow.ShowWindow(ex);
+                return;
+            }
+            IsTimeout = true;
+            CloseAllPageFrame();
+            LoginUserInfo.Current = new LoginUserInfo(null, string.Empty);
+            ShowMainInterface();
         }
 
         /// <summary>
