@@ -1,4 +1,7 @@
 using Dorsavo.Converter;
+using Dorsavo.Executer;
+
+[assembly: PreExecute(typeof(DictResetExecutor), ExecutePriority.Normal, true)]
 
 namespace Dorsavo.Executer
 {
