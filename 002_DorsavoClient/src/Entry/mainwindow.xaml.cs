@@ -371,8 +371,8 @@ namespace Dorsavo.Client.Entry
                     // runs.
                     if(created | isManual)
                     {
-                        Upgrade.AutoUpgrader.ServerAddr = AppConfig.ServerAddr;
-                        Upgrade.AutoUpgrader.Port = AppConfig.ServerPort;
+                        Upgrade.AutoUpgrader.ServerAddr = AppConfig.CurrServerAddr;
+                        Upgrade.AutoUpgrader.Port = AppConfig.CurrServerPort;
 
                         Upgrade.AutoUpgrader upgrader = new Upgrade.AutoUpgrader();
                         upgrader.IsManual = isManual;
