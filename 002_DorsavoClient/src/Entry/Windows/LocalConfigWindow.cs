@@ -198,9 +198,9 @@ namespace Dorsavo.Client.Entry.Windows
                 if (i == AppConfig.IEVersion)
                     this.cmbIEVersion.SelectedItem = i.ToString();
             }
-            // This runs after the loop and selects the installed browser version, so a saved
-            // AppConfig.IEVersion chosen in the loop does not stay selected.
-            this.cmbIEVersion.SelectedItem = ClientUtils.GetIEVersion();
+            // A saved AppConfig.IEVersion outside the list falls back to the installed browser version.
+            if (this.cmbIEVersion.SelectedItem == null)
+                this.cmbIEVersion.SelectedItem = ClientUtils.GetIEVersion().ToString();
 
             if (!string.IsNullOrWhiteSpace(AppConfig.ServerAddrList))
             {
