@@ -35,14 +35,15 @@ namespace Dorsavo.Controls
             Padding = new Thickness(0);
             Foreground = Brushes.Blue;
 
-            // Text content is shown in a TextBlock whose underline follows LinkTextDecorations.
+            // Text content is shown in a TextBlock whose underline follows LinkTextDecorations; an element
+            // (a picture, a panel) is shown as itself.
             FrameworkElementFactory text = new FrameworkElementFactory(typeof(TextBlock));
             text.SetBinding(TextBlock.TextProperty, new Binding());
             text.SetBinding(TextBlock.TextDecorationsProperty, new Binding("LinkTextDecorations")
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor, typeof(TelleraLinkLabel), 1)
             });
-            ContentTemplate = new DataTemplate { VisualTree = text };
+            ContentTemplateSelector = new TextTemplateSelector(new DataTemplate { VisualTree = text });
             UpdateUnderline();
         }
 
@@ -133,6 +134,21 @@ namespace Dorsavo.Controls
             RaiseEvent(new RoutedEventArgs(ClickEvent, this));
             if (Url != null)
                 RaiseEvent(new RequestNavigateEventArgs(Url, null) { RoutedEvent = RequestNavigateEvent, Source = this });
+        }
+
+        private sealed class TextTemplateSelector : DataTemplateSelector
+        {
+            private readonly DataTemplate _textTemplate;
+
+            public TextTemplateSelector(DataTemplate textTemplate)
+            {
+                _textTemplate = textTemplate;
+            }
+
+            public override DataTemplate SelectTemplate(object item, DependencyObject container)
+            {
+                return item is UIElement ? null : _textTemplate;
+            }
         }
     }
 }
