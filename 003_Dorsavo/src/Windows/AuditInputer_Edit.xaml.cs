@@ -150,6 +150,36 @@ namespace Dorsavo.Windows
             });
         }
 
+        private void btnSave_Click(object sender, RoutedEventArgs e)
+        {
+            DataView dv = dgList.ItemsSource as DataView;
+            if (dv == null)
+            {
+                return;
+            }
+
+            // Only the rows whose content was edited are written; they are taken before the wait
+            // prompt and accepted locally once the server has them.
+            DataTable table = dv.Table;
+            DataRow[] rows = table.Rows.Cast<DataRow>().Where(r => r.RowState == DataRowState.Modified).ToArray();
+            ShowWaitPromptAsync("", ee =>
+            {
+                foreach (DataRow row in rows)
+                {
+                    ClientLibraryServices.EditStatementDictItem(DbValueConvert.ToInt64(row["DICT_ID"], 0),
+                        DbValueConvert.ToString(row["DICT_CONTENT"], ""));
+                }
+            }, ee =>
+            {
+                foreach (DataRow row in rows)
+                {
+                    row.AcceptChanges();
+                }
+                this._hasSaved = true;
+                this.IsDataModified = false;
+            });
+        }
+
         private bool _hasSaved;
 
         protected override void OnClosing(CancelEventArgs e)
