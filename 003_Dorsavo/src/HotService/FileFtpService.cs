@@ -574,9 +574,9 @@ namespace Dorsavo.HotService
                 }
                 byte[] receiveData;
                 int commRet = commClient.Receive(out receiveData);
-                // -4 is treated as "file does not exist". The method returns without writing to
-                // the stream and without throwing.
-                if (commRet == -4) // 文件不存在
+                // FileNotFound (404) means the file does not exist. The method returns without
+                // writing to the stream and without throwing.
+                if (commRet == (int)ErrorCode.FileNotFound) // 文件不存在
                 {
                     fileTime = DateTime.MinValue;
                     fileAttr = 0;
