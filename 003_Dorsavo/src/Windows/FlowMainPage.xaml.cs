@@ -178,6 +178,37 @@ namespace Dorsavo.Windows
 
             this.btnClose.Click += this.btnClose_Click;
         }
+        /// <summary>流程菜单的地址（MAIN_URLADDRESS、NODE_URLADDRESS）给出 WF_ID 和可选的 NODE_ID
+        /// </summary>
+        protected override void PageLoaded(RoutedEventArgs e)
+        {
+            base.PageLoaded(e);
+            try
+            {
+                this.WorkflowId = DbValueConvert.ToInt32(this.TelleraContext["WF_ID"], 0);
+                if (this.WorkflowId <= 0)
+                    throw new DesignException("没有传递流程ID！");
+
+                // The user's nodes of the flow, or only those NODE_ID names; keyed by NODE_ID so a
+                // row at another node finds its node again.
+                var nodeIds = DbValueConvert.ToString(this.TelleraContext["NODE_ID"], "");
+                this._nodeListTable = WorkflowEngineService.GetFlowNodeList(this.WorkflowId, nodeIds, LoginUserInfo.Current.UserId);
+                this._nodeListTable.SetPrimaryKey("NODE_ID");
+                var items = new List<TextValueItem<int>>();
+                foreach (DataRow row in this._nodeListTable.Rows)
+                    items.Add(new TextValueItem<int>(DbValueConvert.ToString(row["NODE_NAME"], ""), DbValueConvert.ToInt32(row["NODE_ID"], 0)) { Tag = row });
+                // The first node opens first; "<全部>" (NodeId 0, no node row) lists the instances of them all.
+                if (items.Count > 1)
+                    items.Add(new TextValueItem<int>("<全部>", 0));
+                this.cmbNodeType.ItemsSource = items;
+            }
+            catch (Exception x)
+            {
+                this._isLoadError = true;
+                this.PageFrame.ShowRightPrompt(x.Message);
+            }
+            this.OnShown(EventArgs.Empty);
+        }
         /// <summary>OnShown廷迟初始化
         /// </summary>
         public void OnShown(EventArgs e)
@@ -189,6 +220,8 @@ namespace Dorsavo.Windows
                 // 业务列表数据
                 var busiIds = DbValueConvert.ToString(this.TelleraContext["BUSI_ID"], "");
                 this._busiFlowTable = WorkflowEngineService.GetFlowBusiList(this.WorkflowId, busiIds, LoginUserInfo.Current.UserId);
+                // Keyed by BUSI_ID, so an instance row finds its business with Rows.Find.
+                this._busiFlowTable.SetPrimaryKey("BUSI_ID");
                 // Only businesses that are enabled and that the user has rights to may be created
                 // here; none at all is treated as an error.
                 var rows = this._busiFlowTable.Select("IS_ENABLED=1 AND IS_RIGHT=1");
