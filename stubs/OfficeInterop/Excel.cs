@@ -1,7 +1,7 @@
 // Stand-in for Excel (Office is not here): only the members Dorsavo.Common.Base calls.
 namespace Microsoft.Office.Interop.Excel
 {
-    public enum XlFixedFormatType { xlTypePDF = 0, xlTypeXPS = 1 }
+    public enum XlFixedFormatType { xlTypeXPS = 1 }
 
     public class Application
     {

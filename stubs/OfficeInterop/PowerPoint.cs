@@ -3,10 +3,10 @@ using Microsoft.Office.Core;
 
 namespace Microsoft.Office.Interop.PowerPoint
 {
-    public enum PpAlertLevel { ppAlertsNone = 1, ppAlertsAll = 2 }
-    public enum PpFixedFormatType { ppFixedFormatTypeXPS = 1, ppFixedFormatTypePDF = 2 }
-    public enum PpFixedFormatIntent { ppFixedFormatIntentScreen = 1, ppFixedFormatIntentPrint = 2 }
-    public enum PpPrintHandoutOrder { ppPrintHandoutVerticalFirst = 1, ppPrintHandoutHorizontalFirst = 2 }
+    public enum PpAlertLevel { ppAlertsNone = 1 }
+    public enum PpFixedFormatType { ppFixedFormatTypeXPS = 1 }
+    public enum PpFixedFormatIntent { ppFixedFormatIntentScreen = 1 }
+    public enum PpPrintHandoutOrder { ppPrintHandoutVerticalFirst = 1 }
     public enum PpPrintOutputType { ppPrintOutputSlides = 1 }
     public enum PpPrintRangeType { ppPrintAll = 1 }
 

@@ -1,9 +1,9 @@
 // Stand-in for Word (Office is not here): only the members Dorsavo.Common.Base calls.
 namespace Microsoft.Office.Interop.Word
 {
-    public enum WdAlertLevel { wdAlertsNone = 0, wdAlertsAll = -1 }
-    public enum WdExportFormat { wdExportFormatPDF = 17, wdExportFormatXPS = 18 }
-    public enum WdExportOptimizeFor { wdExportOptimizeForPrint = 0, wdExportOptimizeForOnScreen = 1 }
+    public enum WdAlertLevel { wdAlertsNone = 0 }
+    public enum WdExportFormat { wdExportFormatXPS = 18 }
+    public enum WdExportOptimizeFor { wdExportOptimizeForPrint = 0 }
     public enum WdExportRange { wdExportAllDocument = 0 }
     public enum WdExportItem { wdExportDocumentContent = 0 }
     public enum WdExportCreateBookmarks { wdExportCreateNoBookmarks = 0 }
