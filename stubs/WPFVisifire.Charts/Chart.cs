@@ -1,5 +1,5 @@
 // Stand-in for the Visifire charts' Chart, with only the members Dorsavo uses. It draws flat columns
-// for the points of its series, with the titles above, the value labels and the X axis labels;
+// for the points of its series, with the value labels and the X axis labels;
 // Theme, View3D and AnimationEnabled are kept as set.
 using System;
 using System.Collections.ObjectModel;
@@ -16,7 +16,6 @@ namespace Visifire.Charts
     {
         private const double AxisLabelWidth = 48;
         private const double AxisXLabelHeight = 20;
-        private const double TitleFontSize = 14;
         private const int AxisYIntervals = 4;
 
         private static readonly Brush[] Palette =
@@ -39,7 +38,6 @@ namespace Visifire.Charts
         {
             DataPointWidth = double.NaN;
             _series.CollectionChanged += Series_CollectionChanged;
-            _titles.CollectionChanged += (s, e) => InvalidateVisual();
         }
 
         public ObservableCollection<DataSeries> Series
@@ -79,17 +77,9 @@ namespace Visifire.Charts
             // The whole area takes the mouse, so the chart's tooltip shows anywhere on it.
             dc.DrawRectangle(Background ?? Brushes.Transparent, null, bounds);
 
-            double top = 0;
-            foreach (Title title in _titles)
-            {
-                FormattedText text = CreateText(title.Text, TitleFontSize, Foreground);
-                dc.DrawText(text, new Point(Math.Max(0, (bounds.Width - text.Width) / 2), top));
-                top += text.Height + 2;
-            }
-
             DataSeries[] series = _series.Where(s => s.DataPoints.Count > 0).ToArray();
-            Rect plot = new Rect(AxisLabelWidth, top + AxisXLabelHeight, Math.Max(0, bounds.Width - AxisLabelWidth - 4),
-                Math.Max(0, bounds.Height - top - 2 * AxisXLabelHeight));
+            Rect plot = new Rect(AxisLabelWidth, AxisXLabelHeight, Math.Max(0, bounds.Width - AxisLabelWidth - 4),
+                Math.Max(0, bounds.Height - 2 * AxisXLabelHeight));
             if (series.Length == 0 || plot.Width <= 0 || plot.Height <= 0)
             {
                 return;
@@ -145,8 +135,7 @@ namespace Visifire.Charts
                             ? point.YValue.ToString(CultureInfo.CurrentCulture)
                             : point.YValue.ToString(series[s].YValueFormatString, CultureInfo.CurrentCulture);
                         FormattedText label = CreateText(value, point.LabelFontSize, Foreground);
-                        double labelY = series[s].LabelStyle == LabelStyles.Inside ? column.Top + 2 : column.Top - label.Height - 2;
-                        dc.DrawText(label, new Point(column.Left + (column.Width - label.Width) / 2, labelY));
+                        dc.DrawText(label, new Point(column.Left + (column.Width - label.Width) / 2, column.Top - label.Height - 2));
                     }
                     if (s == 0 && !string.IsNullOrEmpty(point.AxisXLabel))
                     {

@@ -7,10 +7,9 @@ namespace Visifire.Charts
         Column
     }
 
-    /// <summary>Where a data point's label stands: above its column or inside its top.</summary>
+    /// <summary>Where a data point's label stands: above its column.</summary>
     public enum LabelStyles
     {
-        OutSide,
-        Inside
+        OutSide
     }
 }

@@ -3,6 +3,5 @@ namespace Visifire.Charts
 {
     public class Title
     {
-        public string Text { get; set; }
     }
 }

@@ -3,7 +3,6 @@ namespace ICSharpCode.TextEditor.Document
 {
     public enum LineViewerStyle
     {
-        None,
-        FullRow
+        None
     }
 }
