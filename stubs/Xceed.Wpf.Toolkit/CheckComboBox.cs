@@ -1,6 +1,5 @@
 // Stand-in for the Extended WPF Toolkit's CheckComboBox, with only the members Dorsavo uses: a
-// drop-down list of check boxes; the checked items are SelectedItems, and SelectedValue and Text
-// hold them joined by commas.
+// drop-down list of check boxes; SelectedValue and Text hold the checked items joined by commas.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -58,11 +57,6 @@ namespace Xceed.Wpf.Toolkit
             }
             SetCurrentValue(TemplateProperty, _template);
             _selectedItems.CollectionChanged += (s, e) => OnSelectedItemsChanged();
-        }
-
-        public IList<object> SelectedItems
-        {
-            get { return _selectedItems; }
         }
 
         public string SelectedValue

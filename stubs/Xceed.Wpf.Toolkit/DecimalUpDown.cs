@@ -1,16 +1,10 @@
 // Stand-in for the Extended WPF Toolkit's DecimalUpDown, with only the members Dorsavo uses.
 using System.Globalization;
-using System.Windows;
 
 namespace Xceed.Wpf.Toolkit
 {
     public class DecimalUpDown : NumericUpDown<decimal?>
     {
-        static DecimalUpDown()
-        {
-            IncrementProperty.OverrideMetadata(typeof(DecimalUpDown), new PropertyMetadata(1m));
-        }
-
         internal override bool TryParseText(string text, out decimal? value)
         {
             value = null;
@@ -32,15 +26,14 @@ namespace Xceed.Wpf.Toolkit
             return value.HasValue ? value.Value.ToString(CultureInfo.CurrentCulture) : string.Empty;
         }
 
-        internal override decimal? AddIncrement(decimal? value, decimal? increment, bool decrease)
+        internal override decimal? AddIncrement(decimal? value, bool decrease)
         {
             decimal current = value.GetValueOrDefault();
-            decimal step = increment.GetValueOrDefault();
             if (decrease)
             {
-                return current < decimal.MinValue + step ? decimal.MinValue : current - step;
+                return current < decimal.MinValue + 1 ? decimal.MinValue : current - 1;
             }
-            return current > decimal.MaxValue - step ? decimal.MaxValue : current + step;
+            return current > decimal.MaxValue - 1 ? decimal.MaxValue : current + 1;
         }
     }
 }

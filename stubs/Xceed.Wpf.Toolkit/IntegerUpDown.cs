@@ -1,17 +1,11 @@
 // Stand-in for the Extended WPF Toolkit's IntegerUpDown, with only the members Dorsavo uses.
 using System;
 using System.Globalization;
-using System.Windows;
 
 namespace Xceed.Wpf.Toolkit
 {
     public class IntegerUpDown : NumericUpDown<int?>
     {
-        static IntegerUpDown()
-        {
-            IncrementProperty.OverrideMetadata(typeof(IntegerUpDown), new PropertyMetadata(1));
-        }
-
         internal override bool TryParseText(string text, out int? value)
         {
             value = null;
@@ -33,10 +27,9 @@ namespace Xceed.Wpf.Toolkit
             return value.HasValue ? value.Value.ToString(CultureInfo.CurrentCulture) : string.Empty;
         }
 
-        internal override int? AddIncrement(int? value, int? increment, bool decrease)
+        internal override int? AddIncrement(int? value, bool decrease)
         {
-            long step = increment.GetValueOrDefault();
-            long result = value.GetValueOrDefault() + (decrease ? -step : step);
+            long result = value.GetValueOrDefault() + (decrease ? -1L : 1L);
             return (int)Math.Max(int.MinValue, Math.Min(int.MaxValue, result));
         }
     }

@@ -1,17 +1,11 @@
 // Stand-in for the Extended WPF Toolkit's LongUpDown, with only the members Dorsavo uses.
 using System;
 using System.Globalization;
-using System.Windows;
 
 namespace Xceed.Wpf.Toolkit
 {
     public class LongUpDown : NumericUpDown<long?>
     {
-        static LongUpDown()
-        {
-            IncrementProperty.OverrideMetadata(typeof(LongUpDown), new PropertyMetadata(1L));
-        }
-
         internal override bool TryParseText(string text, out long? value)
         {
             value = null;
@@ -33,10 +27,9 @@ namespace Xceed.Wpf.Toolkit
             return value.HasValue ? value.Value.ToString(CultureInfo.CurrentCulture) : string.Empty;
         }
 
-        internal override long? AddIncrement(long? value, long? increment, bool decrease)
+        internal override long? AddIncrement(long? value, bool decrease)
         {
-            decimal step = increment.GetValueOrDefault();
-            decimal result = value.GetValueOrDefault() + (decrease ? -step : step);
+            decimal result = value.GetValueOrDefault() + (decrease ? -1m : 1m);
             return (long)Math.Max(long.MinValue, Math.Min(long.MaxValue, result));
         }
     }

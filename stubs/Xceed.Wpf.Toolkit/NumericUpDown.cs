@@ -1,5 +1,5 @@
 // Stand-in for the Extended WPF Toolkit's NumericUpDown, with only the members Dorsavo uses: a
-// number typed in a text box or stepped by Increment with two buttons, kept within Minimum and Maximum.
+// number typed in a text box or stepped by one with two buttons, kept within Minimum and Maximum.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -9,9 +9,6 @@ namespace Xceed.Wpf.Toolkit
 {
     public abstract class NumericUpDown<T> : UpDownBase<T>
     {
-        public static readonly DependencyProperty IncrementProperty = DependencyProperty.Register("Increment", typeof(T),
-            typeof(NumericUpDown<T>), new PropertyMetadata(default(T)));
-
         private static ControlTemplate _template;
 
         protected NumericUpDown()
@@ -33,14 +30,8 @@ namespace Xceed.Wpf.Toolkit
             SetCurrentValue(TemplateProperty, _template);
         }
 
-        public T Increment
-        {
-            get { return (T)GetValue(IncrementProperty); }
-            set { SetValue(IncrementProperty, value); }
-        }
-
-        /// <summary>Value plus (or, decreasing, minus) increment; no value counts as 0.</summary>
-        internal abstract T AddIncrement(T value, T increment, bool decrease);
+        /// <summary>Value plus (or, decreasing, minus) one; no value counts as 0.</summary>
+        internal abstract T AddIncrement(T value, bool decrease);
 
         public override void OnApplyTemplate()
         {
@@ -64,7 +55,7 @@ namespace Xceed.Wpf.Toolkit
                 return;
             }
             CommitText();
-            SetCurrentValue(ValueProperty, AddIncrement(Value, Increment, decrease));
+            SetCurrentValue(ValueProperty, AddIncrement(Value, decrease));
         }
     }
 }
