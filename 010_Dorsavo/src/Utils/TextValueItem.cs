@@ -66,13 +66,6 @@ namespace Dorsavo.Utils
 			}
 		}
 
-		public override void SaveToStream(Stream stream)
-		{
-			base.SaveToStream(stream);
-			WriteValue(stream, _text);
-			WriteValue(stream, _value);
-		}
-
 		public override void ReadFromStream(Stream stream)
 		{
 			base.ReadFromStream(stream);
@@ -92,10 +85,6 @@ namespace Dorsavo.Utils
 	public class TextValueItem<T> : TextValueItem
 	{
 		private T _value;
-
-		public TextValueItem()
-		{
-		}
 
 		public TextValueItem(string text, T value)
 			: base(text)
