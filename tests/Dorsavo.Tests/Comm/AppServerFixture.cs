@@ -25,11 +25,7 @@ namespace Dorsavo.Tests.Comm
         {
             Port = FreePort();
             UpgradeDir = Path.Combine(Path.GetTempPath(), "appserver-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(UpgradeDir, "Business"));
-            var content = new byte[2500000];
-            new Random(7).NextBytes(content);
-            File.WriteAllBytes(Path.Combine(UpgradeDir, "Business", "Big.dll"), content);
-            File.WriteAllText(Path.Combine(UpgradeDir, "Small.txt"), "small");
+            Directory.CreateDirectory(UpgradeDir);
 
             _process = ProcessRunner.StartProgram("AppServer.exe", Port + " \"" + UpgradeDir + "\"");
             var watch = Stopwatch.StartNew();

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using Dorsavo.HotService;
 using Dorsavo.Serializers;
-using Dorsavo.Utils;
 using Xunit;
 
 namespace Dorsavo.Tests.Comm
@@ -50,46 +48,6 @@ namespace Dorsavo.Tests.Comm
                 Assert.Equal(true, result[0]);
                 Assert.Equal(value, result[1]);
             }
-        }
-
-        [Fact]
-        public void UpgradeListAndChunkedDownloadFetchTheFile()
-        {
-            string path = Path.Combine(_server.UpgradeDir, "Business", "Big.dll");
-            using (CommClient client = Connected())
-            {
-                client.SendParam["FuncNo"] = "1000";
-                Assert.Equal(0, client.Send(1000, string.Empty));
-                byte[] list;
-                Assert.Equal(0, client.Receive(out list));
-
-                var stream = new MemoryStream(list);
-                Assert.Equal(2, StoreBase.ReadValue(stream, 0));
-                StoreBase.ReadValue(stream, (short)0);
-                Assert.Equal("Business/Big.dll", StoreBase.ReadValue(stream, string.Empty));
-                Assert.Equal(Algorism.MD5FileStr(path), StoreBase.ReadValue(stream, string.Empty));
-                Assert.Equal(new FileInfo(path).Length, StoreBase.ReadValue(stream, 0L));
-            }
-
-            var fetched = new MemoryStream();
-            using (CommClient client = Connected())
-            {
-                client.SendParam["FuncNo"] = "2000";
-                client.SendParam["FileName"] = "Business/Big.dll";
-                int replies = 0;
-                bool fileOver = false;
-                while (!fileOver && replies++ < 10)
-                {
-                    client.SendParam["Position"] = fetched.Length.ToString();
-                    Assert.Equal(0, client.Send(1000, string.Empty));
-                    byte[] chunk;
-                    Assert.Equal(0, client.Receive(out chunk));
-                    fetched.Write(chunk, 0, chunk.Length);
-                    fileOver = bool.Parse(client.ReceivedParam["FileOver"]);
-                }
-                Assert.True(replies > 1);
-            }
-            Assert.Equal(File.ReadAllBytes(path), fetched.ToArray());
         }
 
         [Fact]

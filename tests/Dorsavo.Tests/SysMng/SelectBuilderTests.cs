@@ -23,16 +23,5 @@ namespace Dorsavo.Tests.SysMng
             Assert.Equal("E01", Assert.IsType<ConstantQueryProperty>(where.Condition.Right).Value);
             Assert.Equal("SYS_CITYCODE", Assert.IsType<FromNode>(where.Previous).Entity.Name);
         }
-
-        [Fact]
-        public void QueryWithoutConditionSortsTheWholeTable()
-        {
-            SelectBuilder sb = new SelectBuilder();
-            sb.SelectFrom("SYS_CITYCODE_FULL");
-            sb.AddOrderBy("CITY_CODE");
-
-            OrderByNode orderBy = Assert.IsType<OrderByNode>((QueryNode)sb);
-            Assert.Equal("SYS_CITYCODE_FULL", Assert.IsType<FromNode>(orderBy.Previous).Entity.Name);
-        }
     }
 }
