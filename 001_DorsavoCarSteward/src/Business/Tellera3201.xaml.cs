@@ -395,7 +395,7 @@ namespace Dorsavo.CarSteward.Business
             importer.CsvSeparator = '\t';
             importer.IncludeTitle = true;
             importer.SheetName = "车辆信息名册";
-            importer.ImportType = Dorsavo.Business.ImportColumnType.Sequence;
+            importer.ImportType = Dorsavo.Business.ImportColumnType.ByMapping;
 
             //生成对应关系
             int i = 0;
