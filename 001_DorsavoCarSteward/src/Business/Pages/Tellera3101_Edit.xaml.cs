@@ -342,7 +342,7 @@ namespace Dorsavo.CarSteward.Business.Pages
 				newRow["CHARGE_TYPE"] = _chargeType;
 				newRow["CHARGE_TIME"] = DbUtils.GetServerDateTime(1);
 				newRow["EXPIRE_TIME"] = DateTime.Now.AddYears( 1 );
-				_chargeTable.Rows.Add();
+				_chargeTable.Rows.Add( newRow );
 
 				_chargeData = DynamicBuilder.ToDynamicEntity<DynamicData>( newRow );
 				_chargeData.PropertyChanged += ChargeData_PropertyChanged;

@@ -170,6 +170,7 @@ namespace Dorsavo.CarSteward.Business.Pages
                     // Expects the result to hold at least one row whose ORDER_NAME is a string.
                     string prompt = (string)dt.Rows[0]["ORDER_NAME"];
                     ShowInformation(string.Format("{0}：提交成功。", prompt), "", MessageBoxButton.OK);
+                    DialogResult = true;
                 },
                 null);
         }
