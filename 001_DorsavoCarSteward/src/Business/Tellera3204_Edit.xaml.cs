@@ -1,8 +1,11 @@
 using System;
+using System.Data;
+using System.IO;
 using System.Windows;
 using Dorsavo.CarSteward.Services;
 using Dorsavo.DataEntity;
 using Dorsavo.DataSource;
+using Dorsavo.HotService;
 using Dorsavo.Windows;
 
 namespace Dorsavo.CarSteward.Business
@@ -38,6 +41,10 @@ namespace Dorsavo.CarSteward.Business
             }, ee =>
             {
                 this.DataSet = ee.Result as TelleraDataSet;
+                this.DataSet[0].TableName = "ECS_DOC_MASTER";
+                this.DataSet[0].SetPrimaryKey("DOC_ID");
+                this.DataSet[1].TableName = "ECS_DOC_ATTACHS";
+                this.DataSet[1].SetPrimaryKey("KEY_ID");
                 this.DataContext = this.DataSet[0].DefaultView[0];
                 dgAttachs.ItemsSource = this.DataSet[1].DefaultView;
                 edtTitle.Focus();
@@ -61,7 +68,6 @@ namespace Dorsavo.CarSteward.Business
 
             try
             {
-                // 表名和主键随服务端返回的数据表一起给出
                 this.DataSet.SaveToRemoteDb();
                 this.DataSet.ForEach(table => table.AcceptChanges());
             }
@@ -73,6 +79,50 @@ namespace Dorsavo.CarSteward.Business
 
             this.HasSaved = true;
             this.DialogResult = true;
+        }
+
+        private void btnAddText_Click(object sender, RoutedEventArgs e)
+        {
+            AddAttach(1, null);
+        }
+
+        private void btnAddImage_Click(object sender, RoutedEventArgs e)
+        {
+            var dlg = new Microsoft.Win32.OpenFileDialog { Filter = "图片文件|*.jpg;*.jpeg;*.png;*.bmp;*.gif" };
+            if (dlg.ShowDialog() == true)
+                AddAttach(2, dlg.FileName);
+        }
+
+        /// <summary>
+        /// 服务端生成附件记录（图片先上传），本地行随后只需更新内容
+        /// </summary>
+        private void AddAttach(int type, string localFile)
+        {
+            if (this.DataSet == null)
+                return;
+            var table = this.DataSet[1];
+            int orderNum = table.Rows.Count + 1;
+            base.ShowWaitPromptAsync("添加附件...", ee =>
+            {
+                string content = "";
+                if (localFile != null)
+                {
+                    content = FileFtpService.NewFullPath(Path.GetExtension(localFile));
+                    FileFtpService.UploadToServer(content, localFile);
+                }
+                ee.Result = new object[] { ECS_Article_Service.DocAttachAdd(_docId, orderNum, type), content };
+            }, ee =>
+            {
+                var result = (object[])ee.Result;
+                DataRow row = table.NewRow();
+                row["KEY_ID"] = result[0];
+                row["DOC_ID"] = _docId;
+                row["ORDER_NUM"] = orderNum;
+                row["ATTACH_TYPE"] = type;
+                table.Rows.Add(row);
+                row.AcceptChanges();
+                row["CONTENT"] = result[1];
+            });
         }
 
         protected override void btnCnacelClick()
