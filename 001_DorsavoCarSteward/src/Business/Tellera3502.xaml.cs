@@ -524,7 +524,7 @@ namespace Dorsavo.CarSteward.Business
         }
         private void btnHome_Click(object sender, RoutedEventArgs e)
         {
-            tvFolderTree.SetSelectedItem("");
+            tvFolderTree.SetSelectedItem("0");
         }
         private void btnFindFile_Click(object sender, RoutedEventArgs e)
         {

@@ -30,7 +30,15 @@ namespace Dorsavo.CarSteward.Business {
             edtAccessPswd.Password = DbValueConvert.ToString(_fileRow["ACCESSPSWD"], "");
 
             DataColumnCollection columns = _fileRow.Row.Table.Columns;
-            if (columns.Contains("ORGANIDS")) edtOrganNames.Text = _organIds = DbValueConvert.ToString(_fileRow["ORGANIDS"], "");
+            if (columns.Contains("ORGANIDS")) _organIds = DbValueConvert.ToString(_fileRow["ORGANIDS"], "");
+            if (_organIds != "") {
+                //显示部门名称
+                string[] idValues = _organIds.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                DataTable organTable = GlobalService.GetOrganTable(LoginUserInfo.Current.EntCode);
+                edtOrganNames.Text = string.Join(",", organTable.Rows.Cast<DataRow>()
+                    .Where(row => idValues.Contains(DbValueConvert.ToString(row["ORGAN_ID"], "")))
+                    .Select(row => DbValueConvert.ToString(row["ORGAN_NAME"], "")));
+            }
             if (columns.Contains("ISAUTODELETE")) cbAutoDelete.IsChecked = _fileRow["ISAUTODELETE"].ToBoolean(false);
             if (columns.Contains("AUTODELETEDATE") && !_fileRow["AUTODELETEDATE"].IsNullOrDbNull()) dpAutoDelete.SelectedDate = _fileRow["AUTODELETEDATE"].ToDateTime();
 
@@ -68,6 +76,10 @@ namespace Dorsavo.CarSteward.Business {
             }
 
             _fileRow["ACCESSPSWD"] = accessPswd;
+            DataColumnCollection columns = _fileRow.Row.Table.Columns;
+            if (columns.Contains("ORGANIDS")) _fileRow["ORGANIDS"] = _organIds;
+            if (columns.Contains("ISAUTODELETE")) _fileRow["ISAUTODELETE"] = isAutoDelete;
+            if (columns.Contains("AUTODELETEDATE")) _fileRow["AUTODELETEDATE"] = autoDeleteDate;
             _fileRow.EndEdit();
             _fileRow.Row.AcceptChanges();
             this.DialogResult = true;

@@ -107,7 +107,8 @@ namespace Dorsavo.CarSteward.Business {
         }
 
         protected override void btnSubmitClick() {
-            if (tvFolderTree.SelectedItem.TreeId.ToInt64(0) == _currParentId || (_isDir && IsCurrentSubDir())) {
+            //当前目录为 0 时不限制：个人云盘共享到公共云盘时传 0，根目录也可作为目标
+            if ((_currParentId != 0 && tvFolderTree.SelectedItem.TreeId.ToInt64(0) == _currParentId) || (_isDir && IsCurrentSubDir())) {
                 base.ShowWarning("存储路径不能为当前存储路径！");
                 return;
             }

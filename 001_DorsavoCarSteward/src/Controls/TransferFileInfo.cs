@@ -118,7 +118,7 @@ namespace Dorsavo.CarSteward.Controls
                 if (this.m_IsBegining)
                 {
                     this.IsCompleted = true;
-                    if (m_IsCommon)
+                    if (m_IsCommon && m_Parent.IsUpload)
                     {
                         Dorsavo.CarSteward.Services.ECS_CloudFileService.AddFileRecord(m_CommonParentId
                             , this.Name, false, this.Size, m_CommonSavePath);
