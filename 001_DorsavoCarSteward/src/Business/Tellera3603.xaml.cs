@@ -29,7 +29,7 @@ namespace Dorsavo.CarSteward.Business
         private TelleraDataTable _userTable;
         private Tellera3603_Detail _detailWindow = null;
         /// <summary>
-        /// These columns are still in the result table but get no grid column; every other column
+        /// These columns are declared in the view and get no generated column; every other column
         /// is a per-date count column.
         /// </summary>
         private static string[] FixedColumns = new string[] { "USER_ID", "USER_NAME", "ORGAN_NAME", "HEADSHIP_NAME" };
