@@ -126,7 +126,11 @@ namespace Dorsavo.CarSteward.Services
         /// <param name="saveType">CarSaveType</param>
         public static long SaveTableRecord(DynamicData record, int saveType)
         {
-            return Invoke<long>("SaveTableRecord", new string[] { typeof(DynamicData).FullName, "System.Int32" }, new object[] { record, saveType });
+            // Tag holds what the editors keep on the client (a picked photo), so a copy without it
+            // is sent.
+            DynamicData sent = (DynamicData)record.Clone();
+            sent.Tag = null;
+            return Invoke<long>("SaveTableRecord", new string[] { typeof(DynamicData).FullName, "System.Int32" }, new object[] { sent, saveType });
         }
 
         /// <summary>
