@@ -19,6 +19,7 @@ namespace Dorsavo.DataSource
         public static void SaveToRemoteDb(this TelleraDataSet dataSet, int connNo = 0)
         {
             DataService.DataSaves(connNo, true, null, dataSet);
+            dataSet.AcceptChanges();
         }
     }
 }
