@@ -468,6 +468,7 @@ namespace Dorsavo.Platform.Designer
             int maxOrder = 0;
             foreach (DataRow dr in dt.Rows)
             {
+                if (dr.RowState == DataRowState.Deleted) { continue; }
                 if (maxOrder < (dr[DataEntityConst.FIELD_ORDERNO]).ToInt32(0))
                 {
                     maxOrder = (dr[DataEntityConst.FIELD_ORDERNO]).ToInt32(0);
@@ -1082,26 +1083,28 @@ namespace Dorsavo.Platform.Designer
         /// <param name="childTable">子数据表</param>
         private void SetChildPrimaryKey(IDynamicEntity masterEntity,TelleraDataTable childTable)
         {
-            // The key is (MENU_ID, SUB_ID, ORDERNO). With InsertAsUpdate set, rows that already
-            // exist are written as updates and are not rejected as duplicates. KeyAllowZeroValue
-            // lets SUB_ID be 0 for a master scheme.
-            childTable.SetPrimaryKey(DataEntityConst.FIELD_MENU_ID, DataEntityConst.FIELD_SUB_ID, DataEntityConst.FIELD_ORDERNO);
-            childTable.InsertAsUpdate = true;
-            childTable.KeyAllowZeroValue = true;
             int menuID = DbValueConvert.ToInt32(masterEntity[DataEntityConst.FIELD_MENU_ID], 0);
             int subID = DbValueConvert.ToInt32(masterEntity[DataEntityConst.FIELD_SUB_ID], 0);
             // ORDERNO is renumbered 1..n in the table's current row order. This is how moves done
             // with the up and down buttons reach the database. For example, stored orders 3, 7, 8
             // are saved as 1, 2, 3. MENU_ID and SUB_ID are copied from the master entity, so a
             // detail row can never point at another scheme.
+            // Deleted rows keep their stored values, and the key is set once the rows are renumbered.
             int orderID = 1;
             foreach (DataRow dr in childTable.Rows)
             {
+                if (dr.RowState == DataRowState.Deleted) { continue; }
                 dr[DataEntityConst.FIELD_MENU_ID] = menuID;
                 dr[DataEntityConst.FIELD_SUB_ID] = subID;
                 dr[DataEntityConst.FIELD_ORDERNO] = orderID;
                 orderID++;
             }
+            // The key is (MENU_ID, SUB_ID, ORDERNO). With InsertAsUpdate set, rows that already
+            // exist are written as updates and are not rejected as duplicates. KeyAllowZeroValue
+            // lets SUB_ID be 0 for a master scheme.
+            childTable.SetPrimaryKey(DataEntityConst.FIELD_MENU_ID, DataEntityConst.FIELD_SUB_ID, DataEntityConst.FIELD_ORDERNO);
+            childTable.InsertAsUpdate = true;
+            childTable.KeyAllowZeroValue = true;
         }
 
         /// <summary>
@@ -1110,12 +1113,12 @@ namespace Dorsavo.Platform.Designer
         /// <param name="entity">数据实体</param>
         private void SaveAllDetailData(IDynamicEntity entity)
         {
-            // Keys must be set on every table before the single remote save that follows.
-            foreach (TelleraDataTable dt in _dynamicSet)
-            { SetChildPrimaryKey(entity, dt); }
-
             try
             {
+                // Keys must be set on every table before the single remote save that follows.
+                foreach (TelleraDataTable dt in _dynamicSet)
+                { SetChildPrimaryKey(entity, dt); }
+
                 // Page state is reset only after the remote save succeeds. On failure the page
                 // stays in Add or Edit so the user can retry, and _isSaving is cleared on both
                 // paths.
@@ -1129,6 +1132,13 @@ namespace Dorsavo.Platform.Designer
             {
                 ShowWarning(ex.Message);
                 _isSaving= false;
+            }
+            finally
+            {
+                // The key serves the save only: rows moved, inserted or pasted afterwards may
+                // share an ORDERNO until the next save renumbers them.
+                foreach (TelleraDataTable dt in _dynamicSet)
+                { dt.PrimaryKey = null; }
             }
         }
 
@@ -1216,6 +1226,7 @@ namespace Dorsavo.Platform.Designer
             {
                 foreach(DataRow dr in _dynamicSet[3].Rows)
                 {
+                    if (dr.RowState == DataRowState.Deleted) { continue; }
                     int subMenuID = DbValueConvert.ToInt32(dr[DataEntityConst.FIELD_SUB_MENUID], 0);
                     int subSubID = DbValueConvert.ToInt32(dr[DataEntityConst.FIELD_SUB_SUBID], 0);
                     if(subMenuID <=0)
