@@ -693,6 +693,11 @@ namespace Dorsavo.Platform.Designer
             if (b0 != null) { b0.UpdateSource(); };
 
             DataRowView currParam = dgQueryParams.SelectedItem as DataRowView;
+            // Control, input and button type changes of the shown row are followed by
+            // Tellera401_DataPropertyChanged; the row shown before is let go.
+            DataRowView lastParam = grdParamSets.DataContext as DataRowView;
+            if (lastParam != null) { lastParam.PropertyChanged -= Tellera401_DataPropertyChanged; }
+            if (currParam != null) { currParam.PropertyChanged += Tellera401_DataPropertyChanged; }
             grdParamSets.DataContext = currParam;
             grdChangedScript.DataContext = currParam;
             SetButtonScriptText();
