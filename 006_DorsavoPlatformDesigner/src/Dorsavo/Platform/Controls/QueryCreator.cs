@@ -1898,7 +1898,7 @@ namespace Dorsavo.Platform.Controls
                 param["CurrentRow"] = currRow.DataRow;
             }
 
-            PageBase.NavigateToXaml(strList[1], paramList[0], param);
+            PageBase.NavigateToXaml(strList[0], paramList[0], param);
         }
 
         private void ButtonWindow_Click(ButtonData data)
