@@ -1,3 +1,5 @@
+// Stand-in for the HTML editor library (Dorsavo.Controls.WpfHtmlEditor) that is not here: the bulletin
+// HTML is edited as plain text and, read-only, shown in the WebBrowser.
 using System.Windows;
 using System.Windows.Controls;
 
