@@ -1001,7 +1001,7 @@ namespace Dorsavo.Utils
                     }
                     if (isExists) continue;
                 }
-                listItems.Add(new TextValueItem(currText, currValue));
+                listItems.Add(new TextValueItem<string>(currText, currValue));
             }
         }
         /// <summary>
