@@ -137,9 +137,16 @@ namespace Dorsavo.Platform.SysMng
             {
                 foreach (System.Data.DataRow dr in selectedRows)
                 {
-                    // Picked rows are added to the enterprise table so they are saved together in
-                    // one SaveToRemoteDb call.
-                    _cityTable.Rows.Add(dr);//保存入备份表来准备保存
+                    // Picked rows are copied into the enterprise table, column by column, so they
+                    // are saved together in one SaveToRemoteDb call.
+                    System.Data.DataRow newRow = _cityTable.NewRow();
+                    foreach (System.Data.DataColumn col in dr.Table.Columns)
+                    {
+                        if (_cityTable.Columns.Contains(col.ColumnName))
+                            newRow[col.ColumnName] = dr[col];
+                    }
+                    newRow["ENT_CODE"] = LoginUserInfo.Current.EntCode;
+                    _cityTable.Rows.Add(newRow);//保存入备份表来准备保存
                 }
                 _cityTable.SaveToRemoteDb();
                 _cityTable.AcceptChanges();
