@@ -94,12 +94,16 @@ namespace Dorsavo.Platform.SysMng
 				// when a new row is added.
 				_sysTable.SetPrimaryKey("SYS_ID");
 				TelleraTreeViewItem firstItem = null;
+				// The systems hang under one root node (id "0"), which is neither edited nor loaded.
+				TelleraTreeViewItem rootItem = new TelleraTreeViewItem("所有系统");
+				rootItem.TreeId = "0";
+				tvSystem.Items.Add(rootItem);
 				foreach (DataRow dr in _sysTable.Rows)
 				{
 					TelleraTreeViewItem item = new TelleraTreeViewItem(String.Format("{0}({1})", dr["SYS_NAME"], dr["SYS_ID"]));
 					item.TreeId = DbValueConvert.ToString(dr["SYS_ID"], "");
 					item.TelleraTag = dr;
-					tvSystem.Items.Add(item);
+					rootItem.Items.Add(item);
 					if (firstItem == null)
 					{
 						firstItem = item;
