@@ -463,11 +463,12 @@ namespace Dorsavo.Platform.SysMng
 
         /// <summary>
         /// operType 1 means add and 2 means edit; any other value keeps the title from the XAML.
+        /// The control counts 0 add, 1 modify, 2 view, so it gets operType - 1.
         /// </summary>
         public Tellera105_Edit(int operType, DataRow currentRow)
         {
             InitializeComponent();
-            this._control = new Tellera105_Control(operType, currentRow);
+            this._control = new Tellera105_Control(operType - 1, currentRow);
             this.Content = this._control;
 
             switch (operType)
