@@ -294,8 +294,8 @@ namespace Dorsavo.Platform.FlowMng
                 var beginMinute = win.BeginTime.Minute;
                 var end = win.EndTime.Hour;
                 var endMinute = win.EndTime.Minute;
-                // This path opens a wait prompt itself; it is expected to be closed by the
-                // ShowWorkDay reload.
+                // This path opens a wait prompt itself and closes it before the ShowWorkDay reload,
+                // which opens its own.
                 this.ShowWaitPrompt("");
                 foreach (DateTime day in calCalendar.SelectedDates)
                 {
@@ -308,6 +308,7 @@ namespace Dorsavo.Platform.FlowMng
                         this.ShowError(ex.Message, "", MessageBoxButton.OK);
                     }
                 }
+                this.CloseWaitPrompt();
                 ShowWorkDay();
             }
         }
@@ -348,6 +349,7 @@ namespace Dorsavo.Platform.FlowMng
                     }
                 }
             }
+            this.CloseWaitPrompt();
             ShowWorkDay();
         }
         // 给标记背景着色。

@@ -136,6 +136,7 @@ namespace Dorsavo.Platform.SysMng
             }
             catch (Exception ex)
             {
+                this.CloseWaitPrompt();
                 this.ShowWarning(ex.Message);
             }
         }

@@ -154,6 +154,7 @@ namespace Dorsavo.Platform.SysRight
             catch (Exception ex)
             {
                 // On a failed save the dialog stays open so the user can correct and retry.
+                CloseWaitPrompt();
                 ShowWarning(ex.Message);
             }
         }

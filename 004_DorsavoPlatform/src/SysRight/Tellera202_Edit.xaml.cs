@@ -113,6 +113,7 @@ namespace Dorsavo.Platform.SysRight
 			}
 			catch (Exception ex)
 			{
+				CloseWaitPrompt();
 				ShowWarning(ex.Message, "", MessageBoxButton.OK);
 			}
 		}
