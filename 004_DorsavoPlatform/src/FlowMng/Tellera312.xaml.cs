@@ -177,6 +177,7 @@ namespace Dorsavo.Platform.FlowMng
                     this.ShowError(error.Message);
                 }
             }
+            this.CloseWaitPrompt();
             this.ShowWorkDay();
         }
         bool IsPrepare()
@@ -245,6 +246,7 @@ namespace Dorsavo.Platform.FlowMng
                         this.ShowError(error.Message);
                     }
                 }
+                this.CloseWaitPrompt();
                 this.ShowWorkDay();
             }
         }
@@ -287,6 +289,7 @@ namespace Dorsavo.Platform.FlowMng
                     }
                 }
             }
+            this.CloseWaitPrompt();
             this.ShowWorkDay();
         }
 
@@ -295,7 +298,7 @@ namespace Dorsavo.Platform.FlowMng
             Border item = sender as Border;
             // The colour is chosen by runtime type, not by Tag, and matches the two legend
             // swatches.
-            if ((item.DataContext as WorkDayBase) is HoliDayObject)
+            if ((item.DataContext as WorkDayBase) is HoliDayPersonal)
             {
                 item.Background = this.bdrHoliDay.Background;
             }
