@@ -36,16 +36,16 @@ namespace Dorsavo.Platform.SysRight
             _organId = organ_id;
             _organTable = organTable;
             // The whole department table is loaded into the tree so any node can be picked as the
-            // new parent.
-            DbUtils.ShowOrganTree(tvParentOrgan, organTable, 0, false);
+            // new parent; picking the root node moves the department to the top level.
+            DbUtils.ShowOrganTree(tvParentOrgan, organTable, 0, true);
         }
 
         protected override void PageLoaded(RoutedEventArgs e)
         {
             var currNode = tvParentOrgan.GetNodeByTreeId(_organId.ToString());
 
-            // A root department has no parent node, so _parentId stays null and the current-parent
-            // check never matches.
+            // A top-level department has the root node as its parent, so the root is preselected
+            // and refused as the current parent.
             if (currNode.ParentItem != null)
             {
                 _parentId = currNode.ParentItem.TreeId;
