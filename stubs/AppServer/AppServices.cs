@@ -1,5 +1,6 @@
 // Part of the application server stand-in (see Program.cs): ServiceNo 1100, the calls that the
-// client's service classes (GlobalService, ConfigManager, ...) send through TcpConnector.
+// client's service classes (GlobalService, ConfigManager, ...) send through TcpConnector. The calls
+// not served here by name are answered in Answers.cs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,14 +12,28 @@ using Dorsavo.Utils;
 
 namespace Dorsavo.Stubs.AppServer
 {
-    class AppServices
+    partial class AppServices
     {
         readonly string _dataDir;
+        readonly ClientCode _client;
         readonly Dictionary<string, Dictionary<string, object>> _sessions = new Dictionary<string, Dictionary<string, object>>();
 
         public AppServices(string dataDir)
         {
             _dataDir = dataDir;
+            // The client's assemblies: beside the stand-in, and in the client folder that
+            // settings.txt names (relative to the stand-in's folder) with its Business folder.
+            string clientDir = Path.Combine(dataDir, ReadSetting("ClientFolder") ?? ".");
+            _client = new ClientCode(dataDir, clientDir, Path.Combine(clientDir, "Business"));
+        }
+
+        /// <summary>Whether the session key belongs to a logged-in user.</summary>
+        public bool IsSession(string sessionId)
+        {
+            lock (_sessions)
+            {
+                return sessionId != null && _sessions.ContainsKey(sessionId);
+            }
         }
 
         /// <summary>The body is StoreBase.ToBytes(List{typeKey, service, method, argTypes, args});
@@ -29,11 +44,11 @@ namespace Dorsavo.Stubs.AppServer
             var call = (IList)StoreBase.FromBytes(body);
             string service = (string)call[1];
             string method = (string)call[2];
-            object[] args = call[4] as object[];
+            object[] args = call[4] as object[] ?? new object[0];
             object result;
             try
             {
-                result = Invoke(service + "." + method, args);
+                result = Invoke(service, method, call[3] as string[], args);
             }
             catch (Exception ex)
             {
@@ -43,35 +58,35 @@ namespace Dorsavo.Stubs.AppServer
             if (result != null) reply.Body = StoreBase.ToBytes(result, false);
         }
 
-        object Invoke(string name, object[] args)
+        object Invoke(string service, string method, string[] argTypes, object[] args)
         {
-            switch (name)
+            switch (service + "." + method)
             {
                 case "GlobalService.LoginSystem":
                     return LoginSystem((string)args[0], (string)args[1], (bool)args[2], args[4] as IDictionary);
                 case "GlobalService.GetUserMenus":
                     return new List<object> { true, ReadTable("menus.txt", "SYS_MENUS", true) };
                 case "GlobalService.SendHeartbeat":
-                    lock (_sessions)
-                    {
-                        // A heartbeat keeps a known session; any other is refused.
-                        if (args[0] == null || !_sessions.ContainsKey((string)args[0]))
-                            throw new KeyNotFoundException("unknown session key: " + args[0]);
-                    }
+                    // A heartbeat keeps a known session; any other is refused.
+                    if (!IsSession((string)args[0]))
+                        throw new KeyNotFoundException("unknown session key: " + args[0]);
                     return null;
                 case "GlobalService.GetSysParam":
                     return new List<object> { true, ReadSetting("SysParam." + args[0]) ?? args[1] };
+                case "GlobalService.GetConfigValue":
+                    return new List<object> { true, ReadSetting("ConfigValue." + args[0]) ?? args[2] };
                 case "ConfigManager.GetAppTitle":
                     return ReadSetting("AppTitle");
+                case "UserService.VerifyUserPswd":
+                    DataRow userRow = FindUser((string)args[0]);
+                    return userRow != null && Convert.ToString(userRow["USER_PSWD"]) == Algorism.MD5Digest((string)args[1] ?? string.Empty);
                 default:
-                    return null;
+                    return Answer(service, method, argTypes, args);
             }
         }
 
-        /// <summary>[1, session id, user row] when the name and password match a row of users.txt,
-        /// else [0, message]. USER_PSWD holds the MD5 digest of the password; the client sends that
-        /// digest back with IsEncrypt=1 when it logs in with the password it saved.</summary>
-        List<object> LoginSystem(string loginName, string inputPswd, bool isCheckPswd, IDictionary attachValues)
+        /// <summary>The row of users.txt whose USER_ID is the login name, or null.</summary>
+        DataRow FindUser(string loginName)
         {
             DataRow userRow = null;
             foreach (DataRow row in ReadTable("users.txt", "SYS_USERS", false).Rows)
@@ -79,6 +94,15 @@ namespace Dorsavo.Stubs.AppServer
                 if (string.Equals(Convert.ToString(row["USER_ID"]), loginName, StringComparison.OrdinalIgnoreCase))
                     userRow = row;
             }
+            return userRow;
+        }
+
+        /// <summary>[1, session id, user row] when the name and password match a row of users.txt,
+        /// else [0, message]. USER_PSWD holds the MD5 digest of the password; the client sends that
+        /// digest back with IsEncrypt=1 when it logs in with the password it saved.</summary>
+        List<object> LoginSystem(string loginName, string inputPswd, bool isCheckPswd, IDictionary attachValues)
+        {
+            DataRow userRow = FindUser(loginName);
             if (userRow == null)
                 return new List<object> { 0, "用户 " + loginName + " 不存在！" };
 
@@ -118,7 +142,8 @@ namespace Dorsavo.Stubs.AppServer
                     string value = c < lines[r].Length ? lines[r][c] : "";
                     int i;
                     bool b;
-                    isInt &= int.TryParse(value, out i);
+                    // A code with leading zeros, such as 0001, stays text.
+                    isInt &= int.TryParse(value, out i) && (value == "0" || !value.StartsWith("0"));
                     isBool &= bool.TryParse(value, out b);
                 }
                 Type type = lines.Count > 1 && isInt ? typeof(int) : lines.Count > 1 && isBool ? typeof(bool) : typeof(string);

@@ -2,7 +2,9 @@
 // program that answers the client's framed TCP requests on 127.0.0.1 so the project's code can run.
 // ServiceNo 1000 serves the upgrade file list and chunked downloads of a folder given on the command
 // line; ServiceNo 1100 serves login, menus, title, heartbeat and system parameters from the text files
-// beside it (users.txt, menus.txt, settings.txt); any other 1100 call gets an empty reply (null).
+// beside it (users.txt, menus.txt, settings.txt), queries from table data files, and answers any other
+// call with the empty value of the type the client's proxy returns (AppServices, Answers);
+// ServiceNo 1110, 1101, 1102 and 100 are the file services (FileServices).
 // Usage: AppServer.exe [port (8000)] [upgrade folder]
 using System;
 using System.Collections.Specialized;
@@ -28,6 +30,7 @@ namespace Dorsavo.Stubs.AppServer
 
             var appServices = new AppServices(dataDir);
             var upgradeService = new UpgradeService(upgradeDir);
+            var fileServices = new FileServices(dataDir, appServices);
 
             var listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
@@ -35,14 +38,14 @@ namespace Dorsavo.Stubs.AppServer
             while (true)
             {
                 Socket socket = listener.AcceptSocket();
-                var thread = new Thread(() => Serve(socket, appServices, upgradeService));
+                var thread = new Thread(() => Serve(socket, appServices, upgradeService, fileServices));
                 thread.IsBackground = true;
                 thread.Start();
             }
         }
 
         /// <summary>Answers the requests of one connection until the client closes it.</summary>
-        static void Serve(Socket socket, AppServices appServices, UpgradeService upgradeService)
+        static void Serve(Socket socket, AppServices appServices, UpgradeService upgradeService, FileServices fileServices)
         {
             try
             {
@@ -58,6 +61,8 @@ namespace Dorsavo.Stubs.AppServer
                             appServices.Handle(body, reply);
                         else if (serviceNo == "1000")
                             upgradeService.Handle(head, reply);
+                        else if (serviceNo == "1110" || serviceNo == "1101" || serviceNo == "1102" || serviceNo == "100")
+                            fileServices.Handle(serviceNo, head, body, reply);
                         else
                             reply.SetError(404, "服务 " + serviceNo + " 不存在！");
                     }

@@ -1,0 +1,162 @@
+// Part of the application server stand-in (see Program.cs): the answers of ServiceNo 1100 calls
+// that AppServices does not serve by name. Queries (QueryService, DbRemoteExecutor) answer tables
+// with the columns they select; an OQL select of a table that has a data file beside users.txt
+// (<TABLE>.txt, tab-separated, first line the columns) answers that file's rows. Any other call
+// answers a value from a "Service.Method=value" line of settings.txt, else the empty value of the
+// type that the client's proxy method returns (see ClientCode). Nothing is stored.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using Dorsavo.DataEntity;
+using Dorsavo.Query;
+
+namespace Dorsavo.Stubs.AppServer
+{
+    partial class AppServices
+    {
+        internal object Answer(string service, string method, string[] argTypes, object[] args)
+        {
+            List<MethodInfo> proxies = _client.FindProxies(service, method, argTypes);
+            Type type = proxies.Count > 0 ? proxies[0].ReturnType : typeof(void);
+            if (service == "QueryService" && (ClientCode.ReturnsTables(type) || method == "ExecuteScalar")
+                && args.Any(a => a is MemoryStream || a is IList<MemoryStream>))
+            {
+                var set = new TelleraDataSet();
+                foreach (MemoryStream stream in args.OfType<IList<MemoryStream>>().FirstOrDefault() ?? new[] { args.OfType<MemoryStream>().First() })
+                {
+                    stream.Position = 0;
+                    set.Add(Select((QueryNode)SerializeBase.DeserializeObject(stream), proxies));
+                }
+                if (method.StartsWith("DataPager")) return new List<object> { set[0].Rows.Count, set[0] };
+                if (method == "ExecuteScalar") return set[0].Rows.Count > 0 && set[0].Columns.Count > 0 && set[0].Rows[0][0] != DBNull.Value ? set[0].Rows[0][0] : null;
+                return args.Any(a => a is IList<MemoryStream>) ? (object)set : set[0];
+            }
+            if (service == "DbRemoteExecutor" && method == "Execute")
+                return new List<object> { 0, new TelleraDataSet { SqlTable(Convert.ToString(args[5])) } };
+
+            string setting = ReadSetting(service + "." + method);
+            if (setting != null && type != typeof(void)) return Convert.ChangeType(setting, type);
+            if (type == typeof(void) || type == typeof(string) || type == typeof(byte[]) || Nullable.GetUnderlyingType(type) != null)
+                return null;
+            if (type.IsValueType) return Activator.CreateInstance(type);
+            if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
+            if (ClientCode.ReturnsTables(type))
+            {
+                TableUse use = _client.GetTableUse(proxies, null);
+                if (typeof(DataTable).IsAssignableFrom(type)) return EmptyTable("Table", use, 0);
+                var set = new TelleraDataSet();
+                var dataSet = new DataSet();
+                for (int i = 0; i < Math.Max(1, use.Tables); i++) set.Add(EmptyTable("Table" + i, use, i));
+                if (type == typeof(TelleraDataSet)) return set;
+                dataSet.Tables.AddRange(set.ToArray());
+                return dataSet;
+            }
+            if ((typeof(IList).IsAssignableFrom(type) || typeof(IDictionary).IsAssignableFrom(type)) && type.GetConstructor(Type.EmptyTypes) != null)
+                return Activator.CreateInstance(type);
+            return null;
+        }
+
+        static TelleraDataTable EmptyTable(string name, TableUse use, int index)
+        {
+            var table = new TelleraDataTable(name);
+            AddColumns(table, use, index);
+            return table;
+        }
+
+        /// <summary>Adds the columns the callers name and, when the table (index in its set) has no
+        /// rows and every caller reads its first row without asking for the count, one row with no
+        /// values.</summary>
+        static void AddColumns(TelleraDataTable table, TableUse use, int index)
+        {
+            foreach (string column in use.Columns.Where(c => !table.Columns.Contains(c)))
+                table.Columns.Add(column, typeof(object));
+            if (table.Rows.Count == 0 && use.FirstRows.Contains(index)) table.Rows.Add(table.NewRow());
+            table.AcceptChanges();
+        }
+
+        /// <summary>The select's columns (the data file's for "*"), and the rows of the data file of
+        /// the table it reads from, if there is one, that meet its "column = constant" conditions.</summary>
+        TelleraDataTable Select(QueryNode node, List<MethodInfo> proxies)
+        {
+            FromNode from = Nodes(node).OfType<FromNode>().FirstOrDefault();
+            SelectNode select = Nodes(node).OfType<SelectNode>().FirstOrDefault();
+            WhereNode where = Nodes(node).OfType<WhereNode>().FirstOrDefault();
+            string tableName = from == null ? null : from.Entity.Name;
+            string path = tableName == null ? null : Path.Combine(_dataDir, tableName + ".txt");
+            DataTable data = path != null && File.Exists(path) ? ReadTable(tableName + ".txt", tableName, true) : null;
+
+            var table = new TelleraDataTable(tableName ?? "Table");
+            foreach (QueryProperty property in select == null ? new List<QueryProperty> { new AllQueryProperty(tableName ?? "") } : select.Properties)
+            {
+                var names = new List<string>();
+                if (property is AllQueryProperty && data != null) names.AddRange(data.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+                else if (!string.IsNullOrEmpty(property.Alias)) names.Add(property.Alias);
+                else if (property is SimpleQueryProperty) names.Add(((SimpleQueryProperty)property).Name.Split('.').Last());
+                foreach (string name in names.Where(n => !table.Columns.Contains(n)))
+                    table.Columns.Add(name, data != null && data.Columns.Contains(name) ? data.Columns[name].DataType : typeof(object));
+            }
+            if (data != null)
+            {
+                ExpressionBase condition = where == null ? null : (ExpressionBase)where.Condition ?? where.Conditions;
+                foreach (DataRow row in data.Rows.Cast<DataRow>().Where(r => Meets(condition, r)))
+                {
+                    DataRow newRow = table.NewRow();
+                    foreach (DataColumn column in table.Columns)
+                        if (data.Columns.Contains(column.ColumnName)) newRow[column] = row[column.ColumnName];
+                    table.Rows.Add(newRow);
+                }
+            }
+            AddColumns(table, _client.GetTableUse(proxies, tableName), 0);
+            return table;
+        }
+
+        static IEnumerable<QueryNode> Nodes(QueryNode node)
+        {
+            for (; node != null; node = node.Previous) yield return node;
+        }
+
+        /// <summary>Only "column = constant" conditions on the data file's columns, joined by AND
+        /// or OR, are checked; any other condition is taken as met.</summary>
+        static bool Meets(ExpressionBase condition, DataRow row)
+        {
+            var group = condition as QueryConditionGroup;
+            if (group != null)
+                return group.Logic == LogicalOperator.And ? Meets(group.Left, row) && Meets(group.Right, row) : Meets(group.Left, row) || Meets(group.Right, row);
+            // (QueryCondition and QueryProperty define their own ==, hence "is".)
+            var test = condition as QueryCondition;
+            if (!(condition is QueryCondition) || !(test.Property is SimpleQueryProperty) || test.Operator != CompareOperator.Equal
+                || !(test.Right is ConstantQueryProperty))
+                return true;
+            string column = ((SimpleQueryProperty)test.Property).Name.Split('.').Last();
+            return !row.Table.Columns.Contains(column)
+                || Convert.ToString(row[column]) == Convert.ToString(((ConstantQueryProperty)test.Right).Value);
+        }
+
+        /// <summary>The columns of a SQL text's SELECT list (each item's alias or column name); no
+        /// rows, as the stand-in runs no SQL, except the one row of a SELECT without FROM, where
+        /// GETDATE() is the stand-in's clock.</summary>
+        static TelleraDataTable SqlTable(string sql)
+        {
+            var table = new TelleraDataTable();
+            Match match = Regex.Match(sql, @"^\s*SELECT\s+(?:TOP\s+\d+\s+|DISTINCT\s+)*(.*?)(\s+FROM\s.*)?$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            if (!match.Success) return table;
+            var values = new List<object>();
+            foreach (string item in Regex.Split(match.Groups[1].Value, @",(?![^(]*\))"))
+            {
+                if (item.Trim() == "*") continue;
+                bool isNow = Regex.IsMatch(item, @"^\s*GETDATE\(\)", RegexOptions.IgnoreCase);
+                Match name = Regex.Match(item, @"(\w+)\]?\s*$");
+                table.Columns.Add(name.Success ? name.Groups[1].Value : null, isNow ? typeof(DateTime) : typeof(object));
+                values.Add(isNow ? (object)DateTime.Now : DBNull.Value);
+            }
+            if (!match.Groups[2].Success) table.Rows.Add(values.ToArray());
+            table.AcceptChanges();
+            return table;
+        }
+    }
+}
