@@ -2,8 +2,9 @@
 // that AppServices does not serve by name. Queries (QueryService, DbRemoteExecutor) answer tables
 // with the columns they select; an OQL select of a table that has a data file beside users.txt
 // (<TABLE>.txt, tab-separated, first line the columns) answers that file's rows. Any other call
-// answers a value from a "Service.Method=value" line of settings.txt, else the empty value of the
-// type that the client's proxy method returns (see ClientCode). Nothing is stored.
+// answers a value from a "Service.Method=value" line of settings.txt, or the table of a data file
+// named after it (<Service>.<Method>.txt), else the empty value of the type that the client's proxy
+// method returns (see ClientCode). Nothing is stored.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -48,7 +49,9 @@ namespace Dorsavo.Stubs.AppServer
             if (ClientCode.ReturnsTables(type))
             {
                 TableUse use = _client.GetTableUse(proxies, null);
-                if (typeof(DataTable).IsAssignableFrom(type)) return EmptyTable("Table", use, 0);
+                TelleraDataTable data = DataFile(service + "." + method);
+                if (data != null) AddColumns(data, use, 0);
+                if (typeof(DataTable).IsAssignableFrom(type)) return data ?? EmptyTable("Table", use, 0);
                 var set = new TelleraDataSet();
                 var dataSet = new DataSet();
                 for (int i = 0; i < Math.Max(1, use.Tables); i++) set.Add(EmptyTable("Table" + i, use, i));
@@ -87,8 +90,7 @@ namespace Dorsavo.Stubs.AppServer
             SelectNode select = Nodes(node).OfType<SelectNode>().FirstOrDefault();
             WhereNode where = Nodes(node).OfType<WhereNode>().FirstOrDefault();
             string tableName = from == null ? null : from.Entity.Name;
-            string path = tableName == null ? null : Path.Combine(_dataDir, tableName + ".txt");
-            DataTable data = path != null && File.Exists(path) ? ReadTable(tableName + ".txt", tableName, true) : null;
+            DataTable data = tableName == null ? null : DataFile(tableName);
 
             var table = new TelleraDataTable(tableName ?? "Table");
             foreach (QueryProperty property in select == null ? new List<QueryProperty> { new AllQueryProperty(tableName ?? "") } : select.Properties)
@@ -112,6 +114,15 @@ namespace Dorsavo.Stubs.AppServer
                 }
             }
             AddColumns(table, _client.GetTableUse(proxies, tableName), 0);
+            return table;
+        }
+
+        /// <summary>The table of the data file name.txt beside users.txt, or null.</summary>
+        TelleraDataTable DataFile(string name)
+        {
+            if (!File.Exists(Path.Combine(_dataDir, name + ".txt"))) return null;
+            var table = new TelleraDataTable(name);
+            table.Merge(ReadTable(name + ".txt", name, true));
             return table;
         }
 
