@@ -71,13 +71,13 @@ namespace Dorsavo.Stubs.AppServer
             return table;
         }
 
-        /// <summary>Adds the columns the callers name and, when the table (index in its set) has no
-        /// rows and every caller reads its first row without asking for the count, one row with no
-        /// values.</summary>
+        /// <summary>Adds the columns the callers name (as text) and, when the table (index in its
+        /// set) has no rows and every caller reads its first row without asking for the count, one
+        /// row with no values.</summary>
         static void AddColumns(TelleraDataTable table, TableUse use, int index)
         {
             foreach (string column in use.Columns.Where(c => !table.Columns.Contains(c)))
-                table.Columns.Add(column, typeof(object));
+                table.Columns.Add(column, typeof(string));
             if (table.Rows.Count == 0 && use.FirstRows.Contains(index)) table.Rows.Add(table.NewRow());
             table.AcceptChanges();
         }
@@ -100,7 +100,7 @@ namespace Dorsavo.Stubs.AppServer
                 else if (!string.IsNullOrEmpty(property.Alias)) names.Add(property.Alias);
                 else if (property is SimpleQueryProperty) names.Add(((SimpleQueryProperty)property).Name.Split('.').Last());
                 foreach (string name in names.Where(n => !table.Columns.Contains(n)))
-                    table.Columns.Add(name, data != null && data.Columns.Contains(name) ? data.Columns[name].DataType : typeof(object));
+                    table.Columns.Add(name, data != null && data.Columns.Contains(name) ? data.Columns[name].DataType : typeof(string));
             }
             if (data != null)
             {
@@ -162,7 +162,7 @@ namespace Dorsavo.Stubs.AppServer
                 if (item.Trim() == "*") continue;
                 bool isNow = Regex.IsMatch(item, @"^\s*GETDATE\(\)", RegexOptions.IgnoreCase);
                 Match name = Regex.Match(item, @"(\w+)\]?\s*$");
-                table.Columns.Add(name.Success ? name.Groups[1].Value : null, isNow ? typeof(DateTime) : typeof(object));
+                table.Columns.Add(name.Success ? name.Groups[1].Value : null, isNow ? typeof(DateTime) : typeof(string));
                 values.Add(isNow ? (object)DateTime.Now : DBNull.Value);
             }
             if (!match.Groups[2].Success) table.Rows.Add(values.ToArray());
