@@ -45,11 +45,8 @@ namespace Dorsavo.Stubs.AppServer
                     else Upload(ftpPath, request, body);
                     break;
                 case "1110.2000":
-                    // FileFtpService reads status -4 as "no such file".
-                    Download(ftpPath, request, reply, -4);
-                    break;
                 case "100.2001":
-                    Download(ftpPath, request, reply, 404);
+                    Download(ftpPath, request, reply);
                     break;
                 case "1110.1002":
                     File.Copy(ftpPath, PathIn(request["TargetName"], request["NewName"]), true);
@@ -108,7 +105,7 @@ namespace Dorsavo.Stubs.AppServer
                     Upload(userPath, request, body);
                     break;
                 case "1102.3002":
-                    Download(userPath, request, reply, 404);
+                    Download(userPath, request, reply);
                     break;
                 // The lists of the feedback service: the empty tables of its client's methods.
                 case "100.1000":
@@ -174,11 +171,11 @@ namespace Dorsavo.Stubs.AppServer
 
         /// <summary>Up to MaxBuffer (else 1 MiB) bytes from Position, with FileTime, FileAttr and
         /// FileSize; a missing file answers the status the client reads as "no such file".</summary>
-        static void Download(string path, NameValueCollection request, Reply reply, int notFound)
+        static void Download(string path, NameValueCollection request, Reply reply)
         {
             if (!File.Exists(path))
             {
-                reply.SetError(notFound, "文件 " + request["Name"] + " 不存在！");
+                reply.SetError(404, "文件 " + request["Name"] + " 不存在！");
                 return;
             }
             var info = new FileInfo(path);

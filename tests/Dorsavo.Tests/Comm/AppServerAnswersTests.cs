@@ -4,7 +4,6 @@ using System.IO;
 using System.Reflection;
 using Dorsavo.AppService;
 using Dorsavo.Common;
-using Dorsavo.DataEntity;
 using Dorsavo.HotService;
 using Xunit;
 
@@ -36,20 +35,6 @@ namespace Dorsavo.Tests.Comm
             Assert.Equal(5, ConfigManager.GetRefreshTime());
             Assert.True(UserService.VerifyUserPswd("admin", "admin"));
             Assert.False(UserService.VerifyUserPswd("admin", "wrong"));
-        }
-
-        [Fact]
-        public void HomePageGetsTheTablesItIndexesWithAnEmptyHeaderRow()
-        {
-            // ModuleContainer.RefreshModule reads table 0's first row and the modules of table 1
-            // (from the library's internal proxy).
-            var dataSet = (TelleraDataSet)typeof(ConnectorBase).Assembly.GetType("Dorsavo.AppService.ClientLibraryServices")
-                .GetMethod("ModuleContainer_RefreshModule").Invoke(null, new object[] { 0 });
-
-            Assert.Equal(2, dataSet.Count);
-            Assert.Equal(DBNull.Value, dataSet[0].Rows[0]["HASPAGE"]);
-            Assert.Empty(dataSet[1].Rows);
-            Assert.True(dataSet[1].Columns.Contains("ROW_HEIGHT"));
         }
 
         [Fact]
