@@ -4,7 +4,8 @@
 // (<TABLE>.txt, tab-separated, first line the columns) answers that file's rows. Any other call
 // answers a value from a "Service.Method=value" line of settings.txt, or the table of a data file
 // named after it (<Service>.<Method>.txt), else the empty value of the type that the client's proxy
-// method returns (see ClientCode). Nothing is stored.
+// method returns (see ClientCode); a list of values holds the items its callers read. Nothing is
+// stored.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -47,21 +48,40 @@ namespace Dorsavo.Stubs.AppServer
             if (type.IsValueType) return Activator.CreateInstance(type);
             if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
             if (ClientCode.ReturnsTables(type))
+                return Tables(type, _client.GetTableUse(proxies, null), service + "." + method);
+            if (type == typeof(List<object>))
             {
+                // The items the callers read, e.g. [total count, page table]: each of the type it
+                // is cast to, null where it is cast to none.
                 TableUse use = _client.GetTableUse(proxies, null);
-                TelleraDataTable data = DataFile(service + "." + method);
-                if (data != null) AddColumns(data, use, 0);
-                if (typeof(DataTable).IsAssignableFrom(type)) return data ?? EmptyTable("Table", use, 0);
-                var set = new TelleraDataSet();
-                var dataSet = new DataSet();
-                for (int i = 0; i < Math.Max(1, use.Tables); i++) set.Add(EmptyTable("Table" + i, use, i));
-                if (type == typeof(TelleraDataSet)) return set;
-                dataSet.Tables.AddRange(set.ToArray());
-                return dataSet;
+                var list = new List<object>();
+                for (int i = 0; use.Items.Count > 0 && i <= use.Items.Keys.Max(); i++)
+                {
+                    string name;
+                    Type item = use.Items.TryGetValue(i, out name) && name != null ? Type.GetType(name) ?? typeof(TelleraDataTable).Assembly.GetType(name) : null;
+                    list.Add(item == null ? null : ClientCode.ReturnsTables(item) ? Tables(item, use, service + "." + method)
+                        : item.IsValueType ? Activator.CreateInstance(item) : null);
+                }
+                return list;
             }
             if ((typeof(IList).IsAssignableFrom(type) || typeof(IDictionary).IsAssignableFrom(type)) && type.GetConstructor(Type.EmptyTypes) != null)
                 return Activator.CreateInstance(type);
             return null;
+        }
+
+        /// <summary>A table (the data file's, if the call has one) or a data set with the tables
+        /// and columns that the callers use.</summary>
+        object Tables(Type type, TableUse use, string dataFile)
+        {
+            TelleraDataTable data = DataFile(dataFile);
+            if (data != null) AddColumns(data, use, 0);
+            if (typeof(DataTable).IsAssignableFrom(type)) return data ?? EmptyTable("Table", use, 0);
+            var set = new TelleraDataSet();
+            var dataSet = new DataSet();
+            for (int i = 0; i < Math.Max(1, use.Tables); i++) set.Add(EmptyTable("Table" + i, use, i));
+            if (type == typeof(TelleraDataSet)) return set;
+            dataSet.Tables.AddRange(set.ToArray());
+            return dataSet;
         }
 
         static TelleraDataTable EmptyTable(string name, TableUse use, int index)
