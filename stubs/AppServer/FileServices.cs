@@ -181,17 +181,7 @@ namespace Dorsavo.Stubs.AppServer
             var info = new FileInfo(path);
             int maxBuffer;
             if (!int.TryParse(request["MaxBuffer"], out maxBuffer) || maxBuffer <= 0) maxBuffer = ChunkSize;
-            using (FileStream fs = info.OpenRead())
-            {
-                fs.Position = Math.Min(long.Parse(request["Position"] ?? "0"), fs.Length);
-                var chunk = new byte[Math.Min(maxBuffer, fs.Length - fs.Position)];
-                int count = 0;
-                while (count < chunk.Length)
-                {
-                    count += fs.Read(chunk, count, chunk.Length - count);
-                }
-                reply.Body = chunk;
-            }
+            reply.Body = UpgradeService.ReadChunk(info, long.Parse(request["Position"] ?? "0"), maxBuffer);
             reply.Head["FileTime"] = info.LastWriteTime.Ticks.ToString();
             reply.Head["FileAttr"] = ((int)info.Attributes).ToString();
             reply.Head["FileSize"] = info.Length.ToString();

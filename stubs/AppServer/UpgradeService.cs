@@ -75,18 +75,24 @@ namespace Dorsavo.Stubs.AppServer
                 return;
             }
             var info = new FileInfo(Path.Combine(_upgradeDir, fileName));
+            reply.Body = ReadChunk(info, position, ChunkSize);
+            reply.Head["FileTime"] = info.LastWriteTime.Ticks.ToString();
+            reply.Head["FileOver"] = (Math.Min(position, info.Length) + reply.Body.Length >= info.Length).ToString();
+        }
+
+        /// <summary>Up to maxBuffer bytes of the file from the position (at most its end).</summary>
+        internal static byte[] ReadChunk(FileInfo info, long position, int maxBuffer)
+        {
             using (FileStream fs = info.OpenRead())
             {
                 fs.Position = Math.Min(position, fs.Length);
-                var chunk = new byte[Math.Min(ChunkSize, fs.Length - fs.Position)];
+                var chunk = new byte[Math.Min(maxBuffer, fs.Length - fs.Position)];
                 int count = 0;
                 while (count < chunk.Length)
                 {
                     count += fs.Read(chunk, count, chunk.Length - count);
                 }
-                reply.Body = chunk;
-                reply.Head["FileTime"] = info.LastWriteTime.Ticks.ToString();
-                reply.Head["FileOver"] = (fs.Position >= fs.Length).ToString();
+                return chunk;
             }
         }
 
