@@ -291,27 +291,27 @@ namespace Dorsavo.Platform.Designer
             // selection.
             if(dg.SelectionMode == DataGridSelectionMode.Single)
             {
-                DataRow r = MoveRecord(dv.Table, currIndex, isUp);
+                DataRow r = MoveRecord(dv, currIndex, isUp);
                 dg.SelectedItem = r;
                 return;
             }
 
             //循环移动记录，这个过程并不需要去读取原来的行记录，所以不会影响性能
-            DataRow[] rr = new DataRow[dg.SelectedItems.Count];
+            DataRowView[] rr = new DataRowView[dg.SelectedItems.Count];
             if (isUp)
             {
                 for (int i = 0; i < dg.SelectedItems.Count; i++)
                 {
-                    rr[i] = (dg.SelectedItems[i] as DataRowView).Row;
+                    rr[i] = dg.SelectedItems[i] as DataRowView;
                 }
                 dg.SelectedItems.Clear();
                 // The index is looked up again for each row because earlier swaps in this same
                 // pass may have moved data into other rows. Once one row hits the edge, the
                 // remaining rows are left where they are.
-                foreach (DataRow row in rr)
+                foreach (DataRowView row in rr)
                 {
-                    int ci = dv.Table.Rows.IndexOf(row);
-                    DataRow r = MoveRecord(dv.Table, ci, isUp);
+                    int ci = ((System.Collections.IList)dv).IndexOf(row);
+                    DataRow r = MoveRecord(dv, ci, isUp);
                     if (r != null)
                     { dg.SelectedItems.Add(r); }
                     else
@@ -324,14 +324,14 @@ namespace Dorsavo.Platform.Designer
                 // the one above it and does not land on a row that is still waiting to move.
                 for (int i = dg.SelectedItems.Count - 1; i >= 0; i--)
                 {
-                    rr[i] = (dg.SelectedItems[i] as DataRowView).Row;
+                    rr[i] = dg.SelectedItems[i] as DataRowView;
                 }
                 dg.SelectedItems.Clear();
                 for (int i = rr.Length - 1; i >= 0; i--)
                 {
-                    DataRow row = rr[i];
-                    int ci = dv.Table.Rows.IndexOf(row);
-                    DataRow r = MoveRecord(dv.Table, ci, isUp);
+                    DataRowView row = rr[i];
+                    int ci = ((System.Collections.IList)dv).IndexOf(row);
+                    DataRow r = MoveRecord(dv, ci, isUp);
                     if (r != null)
                     { dg.SelectedItems.Add(r); }
                     else
@@ -343,22 +343,22 @@ namespace Dorsavo.Platform.Designer
         /// <summary>
         /// 单行移动行记录
         /// </summary>
-        /// <param name="table">数据集</param>
-        /// <param name="currIndex">当前行索引</param>
+        /// <param name="dv">表格显示的数据视图（已删除的行不在其中）</param>
+        /// <param name="currIndex">当前行在视图中的索引</param>
         /// <param name="isUp">上移还是下移</param>
         /// <returns>被换后的记录</returns>
-        private DataRow MoveRecord(DataTable table, int currIndex, bool isUp)
+        private DataRow MoveRecord(DataView dv, int currIndex, bool isUp)
         {
             //无法操作的操作，上移则第一无法上移，下移则最后无法下移
-            if ((isUp && currIndex == 0) || (!isUp && currIndex == table.Rows.Count - 1))
+            if ((isUp && currIndex == 0) || (!isUp && currIndex == dv.Count - 1))
             { return null; }
 
-            DataRow c = table.Rows[currIndex];
+            DataRow c = dv[currIndex].Row;
             DataRow t;
             if (isUp)
-            { t = table.Rows[currIndex - 1]; }
+            { t = dv[currIndex - 1].Row; }
             else
-            { t = table.Rows[currIndex + 1]; }
+            { t = dv[currIndex + 1].Row; }
 
             // This swaps the contents of the two rows rather than the rows themselves, so both
             // DataRow objects keep their positions in the table. The returned row t now holds the

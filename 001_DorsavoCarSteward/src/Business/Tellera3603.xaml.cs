@@ -29,8 +29,8 @@ namespace Dorsavo.CarSteward.Business
         private TelleraDataTable _userTable;
         private Tellera3603_Detail _detailWindow = null;
         /// <summary>
-        /// These columns are declared in the view and get no generated column; every other column
-        /// is a per-date count column.
+        /// These columns stay in the table but get no generated column; every other column is a
+        /// per-date count column.
         /// </summary>
         private static string[] FixedColumns = new string[] { "USER_ID", "USER_NAME", "ORGAN_NAME", "HEADSHIP_NAME" };
 
