@@ -1,6 +1,6 @@
 // Part of the application server stand-in (see Program.cs): the answers of ServiceNo 1100 calls
 // that AppServices does not serve by name. Queries (QueryService, DbRemoteExecutor) answer tables
-// with the columns they select; an OQL select of a table that has a data file beside users.txt
+// with the columns they select; an OQL select of a table that has a data file beside SYS_USER.txt
 // (<TABLE>.txt, tab-separated, first line the columns) answers that file's rows. Any other call
 // answers a value from a "Service.Method=value" line of settings.txt, or the table of a data file
 // named after it (<Service>.<Method>.txt), else the empty value of the type that the client's proxy
@@ -137,7 +137,7 @@ namespace Dorsavo.Stubs.AppServer
             return table;
         }
 
-        /// <summary>The table of the data file name.txt beside users.txt, or null.</summary>
+        /// <summary>The table of the data file name.txt beside SYS_USER.txt, or null.</summary>
         TelleraDataTable DataFile(string name)
         {
             if (!File.Exists(Path.Combine(_dataDir, name + ".txt"))) return null;

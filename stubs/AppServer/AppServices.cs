@@ -65,7 +65,7 @@ namespace Dorsavo.Stubs.AppServer
                 case "GlobalService.LoginSystem":
                     return LoginSystem((string)args[0], (string)args[1], (bool)args[2], args[4] as IDictionary);
                 case "GlobalService.GetUserMenus":
-                    return new List<object> { true, ReadTable("menus.txt", "SYS_MENUS", true) };
+                    return new List<object> { true, ReadTable("SYS_MENUS.txt", "SYS_MENUS", true) };
                 case "GlobalService.SendHeartbeat":
                     // A heartbeat keeps a known session; any other is refused.
                     if (!IsSession((string)args[0]))
@@ -85,11 +85,11 @@ namespace Dorsavo.Stubs.AppServer
             }
         }
 
-        /// <summary>The row of users.txt whose USER_ID is the login name, or null.</summary>
+        /// <summary>The row of SYS_USER.txt whose USER_ID is the login name, or null.</summary>
         DataRow FindUser(string loginName)
         {
             DataRow userRow = null;
-            foreach (DataRow row in ReadTable("users.txt", "SYS_USERS", false).Rows)
+            foreach (DataRow row in ReadTable("SYS_USER.txt", "SYS_USER", false).Rows)
             {
                 if (string.Equals(Convert.ToString(row["USER_ID"]), loginName, StringComparison.OrdinalIgnoreCase))
                     userRow = row;
@@ -97,7 +97,7 @@ namespace Dorsavo.Stubs.AppServer
             return userRow;
         }
 
-        /// <summary>[1, session id, user row] when the name and password match a row of users.txt,
+        /// <summary>[1, session id, user row] when the name and password match a row of SYS_USER.txt,
         /// else [0, message]. USER_PSWD holds the MD5 digest of the password; the client sends that
         /// digest back with IsEncrypt=1 when it logs in with the password it saved.</summary>
         List<object> LoginSystem(string loginName, string inputPswd, bool isCheckPswd, IDictionary attachValues)
