@@ -43,7 +43,7 @@ namespace Dorsavo.Stubs.AppServer
 
             string setting = ReadSetting(service + "." + method);
             if (setting != null && type != typeof(void)) return Convert.ChangeType(setting, type);
-            if (type == typeof(void) || type == typeof(string) || type == typeof(byte[]) || Nullable.GetUnderlyingType(type) != null)
+            if (type == typeof(void) || type == typeof(string) || type == typeof(byte[]))
                 return null;
             if (type.IsValueType) return Activator.CreateInstance(type);
             if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
@@ -58,7 +58,7 @@ namespace Dorsavo.Stubs.AppServer
                 for (int i = 0; use.Items.Count > 0 && i <= use.Items.Keys.Max(); i++)
                 {
                     string name;
-                    Type item = use.Items.TryGetValue(i, out name) && name != null ? Type.GetType(name) ?? typeof(TelleraDataTable).Assembly.GetType(name) : null;
+                    Type item = use.Items.TryGetValue(i, out name) && name != null ? Type.GetType(name) ?? typeof(DataTable).Assembly.GetType(name) ?? typeof(TelleraDataTable).Assembly.GetType(name) : null;
                     list.Add(item == null ? null : ClientCode.ReturnsTables(item) ? Tables(item, use, service + "." + method)
                         : item.IsValueType ? Activator.CreateInstance(item) : null);
                 }
@@ -77,11 +77,8 @@ namespace Dorsavo.Stubs.AppServer
             if (data != null) AddColumns(data, use, 0);
             if (typeof(DataTable).IsAssignableFrom(type)) return data ?? EmptyTable("Table", use, 0);
             var set = new TelleraDataSet();
-            var dataSet = new DataSet();
             for (int i = 0; i < Math.Max(1, use.Tables); i++) set.Add(EmptyTable("Table" + i, use, i));
-            if (type == typeof(TelleraDataSet)) return set;
-            dataSet.Tables.AddRange(set.ToArray());
-            return dataSet;
+            return set;
         }
 
         static TelleraDataTable EmptyTable(string name, TableUse use, int index)

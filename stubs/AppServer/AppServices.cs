@@ -17,6 +17,9 @@ namespace Dorsavo.Stubs.AppServer
         readonly string _dataDir;
         readonly ClientCode _client;
         readonly Dictionary<string, Dictionary<string, object>> _sessions = new Dictionary<string, Dictionary<string, object>>();
+        // The last id given per sequence; the first is above the ids of the data files.
+        const int FirstSequenceId = 1000;
+        readonly Dictionary<int, int> _sequences = new Dictionary<int, int>();
 
         public AppServices(string dataDir)
         {
@@ -63,7 +66,7 @@ namespace Dorsavo.Stubs.AppServer
             switch (service + "." + method)
             {
                 case "GlobalService.LoginSystem":
-                    return LoginSystem((string)args[0], (string)args[1], (bool)args[2], args[4] as IDictionary);
+                    return LoginSystem((string)args[0], (string)args[1], args[4] as IDictionary);
                 case "GlobalService.GetUserMenus":
                     return new List<object> { true, ReadTable("SYS_MENUS.txt", "SYS_MENUS", true) };
                 case "GlobalService.SendHeartbeat":
@@ -77,6 +80,33 @@ namespace Dorsavo.Stubs.AppServer
                     return new List<object> { true, ReadSetting("ConfigValue." + args[0]) ?? args[2] };
                 case "ConfigManager.GetAppTitle":
                     return ReadSetting("AppTitle");
+                case "GlobalService.GetSequenceMaxId":
+                    // A new id of the sequence each call, as text.
+                    lock (_sequences)
+                    {
+                        int id;
+                        _sequences[(int)args[0]] = id = _sequences.TryGetValue((int)args[0], out id) ? id + 1 : FirstSequenceId;
+                        return new List<object> { true, id.ToString() };
+                    }
+                case "ECS_UserRightService.HasUseRight":
+                    return IsAdmin((string)args[0]);
+                case "ECS_CloudFileService.FileIsCanUpload":
+                    return IsAdmin((string)args[3]);
+                case "ExportServices.ExportExcel":
+                    return Workbook((DataTable)args[0], (string)args[1], 0, 0, 0, args[2] as IList<string>);
+                case "ExportServices.FillExcel":
+                    return Workbook((DataTable)args[0], null, (int)args[2], (int)args[3], (int)args[4], args[5] as IList<string>);
+                case "ExportServices.QueryExportExcel":
+                    return Workbook(SqlTable((string)args[1]), (string)args[2], 0, 0, 0, null);
+                case "ExportServices.QueryFillExcel":
+                    return Workbook(SqlTable((string)args[1]), null, (int)args[3], (int)args[4], (int)args[5], null);
+                case "ECS_AppService.QueryExportChargeDetail":
+                case "ECS_AppService.QueryExportCarStat":
+                    // Business queries whose columns are the server's own: an empty sheet.
+                    return Workbook(new DataTable(), null, 0, 0, 0, null);
+                case "ECS_CarIntf_Service.YKCZ_API_OnlineOrder":
+                    // A payment through the card operator, which is not here: refused, no order is made.
+                    throw new TelleraException("油卡充值须经发卡方支付，此处不受理！");
                 case "UserService.VerifyUserPswd":
                     DataRow userRow = FindUser((string)args[0]);
                     return userRow != null && Convert.ToString(userRow["USER_PSWD"]) == Algorism.MD5Digest((string)args[1] ?? string.Empty);
@@ -97,10 +127,18 @@ namespace Dorsavo.Stubs.AppServer
             return userRow;
         }
 
+        /// <summary>Whether the user of SYS_USER.txt is an administrator (ADMIN_ID is USER_ID), who
+        /// holds every right, as the menu tree gives it every menu.</summary>
+        bool IsAdmin(string userId)
+        {
+            DataRow userRow = FindUser(userId);
+            return userRow != null && Convert.ToString(userRow["ADMIN_ID"]) == Convert.ToString(userRow["USER_ID"]);
+        }
+
         /// <summary>[1, session id, user row] when the name and password match a row of SYS_USER.txt,
         /// else [0, message]. USER_PSWD holds the MD5 digest of the password; the client sends that
         /// digest back with IsEncrypt=1 when it logs in with the password it saved.</summary>
-        List<object> LoginSystem(string loginName, string inputPswd, bool isCheckPswd, IDictionary attachValues)
+        List<object> LoginSystem(string loginName, string inputPswd, IDictionary attachValues)
         {
             DataRow userRow = FindUser(loginName);
             if (userRow == null)
@@ -108,7 +146,7 @@ namespace Dorsavo.Stubs.AppServer
 
             string pswd = Convert.ToString(userRow["USER_PSWD"]);
             bool isEncrypt = attachValues != null && Convert.ToString(attachValues["IsEncrypt"]) == "1";
-            if (isCheckPswd && pswd != (isEncrypt ? inputPswd : Algorism.MD5Digest(inputPswd ?? string.Empty)))
+            if (pswd != (isEncrypt ? inputPswd : Algorism.MD5Digest(inputPswd ?? string.Empty)))
                 return new List<object> { 0, "密码错误！" };
 
             var user = new Dictionary<string, object>();
