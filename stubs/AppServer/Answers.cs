@@ -77,7 +77,13 @@ namespace Dorsavo.Stubs.AppServer
             if (data != null) AddColumns(data, use, 0);
             if (typeof(DataTable).IsAssignableFrom(type)) return data ?? EmptyTable("Table", use, 0);
             var set = new TelleraDataSet();
-            for (int i = 0; i < Math.Max(1, use.Tables); i++) set.Add(EmptyTable("Table" + i, use, i));
+            for (int i = 0; i < Math.Max(1, use.Tables); i++)
+            {
+                // Table i of a set has the columns of the data file <Service>.<Method>.<i>.txt, if any.
+                TelleraDataTable table = DataFile(dataFile + "." + i) ?? new TelleraDataTable("Table" + i);
+                AddColumns(table, use, i);
+                set.Add(table);
+            }
             return set;
         }
 

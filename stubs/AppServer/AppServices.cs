@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Text;
+using Dorsavo.DataEntity;
 using Dorsavo.Serializers;
 using Dorsavo.Utils;
 
@@ -81,19 +82,21 @@ namespace Dorsavo.Stubs.AppServer
                 case "ConfigManager.GetAppTitle":
                     return ReadSetting("AppTitle");
                 case "GlobalService.GetSequenceMaxId":
-                    // A new id of the sequence each call, as text.
-                    lock (_sequences)
-                    {
-                        int id;
-                        _sequences[(int)args[0]] = id = _sequences.TryGetValue((int)args[0], out id) ? id + 1 : FirstSequenceId;
-                        return new List<object> { true, id.ToString() };
-                    }
+                    return new List<object> { true, NextId((int)args[0]).ToString() };
+                case "ECS_OAFlow_Service.AddFlowNode":
+                    // The new step, echoed as a server that inserts it would: a new id, after the
+                    // current step, valid once it has receivers.
+                    TelleraDataTable node = DataFile(service + ".QueryFlowNodes");
+                    node.Rows.Add(NextId(1), (int)args[1] + 1, args[2], false);
+                    return node;
                 case "ECS_UserRightService.HasUseRight":
                     return IsAdmin((string)args[0]);
                 case "ECS_CloudFileService.FileIsCanUpload":
                     return IsAdmin((string)args[3]);
                 case "ExportServices.ExportExcel":
                     return Workbook((DataTable)args[0], (string)args[1], 0, 0, 0, args[2] as IList<string>);
+                case "ECS_OAFlow_Service.FlowInstCountExport":
+                    return Workbook((DataTable)args[0], null, 0, 0, 0, null);
                 case "ExportServices.FillExcel":
                     return Workbook((DataTable)args[0], null, (int)args[2], (int)args[3], (int)args[4], args[5] as IList<string>);
                 case "ExportServices.QueryExportExcel":
@@ -112,6 +115,16 @@ namespace Dorsavo.Stubs.AppServer
                     return userRow != null && Convert.ToString(userRow["USER_PSWD"]) == Algorism.MD5Digest((string)args[1] ?? string.Empty);
                 default:
                     return Answer(service, method, argTypes, args);
+            }
+        }
+
+        /// <summary>A new id of the sequence, each call.</summary>
+        int NextId(int sequence)
+        {
+            lock (_sequences)
+            {
+                int id;
+                return _sequences[sequence] = _sequences.TryGetValue(sequence, out id) ? id + 1 : FirstSequenceId;
             }
         }
 
