@@ -38,6 +38,12 @@ namespace Dorsavo.Stubs.AppServer
                 if (method == "ExecuteScalar") return set[0].Rows.Count > 0 && set[0].Columns.Count > 0 && set[0].Rows[0][0] != DBNull.Value ? set[0].Rows[0][0] : null;
                 return args.Any(a => a is IList<MemoryStream>) ? (object)set : set[0];
             }
+            if (service == "QueryService" && method == "ExecuteNonQuery")
+            {
+                // One row for each statement (a list of them answers one count each).
+                var nodes = args.OfType<IList<MemoryStream>>().FirstOrDefault();
+                return nodes == null ? (object)1 : Enumerable.Repeat(1, nodes.Count).ToArray();
+            }
             if (service == "DbRemoteExecutor" && method == "Execute")
                 return new List<object> { 0, new TelleraDataSet { SqlTable(Convert.ToString(args[5])) } };
 
@@ -69,6 +75,31 @@ namespace Dorsavo.Stubs.AppServer
             return null;
         }
 
+        /// <summary>The answer's table filled with the rows of a table's data file whose columns hold the
+        /// given values (column, value, ...; all rows for none), in the answer's columns, typed as the
+        /// data file's.</summary>
+        DataTable RowsOf(object answer, string tableName, params object[] columnsAndValues)
+        {
+            var table = (DataTable)answer;
+            DataTable data = DataFile(tableName);
+            table.Rows.Clear();
+            foreach (DataColumn column in table.Columns)
+                if (data.Columns.Contains(column.ColumnName)) column.DataType = data.Columns[column.ColumnName].DataType;
+            for (int r = 0; r < data.Rows.Count; r++)
+            {
+                bool meets = true;
+                for (int i = 0; i < columnsAndValues.Length; i += 2)
+                    meets &= Convert.ToString(data.Rows[r][(string)columnsAndValues[i]]) == Convert.ToString(columnsAndValues[i + 1]);
+                if (!meets) continue;
+                DataRow row = table.NewRow();
+                foreach (DataColumn column in table.Columns)
+                    if (data.Columns.Contains(column.ColumnName)) row[column] = data.Rows[r][column.ColumnName];
+                table.Rows.Add(row);
+            }
+            table.AcceptChanges();
+            return table;
+        }
+
         /// <summary>A table (the data file's, if the call has one) or a data set with the tables
         /// and columns that the callers use.</summary>
         object Tables(Type type, TableUse use, string dataFile)
@@ -77,7 +108,9 @@ namespace Dorsavo.Stubs.AppServer
             if (data != null) AddColumns(data, use, 0);
             if (typeof(DataTable).IsAssignableFrom(type)) return data ?? EmptyTable("Table", use, 0);
             var set = new TelleraDataSet();
-            for (int i = 0; i < Math.Max(1, use.Tables); i++)
+            int count = Math.Max(1, use.Tables);
+            while (File.Exists(Path.Combine(_dataDir, dataFile + "." + count + ".txt"))) count++;
+            for (int i = 0; i < count; i++)
             {
                 // Table i of a set has the columns of the data file <Service>.<Method>.<i>.txt, if any.
                 TelleraDataTable table = DataFile(dataFile + "." + i) ?? new TelleraDataTable("Table" + i);
@@ -179,6 +212,15 @@ namespace Dorsavo.Stubs.AppServer
             var table = new TelleraDataTable();
             Match match = Regex.Match(sql, @"^\s*SELECT\s+(?:TOP\s+\d+\s+|DISTINCT\s+)*(.*?)(\s+FROM\s.*)?$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             if (!match.Success) return table;
+            // SELECT * FROM (<select>) T: the inner select's columns.
+            Match inner = Regex.Match(match.Groups[2].Value, @"^\s+FROM\s*\((.*)\)\s*(?:AS\s+)?\w+\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            if (match.Groups[1].Value.Trim() == "*" && inner.Success)
+            {
+                table = SqlTable(inner.Groups[1].Value);
+                table.Clear();
+                table.AcceptChanges();
+                return table;
+            }
             var values = new List<object>();
             foreach (string item in Regex.Split(match.Groups[1].Value, @",(?![^(]*\))"))
             {

@@ -93,6 +93,64 @@ namespace Dorsavo.Stubs.AppServer
                     return IsAdmin((string)args[0]);
                 case "ECS_CloudFileService.FileIsCanUpload":
                     return IsAdmin((string)args[3]);
+                case "SysMngMiscService.Tellera104_tvSystem_SelectedItemChanged":
+                    return RowsOf(Answer(service, method, argTypes, args), "SYS_MENUS", "SYS_ID", args[0]);
+                case "SysMngMiscService.Tellera202RightSet_PageLoaded":
+                    var rightSet = (TelleraDataSet)Answer(service, method, argTypes, args);
+                    RowsOf(rightSet[0], "SYS_MENUS");
+                    return rightSet;
+                case "SysMngMiscService.Tellera203_LvEntList_PagerQuery":
+                case "SysMngMiscService.Tellera203_tvOrganTree_PagerQuery":
+                case "SysMngMiscService.Tellera203_tvRoleTree_PagerQuery":
+                    // [count, page table] of the enterprise's users, of the department or role that
+                    // the tree names (all at its root, "0").
+                    var users = (DataTable)((List<object>)Answer(service, method, argTypes, args))[1];
+                    string treeColumn = method.Contains("Organ") ? "ORGAN_ID" : method.Contains("Role") ? "ROLE_ID" : null;
+                    if (treeColumn != null && Convert.ToString(args[4]) != "0") RowsOf(users, "SYS_USER", "ENT_CODE", args[2], treeColumn, args[4]);
+                    else RowsOf(users, "SYS_USER", "ENT_CODE", args[2]);
+                    return new List<object> { users.Rows.Count, users };
+                case "ECS_AppService.InsertCarInfo_V2":
+                    // The new car's number.
+                    return NextId(1).ToString();
+                case "ECS_Article_Service.DocAttachAdd":
+                case "ECS_UseDict_Service.AddUseDictItem":
+                case "ECS_UseDict_Service.AddUseAddrItem":
+                    // The new record's id.
+                    return (long)NextId(1);
+                case "ECS_Article_Service.QueryDocDetails":
+                    // The article the page opens, found by its id; its parts from the data file.
+                    var doc = (TelleraDataSet)Answer(service, method, argTypes, args);
+                    if (doc[0].Rows.Count == 0) doc[0].Rows.Add(doc[0].NewRow());
+                    doc[0].Rows[0]["DOC_ID"] = args[0];
+                    doc[0].AcceptChanges();
+                    return doc;
+                case "ECS_BusinessService.QueryChargeDetail":
+                    // A charge the stand-in does not keep: its tables have no rows.
+                    var charge = (TelleraDataSet)Answer(service, method, argTypes, args);
+                    charge.ForEach(t => t.Rows.Clear());
+                    return charge;
+                case "ECS_StandingBook_Service.QueryCarRecordTable":
+                    // The ledger's pages add, delete and save records by the table's key.
+                    var records = (TelleraDataTable)Answer(service, method, argTypes, args);
+                    records.PrimaryKey = new[] { records.Columns["RECORD_ID"] };
+                    return records;
+                case "ECS_AppService.CarUseChartStatistic_V2":
+                    // Type 1 counts the uses of today, yesterday, the week, the month and in all: none.
+                    var uses = (TelleraDataTable)Answer(service, method, argTypes, args);
+                    if ((int)args[1] != 1) return uses;
+                    uses.Rows.Clear();
+                    for (int i = 0; i < 5; i++)
+                    {
+                        DataRow use = uses.NewRow();
+                        use["USE_COUNT"] = 0;
+                        uses.Rows.Add(use);
+                    }
+                    uses.AcceptChanges();
+                    return uses;
+                case "SysMngMiscService.DownUserImportTemplate":
+                case "ECS_BusinessService.DownCarImportTemplate":
+                    // The server's import templates are not here: an empty workbook.
+                    return Workbook(new DataTable(), null, 0, 0, 0, null);
                 case "ExportServices.ExportExcel":
                     return Workbook((DataTable)args[0], (string)args[1], 0, 0, 0, args[2] as IList<string>);
                 case "ECS_OAFlow_Service.FlowInstCountExport":
