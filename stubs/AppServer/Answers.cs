@@ -1,11 +1,11 @@
 // Part of the application server stand-in (see Program.cs): the answers of ServiceNo 1100 calls
 // that AppServices does not serve by name. Queries (QueryService, DbRemoteExecutor) answer tables
 // with the columns they select; an OQL select of a table that has a data file beside SYS_USER.txt
-// (<TABLE>.txt, tab-separated, first line the columns) answers that file's rows. Any other call
-// answers a value from a "Service.Method=value" line of settings.txt, or the table of a data file
-// named after it (<Service>.<Method>.txt), else the empty value of the type that the client's proxy
-// method returns (see ClientCode); a list of values holds the items its callers read. Nothing is
-// stored.
+// (<TABLE>.txt, tab-separated, first line the columns) answers that file's rows; a statement run
+// answers one row. Any other call answers a value from a "Service.Method=value" line of settings.txt,
+// or the table of a data file named after it (<Service>.<Method>.txt; <Service>.<Method>.<i>.txt for
+// table i of a data set), else the empty value of the type that the client's proxy method returns
+// (see ClientCode); a list of values holds the items its callers read. Nothing is stored.
 using System;
 using System.Collections;
 using System.Collections.Generic;

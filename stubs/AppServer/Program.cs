@@ -2,8 +2,9 @@
 // program that answers the client's framed TCP requests on 127.0.0.1 so the project's code can run.
 // ServiceNo 1000 serves the upgrade file list and chunked downloads of a folder given on the command
 // line; ServiceNo 1100 serves login, menus, title, heartbeat and system parameters from the text files
-// beside it (SYS_USER.txt, SYS_MENUS.txt, settings.txt), queries from table data files, and answers any other
-// call with the empty value of the type the client's proxy returns (AppServices, Answers);
+// beside it (SYS_USER.txt, SYS_MENUS.txt, settings.txt), queries and calls from table data files, new
+// ids, rights and exports (Workbooks), and answers any other call with the empty value of the type the
+// client's proxy returns (AppServices, Answers);
 // ServiceNo 1110, 1101, 1102 and 100 are the file services (FileServices).
 // Usage: AppServer.exe [port (8000)] [upgrade folder]
 using System;
