@@ -45,7 +45,14 @@ namespace Dorsavo.Stubs.AppServer
                 return nodes == null ? (object)1 : Enumerable.Repeat(1, nodes.Count).ToArray();
             }
             if (service == "DbRemoteExecutor" && method == "Execute")
-                return new List<object> { 0, new TelleraDataSet { SqlTable(Convert.ToString(args[5])) } };
+            {
+                // The stored procedure of a user's menu rights answers the menus of SYS_MENUS.txt,
+                // which every user's menu tree gets.
+                string sql = Convert.ToString(args[5]);
+                TelleraDataTable table = Regex.IsMatch(sql, @"^\s*EXEC\s+SP_SYS_MENURIGHT_QUERY\b", RegexOptions.IgnoreCase)
+                    ? (TelleraDataTable)RowsOf(SqlTable("SELECT MENU_ID, MENU_SITE, MENU_NAME FROM SYS_MENUS"), "SYS_MENUS") : SqlTable(sql);
+                return new List<object> { 0, new TelleraDataSet { table } };
+            }
 
             string setting = ReadSetting(service + "." + method);
             if (setting != null && type != typeof(void)) return Convert.ChangeType(setting, type);
@@ -204,33 +211,57 @@ namespace Dorsavo.Stubs.AppServer
                 || Convert.ToString(row[column]) == Convert.ToString(((ConstantQueryProperty)test.Right).Value);
         }
 
-        /// <summary>The columns of a SQL text's SELECT list (each item's alias or column name); no
-        /// rows, as the stand-in runs no SQL, except the one row of a SELECT without FROM, where
-        /// GETDATE() is the stand-in's clock.</summary>
-        static TelleraDataTable SqlTable(string sql)
+        /// <summary>The columns of a SQL text's SELECT list (each item's alias or column name, made
+        /// unique as a data adapter does; for * the columns of the FROM table's data file, or of the
+        /// inner select of FROM (...) T); no rows, as the stand-in runs no SQL, except the one row of a
+        /// SELECT without FROM, where GETDATE() is the stand-in's clock.</summary>
+        TelleraDataTable SqlTable(string sql)
         {
             var table = new TelleraDataTable();
-            Match match = Regex.Match(sql, @"^\s*SELECT\s+(?:TOP\s+\d+\s+|DISTINCT\s+)*(.*?)(\s+FROM\s.*)?$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-            if (!match.Success) return table;
-            // SELECT * FROM (<select>) T: the inner select's columns.
-            Match inner = Regex.Match(match.Groups[2].Value, @"^\s+FROM\s*\((.*)\)\s*(?:AS\s+)?\w+\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-            if (match.Groups[1].Value.Trim() == "*" && inner.Success)
+            Match head = Regex.Match(sql, @"^\s*SELECT\s+(?:TOP\s+\d+\s+|DISTINCT\s+)*", RegexOptions.IgnoreCase);
+            if (!head.Success) return table;
+            // The list ends at the first FROM outside parentheses and quotes; its items end at the
+            // commas outside them.
+            var items = new List<string>();
+            int depth = 0, start = head.Length, end = sql.Length;
+            bool quoted = false;
+            for (int i = start; i < sql.Length && end == sql.Length; i++)
             {
-                table = SqlTable(inner.Groups[1].Value);
-                table.Clear();
-                table.AcceptChanges();
-                return table;
+                char c = sql[i];
+                if (c == '\'') quoted = !quoted;
+                if (quoted) continue;
+                if (c == '(') depth++;
+                if (c == ')') depth--;
+                if (depth == 0 && c == ',')
+                {
+                    items.Add(sql.Substring(start, i - start));
+                    start = i + 1;
+                }
+                if (depth == 0 && char.IsWhiteSpace(c) && Regex.IsMatch(sql.Substring(i), @"^\sFROM\s", RegexOptions.IgnoreCase))
+                    end = i;
             }
+            items.Add(sql.Substring(start, end - start));
+            string from = sql.Substring(end);
+            Match inner = Regex.Match(from, @"^\s+FROM\s*\((.*)\)\s*(?:AS\s+)?\w+\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            Match fromTable = Regex.Match(from, @"^\s+FROM\s+\[?(\w+)", RegexOptions.IgnoreCase);
+            DataTable all = inner.Success ? SqlTable(inner.Groups[1].Value) : fromTable.Success ? DataFile(fromTable.Groups[1].Value) : null;
             var values = new List<object>();
-            foreach (string item in Regex.Split(match.Groups[1].Value, @",(?![^(]*\))"))
+            foreach (string item in items)
             {
-                if (item.Trim() == "*") continue;
                 bool isNow = Regex.IsMatch(item, @"^\s*GETDATE\(\)", RegexOptions.IgnoreCase);
-                Match name = Regex.Match(item, @"(\w+)\]?\s*$");
-                table.Columns.Add(name.Success ? name.Groups[1].Value : null, isNow ? typeof(DateTime) : typeof(string));
-                values.Add(isNow ? (object)DateTime.Now : DBNull.Value);
+                Match name = Regex.Match(item, @"(\w+|\*)[\]'""]?\s*$");
+                var names = new List<string>();
+                if (name.Groups[1].Value == "*" && all != null) names.AddRange(all.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+                else if (name.Groups[1].Value != "*") names.Add(name.Success ? name.Groups[1].Value : null);
+                foreach (string column in names)
+                {
+                    string unique = column;
+                    for (int n = 1; unique != null && table.Columns.Contains(unique); n++) unique = column + n;
+                    table.Columns.Add(unique, isNow ? typeof(DateTime) : typeof(string));
+                    values.Add(isNow ? (object)DateTime.Now : DBNull.Value);
+                }
             }
-            if (!match.Groups[2].Success) table.Rows.Add(values.ToArray());
+            if (from.Length == 0) table.Rows.Add(values.ToArray());
             table.AcceptChanges();
             return table;
         }

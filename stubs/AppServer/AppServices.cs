@@ -5,7 +5,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Dorsavo.DataEntity;
 using Dorsavo.Serializers;
@@ -109,12 +111,55 @@ namespace Dorsavo.Stubs.AppServer
                     if (treeColumn != null && Convert.ToString(args[4]) != "0") RowsOf(users, "SYS_USER", "ENT_CODE", args[2], treeColumn, args[4]);
                     else RowsOf(users, "SYS_USER", "ENT_CODE", args[2]);
                     return new List<object> { users.Rows.Count, users };
+                case "SysMngMiscService.Tellera203_QueryUser":
+                case "SysMngMiscService.Tellera203_EntMng_QueryUser":
+                    // The enterprise's users whose id, name or phone holds the text sought.
+                    DataTable found = RowsOf(Answer(service, method, argTypes, args), "SYS_USER", "ENT_CODE", args[0]);
+                    foreach (DataRow row in found.Select())
+                        if (!new[] { "USER_ID", "USER_NAME", "MOBILEPHONE" }.Any(c => found.Columns.Contains(c) && Convert.ToString(row[c]).Contains(Convert.ToString(args[1]))))
+                            row.Delete();
+                    found.AcceptChanges();
+                    return found;
+                case "SysMngMiscService.Tellera112_PageLoaded":
+                    var dictSet = (TelleraDataSet)Answer(service, method, argTypes, args);
+                    RowsOf(dictSet[0], "SYS_SYSTEM");
+                    return dictSet;
+                case "SysMngMiscService.Tellera113_PageLoaded":
+                    return RowsOf(Answer(service, method, argTypes, args), "SYS_SYSTEM");
+                case "SysMngMiscService.Tellera202RightSet_ShowFlowRight":
+                    var flowSet = (TelleraDataSet)Answer(service, method, argTypes, args);
+                    RowsOf(flowSet[0], "SYS_SYSTEM");
+                    RowsOf(flowSet[1], "WF_WORKFLOW");
+                    return flowSet;
+                case "BaiduMapService.GpsToBd09ll":
+                case "BaiduMapService.Bd09llToGps":
+                    // "lat,lng" as given: the plain map pages here take GPS positions as they are.
+                    return string.Format(CultureInfo.InvariantCulture, "{0},{1}", args[0], args[1]);
+                case "ECS_StandingBook_Service.QueryCarTable":
+                case "ECS_AppService.QueryCarInfo":
+                case "ECS_AppService.Tellera3201_QueryCarTableV2":
+                    // A car found by its number, as its add or edit has just saved it (the stand-in
+                    // keeps no cars, so its other fields are empty); "0" and "" find none.
+                    var cars = (TelleraDataTable)Answer(service, method, argTypes, args);
+                    cars.Rows.Clear();
+                    if (!cars.Columns.Contains("CAR_NUM")) cars.Columns.Add("CAR_NUM");
+                    if (Convert.ToString(args[1]) != "0" && Convert.ToString(args[1]) != "")
+                    {
+                        DataRow car = cars.NewRow();
+                        car["CAR_NUM"] = args[1];
+                        cars.Rows.Add(car);
+                    }
+                    cars.AcceptChanges();
+                    return cars;
+                case "ECS_Article_Service.DocMasterAdd":
+                    return NextId(1);
                 case "ECS_AppService.InsertCarInfo_V2":
                     // The new car's number.
                     return NextId(1).ToString();
                 case "ECS_Article_Service.DocAttachAdd":
                 case "ECS_UseDict_Service.AddUseDictItem":
                 case "ECS_UseDict_Service.AddUseAddrItem":
+                case "ClientLibraryServices.AddStatementDictItem":
                     // The new record's id.
                     return (long)NextId(1);
                 case "ECS_Article_Service.QueryDocDetails":
@@ -148,9 +193,11 @@ namespace Dorsavo.Stubs.AppServer
                     uses.AcceptChanges();
                     return uses;
                 case "SysMngMiscService.DownUserImportTemplate":
+                    // The server's import templates are not here: an empty sheet of the name that the
+                    // import reads.
+                    return Workbook(new DataTable(), "用户信息名册", 0, 0, 0, null);
                 case "ECS_BusinessService.DownCarImportTemplate":
-                    // The server's import templates are not here: an empty workbook.
-                    return Workbook(new DataTable(), null, 0, 0, 0, null);
+                    return Workbook(new DataTable(), "车辆信息名册", 0, 0, 0, null);
                 case "ExportServices.ExportExcel":
                     return Workbook((DataTable)args[0], (string)args[1], 0, 0, 0, args[2] as IList<string>);
                 case "ECS_OAFlow_Service.FlowInstCountExport":
@@ -233,8 +280,9 @@ namespace Dorsavo.Stubs.AppServer
             return new List<object> { 1, sessionId, user };
         }
 
-        /// <summary>Reads a tab-separated file whose first line names the columns. When typed, a column
-        /// whose values are all whole numbers is int, all True/False is bool; other columns are string.</summary>
+        /// <summary>Reads a tab-separated file whose first line names the columns. A column named
+        /// "NAME:Type" is of that System type (an empty value is null); else, when typed, a column whose
+        /// values are all whole numbers is int, all True/False is bool; other columns are string.</summary>
         DataTable ReadTable(string fileName, string tableName, bool typed)
         {
             var lines = new List<string[]>();
@@ -255,15 +303,18 @@ namespace Dorsavo.Stubs.AppServer
                     isInt &= int.TryParse(value, out i) && (value == "0" || !value.StartsWith("0"));
                     isBool &= bool.TryParse(value, out b);
                 }
-                Type type = lines.Count > 1 && isInt ? typeof(int) : lines.Count > 1 && isBool ? typeof(bool) : typeof(string);
-                table.Columns.Add(lines[0][c], type);
+                string[] header = lines[0][c].Split(':');
+                Type type = header.Length > 1 ? Type.GetType("System." + header[1], true)
+                    : lines.Count > 1 && isInt ? typeof(int) : lines.Count > 1 && isBool ? typeof(bool) : typeof(string);
+                table.Columns.Add(header[0], type);
             }
             for (int r = 1; r < lines.Count; r++)
             {
                 DataRow row = table.NewRow();
                 for (int c = 0; c < table.Columns.Count && c < lines[r].Length; c++)
                 {
-                    row[c] = Convert.ChangeType(lines[r][c], table.Columns[c].DataType);
+                    if (lines[r][c].Length > 0 || table.Columns[c].DataType == typeof(string))
+                        row[c] = Convert.ChangeType(lines[r][c], table.Columns[c].DataType);
                 }
                 table.Rows.Add(row);
             }
