@@ -194,8 +194,8 @@ namespace Dorsavo.Stubs.AppServer
             for (; node != null; node = node.Previous) yield return node;
         }
 
-        /// <summary>Only "column = constant" conditions on the data file's columns, joined by AND
-        /// or OR, are checked; any other condition is taken as met.</summary>
+        /// <summary>Only "column = constant" and "column IN (constants)" conditions on the data file's
+        /// columns, joined by AND or OR, are checked; any other condition is taken as met.</summary>
         static bool Meets(ExpressionBase condition, DataRow row)
         {
             var group = condition as QueryConditionGroup;
@@ -203,12 +203,15 @@ namespace Dorsavo.Stubs.AppServer
                 return group.Logic == LogicalOperator.And ? Meets(group.Left, row) && Meets(group.Right, row) : Meets(group.Left, row) || Meets(group.Right, row);
             // (QueryCondition and QueryProperty define their own ==, hence "is".)
             var test = condition as QueryCondition;
-            if (!(condition is QueryCondition) || !(test.Property is SimpleQueryProperty) || test.Operator != CompareOperator.Equal
-                || !(test.Right is ConstantQueryProperty))
+            if (!(condition is QueryCondition) || !(test.Property is SimpleQueryProperty))
+                return true;
+            ExpressionBase[] values = test.Operator == CompareOperator.Equal ? new[] { test.Right }
+                : test.Operator == CompareOperator.In ? test.Values : new ExpressionBase[0];
+            if (values.Length == 0 || !values.All(v => v is ConstantQueryProperty))
                 return true;
             string column = ((SimpleQueryProperty)test.Property).Name.Split('.').Last();
             return !row.Table.Columns.Contains(column)
-                || Convert.ToString(row[column]) == Convert.ToString(((ConstantQueryProperty)test.Right).Value);
+                || values.Any(v => Convert.ToString(row[column]) == Convert.ToString(((ConstantQueryProperty)v).Value));
         }
 
         /// <summary>The columns of a SQL text's SELECT list (each item's alias or column name, made

@@ -105,10 +105,12 @@ namespace Dorsavo.Stubs.AppServer
                 case "SysMngMiscService.Tellera203_tvOrganTree_PagerQuery":
                 case "SysMngMiscService.Tellera203_tvRoleTree_PagerQuery":
                     // [count, page table] of the enterprise's users, of the department or role that
-                    // the tree names (all at its root, "0").
+                    // the tree names (all at its root, "0"); they are its staff (user tag ""), none
+                    // of another tag.
                     var users = (DataTable)((List<object>)Answer(service, method, argTypes, args))[1];
                     string treeColumn = method.Contains("Organ") ? "ORGAN_ID" : method.Contains("Role") ? "ROLE_ID" : null;
-                    if (treeColumn != null && Convert.ToString(args[4]) != "0") RowsOf(users, "SYS_USER", "ENT_CODE", args[2], treeColumn, args[4]);
+                    if (treeColumn != null && Convert.ToString(args[3]) != "") users.Clear();
+                    else if (treeColumn != null && Convert.ToString(args[4]) != "0") RowsOf(users, "SYS_USER", "ENT_CODE", args[2], treeColumn, args[4]);
                     else RowsOf(users, "SYS_USER", "ENT_CODE", args[2]);
                     return new List<object> { users.Rows.Count, users };
                 case "SysMngMiscService.Tellera203_QueryUser":
