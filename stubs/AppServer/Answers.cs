@@ -195,7 +195,8 @@ namespace Dorsavo.Stubs.AppServer
         }
 
         /// <summary>Only "column = constant" and "column IN (constants)" conditions on the data file's
-        /// columns, joined by AND or OR, are checked; any other condition is taken as met.</summary>
+        /// columns, joined by AND or OR, are checked; any other condition (an IN of a select too) is
+        /// taken as met.</summary>
         static bool Meets(ExpressionBase condition, DataRow row)
         {
             var group = condition as QueryConditionGroup;
@@ -206,7 +207,7 @@ namespace Dorsavo.Stubs.AppServer
             if (!(condition is QueryCondition) || !(test.Property is SimpleQueryProperty))
                 return true;
             ExpressionBase[] values = test.Operator == CompareOperator.Equal ? new[] { test.Right }
-                : test.Operator == CompareOperator.In ? test.Values : new ExpressionBase[0];
+                : test.Operator == CompareOperator.In ? test.Values ?? new ExpressionBase[0] : new ExpressionBase[0];
             if (values.Length == 0 || !values.All(v => v is ConstantQueryProperty))
                 return true;
             string column = ((SimpleQueryProperty)test.Property).Name.Split('.').Last();

@@ -4,6 +4,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Data;
 using System.Globalization;
 using System.IO;
@@ -45,7 +46,7 @@ namespace Dorsavo.Stubs.AppServer
         /// <summary>The body is StoreBase.ToBytes(List{typeKey, service, method, argTypes, args});
         /// the reply body is the result (or the exception of a failing call) the same way, or nothing
         /// for null.</summary>
-        public void Handle(byte[] body, Reply reply)
+        public void Handle(NameValueCollection head, byte[] body, Reply reply)
         {
             var call = (IList)StoreBase.FromBytes(body);
             string service = (string)call[1];
@@ -54,6 +55,12 @@ namespace Dorsavo.Stubs.AppServer
             object result;
             try
             {
+                // A session key that is not logged in (as after a restart of the server) ends the
+                // client's session, which goes back to its login; calls with no key, before the
+                // login, pass.
+                string sessionId = head["DORSAVO_TOKEN"];
+                if (!string.IsNullOrEmpty(sessionId) && !IsSession(sessionId))
+                    throw new TelleraTimeoutException();
                 result = Invoke(service, method, call[3] as string[], args);
             }
             catch (Exception ex)
@@ -70,6 +77,29 @@ namespace Dorsavo.Stubs.AppServer
             {
                 case "GlobalService.LoginSystem":
                     return LoginSystem((string)args[0], (string)args[1], args[4] as IDictionary);
+                case "GlobalService.LogoutSystem":
+                    lock (_sessions)
+                    {
+                        _sessions.Remove((string)args[0]);
+                    }
+                    return null;
+                case "SystemParam.GetOnlineView":
+                    // The users of the logged-in sessions, of the department asked (all at the tree's
+                    // root, 0), in the columns that 501 shows.
+                    var online = new TelleraDataTable("Table");
+                    online.Columns.Add("ORGAN_ID", typeof(int));
+                    online.Columns.Add("ROLE_ID", typeof(int));
+                    lock (_sessions)
+                    {
+                        foreach (Dictionary<string, object> user in _sessions.Values)
+                            if ((int)args[0] == 0 || Convert.ToString(user["ORGAN_ID"]) == Convert.ToString(args[0]))
+                                online.Rows.Add(user["ORGAN_ID"], user["ROLE_ID"]);
+                    }
+                    online.AcceptChanges();
+                    return online;
+                case "GlobalService.EncryptPswd":
+                    // The password as SYS_USER.txt keeps it and the login checks it: its MD5 digest.
+                    return Algorism.MD5Digest((string)args[0]);
                 case "GlobalService.GetUserMenus":
                     return new List<object> { true, ReadTable("SYS_MENUS.txt", "SYS_MENUS", true) };
                 case "GlobalService.SendHeartbeat":
@@ -94,7 +124,25 @@ namespace Dorsavo.Stubs.AppServer
                 case "ECS_UserRightService.HasUseRight":
                     return IsAdmin((string)args[0]);
                 case "ECS_CloudFileService.FileIsCanUpload":
-                    return IsAdmin((string)args[3]);
+                    // No file of someone else's is overwritten: the stand-in keeps no file records.
+                    return true;
+                case "ECS_StandingBook_Service.GetEntLogo":
+                    // The enterprise's logo: a blank placeholder image beside the stand-in.
+                    return File.ReadAllBytes(Path.Combine(_dataDir, "Ent_Logo.jpg"));
+                case "ClientLibraryServices.ModuleContainer_RefreshModule":
+                    // The page asked and its modules; a page that is not there has HASPAGE 0 and none.
+                    var page = (TelleraDataSet)Answer(service, method, argTypes, args);
+                    RowsOf(page[0], service + "." + method + ".0", "PAGE_NUM", args[0]);
+                    RowsOf(page[1], service + "." + method + ".1", "PAGE_NUM", args[0]);
+                    if (page[0].Rows.Count == 0) page[0].Rows.Add(page[0].NewRow());
+                    page[0].AcceptChanges();
+                    return page;
+                case "PlatformDesingerService.Tellera402_Config_PageLoaded":
+                    // The modules that can be placed, and those that the template asked places (none
+                    // for a new one).
+                    var template = (TelleraDataSet)Answer(service, method, argTypes, args);
+                    RowsOf(template[1], service + "." + method + ".1", "INTERNAL_ID", args[0]);
+                    return template;
                 case "SysMngMiscService.Tellera104_tvSystem_SelectedItemChanged":
                     return RowsOf(Answer(service, method, argTypes, args), "SYS_MENUS", "SYS_ID", args[0]);
                 case "SysMngMiscService.Tellera202RightSet_PageLoaded":

@@ -59,7 +59,7 @@ namespace Dorsavo.Stubs.AppServer
                     {
                         string serviceNo = head[CommAssistant.PARAM_SERVICENO];
                         if (serviceNo == "1100")
-                            appServices.Handle(body, reply);
+                            appServices.Handle(head, body, reply);
                         else if (serviceNo == "1000")
                             upgradeService.Handle(head, reply);
                         else if (serviceNo == "1110" || serviceNo == "1101" || serviceNo == "1102" || serviceNo == "100")
