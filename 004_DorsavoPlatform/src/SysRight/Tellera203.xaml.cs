@@ -1021,7 +1021,7 @@ namespace Dorsavo.Platform.SysRight
             }
 
             Tellera203_OrganOrRole dlg = new Tellera203_OrganOrRole(itype,
-                itype == 1 ? tvOrganTree.SelectedItem.TreeId : tvRoleTree.SelectedItem.TreeId,
+                itype == 1 ? tvOrganTree.SelectedItem?.TreeId : tvRoleTree.SelectedItem?.TreeId,
                 _organTable, _roleTable, sb.ToString().Substring(1));
             bool? result = dlg.ShowDialog();
             if (result ?? false)
@@ -1050,9 +1050,9 @@ namespace Dorsavo.Platform.SysRight
                     string userId = rm["USER_ID"].ToString();
                     if (userId != LoginUserInfo.Current.UserId)
                     {
-                        // Each id is prefixed with ",'". For example, two users give ",'u1,'u2",
-                        // and after Substring(1) "'u1,'u2".
-                        sb.Append(",'" + userId);
+                        // Each id is prefixed with ",". For example, two users give ",u1,u2",
+                        // and after Substring(1) "u1,u2".
+                        sb.Append("," + userId);
                         if (currRoleId == 0)
                             currRoleId = DbValueConvert.ToInt64(rm["ROLE_ID"], 0L);
                     }
@@ -1070,7 +1070,7 @@ namespace Dorsavo.Platform.SysRight
                 {
                     string userId = currRow["USER_ID"].ToString();
                     if (userId != LoginUserInfo.Current.UserId)
-                        sb.Append(",'" + userId);
+                        sb.Append("," + userId);
                 }
             }
             if (sb.Length == 0)
