@@ -99,6 +99,7 @@ namespace Dorsavo.Platform.Designer
             row[DataEntityConst.FIELD_HYPERLINK] = string.Empty;
             row[DataEntityConst.FIELD_TEMPLATE] = string.Empty;
             row[DataEntityConst.FIELD_DBLCLK_BUSIURL] = string.Empty;
+            row.EndEdit();
         }
 
         /// <summary>
@@ -211,6 +212,7 @@ namespace Dorsavo.Platform.Designer
             row[DataEntityConst.FIELD_FILLTYPE] = (int)FillType.SingleSqlFill;
             row[DataEntityConst.FIELD_FILLFIXED] = string.Empty;
             row[DataEntityConst.FIELD_FILLSQL] = string.Empty;
+            row.EndEdit();
         }
 
         /// <summary>
@@ -291,7 +293,7 @@ namespace Dorsavo.Platform.Designer
             // selection.
             if(dg.SelectionMode == DataGridSelectionMode.Single)
             {
-                DataRow r = MoveRecord(dv, currIndex, isUp);
+                DataRowView r = MoveRecord(dv, currIndex, isUp);
                 dg.SelectedItem = r;
                 return;
             }
@@ -311,7 +313,7 @@ namespace Dorsavo.Platform.Designer
                 foreach (DataRowView row in rr)
                 {
                     int ci = ((System.Collections.IList)dv).IndexOf(row);
-                    DataRow r = MoveRecord(dv, ci, isUp);
+                    DataRowView r = MoveRecord(dv, ci, isUp);
                     if (r != null)
                     { dg.SelectedItems.Add(r); }
                     else
@@ -331,7 +333,7 @@ namespace Dorsavo.Platform.Designer
                 {
                     DataRowView row = rr[i];
                     int ci = ((System.Collections.IList)dv).IndexOf(row);
-                    DataRow r = MoveRecord(dv, ci, isUp);
+                    DataRowView r = MoveRecord(dv, ci, isUp);
                     if (r != null)
                     { dg.SelectedItems.Add(r); }
                     else
@@ -346,8 +348,8 @@ namespace Dorsavo.Platform.Designer
         /// <param name="dv">表格显示的数据视图（已删除的行不在其中）</param>
         /// <param name="currIndex">当前行在视图中的索引</param>
         /// <param name="isUp">上移还是下移</param>
-        /// <returns>被换后的记录</returns>
-        private DataRow MoveRecord(DataView dv, int currIndex, bool isUp)
+        /// <returns>被换后的记录的视图行</returns>
+        private DataRowView MoveRecord(DataView dv, int currIndex, bool isUp)
         {
             //无法操作的操作，上移则第一无法上移，下移则最后无法下移
             if ((isUp && currIndex == 0) || (!isUp && currIndex == dv.Count - 1))
@@ -361,13 +363,13 @@ namespace Dorsavo.Platform.Designer
             { t = dv[currIndex + 1].Row; }
 
             // This swaps the contents of the two rows rather than the rows themselves, so both
-            // DataRow objects keep their positions in the table. The returned row t now holds the
-            // data that was in the moved row, so callers select t to keep the highlight on the
-            // moved data.
+            // DataRow objects keep their positions in the table. Row t now holds the data that was
+            // in the moved row, so its view (the grid's item) is returned for callers to select, to
+            // keep the highlight on the moved data.
             DataRow temp = c.Clone();
             t.CopyTo(c);
             temp.CopyTo(t);
-            return t;
+            return dv[isUp ? currIndex - 1 : currIndex + 1];
         }
 
         /// <summary>
@@ -1821,6 +1823,7 @@ namespace Dorsavo.Platform.Designer
             row[DataEntityConst.FIELD_TABHEADER] = header;
             row[DataEntityConst.FIELD_SUB_MENUID] = 0;
             row[DataEntityConst.FIELD_SUB_SUBID] = 0;
+            row.EndEdit();
         }
 
         /// <summary>
