@@ -207,7 +207,7 @@ namespace Dorsavo.Stubs.AppServer
                 return true;
             ExpressionBase[] values = test.Operator == CompareOperator.Equal ? new[] { test.Right }
                 : test.Operator == CompareOperator.In ? test.Values : new ExpressionBase[0];
-            if (values.Length == 0 || !values.All(v => v is ConstantQueryProperty))
+            if (values == null || values.Length == 0 || !values.All(v => v is ConstantQueryProperty))
                 return true;
             string column = ((SimpleQueryProperty)test.Property).Name.Split('.').Last();
             return !row.Table.Columns.Contains(column)
