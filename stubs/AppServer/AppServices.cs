@@ -125,7 +125,12 @@ namespace Dorsavo.Stubs.AppServer
                 case "SysMngMiscService.Tellera112_PageLoaded":
                     var dictSet = (TelleraDataSet)Answer(service, method, argTypes, args);
                     RowsOf(dictSet[0], "SYS_SYSTEM");
+                    RowsOf(dictSet[1], "SYS_DICTMASTER");
                     return dictSet;
+                case "GlobalService.GetDictTable":
+                case "SysMngMiscService.Tellera112_TvDictTypes_SelectedItemChanged":
+                    // A dictionary type's items, of every enterprise.
+                    return RowsOf(Answer(service, method, argTypes, args), "SYS_DICTITEMS", "TYPE_ID", args[0]);
                 case "SysMngMiscService.Tellera113_PageLoaded":
                     return RowsOf(Answer(service, method, argTypes, args), "SYS_SYSTEM");
                 case "SysMngMiscService.Tellera202RightSet_ShowFlowRight":
