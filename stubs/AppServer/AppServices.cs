@@ -80,7 +80,9 @@ namespace Dorsavo.Stubs.AppServer
                 case "GlobalService.GetSysParam":
                     return new List<object> { true, ReadSetting("SysParam." + args[0]) ?? args[1] };
                 case "GlobalService.GetConfigValue":
-                    return new List<object> { true, ReadSetting("ConfigValue." + args[0]) ?? args[2] };
+                    // The value of the parameter's row of SYS_CONFIG.txt, as 111 lists it, else the default.
+                    DataRow[] config = DataFile("SYS_CONFIG").Select("CONFIG_ID = " + Convert.ToInt64(args[0]));
+                    return new List<object> { true, config.Length > 0 ? config[0]["CONFIG_VALUE"] : args[2] };
                 case "ConfigManager.GetAppTitle":
                     return ReadSetting("AppTitle");
                 case "GlobalService.GetSequenceMaxId":
@@ -131,8 +133,14 @@ namespace Dorsavo.Stubs.AppServer
                 case "SysMngMiscService.Tellera112_TvDictTypes_SelectedItemChanged":
                     // A dictionary type's items, of every enterprise.
                     return RowsOf(Answer(service, method, argTypes, args), "SYS_DICTITEMS", "TYPE_ID", args[0]);
+                case "SysMngMiscService.Tellera111_TvDictTypes_SelectedItemChanged":
+                    return RowsOf(Answer(service, method, argTypes, args), "SYS_CONFIG", "SYS_ID", args[0]);
                 case "SysMngMiscService.Tellera113_PageLoaded":
                     return RowsOf(Answer(service, method, argTypes, args), "SYS_SYSTEM");
+                case "SysMngMiscService.Tellera113_tvSystem_SelectedItemChanged":
+                    return RowsOf(Answer(service, method, argTypes, args), "SYS_SEQUENCE", "SYS_ID", args[0]);
+                case "SysMngMiscService.Tellera113_dgSequence_SelectionChanged":
+                    return RowsOf(Answer(service, method, argTypes, args), "SYS_SEQASSORT", "SEQ_ID", args[0]);
                 case "SysMngMiscService.Tellera202RightSet_ShowFlowRight":
                     var flowSet = (TelleraDataSet)Answer(service, method, argTypes, args);
                     RowsOf(flowSet[0], "SYS_SYSTEM");
