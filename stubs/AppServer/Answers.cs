@@ -176,6 +176,14 @@ namespace Dorsavo.Stubs.AppServer
                     table.Rows.Add(newRow);
                 }
             }
+            // The car-use application that the flow form (ECSFlowPageBase.BusiShow) opens by its number right
+            // after 新建 has made it: the stand-in keeps none, so one row of that number, its other fields empty.
+            if (tableName == "ECS_USE_MASTER" && table.Rows.Count == 0 && where != null && where.Condition is QueryCondition && where.Condition.Right is ConstantQueryProperty)
+            {
+                DataRow opened = table.NewRow();
+                opened["USE_NUM"] = ((ConstantQueryProperty)where.Condition.Right).Value;
+                table.Rows.Add(opened);
+            }
             AddColumns(table, _client.GetTableUse(proxies, tableName), 0);
             return table;
         }

@@ -181,6 +181,12 @@ namespace Dorsavo.Stubs.AppServer
                     var records = (TelleraDataTable)Answer(service, method, argTypes, args);
                     records.PrimaryKey = new[] { records.Columns["RECORD_ID"] };
                     return records;
+                case "IWorkflowEngineService.GetFlowInstanceList":
+                    // The flow host adds, updates and sends the instances of WF_INSTANCE by their key.
+                    var instances = (TelleraDataTable)Answer(service, method, argTypes, args);
+                    instances.TableName = "WF_INSTANCE";
+                    instances.PrimaryKey = new[] { instances.Columns["INST_ID"] };
+                    return instances;
                 case "ECS_AppService.CarUseChartStatistic_V2":
                     // Type 1 counts the uses of today, yesterday, the week, the month and in all: none.
                     var uses = (TelleraDataTable)Answer(service, method, argTypes, args);
