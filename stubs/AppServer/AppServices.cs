@@ -86,11 +86,19 @@ namespace Dorsavo.Stubs.AppServer
                 case "GlobalService.GetSequenceMaxId":
                     return new List<object> { true, NextId((int)args[0]).ToString() };
                 case "ECS_OAFlow_Service.AddFlowNode":
-                    // The new step, echoed as a server that inserts it would: a new id, after the
-                    // current step, valid once it has receivers.
+                    // The new step alone (not the data file's steps), echoed as a server that inserts it
+                    // would: a new id, after the current step, valid once it has receivers.
                     TelleraDataTable node = DataFile(service + ".QueryFlowNodes");
+                    node.Clear();
                     node.Rows.Add(NextId(1), (int)args[1] + 1, args[2], false);
                     return node;
+                case "ECS_OAFlow_Service.AppCreateFlowInst":
+                    // A new instance (a new id) of the flow's form fields that are not deleted, to fill in.
+                    DataTable instForm = RowsOf(Answer(service, method, argTypes, args), service + ".AppQueryFlowForm", "FLOW_ID", args[0], "IS_DELETED", false);
+                    int instId = NextId(1);
+                    foreach (DataRow field in instForm.Rows) field["INST_ID"] = instId;
+                    instForm.AcceptChanges();
+                    return instForm;
                 case "ECS_UserRightService.HasUseRight":
                     return IsAdmin((string)args[0]);
                 case "ECS_CloudFileService.FileIsCanUpload":
