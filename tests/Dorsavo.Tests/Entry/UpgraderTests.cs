@@ -12,9 +12,6 @@ using Xunit;
 
 namespace Dorsavo.Tests.Entry
 {
-    // The upgrader sets the client's process-wide server address (AppConfig), so it runs one after the
-    // other with the tests that call the application server stand-in.
-    [Collection("AppServer")]
     public class UpgraderTests
     {
         [Fact]
