@@ -178,7 +178,9 @@ namespace Dorsavo.Stubs.AppServer
             }
             // The car-use application that the flow form (ECSFlowPageBase.BusiShow) opens by its number right
             // after 新建 has made it: the stand-in keeps none, so one row of that number, its other fields empty.
-            if (tableName == "ECS_USE_MASTER" && table.Rows.Count == 0 && where != null && where.Condition is QueryCondition && where.Condition.Right is ConstantQueryProperty)
+            if (tableName == "ECS_USE_MASTER" && table.Rows.Count == 0 && where != null && where.Condition is QueryCondition
+                && where.Condition.Property is SimpleQueryProperty && ((SimpleQueryProperty)where.Condition.Property).Name.Split('.').Last() == "USE_NUM"
+                && where.Condition.Right is ConstantQueryProperty)
             {
                 DataRow opened = table.NewRow();
                 opened["USE_NUM"] = ((ConstantQueryProperty)where.Condition.Right).Value;
