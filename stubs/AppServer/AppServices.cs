@@ -24,6 +24,8 @@ namespace Dorsavo.Stubs.AppServer
         // The last id given per sequence; the first is above the ids of the data files.
         const int FirstSequenceId = 1000;
         readonly Dictionary<int, int> _sequences = new Dictionary<int, int>();
+        // The passwords' digests changed in this run, by USER_ID; SYS_USER.txt stays as it is.
+        readonly Dictionary<string, string> _passwords = new Dictionary<string, string>();
 
         public AppServices(string dataDir)
         {
@@ -292,9 +294,22 @@ namespace Dorsavo.Stubs.AppServer
                 case "ECS_CarIntf_Service.YKCZ_API_OnlineOrder":
                     // A payment through the card operator, which is not here: refused, no order is made.
                     throw new TelleraException("油卡充值须经发卡方支付，此处不受理！");
+                case "ECS_OAFlow_Service.FlowInstDataStat":
+                    // 3604's tab 2 makes a grid column of each column after its three: its data file's
+                    // columns alone, not those that tab 1's lambda in the same method reads.
+                    return DataFile(service + "." + method);
                 case "UserService.VerifyUserPswd":
                     DataRow userRow = FindUser((string)args[0]);
-                    return userRow != null && Convert.ToString(userRow["USER_PSWD"]) == Algorism.MD5Digest((string)args[1] ?? string.Empty);
+                    return userRow != null && Password(userRow) == Algorism.MD5Digest((string)args[1] ?? string.Empty);
+                case "UserService.UpdatePassword":
+                    userRow = FindUser((string)args[0]);
+                    if (userRow == null || Password(userRow) != Algorism.MD5Digest((string)args[1] ?? string.Empty))
+                        throw new TelleraException("用户不存在或原密码错误！");
+                    lock (_passwords)
+                    {
+                        _passwords[Convert.ToString(userRow["USER_ID"])] = Algorism.MD5Digest((string)args[2] ?? string.Empty);
+                    }
+                    return true;
                 default:
                     return Answer(service, method, argTypes, args);
             }
@@ -322,6 +337,16 @@ namespace Dorsavo.Stubs.AppServer
             return userRow;
         }
 
+        /// <summary>The user's password digest: as changed in this run, else USER_PSWD.</summary>
+        string Password(DataRow userRow)
+        {
+            lock (_passwords)
+            {
+                string pswd;
+                return _passwords.TryGetValue(Convert.ToString(userRow["USER_ID"]), out pswd) ? pswd : Convert.ToString(userRow["USER_PSWD"]);
+            }
+        }
+
         /// <summary>Whether the user of SYS_USER.txt is an administrator (ADMIN_ID is USER_ID), who
         /// holds every right, as the menu tree gives it every menu.</summary>
         bool IsAdmin(string userId)
@@ -339,7 +364,7 @@ namespace Dorsavo.Stubs.AppServer
             if (userRow == null)
                 return new List<object> { 0, "用户 " + loginName + " 不存在！" };
 
-            string pswd = Convert.ToString(userRow["USER_PSWD"]);
+            string pswd = Password(userRow);
             bool isEncrypt = attachValues != null && Convert.ToString(attachValues["IsEncrypt"]) == "1";
             if (pswd != (isEncrypt ? inputPswd : Algorism.MD5Digest(inputPswd ?? string.Empty)))
                 return new List<object> { 0, "密码错误！" };
@@ -349,6 +374,8 @@ namespace Dorsavo.Stubs.AppServer
             {
                 user[column.ColumnName] = userRow[column];
             }
+            // The digest the client saves for its next login, as changed in this run.
+            user["USER_PSWD"] = pswd;
             string sessionId = Guid.NewGuid().ToString("N");
             lock (_sessions)
             {
