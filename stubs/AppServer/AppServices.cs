@@ -299,11 +299,10 @@ namespace Dorsavo.Stubs.AppServer
                     // columns alone, not those that tab 1's lambda in the same method reads.
                     return DataFile(service + "." + method);
                 case "UserService.VerifyUserPswd":
-                    DataRow userRow = FindUser((string)args[0]);
-                    return userRow != null && Password(userRow) == Algorism.MD5Digest((string)args[1] ?? string.Empty);
+                    return IsPassword(FindUser((string)args[0]), (string)args[1]);
                 case "UserService.UpdatePassword":
-                    userRow = FindUser((string)args[0]);
-                    if (userRow == null || Password(userRow) != Algorism.MD5Digest((string)args[1] ?? string.Empty))
+                    DataRow userRow = FindUser((string)args[0]);
+                    if (!IsPassword(userRow, (string)args[1]))
                         throw new TelleraException("用户不存在或原密码错误！");
                     lock (_passwords)
                     {
@@ -345,6 +344,12 @@ namespace Dorsavo.Stubs.AppServer
                 string pswd;
                 return _passwords.TryGetValue(Convert.ToString(userRow["USER_ID"]), out pswd) ? pswd : Convert.ToString(userRow["USER_PSWD"]);
             }
+        }
+
+        /// <summary>Whether the user (a row of SYS_USER.txt, or null) has this password.</summary>
+        bool IsPassword(DataRow userRow, string pswd)
+        {
+            return userRow != null && Password(userRow) == Algorism.MD5Digest(pswd ?? string.Empty);
         }
 
         /// <summary>Whether the user of SYS_USER.txt is an administrator (ADMIN_ID is USER_ID), who
