@@ -42,7 +42,7 @@ namespace Dorsavo.CarSteward.Business
             if (_isReject)
             {
                 edtDealRemark.Watermark = "请输入驳回意见";
-                edtDealRemark.Text = "同意";
+                edtDealRemark.Text = "不同意";
             }
             else
             {
