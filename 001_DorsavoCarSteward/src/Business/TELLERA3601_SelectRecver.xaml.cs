@@ -160,15 +160,15 @@ namespace Dorsavo.CarSteward.Business
             // at that warning.
             this.DealRemark = dealRemark;
             DataRowView selRow = (dgRecvUsers.SelectedItem as DataRowView);
-            // A receiver is always required, including at the end node; with no rows, submit
-            // cannot succeed.
-            if (selRow == null)
+            // A receiver is required whenever there are candidates; at the end node there are no
+            // rows and no receiver is selected.
+            if (selRow == null && _recvTable.Rows.Count > 0)
             {
                 this.ShowWarning("请选择接收人！");
                 return;
             }
 
-            this.SelectedUserRow = selRow.Row;
+            this.SelectedUserRow = selRow != null ? selRow.Row : null;
             this.CCUserIds = this.ccUserList.GetCCUserIds();
 
             this.DialogResult = true;

@@ -496,14 +496,15 @@ namespace Dorsavo.CarSteward.Business.Pages.OAFlow
                     string dealRemark = selRecver.DealRemark;
 
                     // The receiver is read before the call so it can be compared with the current
-                    // user afterwards.
-                    string recvUserId = DbValueConvert.ToString(selRow["RECV_USERID"]);
+                    // user afterwards. At the end node no receiver row is selected: the flow goes to
+                    // node 0 with no receiver.
+                    string recvUserId = selRow != null ? DbValueConvert.ToString(selRow["RECV_USERID"]) : "";
                     string ccUserIds = selRecver.CCUserIds;
 
                     // These direct casts require NEXT_NODEID to be an int and the receiver columns
                     // to be strings in the returned table.
-                    ECS_OAFlow_Service.AppInstApprove(instId, (int)selRow["NEXT_NODEID"],
-                        (string)selRow["RECV_USERID"], (string)selRow["RECV_USERNAME"], dealRemark, ccUserIds);
+                    ECS_OAFlow_Service.AppInstApprove(instId, selRow != null ? (int)selRow["NEXT_NODEID"] : 0,
+                        selRow != null ? (string)selRow["RECV_USERID"] : "", selRow != null ? (string)selRow["RECV_USERNAME"] : "", dealRemark, ccUserIds);
 
                     //主动覆盖当前选择项(由多个改成一个) 如果没有匹配项，选择第一项
                     int selIndex = dgInstList.SelectedIndex - 1;
