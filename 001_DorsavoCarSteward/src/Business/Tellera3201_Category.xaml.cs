@@ -94,7 +94,6 @@ namespace Dorsavo.CarSteward.Business
                 ee =>
                 {
                     ((System.Data.DataTable)this._categoryTable).Rows.Remove(dgRowView.Row);
-                    ((System.Data.DataTable)this._categoryTable).AcceptChanges();
                 }, null);
         }
         /// <summary>
