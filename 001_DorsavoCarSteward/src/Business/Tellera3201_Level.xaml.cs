@@ -87,8 +87,8 @@ namespace Dorsavo.CarSteward.Business
                 _isModified = true;
             }, ee =>
             {
+                dgRowView.Row.AcceptChanges();
                 ((System.Data.DataTable)this._levelTable).Rows.Remove(dgRowView.Row);
-                ((System.Data.DataTable)this._levelTable).AcceptChanges();
             }, null);
         }
         /// <summary>
