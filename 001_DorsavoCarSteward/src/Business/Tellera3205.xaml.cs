@@ -85,10 +85,9 @@ namespace Dorsavo.CarSteward.Business
             int totalCount = 0;
             foreach (DataRowView item in view)
             {
-                // A null or unconvertible cell counts as 0, so missing data never stops the
-                // totals.
+                // A null cell counts as 0, so missing data never stops the totals.
                 totalFen += DbValueConvert.ToInt32(item["WZ_DEAL_FEN"], 0);
-                totalMoney += DbValueConvert.ToInt32(item["WZ_PAY_MONEY"], 0);
+                totalMoney += DbValueConvert.ToDouble(item["WZ_PAY_MONEY"], 0);
                 totalCount += DbValueConvert.ToInt32(item["UNHANDLE_COUNT"], 0);
             }
 
