@@ -59,8 +59,8 @@ namespace Dorsavo.CarSteward.Business
             DataTable publicOptions = (DataTable)ECS_CloudFileService.GetPublicOptions();
             int transferThreadCount = publicOptions.Rows[0]["TRANSFERTHREADCOUNT"].ToInt32(0);
             string[] lastDirInfo = DbValueConvert.ToString(publicOptions.Rows[0]["LASTDIRINFO"], string.Empty).Split('\\');
-            _currDirName = lastDirInfo[0].ToInt32(0); ;
-            _currFileCount = lastDirInfo[1].ToInt32(0);
+            _currDirName = lastDirInfo[0].Length > 0 ? lastDirInfo[0].ToInt32(0) : 0;
+            _currFileCount = lastDirInfo.Length > 1 ? lastDirInfo[1].ToInt32(0) : 0;
             //工具底部文件传送列表
             lvUploading.ItemsSource = _uploadFiles = new TransferFiles(this, true, transferThreadCount);
             lvDownloading.ItemsSource = _downloadFiles = new TransferFiles(this, false, transferThreadCount);
