@@ -138,7 +138,8 @@ namespace Dorsavo.CarSteward.Business
                 DataRow recvRow;
                 string ccIds = "";
                 // The picker is shown only when there is a real choice of receiver or copy
-                // recipients. Otherwise the first receiver row and all copy users are used.
+                // recipients. Otherwise the first receiver row, if any, and all copy users are used;
+                // at the end of the flow there is no receiver row.
                 if (empTable.Rows.Count > 1 || ccTable.Rows.Count > 1)
                 {
                     Tellera3601_SelectRecver selectWindow = new Tellera3601_SelectRecver(false, empTable, ccTable, true);
@@ -154,7 +155,7 @@ namespace Dorsavo.CarSteward.Business
                 }
                 else
                 {
-                    recvRow = empTable.Rows[0];
+                    recvRow = empTable.Rows.Count > 0 ? empTable.Rows[0] : null;
                     foreach (DataRow row in ccTable.Rows)
                     {
                         if (ccIds != "") { ccIds += ","; }
@@ -165,9 +166,10 @@ namespace Dorsavo.CarSteward.Business
                 // 保存附件记录
                 ctrlDataForm.SaveAllAttachs();
                 // 提交流程 并保存表单数据
-                ECS_OAFlow_Service.AppInstSubmit(instId, (int)recvRow["NEXT_NODEID"],
-                    (string)recvRow["RECV_USERID"], 
-                    (string)recvRow["RECV_USERNAME"], _formTable, ccIds);
+                // With no receiver row the instance goes to node 0 (the end) with no receiver.
+                ECS_OAFlow_Service.AppInstSubmit(instId, recvRow != null ? (int)recvRow["NEXT_NODEID"] : 0,
+                    recvRow != null ? (string)recvRow["RECV_USERID"] : "", 
+                    recvRow != null ? (string)recvRow["RECV_USERNAME"] : "", _formTable, ccIds);
                 _formTable.AcceptChanges();
                 // InstId lets the caller find the submitted instance after the dialog returns
                 // true.
