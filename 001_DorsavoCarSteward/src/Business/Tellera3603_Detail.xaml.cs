@@ -41,8 +41,8 @@ namespace Dorsavo.CarSteward.Business {
         /// </summary>
         protected override void PageLoaded(RoutedEventArgs e) {
             //处理窗口不能出显示出来的bug
-            this.Left = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width - this.Width - 10d;
-            this.Top = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Height - this.Height - 10d;
+            this.Left = SystemParameters.WorkArea.Right - this.Width - 10d;
+            this.Top = SystemParameters.WorkArea.Bottom - this.Height - 10d;
 
             // The embedded map page has an [appkey] placeholder that must be filled before the
             // page is shown.
