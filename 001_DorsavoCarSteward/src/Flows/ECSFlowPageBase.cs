@@ -455,9 +455,12 @@ namespace Dorsavo.CarSteward.Flows
             //主表外键赋值
             for (int ik = 0; ik < _busiDataSet[1].Rows.Count; ik++)
             {
-                // Every attachment row takes the current master key, including rows added before
-                // the key was known.
-                _busiDataSet[1].Rows[ik][AttachForeignKeyName] = _masterEntity[MasterPrimaryKey];
+                // Every remaining attachment row takes the current master key, including rows added
+                // before the key was known.
+                DataRow attachRow = _busiDataSet[1].Rows[ik];
+                if (attachRow.RowState == DataRowState.Deleted
+                    || object.Equals(attachRow[AttachForeignKeyName], _masterEntity[MasterPrimaryKey])) continue;
+                attachRow[AttachForeignKeyName] = _masterEntity[MasterPrimaryKey];
             }
             // Keys for attachment rows are built from the master key after the foreign key is set.
             DbUtils.BuildRowDetailKey(_masterEntity[MasterPrimaryKey] as string, _busiDataSet[1], AttachPrimaryKey);
