@@ -483,16 +483,16 @@ namespace Dorsavo.CarSteward.Services {
         /// <param name="desc">描述</param>
         /// <param name="attachTable">附加Table</param>
         public static long RecordCharge(string entCode, string carNum, int chargeType, DateTime chargeTime,string chargeName, double amount, double amount2, double amount3, double mileage, int insuranceType, string insuranceCorp, string insuranceNum, DateTime expireTime, string desc, TelleraDataTable attachTable) {
-            // The double amounts and mileage are declared to the server as System.Int64 while the
-            // values stay boxed doubles, so the declared types and the runtime values differ.
-            return Invoke<long>("RecordCharge", new string[] { "System.String", "System.String", "System.Int32", "System.DateTime","System.String", "System.Int64", "System.Int64", "System.Int64", "System.Int64", "System.Int32", "System.String", "System.String", "System.DateTime", "System.String", "Dorsavo.DataEntity.TelleraDataTable" }, new object[] { entCode, carNum, chargeType, chargeTime,chargeName, amount, amount2, amount3, mileage, insuranceType, insuranceCorp, insuranceNum, expireTime, desc, attachTable });
+            // The double amounts and mileage are declared to the server as System.Double, matching
+            // the boxed double values.
+            return Invoke<long>("RecordCharge", new string[] { "System.String", "System.String", "System.Int32", "System.DateTime","System.String", "System.Double", "System.Double", "System.Double", "System.Double", "System.Int32", "System.String", "System.String", "System.DateTime", "System.String", "Dorsavo.DataEntity.TelleraDataTable" }, new object[] { entCode, carNum, chargeType, chargeTime,chargeName, amount, amount2, amount3, mileage, insuranceType, insuranceCorp, insuranceNum, expireTime, desc, attachTable });
         }
         /// <summary>
         /// Same remote method as the overload above, with oilCardId inserted before desc; the
         /// server tells the two apart by the argument count and types.
         /// </summary>
         public static long RecordCharge(string entCode, string carNum, int chargeType, DateTime chargeTime, string chargeName, double amount, double amount2, double amount3, double mileage, int insuranceType, string insuranceCorp, string insuranceNum, DateTime expireTime,long oilCardId ,string desc, TelleraDataTable attachTable) {
-            return Invoke<long>("RecordCharge", new string[] { "System.String", "System.String", "System.Int32", "System.DateTime", "System.String", "System.Int64", "System.Int64", "System.Int64", "System.Int64", "System.Int32", "System.String", "System.String", "System.DateTime", "System.Int64", "System.String", "Dorsavo.DataEntity.TelleraDataTable" }, new object[] { entCode, carNum, chargeType, chargeTime, chargeName, amount, amount2, amount3, mileage, insuranceType, insuranceCorp, insuranceNum, expireTime,oilCardId, desc, attachTable });
+            return Invoke<long>("RecordCharge", new string[] { "System.String", "System.String", "System.Int32", "System.DateTime", "System.String", "System.Double", "System.Double", "System.Double", "System.Double", "System.Int32", "System.String", "System.String", "System.DateTime", "System.Int64", "System.String", "Dorsavo.DataEntity.TelleraDataTable" }, new object[] { entCode, carNum, chargeType, chargeTime, chargeName, amount, amount2, amount3, mileage, insuranceType, insuranceCorp, insuranceNum, expireTime,oilCardId, desc, attachTable });
         }
 
         /// <summary>
