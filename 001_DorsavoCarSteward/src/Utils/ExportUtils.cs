@@ -79,9 +79,9 @@ namespace Dorsavo.CarSteward.Utils
                       }
                   }
               }
-              // Reads dv.Table rather than the view, so every row is exported in table order,
-              // ignoring the grid's current filter and sort.
-              foreach (DataRow dataRow in dv.Table.Rows)
+              // Reads the view, so only the rows the grid shows are exported, in the grid's
+              // current filter and sort order.
+              foreach (DataRowView dataRow in dv)
               {
                   DataRow row = table.NewRow();
                   foreach (DataColumn col in table.Columns)
@@ -234,7 +234,7 @@ namespace Dorsavo.CarSteward.Utils
                 table.Columns.Add(columnName, typeof(string));
                 table.Columns[columnName].Caption = DbValueConvert.ToString(gridColumn.Header, "");
             }
-            foreach (DataRow dataRow in dv.Table.Rows)
+            foreach (DataRowView dataRow in dv)
             {
                 DataRow row = table.NewRow();
                 foreach (DataColumn col in table.Columns)
@@ -300,9 +300,17 @@ namespace Dorsavo.CarSteward.Utils
                 Binding binding = column.DisplayMemberBinding as Binding;
                 if (binding != null)
                 {
-                    // Unlike the DataGrid exports, an empty path is not replaced here, so a
-                    // whole-row binding adds a column with an empty name.
+                    // As in the DataGrid exports, an empty path is replaced by the
+                    // ConverterParameter, and a column that still has no name is skipped.
                     string columnName = binding.Path.Path;
+                    if (string.IsNullOrEmpty(columnName))
+                    {
+                        columnName = DbValueConvert.ToString(binding.ConverterParameter, "");
+                    }
+                    if (string.IsNullOrEmpty(columnName))
+                    {
+                        continue;
+                    }
                     if (binding.Converter != null)
                     {
                         converters[columnName] = binding.Converter;
@@ -312,8 +320,8 @@ namespace Dorsavo.CarSteward.Utils
                     table.Columns[columnName].Caption = DbValueConvert.ToString(column.Header, "");
                 }
             }
-            // Also exports every row of the underlying table, not just the rows the view shows.
-            foreach (DataRow dataRow in view.Table.Rows)
+            // Exports only the rows the view shows, in the view's order.
+            foreach (DataRowView dataRow in view)
             {
                 DataRow row = table.NewRow();
                 foreach (DataColumn col in table.Columns)
