@@ -133,6 +133,13 @@ namespace Dorsavo.Client.Entry
         {
             if (!File.Exists(CfgFilePath))
             {
+                if (args != null && args.Length > 0)
+                {
+                    string[] servAddr = args[0].Split(':');
+                    CurrServerAddr = servAddr[0];
+                    if (servAddr.Length > 1)
+                        CurrServerPort = int.Parse(servAddr[1]);
+                }
                 WriteRunShortcut(AutoRun);
                 return false;
             }
