@@ -10,6 +10,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using System.Windows.Threading;
 
 namespace Dorsavo.Client.Entry.UserControls
 {
@@ -187,6 +188,7 @@ namespace Dorsavo.Client.Entry.UserControls
 
             // Each file is checked against the server MD5 only once per session and downloaded
             // when missing or different.
+            string header = (string)item.Header;
             if (!LocalFiles.ContainsKey(localFilePath))
             {
                 Action act = () =>
@@ -208,6 +210,7 @@ namespace Dorsavo.Client.Entry.UserControls
 
                         // Set only after success, so a failed download is tried again next time.
                         LocalFiles[localFilePath] = true;
+                        Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => HelpShowWindow.ShowWindow(header, localFilePath)));
                     }
                     finally
                     {
@@ -215,11 +218,11 @@ namespace Dorsavo.Client.Entry.UserControls
                     }
                 };
                 App.MainIntf.ShowWaitPrompt(true, "加载帮助...", act);
+                return;
             }
 
-            // Shown straight after the wait prompt starts, so it may open before the download
-            // ends.
-            HelpShowWindow.ShowWindow((string)item.Header, localFilePath);
+            // Files already checked this session are shown at once.
+            HelpShowWindow.ShowWindow(header, localFilePath);
         }
 
         private static bool IsInHelpDir(string path)
