@@ -44,7 +44,7 @@ namespace Dorsavo.Client.Entry.UserControls
         {
             // Rounds up to a tenth before stepping: 1.23 gives ceiling(12.3) = 13, so 1.3 - 0.1 =
             // 1.2. The slider clamps the result to 0.5..2.
-            double oldValue = Math.Ceiling(SliderScaler.Value * 10);
+            double oldValue = Math.Ceiling(Math.Round(SliderScaler.Value * 10, 6));
             SliderScaler.Value = (oldValue / 10) - 0.1;
         }
 
@@ -54,7 +54,7 @@ namespace Dorsavo.Client.Entry.UserControls
         private void btnScaleLarge_Click(object sender, RoutedEventArgs e)
         {
             // Same rounding as the minus button: 1.23 becomes 1.3, then 1.4.
-            double oldValue = Math.Ceiling(SliderScaler.Value * 10);
+            double oldValue = Math.Ceiling(Math.Round(SliderScaler.Value * 10, 6));
             SliderScaler.Value = (oldValue / 10) + 0.1;
         }
 
