@@ -214,12 +214,12 @@ namespace Dorsavo.Client.Entry.Utils
 
             string regKeyName;
             if (Environment.Is64BitOperatingSystem)
-                regKeyName = @"Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap\Domains";
+                regKeyName = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap\Domains";
             else
                 regKeyName = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap\Domains";
 
-            // The key is opened read-only, yet CreateSubKey needs write access on it.
-            using (RegistryKey key1 = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(regKeyName))
+            // The key is opened (or created) with write access, as CreateSubKey needs it.
+            using (RegistryKey key1 = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regKeyName))
             {
                 using (RegistryKey key2 = key1.CreateSubKey(serv + @"\" + subDomain))
                 {
@@ -272,7 +272,7 @@ namespace Dorsavo.Client.Entry.Utils
             //Marshals data from a managed object of type INTERNET_PROXY_INFO to a block of memory pointed to by lpBuffer.
             Marshal.StructureToPtr(info, lpBuffer, true);
             //Sets an Internet option.
-            InternetSetOption(handle, INTERNET_OPTION_PROXY, lpBuffer, Marshal.SizeOf(info));
+            InternetSetOption(IntPtr.Zero, INTERNET_OPTION_PROXY, lpBuffer, Marshal.SizeOf(info));
         }
     }
 }
