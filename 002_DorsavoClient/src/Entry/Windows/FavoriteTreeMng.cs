@@ -168,9 +168,12 @@ namespace Dorsavo.Client.Entry.Windows
                 _isModified = true;
                 // The selection moves to the parent before the node is removed, so it never points
                 // at a detached item.
-                var parentEntity = this.dgFavorite.SelectedDataItem.ParentEntity as FavoriteData;
-                this.dgFavorite.SelectedDataItem = parentEntity;
-                parentEntity.Children.Remove( dataItem );
+                var parentEntity = this.dgFavorite.SelectedDataItem.ParentEntity;
+                this.dgFavorite.SelectedDataItem = parentEntity as FavoriteData;
+                if ( parentEntity != null )
+                    parentEntity.Children.Remove( dataItem );
+                else
+                    this._treeModel.Root.Children.Remove( dataItem );
 
                 // A prefix match on FAV_CODE picks the node and all its descendants, for example
                 // "001" matches "001", "001002" and "001002003".
