@@ -182,6 +182,7 @@ namespace Dorsavo.Client.Entry
                     }
                     catch { }
                 }
+                break;
             }
 
             // These handlers are attached only after loading, so placement applied by
