@@ -82,9 +82,9 @@ namespace Dorsavo.AppService
                 get { return _refreshTime; }
                 set
                 {
-                    // Same rule as TimeoutTime. GetRefreshTime's remark says a value below 0 means
-                    // no refresh, but this setter cannot hold such a value.
-                    if (value <= 0)
+                    // Zero throws. GetRefreshTime's remark says a value below 0 means no refresh,
+                    // so such a value is kept.
+                    if (value == 0)
                     {
                         throw new ArgumentOutOfRangeException("RefreshTime");
                     }
