@@ -10,7 +10,7 @@ namespace Dorsavo.AppService.WorkTime
     public abstract class TimeObjectBase : DynamicData
     {
         /// <summary>
-        /// These are lazily built from the hour and minute columns and are kept once built.
+        /// These are lazily built from the hour and minute columns and are kept while they match them.
         /// </summary>
         private DateTime? _beginTime;
         private DateTime? _endTime;
@@ -121,9 +121,9 @@ namespace Dorsavo.AppService.WorkTime
         {
             get
             {
-                if (this._beginTime == null)
+                if (this._beginTime == null || this._beginTime.Value.Hour != this.BeginHour || this._beginTime.Value.Minute != this.BeginMinute)
                 {
-                    // This is built from the columns on first read only.
+                    // This is rebuilt from the columns when it is missing or no longer matches them.
                     this._beginTime = new DateTime(1, 1, 1, this.BeginHour, this.BeginMinute, 0);
                 }
                 return this._beginTime.Value;
@@ -147,7 +147,7 @@ namespace Dorsavo.AppService.WorkTime
         {
             get
             {
-                if (this._endTime == null)
+                if (this._endTime == null || this._endTime.Value.Hour != this.EndHour || this._endTime.Value.Minute != this.EndMinute)
                 {
                     this._endTime = new DateTime(1, 1, 1, this.EndHour, this.EndMinute, 0);
                 }
