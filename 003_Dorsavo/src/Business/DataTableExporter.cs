@@ -253,7 +253,7 @@ namespace Dorsavo.Business
                 sheetName = DataTable.TableName;
             }
 
-            ISheet sheet = hssfWorkbook.CreateSheet(sheetName);
+            ISheet sheet = string.IsNullOrEmpty(sheetName) ? hssfWorkbook.CreateSheet() : hssfWorkbook.CreateSheet(sheetName);
 
             int rowIndex = 0;
             int cellIndex = 0;
@@ -352,7 +352,7 @@ namespace Dorsavo.Business
             if (value is double || value is float || value is decimal || value is int || value is long)
             {
                 cell.SetCellType(CellType.Numeric);
-                cell.SetCellValue(value.ToString());
+                cell.SetCellValue(Convert.ToDouble(value));
                 return;
             }
 
