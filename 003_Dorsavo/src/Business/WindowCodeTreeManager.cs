@@ -183,9 +183,9 @@ namespace Dorsavo.Business
                 header.Tag = row;
                 header.PropertyChanged += Header_PropertyChanged;
                 item.Header = header;
-                // These casts expect string id and code columns; a numeric id, such as
-                // CATEGORY_ID, would fail this cast.
-                item.TreeId = (string)row[_idField];
+                // The id is converted to text, so a numeric id such as CATEGORY_ID also works;
+                // the code column is expected to hold a string.
+                item.TreeId = Convert.ToString(row[_idField]);
                 item.TreeCode = (string)row[_codeField];
 
                 parent.IsExpanded = true;
