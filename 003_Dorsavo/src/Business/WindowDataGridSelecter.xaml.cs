@@ -255,13 +255,13 @@ namespace Dorsavo.Business
                                 if (info.ParameterType == GeneralDbType.AnsiString)
                                 {
                                     // Text filters on AnsiString parameters become substring LIKE
-                                    // matches; any other type is compared with "=" against the raw
-                                    // text.
+                                    // matches; any other type is compared with "=" against the
+                                    // quoted text.
                                     filter += string.Format(" AND {0} LIKE '%{1}%'", info.ParameterName, EscapeLikeValue(text));
                                 }
                                 else
                                 {
-                                    filter += string.Format(" AND {0} = {1}", info.ParameterName, text);
+                                    filter += string.Format(" AND {0} = '{1}'", info.ParameterName, text.Replace("'", "''"));
                                 }
                             }
                         }
