@@ -54,17 +54,20 @@ namespace Dorsavo.Controls
                 lblPrompt.Text = "图片未上传";
                 return;
             }
+            string path = _fullPath;
+            string md5 = _fileMD5;
             BackgroundWorker bw = new BackgroundWorker();
             bw.DoWork += (oo, ee) =>
             {
-                // This runs on a worker thread and reads the fields when it runs, so a later
-                // InitLoad can change which path it downloads.
-                string fileName = FileFtpService.LoadImageFilePath(_fullPath, true, _fileMD5);//-- 下载图片
+                // This runs on a worker thread and uses the path captured when the load started.
+                string fileName = FileFtpService.LoadImageFilePath(path, true, md5);//-- 下载图片
                 ee.Result = fileName;
             };
             bw.RunWorkerCompleted += (oo, ee) =>
             {
                 ((BackgroundWorker)oo).Dispose();
+                if (path != _fullPath || md5 != _fileMD5)
+                    return;
                 // A download error leaves the "loading" prompt showing, with no message.
                 if (ee.Error != null)
                     return;
