@@ -1063,8 +1063,7 @@ namespace Dorsavo.Controls
             if (this._dataGrid == null || this._dataGrid.ItemsSource == null)
                 return false;
             // Line widths follow the source grid's GridLinesVisibility: 1 pixel when shown, 0
-            // otherwise. They set both the border thickness of every cell and the per-row line
-            // allowance in the page count.
+            // otherwise. They set the border thickness of every cell.
             this._horizontalLine = 0;
             this._verticalLine = 0;
             if (this._dataGrid.GridLinesVisibility == DataGridGridLinesVisibility.All || this._dataGrid.GridLinesVisibility == DataGridGridLinesVisibility.Horizontal)
@@ -1075,14 +1074,12 @@ namespace Dorsavo.Controls
             // so Preview and Print show and send nothing.
             this._totalRowCount = GetDataRowCount((DataView)this._dataGrid.ItemsSource);
             if (this._totalRowCount == 0) return false;
-            // Height one page offers to data rows: page height less both margins, title, header
-            // labels, the column title row with its line, and the footer.
-            double h = this.PageSize.Height - (this.PageMargins.Top + this.TitleHeight + this.HeaderHeight + this.DataRowHeight + this._horizontalLine + this.FooterHeight + this.PageMargins.Bottom);
-            // Pages = rows × (row height + line) / h, rounded to one decimal and then rounded up.
-            // With defaults at 96 DPI, h = 987, so 100 rows give 2200 / 987 = 2.23, rounded to
-            // 2.2, which makes 3 pages. Because of the one-decimal rounding, an overflow below
-            // 0.05 of a page adds no page (2.04 becomes 2).
-            this._pageCount = (int)Math.Ceiling(Math.Round((this.DataRowHeight + this._horizontalLine) * this._totalRowCount / h, 1));
+            // Height one page offers to data rows, as CreateGridSection computes it: page height
+            // less both margins, title, header labels, the column title row, and the footer.
+            double h = this.PageSize.Height - (this.PageMargins.Top + this.TitleHeight + this.HeaderHeight + this.DataRowHeight + this.FooterHeight + this.PageMargins.Bottom);
+            // Each page takes as many rows as fit in h, and at least one. With defaults at 96 DPI,
+            // h = 988, so a page holds 47 rows and 94 rows make 2 pages.
+            this._pageCount = (int)Math.Ceiling(this._totalRowCount / Math.Max(1, Math.Floor(h / this.DataRowHeight)));
             // Pagination state restarts here; each PreparePage call then consumes rows from
             // _totalRowNum onward.
             this._totalRowNum = 0;
@@ -1369,6 +1366,10 @@ namespace Dorsavo.Controls
                     if (row.Tag is bool b && !b)
                         continue;
                 }
+                // Same rule as GetDataRowCount: a LocalTag other than null or true leaves the row out.
+                var tagRow = rowView.Row as DataEntity.TelleraDataRow;
+                if (tagRow != null && tagRow.LocalTag != null && !(tagRow.LocalTag is bool kept && kept))
+                    continue;
                 // Skips rows already printed on earlier pages. pageRows counts every row that
                 // passed the tag filter, and _totalRowNum is how many rows were printed before
                 // this page. With 47 rows per page, the second page skips the first 47 and starts
