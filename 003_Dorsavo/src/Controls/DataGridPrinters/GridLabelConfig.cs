@@ -17,7 +17,7 @@ namespace Dorsavo.Controls.DataGridPrinters
         /// </summary>
         public void ShowToInterface (GridTextLabel setting)
         {
-            if (setting.Height > 0)
+            if (setting.Row > 0)
             {
                 this.edtRow.Text = setting.Row.ToString();
             }
@@ -26,7 +26,7 @@ namespace Dorsavo.Controls.DataGridPrinters
                 this.edtRow.Text = string.Empty;
             }
 
-            if (setting.Width > 0)
+            if (setting.Column > 0)
             {
                 this.edtColumn.Text = setting.Column.ToString();
             }
