@@ -108,7 +108,7 @@ namespace Dorsavo.Controls.DataGridPrinters
 
             //字体大小
             if (!string.IsNullOrWhiteSpace(cmbFontSize.Text))
-                setting.FontSize = int.Parse(cmbFontSize.Text);
+                setting.FontSize = double.Parse(cmbFontSize.Text);
             else
                 setting.FontSize = 0;
 
