@@ -427,7 +427,12 @@ namespace Dorsavo.Controls
                         if (newImageBytes == null)
                             newImageBytes = imgBytes;
                         ShowImagePic(newImageBytes);
-                        RaiseOnImageSelected(true, filePath, newImageBytes);
+                        if (ReferenceEquals(_imgBytes, newImageBytes))
+                            RaiseOnImageSelected(true, filePath, newImageBytes);
+                    }
+                    catch (Exception ex)
+                    {
+                        WpfCtrlUtils.ShowError(null, ex.Message);
                     }
                     finally
                     {
