@@ -104,7 +104,7 @@ namespace Dorsavo.Controls
         {
             // The label covers the combo box except for 20 pixels on the right, where the drop
             // arrow stays clickable. Clicks on the label toggle the list instead.
-            if (this.cmbComboBox.IsEnabled)
+            if (this.cmbComboBox.IsEnabled && !_isDataReadOnly)
             {
                 this.cmbComboBox.IsDropDownOpen = !this.cmbComboBox.IsDropDownOpen;
             }
@@ -242,6 +242,16 @@ namespace Dorsavo.Controls
         }
         protected override void OnKeyDown(System.Windows.Input.KeyEventArgs e)
         {
+            if (_isDataReadOnly)
+            {
+                e.Handled = true;
+                return;
+            }
+            base.OnKeyDown(e);
+        }
+
+        protected override void OnPreviewKeyDown(System.Windows.Input.KeyEventArgs e)
+        {
             // While the control is read-only, the input is marked handled so it never reaches the
             // combo box.
             if (_isDataReadOnly)
@@ -249,7 +259,7 @@ namespace Dorsavo.Controls
                 e.Handled = true;
                 return;
             }
-            base.OnKeyDown(e);
+            base.OnPreviewKeyDown(e);
         }
 
         protected override void OnMouseDown(System.Windows.Input.MouseButtonEventArgs e)
