@@ -183,6 +183,7 @@ namespace Dorsavo.Controls
         private void SetEnabled()
         {
             // First stays enabled on page 1 as well, whenever a current page exists.
+            this.edtPageIndex.IsEnabled = _pageCount > 0;
             this.btnFirst.IsEnabled = _pageIndex > 0;
             this.btnPrev.IsEnabled = _pageIndex > 1;
             this.btnNext.IsEnabled = _pageIndex < _pageCount;
