@@ -144,10 +144,6 @@ namespace Dorsavo.Controls
             base.OnIsOpenChanged(oldValue, newValue);
         }
 
-        /// <summary>
-        /// Marking the press handled stops the mouse from reaching the text or the drop-down button
-        /// while locked.
-        /// </summary>
         protected override void OnMouseDown(MouseButtonEventArgs e)
         {
             if (_isDataReadOnly || this.IsReadOnly)
@@ -156,6 +152,34 @@ namespace Dorsavo.Controls
                 return;
             }
             base.OnMouseDown(e);
+        }
+
+        /// <summary>
+        /// Marking the press handled stops the mouse from reaching the text or the drop-down button
+        /// while locked.
+        /// </summary>
+        protected override void OnPreviewMouseDown(MouseButtonEventArgs e)
+        {
+            if (_isDataReadOnly || this.IsReadOnly)
+            {
+                e.Handled = true;
+                return;
+            }
+            base.OnPreviewMouseDown(e);
+        }
+
+        /// <summary>
+        /// The wheel spins the value only while the picker has the focus, so only then is it
+        /// stopped while locked; elsewhere it still scrolls the page.
+        /// </summary>
+        protected override void OnPreviewMouseWheel(MouseWheelEventArgs e)
+        {
+            if ((_isDataReadOnly || this.IsReadOnly) && this.IsKeyboardFocusWithin)
+            {
+                e.Handled = true;
+                return;
+            }
+            base.OnPreviewMouseWheel(e);
         }
 
         protected override void OnMouseRightButtonDown(MouseButtonEventArgs e)
