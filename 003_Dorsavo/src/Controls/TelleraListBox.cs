@@ -92,6 +92,17 @@ namespace Dorsavo.Controls
             base.OnKeyDown(e);
         }
 
+        protected override void OnPreviewMouseDown(System.Windows.Input.MouseButtonEventArgs e)
+        {
+            var source = e.OriginalSource as DependencyObject;
+            if (this._isDataReadOnly && source != null && this.ContainerFromElement(source) is ListBoxItem)
+            {
+                e.Handled = true;
+                return;
+            }
+            base.OnPreviewMouseDown(e);
+        }
+
         protected override void OnMouseDown(System.Windows.Input.MouseButtonEventArgs e)
         {
             if (this._isDataReadOnly)
