@@ -249,16 +249,27 @@ namespace Dorsavo.Controls
             base.OnKeyDown(e);
         }
 
+        protected override void OnPreviewKeyDown(KeyEventArgs e)
+        {
+            // Backspace and Delete run as editing commands before OnKeyDown, and the data lock
+            // leaves the base box editable, so both keys are stopped here while either lock is on.
+            if ((e.Key == Key.Back || e.Key == Key.Delete) && (_isDataReadOnly || IsReadOnly))
+            {
+                e.Handled = true;
+                return;
+            }
+            base.OnPreviewKeyDown(e);
+        }
+
         protected override void OnKeyUp(KeyEventArgs e)
         {
             if (e.Key == Key.Back || e.Key == Key.Delete)
             { // BACK Key or DELETE Key
                 if (_isDataReadOnly || IsReadOnly)
                 {
-                    // Undoes every recorded edit while locked, which also discards edits made
-                    // before the lock was set.
+                    // OnPreviewKeyDown already kept the key from deleting anything, so there is
+                    // nothing to restore.
                     e.Handled = true;
-                    while (CanUndo) Undo(); // 恢复原来内容
                     return;
                 }
             }
