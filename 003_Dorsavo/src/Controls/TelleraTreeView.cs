@@ -22,7 +22,7 @@ namespace Dorsavo.Controls
         {
             // Null when the selection is not an TelleraTreeViewItem, such as a bound data object.
             get { return base.SelectedItem as TelleraTreeViewItem; }
-            set { this.SetSelectedItem(value.Name); }
+            set { this.SetSelectedItem(value.TreeId); }
         }
 
         public new bool IsEnabled
