@@ -184,6 +184,7 @@ namespace Dorsavo.Controls
                 // A stream wins over both URIs and ignores the expanded state.
                 if (_iconStream != null)
                 {
+                    if (_iconStream.CanSeek) _iconStream.Position = 0;
                     bmp.StreamSource = _iconStream;
                 }
                 else
@@ -301,8 +302,7 @@ namespace Dorsavo.Controls
                 {
                     item.TreeView = TreeView;
                     item.ParentItem = this;
-                    item._level = -1;
-                    item._treeIdPath = "";
+                    ResetSubTreeCache(item);
                 }
             }
 
@@ -345,6 +345,17 @@ namespace Dorsavo.Controls
                 }
             }
             return nodeCount;
+        }
+
+        private static void ResetSubTreeCache(TelleraTreeViewItem item)
+        {
+            item._level = -1;
+            item._treeIdPath = "";
+            foreach (var subItem in item.Items)
+            {
+                var child = subItem as TelleraTreeViewItem;
+                if (child != null) ResetSubTreeCache(child);
+            }
         }
     }
 }
