@@ -66,7 +66,7 @@ namespace Dorsavo.Controls
                 }
                 if (pInfos.Length == 1) // 只有一个参数
                 {
-                    Root = (T)Activator.CreateInstance(typeof(T), null);
+                    Root = (T)Activator.CreateInstance(typeof(T), new object[] { null });
                     break;
                 }
             }
