@@ -90,8 +90,8 @@ namespace Dorsavo.Controls
 			// In the Key enum, PageUp..Down covers PageUp, PageDown, End, Home and the four arrow
 			// keys.
 			if (
-				(e.Key >= Key.D0 && e.Key <= Key.D9 && e.SystemKey != Key.LeftShift && e.SystemKey != Key.RightShift)
-				|| (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9 && e.SystemKey != Key.LeftShift && e.SystemKey != Key.RightShift)
+				(e.Key >= Key.D0 && e.Key <= Key.D9 && (Keyboard.Modifiers & ModifierKeys.Shift) == 0)
+				|| (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9 && (Keyboard.Modifiers & ModifierKeys.Shift) == 0)
 				|| (e.Key >= Key.PageUp && e.Key <= Key.Down)
 				|| (e.Key == Key.Back || e.Key == Key.Tab || e.Key == Key.Delete)
 			)
@@ -172,7 +172,7 @@ namespace Dorsavo.Controls
 		{
 			// Every enclosing TabItem is selected, from the innermost outward, so the control is
 			// on visible tabs before Focus is called.
-			DependencyObject pa = VisualTreeHelper.GetParent(ctrl);
+			DependencyObject pa = GetFocusParent(ctrl);
 			while (pa != null)
 			{
 				var item = pa as System.Windows.Controls.TabItem;
@@ -180,9 +180,16 @@ namespace Dorsavo.Controls
 				{
 					((System.Windows.Controls.TabControl)(item.Parent)).SelectedItem = item;
 				}
-				pa = VisualTreeHelper.GetParent(pa);
+				pa = GetFocusParent(pa);
 			}
+			ctrl.UpdateLayout();
 			ctrl.Focus();
+		}
+
+		private static DependencyObject GetFocusParent(DependencyObject child)
+		{
+			DependencyObject parent = (child is Visual || child is System.Windows.Media.Media3D.Visual3D) ? VisualTreeHelper.GetParent(child) : null;
+			return parent ?? LogicalTreeHelper.GetParent(child);
 		}
 
 		/// <summary>
