@@ -123,9 +123,14 @@ namespace Dorsavo.Controls
             using (FileStream fileStream = File.OpenRead(filePath))
             {
                 BitmapImage source = new BitmapImage();
+                MemoryStream memoryStream = new MemoryStream();
+
+                fileStream.CopyTo(memoryStream);
+                memoryStream.Position = 0;
 
                 source.BeginInit();
-                source.StreamSource = fileStream;
+                source.CacheOption = BitmapCacheOption.OnLoad;
+                source.StreamSource = memoryStream;
                 source.EndInit();
 
                 SetImageSource(source);
@@ -161,6 +166,11 @@ namespace Dorsavo.Controls
 
             using (FileStream fileStream = new FileStream(filePath, FileMode.Create, FileAccess.Write))
             {
+                if (source.StreamSource.CanSeek)
+                {
+                    source.StreamSource.Position = 0;
+                }
+
                 source.StreamSource.CopyTo(fileStream);
             }
         }
@@ -172,6 +182,11 @@ namespace Dorsavo.Controls
         public void SaveToStream(Stream stream)
         {
             BitmapImage source = imgView.Source as BitmapImage;
+
+            if (source.StreamSource.CanSeek)
+            {
+                source.StreamSource.Position = 0;
+            }
 
             source.StreamSource.CopyTo(stream);
         }
@@ -352,7 +367,7 @@ namespace Dorsavo.Controls
                 // 使当前图片最大边不超过查看器可视范围
                 if (imgView.Width > svViewer.ActualWidth || imgView.Height > svViewer.ActualHeight)
                 {
-                    while (imgView.Width > svViewer.ActualWidth || imgView.Height > svViewer.ActualHeight)
+                    while ((imgView.Width > svViewer.ActualWidth || imgView.Height > svViewer.ActualHeight) && imgView.Width >= 24 && imgView.Height >= 24)
                     {
                         this.btnMin_Click(null, null);
                     }
