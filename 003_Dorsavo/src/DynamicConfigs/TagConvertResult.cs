@@ -15,6 +15,27 @@ namespace Dorsavo.DynamicConfigs
     {
         private Dictionary<string, object> _dicts;
 
+        [ThreadStatic]
+        private static List<object> _converting;
+
+        private static object ConvertNested(object item)
+        {
+            if (_converting == null) _converting = new List<object>();
+            foreach (var seen in _converting)
+            {
+                if (ReferenceEquals(seen, item)) return null;
+            }
+            _converting.Add(item);
+            try
+            {
+                return new TagConvertResult(item);
+            }
+            finally
+            {
+                _converting.RemoveAt(_converting.Count - 1);
+            }
+        }
+
         public TagConvertResult()
         {
             _dicts = new Dictionary<string, object>(StringComparer.CurrentCultureIgnoreCase);
@@ -89,8 +110,8 @@ namespace Dorsavo.DynamicConfigs
             PropertyInfo[] propertyInfos = other.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             foreach (PropertyInfo pro in propertyInfos)
             {
-                // Indexed properties would throw here because GetValue passes no index arguments.
-                if (!pro.CanRead) continue;
+                // Indexed properties are skipped because GetValue passes no index arguments.
+                if (!pro.CanRead || pro.GetIndexParameters().Length > 0) continue;
                 var val = pro.GetValue(other, null);
                 if (IsClass(val))
                 {
@@ -104,9 +125,9 @@ namespace Dorsavo.DynamicConfigs
                             var item = dict[key];
                             if (IsClass(item))
                             {
-                                // Nested objects recurse without a depth limit, so an object graph
-                                // that refers back to itself never ends.
-                                _dicts[key] = new TagConvertResult(item);
+                                // An object already being converted further up is stored as null,
+                                // so an object graph that refers back to itself still ends.
+                                _dicts[key] = ConvertNested(item);
                             }
                             else
                             {
@@ -116,7 +137,7 @@ namespace Dorsavo.DynamicConfigs
                     }
                     else
                     {
-                        _dicts[pro.Name] = new TagConvertResult(val);
+                        _dicts[pro.Name] = ConvertNested(val);
                     }
                 }
                 else
