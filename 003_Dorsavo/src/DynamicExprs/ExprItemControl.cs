@@ -97,8 +97,8 @@ namespace Dorsavo.DynamicExprs
                 }
 
                 // The trailing comma keeps a partial code from matching, for example "C," is found
-                // but "CR" needs "CR,"; an empty operator becomes "," and is never rejected.
-                if (dataType != DataTypes.String && "L,R,C,CR,".Contains(compOperator + ","))
+                // but "CR" needs "CR,"; an empty or null operator is skipped and never rejected.
+                if (dataType != DataTypes.String && !string.IsNullOrEmpty(compOperator) && "L,R,C,CR,".Contains(compOperator + ","))
                 {
                     this.ShowWarning("非字符型数据不能使用 [包含][左匹配][右匹配] 操作符！", "", MessageBoxButton.OK);
                     // Cancelling the change leaves the old operator or data type on the item.
