@@ -94,7 +94,7 @@ namespace Dorsavo.HomeModule
                 if (_iconImage != null)
                 {
                     _iconImage.BeginInit();
-                    _iconImage.Source = new BitmapImage(value);
+                    _iconImage.Source = value == null ? null : new BitmapImage(value);
                     _iconImage.EndInit();
                 }
             }
