@@ -638,6 +638,7 @@ namespace Dorsavo.HotService
                 // existing file is opened and written from startPosition onward.
                 if (startPosition == 0 || !File.Exists(tempFile))
                 {
+                    startPosition = 0;
                     fileStream = new FileStream(tempFile, FileMode.Create, FileAccess.Write);
                 }
                 else
@@ -647,9 +648,12 @@ namespace Dorsavo.HotService
                         fileStream.Position = startPosition;
                 }
 
+                bool cancelled = false;
+                Func<long, long, bool> callback = propressCallback == null ? null :
+                    (Func<long, long, bool>)((total, current) => cancelled = propressCallback(total, current));
                 try
                 {
-                    DownloadFile(fileStream, name, out fileTime, out fileAttr, isCommonFile, userRootName, startPosition, propressCallback);
+                    DownloadFile(fileStream, name, out fileTime, out fileAttr, isCommonFile, userRootName, startPosition, callback);
                 }
                 finally
                 {
@@ -657,6 +661,9 @@ namespace Dorsavo.HotService
                     // before the file is moved.
                     fileStream.Close();
                 }
+                // A cancelled download keeps the partial temp file so it can be resumed later.
+                if (cancelled)
+                    return;
                 // The server's last write time and attributes are set on the temp file, so they
                 // travel with it on the move.
                 File.SetLastWriteTime(tempFile, fileTime);
@@ -686,6 +693,7 @@ namespace Dorsavo.HotService
                 try
                 {
                     File.Move(tempFile, localFilePath);
+                    FileUtils.RemoveReadOnly(bakFile);
                     File.Delete(bakFile);
                 }
                 catch
