@@ -11,8 +11,8 @@ using Dorsavo.Controls;
 namespace Dorsavo.Utils
 {
     /// <summary>
-    /// Static wrapper over the card reader's native API; every path that gets past InitComm either
-    /// returns data or calls CloseComm before returning null.
+    /// Static wrapper over the card reader's native API; every path that gets past InitComm calls
+    /// CloseComm before it returns.
     /// </summary>
     public static class IdCardReader
     {
@@ -234,16 +234,23 @@ namespace Dorsavo.Utils
             dt.UserLifeBegin = expireStart.ToString();
             dt.UserLifeEnd = expireEnd.ToString();
             // Expects photo.bmp in the current directory to exist after a successful read;
-            // FileStream throws if it is absent, and communication is not closed on this path or
+            // FileStream throws if it is absent, and communication is closed on this path and
             // on success.
-            using (var fs = new FileStream(tempBmp, FileMode.Open, FileAccess.Read))
+            try
             {
-                // The bitmap is converted to JPEG before it is stored, so HeadImage always holds
-                // JPEG bytes.
-                using (var jpgStream = ImageUtils.ConvertPicFormat(fs, System.Drawing.Imaging.ImageFormat.Jpeg))
+                using (var fs = new FileStream(tempBmp, FileMode.Open, FileAccess.Read))
                 {
-                    dt.HeadImage = jpgStream.ToArray();
+                    // The bitmap is converted to JPEG before it is stored, so HeadImage always holds
+                    // JPEG bytes.
+                    using (var jpgStream = ImageUtils.ConvertPicFormat(fs, System.Drawing.Imaging.ImageFormat.Jpeg))
+                    {
+                        dt.HeadImage = jpgStream.ToArray();
+                    }
                 }
+            }
+            finally
+            {
+                CloseComm();
             }
 
             return dt;
