@@ -528,7 +528,9 @@ namespace Dorsavo.Utils
                     {
                         setupParams = InternalPageSetup(setupParams, 1, 0);
                     }
-                    printName = InternalPrintReport(printName, string.Empty, isShowDialog ? 1 : 0, isShowPrompt ? 1 : 0);
+                    string printedName = InternalPrintReport(printName, string.Empty, isShowDialog ? 1 : 0, isShowPrompt ? 1 : 0);
+                    if (string.IsNullOrEmpty(printedName)) return false;
+                    printName = printedName;
                     return true;
                 }
             }
