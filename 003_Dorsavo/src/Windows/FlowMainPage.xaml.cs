@@ -741,9 +741,9 @@ namespace Dorsavo.Windows
 
                 this._instDataTable.Rows.Add(instRow);
                 this._instDataTable.AcceptChanges();
-                // If an active filter hides every row, the new instance id is OR-ed into the
-                // filter so the new row can still be seen and selected.
-                if (this._instDataView.RowFilter != string.Empty && this._instDataView.Count == 0)
+                // If a filter is active, the new instance id is OR-ed into the filter so the new
+                // row can still be seen and selected.
+                if (this._instDataView.RowFilter != string.Empty)
                     this._instDataView.RowFilter += string.Format(" OR INST_ID='{0}'", instRow["INST_ID"]);
                 // The new row is taken to be last in the view, and selecting it loads it into the
                 // form.
@@ -776,7 +776,7 @@ namespace Dorsavo.Windows
 
                 this._instDataTable.Rows.Add(instRow);
                 this._instDataTable.AcceptChanges();
-                if (this._instDataView.RowFilter != string.Empty && this._instDataView.Count == 0)
+                if (this._instDataView.RowFilter != string.Empty)
                     this._instDataView.RowFilter += string.Format(" OR INST_ID='{0}'", instRow["INST_ID"]);
                 this.dgBusiDatas.SelectedIndex = this._instDataView.Count - 1;
             });
