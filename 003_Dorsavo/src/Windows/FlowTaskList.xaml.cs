@@ -305,7 +305,7 @@ namespace Dorsavo.Windows
 
             instRow["CURR_ENTITY_STATE"] = routingArgs.EntityState;
             instRow["CURR_STATE_DESC"] = routingArgs.EntityStateDesc;
-            QueryNode instNode = instRow.Table.GetUpdateNodeByValue(instRow, true);
+            QueryNode instNode = instRow.Table.GetUpdateNodeByValue(instRow, true, "_ISSELECTED");
             nodes.Add(instNode);
 
             try
