@@ -170,7 +170,7 @@ namespace Dorsavo.Windows
                             ContentRoot.UpdateLayout();
                         };
                     }
-                    if (!_timeCounter.IsEnabled)
+                    if (!_timeCounter.IsEnabled && _showWaitCount > 0)
                     {
                         _timeCounter.Start();
                     }
