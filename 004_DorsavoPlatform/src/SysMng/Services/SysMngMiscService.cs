@@ -140,7 +140,7 @@ namespace Dorsavo.Platform.SysMng.Services
         public static TelleraDataSet Tellera202RightSet_ShowFlowRight(bool isAdmin, string currUserId, long roleId)
         {
             return Invoke<TelleraDataSet>("Tellera202RightSet_ShowFlowRight",
-                new[] { "System.Boolean", "System.String", "System.Int32" },
+                new[] { "System.Boolean", "System.String", "System.Int64" },
                 new object[] { isAdmin, currUserId, roleId });
         }
 
