@@ -74,7 +74,7 @@ namespace Dorsavo.Platform.SysMng
 			else
 			{
 				Title += " - 修改";
-				edtMenuID.IsReadOnly = false;
+				edtMenuID.IsReadOnly = true;
 				// The image is fetched from the database once and cached on the entity, so
 				// reopening the editor for the same row reuses it without another query.
 				ImageTag tag = _menuEntity.LocalTag as ImageTag;
