@@ -98,8 +98,8 @@ namespace Dorsavo.Platform.SysMng
 
             grdEntInfo.DataContext = this.EntityRow;
 
-            // The logo is always read for the logged-in user's enterprise, whichever row is shown.
-            byte[] imgBytes = Services.SysMngMiscService.Tellera105_GetEntLogo(LoginUserInfo.Current.EntCode);
+            // The logo is read for the enterprise of the row being shown.
+            byte[] imgBytes = Services.SysMngMiscService.Tellera105_GetEntLogo(DbValueConvert.ToString(EntityRow["ENT_CODE"], ""));
             if (imgBytes != null)
             {
                 imgLogo.ShowImagePic(imgBytes);
@@ -151,10 +151,10 @@ namespace Dorsavo.Platform.SysMng
                     // fills the empty ENT_CODE.
                     ee.Result = Services.SysMngMiscService.Tellera105_SaveEntInfo(OperType, this.EntityRow);
 
-                    // The logo is saved under the logged-in user's enterprise, not the edited one.
+                    // The logo is saved under the edited enterprise's code.
                     if (logoBytes != null)      // 保存Logo
                     {
-                        Services.SysMngMiscService.Tellera105_SaveEntLogo(LoginUserInfo.Current.EntCode, logoBytes);
+                        Services.SysMngMiscService.Tellera105_SaveEntLogo(DbValueConvert.ToString(ee.Result, ""), logoBytes);
                     }
                 },
                 (ee) =>
