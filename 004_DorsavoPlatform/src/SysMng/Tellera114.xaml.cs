@@ -197,7 +197,7 @@ namespace Dorsavo.Platform.SysMng
 
             _currentEntRow = row;
 
-            if (sender != null)
+            if (sender != null && _currentCategoryTypeNode != null)
             {
                 QueryShowCategoryTree();
             }
@@ -280,7 +280,7 @@ namespace Dorsavo.Platform.SysMng
 
                 DataRow newRow = _treeModel.DataTable.NewRow();
                 newRow["TYPE_ID"] = _currentCategoryTypeNode.TreeId;
-                newRow["ENT_CODE"] = LoginUserInfo.Current.EntCode;
+                newRow["ENT_CODE"] = DbValueConvert.ToString(_currentEntRow["ENT_CODE"], "");
                 // The new id is one more than the current maximum in this loaded table. On an
                 // empty table this gives 1.
                 newRow["CATEGORY_ID"] = DbValueConvert.ToInt32(MathUtils.Max(_categoryTable, "CATEGORY_ID"), 0) + 1;
@@ -398,7 +398,14 @@ namespace Dorsavo.Platform.SysMng
                 this.tgvDatas.SelectedDataItem = currParentEntity;
                 // Selection moves to the parent before the child is removed, so the grid never
                 // points at a detached item.
-                currParentEntity.Children.Remove(currData);
+                if (currParentEntity != null)
+                {
+                    currParentEntity.Children.Remove(currData);
+                }
+                else
+                {
+                    _treeModel.Root.Children.Remove(currData);
+                }
             }, null);
         }
 
