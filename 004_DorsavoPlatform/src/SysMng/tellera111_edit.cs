@@ -43,8 +43,13 @@ namespace Dorsavo.Platform.SysMng
             {
                 // VALUE_SELECTURL has the form "assembly;window". The window part is used as a
                 // file name without its extension, then matched case-insensitively against type
-                // names in that assembly. If the string has fewer than two parts, indexing throws.
+                // names in that assembly. If the string has fewer than two parts, an error is shown.
                 string[] urlParts = ((string) this.btnConfigValue.Tag).Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                if (urlParts.Length < 2)
+                {
+                    WpfCtrlUtils.ShowError(this, "参数选择窗口配置不正确！", "", MessageBoxButton.OK);
+                    return;
+                }
                 Assembly busiAssembly = ClientEntry.GetBusiAssembly(urlParts[0]);
                 if (busiAssembly == null)
                 {
@@ -154,10 +159,10 @@ namespace Dorsavo.Platform.SysMng
                 string[] values = DbValueConvert.ToString(this._entityRow["VALUE_RANGE"], "").Split(new char[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries);
                 string[] descs = DbValueConvert.ToString(this._entityRow["VALUE_DESC"], "").Split(new char[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries);
                 // Descriptions are paired with values by position, as in the page's _TAG logic. A
-                // shorter VALUE_DESC throws here.
+                // missing description falls back to the value itself.
                 for (int i = 0; i < values.Length; i++)
                 {
-                    TextValueItem item = new TextValueItem(descs[i], values[i]);
+                    TextValueItem item = new TextValueItem(i < descs.Length ? descs[i] : values[i], values[i]);
                     this.cmbConfigValues.Items.Add(item);
                     if (values[i] == configValue)
                     {
