@@ -108,9 +108,9 @@ namespace Dorsavo.Platform.SysMng
         //删除一个组合项
         private void btnDelete_Click(object sender, RoutedEventArgs e)
         {
-            // The row count includes rows already marked deleted, so this guard compares against
-            // all rows, not only the visible ones.
-            if (AssortTable.Rows.Count == 1)
+            // The grid items are counted, not the table rows, which include rows already marked
+            // deleted.
+            if (dgAssort.Items.Count == 1)
             {
                 ShowWarning("不能删除最后一个配置！", "", MessageBoxButton.OK);
                 return;
@@ -127,9 +127,9 @@ namespace Dorsavo.Platform.SysMng
         private void MoveAssort(bool IsUp)
         {
             if (dgAssort.SelectedIndex == -1) { return; }
-            // The last index is taken from the table row count, which includes deleted rows. The
-            // view hides those rows, so the two counts can differ.
-            if ((IsUp && dgAssort.SelectedIndex == 0) || (!IsUp && dgAssort.SelectedIndex == AssortTable.Rows.Count - 1))
+            // The last index is taken from the grid items, not the table row count, which includes
+            // deleted rows. The view hides those rows, so the two counts can differ.
+            if ((IsUp && dgAssort.SelectedIndex == 0) || (!IsUp && dgAssort.SelectedIndex == dgAssort.Items.Count - 1))
             {
                 return;
             }
