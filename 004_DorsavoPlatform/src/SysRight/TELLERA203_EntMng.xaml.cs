@@ -298,8 +298,8 @@ namespace Dorsavo.Platform.SysRight
                     countType = 2;
                 }
             }
-            // This passes the number of rows in the current page table, not _totalNum.
-            ShowTotalCount(countType, queryTable.Rows.Count);
+            // This passes the overall record count returned by the paged query.
+            ShowTotalCount(countType, _totalNum);
 
             if (queryTable.Rows.Count > 0)
             {
