@@ -143,6 +143,8 @@ namespace Dorsavo.Platform.SysRight
         {
             // Both event handlers call this, and tgvOrgans_SelectionChanged can fire before any
             // tree is loaded. In that case _treeModel is still null.
+            if (_treeModel == null)
+                return;
             lblTotalCount.Text = _treeModel.DataTable.Rows.Count.ToString();
             if (tgvOrgans.SelectedDataItem == null)
                 lblSubTotalCount.Text = "0";
@@ -318,10 +320,12 @@ namespace Dorsavo.Platform.SysRight
                 ((DynamicEntity)dataItem).DataRow.Delete();
                 _treeModel.DataTable.AcceptChanges();
                 // The selection moves to the parent before the node is removed, so it never points
-                // at a node that no longer exists. This assumes the deleted department has a
-                // parent node.
+                // at a node that no longer exists. A top-level department is removed from the root.
                 tgvOrgans.SelectedDataItem = parent;
-                parent.Children.Remove(dataItem);
+                if (parent != null)
+                    parent.Children.Remove(dataItem);
+                else
+                    _treeModel.Root.Children.Remove(dataItem);
 
                 ShowTotalCount(); //显示记录数.
             });
