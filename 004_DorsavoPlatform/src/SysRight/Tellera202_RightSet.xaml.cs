@@ -400,6 +400,7 @@ namespace Dorsavo.Platform.SysRight
                         if (ridStr == node.TreeId)
                         {
                             var nodeData = node.Tag as DataRightData;
+                            foundRight = !node.IsEnabled;
                             // The loop runs over Rights.Length, not IdValues.Length. For an item
                             // with no values, Rights is empty while IdValues is {""}, so nothing
                             // matches.
@@ -874,11 +875,14 @@ namespace Dorsavo.Platform.SysRight
 
                 data.RightRow["RIGHT"] = newRight;
 
+                this.tvMenuTree_SelectedItemChanged(null, null);
                 this.tvMenuTree.ItemCheckChanged -= tvMenuTree_ItemCheckChanged;
                 try
                 {
                     this.SetParentMenuRight(sender.ParentItem);
                     this.SetChildsMenuRight(sender.Items, sender.IsChecked);
+                    _lastMenuItem = null;
+                    this.tvMenuTree_SelectedItemChanged(this.tvMenuTree, null);
                 }
                 finally
                 {
