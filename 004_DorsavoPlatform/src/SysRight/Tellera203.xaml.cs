@@ -233,7 +233,7 @@ namespace Dorsavo.Platform.SysRight
                 countType = 2;
             // Only the label for the active tab changes; the other two counts keep their last
             // values.
-            ShowTotalCount(countType, right_Table.Rows.Count);
+            ShowTotalCount(countType, _totalNum);
         }
 
         /// <summary>
@@ -249,10 +249,12 @@ namespace Dorsavo.Platform.SysRight
 
             try
             {
-                // A non-null sender means the call came from a real tab switch or from
-                // ChangeSelectedOwner. A null sender comes from PageLoaded or btnQuery_Click,
-                // which leave the flag clear so the site handler can run.
-                if (sender != null)
+                // A non-null sender means the call came from a real tab switch, from
+                // ChangeSelectedOwner or from a site-list selection that bubbled up to the tab
+                // control, which LvEntList_SelectionChanged has already handled; only then, or on
+                // another tab, is the flag set. A null sender comes from PageLoaded or
+                // btnQuery_Click, which leave the flag clear so the site handler can run.
+                if (sender != null && (tabControl1.SelectedItem != tiEntTabItem || (e as RoutedEventArgs)?.OriginalSource == lvEntList))
                 {
                     // 如果是手工的选项卡切换，则站点列表里的也应该切换
                     _isEntListChanging = true;
