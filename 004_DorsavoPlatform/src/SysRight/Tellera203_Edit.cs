@@ -419,7 +419,7 @@ namespace Dorsavo.Platform.SysRight
                 rdHeadship.Height = new GridLength(32);
                 cmbOrganId.ValidateNeed = true;
                 cmbHeadShip.ValidateNeed = true;
-                cbAuthorizeHandon.Visibility = Visibility.Visible;
+                cbAuthorizeHandon.Visibility = LoginUserInfo.Current.IsAdmin ? Visibility.Visible : Visibility.Collapsed;
                 cbIsOrganLeader.Visibility = Visibility.Visible;
             }
             // USER_STATE values: 0 normal, 1 disabled.
