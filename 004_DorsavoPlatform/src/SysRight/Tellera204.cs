@@ -30,6 +30,8 @@ namespace Dorsavo.Platform.SysRight
         TelleraDataTable _roleRightTable;
         TelleraDataTable _categoryTable;
         CategoryRightCodeTreeModel _treeModel;
+        // Category type id that the shown category tree and rights table were loaded for.
+        int _typeId;
 
         public Tellera204()
         {
@@ -199,7 +201,9 @@ namespace Dorsavo.Platform.SysRight
             // Assumes a type and a unit are both selected; either being null throws here.
             TelleraTreeViewItem curItemType = this.tvCategoryList.SelectedItem;
             DataRowView curItemEnt = this.lbEntList.SelectedItem as DataRowView;
-            int typeId = DbValueConvert.ToInt32(curItemType.TreeId, 0);
+            // A level-0 node is a business system, so the last loaded type id is kept instead.
+            int typeId = curItemType.Level == 0 ? _typeId : DbValueConvert.ToInt32(curItemType.TreeId, 0);
+            _typeId = typeId;
             string entCode = DbValueConvert.ToString(curItemEnt["ENT_CODE"], "");
 
             if (isAll)
@@ -294,9 +298,8 @@ namespace Dorsavo.Platform.SysRight
                     // call for each new row.
                     row["INTERNAL_ID"] = GlobalService.GetSequenceMaxId(1)[1];
                     row["ROLE_ID"] = this.tvRoleTree.SelectedItem.TreeId;
-                    // TYPE_ID comes from the type selected now; changing the type without a
-                    // rebuild would pair these categories with the wrong type.
-                    row["TYPE_ID"] = this.tvCategoryList.SelectedItem.TreeId;
+                    // TYPE_ID comes from the type the category tree was last loaded for.
+                    row["TYPE_ID"] = _typeId;
                     row["ENT_CODE"] = entCode;
                     row["CATEGORY_ID"] = item["CATEGORY_ID"];
                     row["BUSI_RIGHT"] = item["BUSI_RIGHT"];
