@@ -34,11 +34,15 @@ namespace Dorsavo.Client.Upgrade {
             this.imgDownload.Visibility = Visibility.Hidden;
             this.lblState.Text = "点击“开始更新”检查并下载更新文件";
 
+            System.Collections.Generic.HashSet<string> launched = new System.Collections.Generic.HashSet<string>(StringComparer.OrdinalIgnoreCase);
             while (true) {
                 string[] batList = System.IO.Directory.GetFiles(ClientEntry.StartDir, "$$*.bat", System.IO.SearchOption.AllDirectories);
                 if (batList.Length == 0)  break;
+                bool started = false;
                 foreach (string batFile in batList) {
                     if (!System.IO.File.Exists(batFile)) continue;
+                    if (!launched.Add(batFile)) continue;
+                    started = true;
                     ProcessStartInfo psi = new ProcessStartInfo(batFile);
                     psi.WorkingDirectory = System.IO.Path.GetDirectoryName(batFile);
                     psi.WindowStyle = ProcessWindowStyle.Hidden;
@@ -47,6 +51,7 @@ namespace Dorsavo.Client.Upgrade {
                     }
                     catch { }
                 }
+                if (!started) break;
             }
         }
         void MainWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e) {
