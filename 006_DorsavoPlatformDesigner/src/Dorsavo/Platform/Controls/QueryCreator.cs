@@ -1266,10 +1266,8 @@ namespace Dorsavo.Platform.Controls
                                     continue;
                                 }
 
-                                // This sets dir to Out for any output input seen before the match,
-                                // not only the matching one. Once set, dir stays Out for the rest
-                                // of this parameter's scan.
-                                if (data.InputType == 2)
+                                // Only the matching output input sets dir to Out.
+                                if (data.InputType == 2 && string.Compare(paramName, name, true) == 0)
                                 {
                                     dir = ParamDir.Output;
                                 }
@@ -1789,9 +1787,9 @@ namespace Dorsavo.Platform.Controls
                 {
                     return;
                 }
-                // OpenFile creates or truncates the chosen file, and the returned stream is not
-                // kept.
-                dlg.OpenFile();
+                // OpenFile creates or truncates the chosen file, and the returned stream is closed
+                // at once.
+                dlg.OpenFile().Dispose();
 
                 exporter.Export(dlg.FileName, ExportFileType.Excel);
             }
@@ -2336,10 +2334,15 @@ string.Format(
         {
             foreach (HyperlinkData item in _hyperlinkColumns)
             {
-                // GetCellContent returns null for cells not yet realized, and then ctrl.Tag
-                // throws. A handler is also added every time a recycled row loads.
+                // GetCellContent returns null for cells not yet realized, and those are skipped.
+                // The handler is removed before it is added, so recycled rows do not stack it.
                 TelleraLinkLabel ctrl = item.Column.GetCellContent(e.Row) as TelleraLinkLabel;
+                if (ctrl == null)
+                {
+                    continue;
+                }
                 ctrl.Tag = item.Hyperlink;
+                ctrl.Click -= HyperlinkButton_Click;
                 ctrl.Click += HyperlinkButton_Click;
             }
         }
@@ -2728,6 +2731,11 @@ string.Format(
             }
 
             _layoutRoot = layoutRoot;
+
+            if (_queryScheme == null)
+            {
+                return;
+            }
 
             int paramPos = DbValueConvert.ToInt32(_queryScheme["PARAMPOS"]);
             try
@@ -4032,8 +4040,8 @@ string.Format(
             }
             catch (Exception ex)
             {
-                // Errors are shown rather than rethrown. CreateLayout then runs with _queryScheme
-                // still null, or still holding an earlier value.
+                // Errors are shown rather than rethrown. CreateLayout then builds nothing while
+                // _queryScheme is null, or uses an earlier value it still holds.
                 LayoutStatus = LayoutStatus.Unprepare;
                 WpfCtrlUtils.ShowError(_parent, ex.Message);
             }
