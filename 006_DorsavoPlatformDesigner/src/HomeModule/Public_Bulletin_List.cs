@@ -30,11 +30,13 @@ namespace Dorsavo.Platform.Designer.HomeModule {
         public void DataLoad(Dorsavo.Controls.IPageBaseIntf parentPage, int currPageNo, int pageSize, bool isShowWait, string whereSql, System.Action<double, double> callback) {
             this._parentPage = parentPage;
             this._parentPage.IsShowWait = isShowWait;
+            System.Data.DataTable workTable = ((this.BulletinTable != null) ? this.BulletinTable.Copy() : null);
                 this._parentPage.ShowWaitPromptAsync("正在加载公告通知...", delegate(System.ComponentModel.DoWorkEventArgs e) {
                     System.Collections.Generic.List<object> dataTableList = Dorsavo.Platform.Services.PlatformDesingerService.Public_Bulletin_List_DataLoad(Dorsavo.Common.LoginUserInfo.Current.UserId, whereSql, currPageNo, pageSize);
                     System.Data.DataTable newTable = dataTableList[0] as System.Data.DataTable;
-                    if (((this.BulletinTable != null) 
+                    if (((workTable != null) 
                                 && (isShowWait == false))) {
+                        this.BulletinTable = workTable;
                         if (((this.BulletinTable.PrimaryKey == null) 
                                     || (this.BulletinTable.PrimaryKey.Length == 0))) {
                             Dorsavo.DataSource.DataTable_Extensions.SetPrimaryKey(this.BulletinTable, "BI_ID");
@@ -42,7 +44,7 @@ namespace Dorsavo.Platform.Designer.HomeModule {
                         for (int idx = (newTable.Rows.Count - 1); (idx >= 0); idx = (idx - 1)) {
                             System.Data.DataRow newRow = newTable.Rows[idx];
                             bool isNew = false;
-                            foreach (System.Data.DataRow row in this.BulletinTable.Rows) {
+                            foreach (System.Data.DataRow row in this.BulletinTable.Select()) {
                                 if (object.Equals(newRow["BI_ID"], row["BI_ID"])) {
                                     Dorsavo.DataSource.DataTable_Extensions.CopyTo(newRow, row);
                                     isNew = true;
@@ -71,7 +73,7 @@ namespace Dorsavo.Platform.Designer.HomeModule {
                     }
 
                     if (string.IsNullOrWhiteSpace(whereSql)) {
-                        foreach (System.Data.DataRow rw in this.BulletinTable.Rows) {
+                        foreach (System.Data.DataRow rw in this.BulletinTable.Select()) {
                             if ((((bool)(rw["BC_LOOKED"]) == false) 
                                         && (((bool)(rw["IS_AUTO_POPUP"]) == true) 
                                         && ((int)(rw["CURR_DAYCOUNT"]) < (int)(rw["VALID_DAYCOUNT"]))))) {
