@@ -175,6 +175,7 @@ namespace Dorsavo.Platform.Designer.HomeModule {
         }
 
         private void cmbFilterMy_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e) {
+            this._totalNum = -1;
             this.dpPagerMy_PageChanged(null, null);
         }
 
