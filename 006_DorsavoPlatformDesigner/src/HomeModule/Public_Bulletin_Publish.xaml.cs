@@ -73,8 +73,8 @@ namespace Dorsavo.Platform.Designer.HomeModule
             {
                 edtTitle.Text = (string)_bulletinRow["BI_TITLE"];
                 edtValidDayCount.Text = ((_bulletinRow["VALID_DAYCOUNT"])??"7").ToString();
-                cbExpireCanView.IsChecked = (bool)(_bulletinRow["EXPIRE_CANVIEW"]??true);
-                cbIsAutoPopup.IsChecked = (bool)(_bulletinRow["IS_AUTO_POPUP"]??true);
+                cbExpireCanView.IsChecked = _bulletinRow["EXPIRE_CANVIEW"] as bool? ?? true;
+                cbIsAutoPopup.IsChecked = _bulletinRow["IS_AUTO_POPUP"] as bool? ?? true;
                 // A bulletin that is already published cannot go back to draft, so the draft
                 // button is hidden.
                 if (DbValueConvert.ToInt32(_bulletinRow["PUB_STATE"],0) == 1)
@@ -192,6 +192,7 @@ namespace Dorsavo.Platform.Designer.HomeModule
             pnlAttachs.Children.Clear();
             foreach (DataRow row in _attachTable.Rows)
             {
+                if (row.RowState == DataRowState.Deleted) continue;
                 Public_Bulletin_Attach attachCtrl = new Public_Bulletin_Attach();
                 attachCtrl.Margin = new Thickness(10, 2, 0, 2);
                 attachCtrl.VerticalAlignment = VerticalAlignment.Center;
