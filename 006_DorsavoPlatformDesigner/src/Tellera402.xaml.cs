@@ -66,6 +66,12 @@ namespace Dorsavo.Platform.Designer
                     row["PAGE_NAME"] = retValues[1];
                     row["ISDEFAULT"] = retValues[2];
                     row.EndEdit();
+                    if (retValues[2].ToBoolean(false)) {
+                        foreach (DataRow other in dataView.Table.Rows) {
+                            if (other == row.Row) continue;
+                            other["ISDEFAULT"] = false;
+                        }
+                    }
                     dgPageList.SelectedItem = row;
                     dataView.Table.SaveToRemoteDb();
                 });
