@@ -763,10 +763,11 @@ namespace Dorsavo.Controls
                 rowView["ATTACHNAME"] = "拍照图片";
             }
             rowView["FILETYPE"] = (int)TelleraFileFormat.Jpg;
-            if (DbValueConvert.IsNullOrDbNullOrStrEmpty(rowView["FILENAME"]))
+            if (DbValueConvert.IsNullOrDbNullOrStrEmpty(rowView["FILENAME"]) ||
+                !string.Equals(Path.GetExtension(DbValueConvert.ToString(rowView["FILENAME"], "")), ".jpg", StringComparison.OrdinalIgnoreCase))
             {
 				// A new server path has the form "{FtpTargetName}\{NewUsableDir}\{32 hex
-				// digits}.jpg". A replaced capture keeps its existing FILENAME, so the upload
+				// digits}.jpg". A replaced capture keeps an existing .jpg FILENAME, so the upload
 				// overwrites the same server file.
 				string strFile = Guid.NewGuid().ToString("N") + ".jpg";
 				strFile = string.Format("{0}\\{1}\\{2}", FtpTargetName, NewUsableDir, strFile);
@@ -1015,9 +1016,10 @@ namespace Dorsavo.Controls
 					rowView["ATTACHNAME"] = Path.GetFileNameWithoutExtension(strFile);
 				}
 				rowView["FILETYPE"] = (int)format;
-				// FILENAME is generated only when it is empty, so replacing a file keeps the
-				// server path and the upload overwrites that file.
-				if (DbValueConvert.IsNullOrDbNullOrStrEmpty(rowView["FILENAME"]))
+				// FILENAME is generated when it is empty or its extension differs, so replacing a
+				// file of the same type keeps the server path and the upload overwrites that file.
+				if (DbValueConvert.IsNullOrDbNullOrStrEmpty(rowView["FILENAME"]) ||
+					!string.Equals(Path.GetExtension(DbValueConvert.ToString(rowView["FILENAME"], "")), Path.GetExtension(strFile), StringComparison.OrdinalIgnoreCase))
 				{
 					string filePath = Guid.NewGuid().ToString("N") + Path.GetExtension(strFile);
 					filePath = string.Format("{0}\\{1}\\{2}", FtpTargetName, NewUsableDir, filePath);
@@ -1239,11 +1241,14 @@ namespace Dorsavo.Controls
 				rowView.BeginEdit();
                 rowView["ATTACHTIME"] = DbUtils.GetServerDateTime();
                 rowView["FILETYPE"] = (int)format;
-                // On replace, the name and server path stay the same, so the upload overwrites the
-                // existing file.
+                // On replace, the name stays the same, and so does the server path for a file of the
+                // same type, so the upload overwrites the existing file.
                 if (flag == 1)
                 {
                     rowView["ATTACHNAME"] = StringUtils.GetFileName(strFile);
+                }
+                if (flag == 1 || !string.Equals(Path.GetExtension(DbValueConvert.ToString(rowView["FILENAME"], "")), Path.GetExtension(strFile), StringComparison.OrdinalIgnoreCase))
+                {
 					string filePath = Guid.NewGuid().ToString("N") + Path.GetExtension(strFile);
 					filePath = string.Format("{0}\\{1}\\{2}", FtpTargetName, NewUsableDir, filePath);
 
@@ -1385,6 +1390,8 @@ namespace Dorsavo.Controls
 			// ImgContent as well as the tag makes sure the full file is fetched.
 			if (tag == null || tag.ImgContent == null)
 			{
+				try
+				{
 				string strFilePath = DbValueConvert.ToString(rowView["FILENAME"], "");
 				byte[] attachContent;
 				if (!IsOnlySelectImage)
@@ -1403,6 +1410,12 @@ namespace Dorsavo.Controls
 					row.LocalTag = tag = new TagImgInfo();
 				}
 				tag.ImgContent = attachContent;
+				}
+				catch (Exception ex)
+				{
+					WpfCtrlUtils.ShowWarning(this, ex.Message);
+					return;
+				}
 			}
 
 			if (IsOnlySelectImage)
