@@ -290,7 +290,7 @@ namespace Dorsavo.Controls
             // Stores on the master row how many page rows carry its key; the "已传" column shows
             // this value through Row.LocalTag. Both key columns are cast to string, so they must
             // hold string values.
-            masterRow.LocalTag = _detailTable.AsEnumerable().Where(r => (string)r[DetailRelationKeyName] == (string)masterRow[MasterKeyName]).Count();
+            masterRow.LocalTag = masterRow.RowState == DataRowState.Deleted ? 0 : _detailTable.AsEnumerable().Where(r => r.RowState != DataRowState.Deleted && (string)r[DetailRelationKeyName] == (string)masterRow[MasterKeyName]).Count();
         }
 
         public bool CheckCertInfo(ref string errMsg, Func<string, DataRow[], bool> isCheckCallback = null)
@@ -382,7 +382,7 @@ namespace Dorsavo.Controls
                 // Pending edits are committed before the rows are read and uploaded.
                 detailRow.EndEdit();
                 TagImgInfo tag = detailRow.LocalTag as TagImgInfo;
-                if (tag != null && tag.HasSelected)
+                if (tag != null && tag.HasSelected && detailRow.RowState != DataRowState.Deleted)
                 {
                     needUpRows.Add(detailRow);
                 }
@@ -907,7 +907,7 @@ namespace Dorsavo.Controls
         //添加一页资料
         private void btnAddCert_Click(object sender, RoutedEventArgs e)
         {
-            if (_detailTable == null)
+            if (_detailTable == null || !(dgCertList.SelectedItem is DataRowView))
             {
                 return;
             }
