@@ -19,6 +19,7 @@ namespace Dorsavo.Controls
         private object _lastContent;
         private TelleraFileType _lastFileType;
         private TelleraFileFormat _lastFileFormat;
+        private XpsDocument _xpsDocument;
 
         public FileViewController()
         {
@@ -99,6 +100,11 @@ namespace Dorsavo.Controls
             // afterwards.
             this._lastFileFormat = format;
             this.officeViewer.Document = null;
+            if (this._xpsDocument != null)
+            {
+                this._xpsDocument.Close();
+                this._xpsDocument = null;
+            }
             this.pdfViewer.LoadEmpty();
             this.imgViewer.SetImageSource((BitmapImage)null);
 
@@ -226,7 +232,7 @@ namespace Dorsavo.Controls
                     }
                     XpsDocument xdoc = new XpsDocument(xpsFile2, FileAccess.Read);
                     this.officeViewer.Document = xdoc.GetFixedDocumentSequence();
-                    xdoc.Close();
+                    this._xpsDocument = xdoc;
                     // From here the control behaves as if an XPS file had been loaded; the stored
                     // path points at the converted temp file, so saving writes XPS, not the source
                     // format.
@@ -238,7 +244,7 @@ namespace Dorsavo.Controls
                 {
                     XpsDocument xdoc = new XpsDocument(filePath, FileAccess.Read);
                     this.officeViewer.Document = xdoc.GetFixedDocumentSequence();
-                    xdoc.Close();
+                    this._xpsDocument = xdoc;
                 }
                 else if (fileType == TelleraFileType.PDF)
                 {
@@ -296,7 +302,7 @@ namespace Dorsavo.Controls
                     }
                     XpsDocument xdoc = new XpsDocument(xpsFile, FileAccess.Read);
                     this.officeViewer.Document = xdoc.GetFixedDocumentSequence();
-                    xdoc.Close();
+                    this._xpsDocument = xdoc;
                     this._lastContent = File.ReadAllBytes(xpsFile);
                     this._lastFileType = TelleraFileType.XPS;
                     this._lastFileFormat = TelleraFileFormat.Xps;
@@ -337,7 +343,10 @@ namespace Dorsavo.Controls
                 }
                 // The caller's array is stored by reference; later changes to it change what
                 // SaveToFile and SaveToBytes write.
-                this._lastContent = content;
+                if (this._lastContent == null)
+                {
+                    this._lastContent = content;
+                }
                 this.pnlNoPrompt.Visibility = Visibility.Collapsed;
             });
         }
@@ -417,9 +426,8 @@ namespace Dorsavo.Controls
                 // counts as saved.
                 if (string.Compare(filePath, oldFilePath, true) != 0)
                 {
-                    // Called without the overwrite flag, so File.Copy throws IOException when the
-                    // target already exists.
-                    File.Copy(oldFilePath, filePath);
+                    // Called with the overwrite flag, so an existing target is replaced.
+                    File.Copy(oldFilePath, filePath, true);
                 }
                 isSaved = true;
             }
