@@ -66,7 +66,9 @@ namespace Dorsavo.Collections
         {
             get
             {
-                return this[name];
+                T item;
+                TryGet(name, out item);
+                return item;
             }
         }
 
