@@ -268,9 +268,13 @@ namespace Dorsavo.DataEntity
 
             String typeName = GetTypeName(baseType.Name, columns);
 
-            // This read happens outside the lock. After a miss, the lookup is repeated under the
+            // This read also takes the lock. After a miss, the lookup is repeated under the
             // lock so that two threads never emit the same type name twice.
-            Type objType = TryGetObjectType(typeName);
+            Type objType;
+            lock (_lockObject)
+            {
+                objType = TryGetObjectType(typeName);
+            }
             if (objType != null)
             {
                 return objType;
