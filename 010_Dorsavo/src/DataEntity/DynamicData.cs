@@ -92,9 +92,8 @@ namespace Dorsavo.DataEntity
             base.ReadFromStream(stream);
             this.TableName = StoreBase.ReadString(stream);
             String priStr = StoreBase.ReadString(stream);
-            // An empty stored string splits into one empty key, unlike IgnoreColumns, which drops
-            // empty entries.
-            this.PrimaryKey = priStr.Split(',');
+            // Empty entries are dropped, as for IgnoreColumns.
+            this.PrimaryKey = priStr.Split(new Char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             this.InsertAsUpdate = StoreBase.ReadBool(stream);
             String ignoreColumns = StoreBase.ReadString(stream);
             this.IgnoreColumns = ignoreColumns.Split(new Char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
