@@ -83,7 +83,7 @@ namespace Dorsavo.DataSource
             foreach (var item in table.PrimaryKey)
             {
                 // A DBNull key value becomes OQL.Null rather than a typed constant.
-                ConstantQueryProperty p = GetValue(item, row);
+                ConstantQueryProperty p = GetKeyValue(item, row);
                 QueryCondition where1 = new QueryCondition(OQL.Property(item.ColumnName), p, CompareOperator.Equal);
                 if (c != null)
                 {
@@ -128,9 +128,9 @@ namespace Dorsavo.DataSource
             List<Parameter> PList = new List<Parameter>();
             foreach (var item in table.PrimaryKey)
             {
-                // Each parameter takes the row's current value, so a key edited in memory is
-                // matched by its new value, not its original one.
-                PList.Add(GetParameter(item, row));
+                // Each parameter takes the row's original value when one exists, so a key edited
+                // in memory is matched by its original value.
+                PList.Add(new Parameter(item.ColumnName, row.HasVersion(DataRowVersion.Original) ? row[item, DataRowVersion.Original] : row[item]));
             }
             return PList.ToArray();
         }
@@ -563,6 +563,17 @@ namespace Dorsavo.DataSource
             {
                 GeneralDbType dbType = SystemTypeConvert.ToGeneralDbType(col.DataType);
                 result = OQL.Constant(row[col], dbType);
+            }
+            return result;
+        }
+
+        private static ConstantQueryProperty GetKeyValue(DataColumn col, DataRow row)
+        {
+            object value = row.HasVersion(DataRowVersion.Original) ? row[col, DataRowVersion.Original] : row[col];
+            ConstantQueryProperty result = OQL.Null;
+            if (value != DBNull.Value)
+            {
+                result = OQL.Constant(value, SystemTypeConvert.ToGeneralDbType(col.DataType));
             }
             return result;
         }
