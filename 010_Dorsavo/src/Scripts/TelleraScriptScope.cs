@@ -55,7 +55,7 @@ namespace Dorsavo.Scripts
         /// <returns></returns>
         public static bool IsScriptType(Type serviceType)
         {
-            return serviceType.IsDefined(typeof(ScriptTypeAttribute), false);
+            return Array.Exists(serviceType.Assembly.GetCustomAttributes(typeof(ScriptTypeAttribute), false), a => ((ScriptTypeAttribute)a).ClassType == serviceType);
         }
     }
 
