@@ -55,7 +55,7 @@ namespace Dorsavo.Serializers
             _typeToSchema.Add(typeof(float), "float");
             _typeToSchema.Add(typeof(double), "double");
             _typeToSchema.Add(typeof(decimal), "decimal");
-            _typeToSchema.Add(typeof(DateTime), "time");
+            _typeToSchema.Add(typeof(DateTime), "dateTime");
             _typeToSchema.Add(typeof(string), "string");
             _typeToSchema.Add(typeof(Guid), "token");
             _typeToSchema.Add(typeof(byte[]), "base64Binary");
@@ -550,6 +550,8 @@ namespace Dorsavo.Serializers
 
         private static Type GetListArgumentType(Type pType)
         {
+            if (pType.IsArray)
+                return pType.GetElementType();
             // Climbs the base types to the first generic one; if none is found, object has no
             // generic arguments and indexing the first one throws.
             while (pType != typeof(object) && !pType.IsGenericType)
