@@ -1219,7 +1219,7 @@ namespace Dorsavo.Serializers
 
         public static sbyte ReadValue(Stream stream, sbyte defaultValue)
             {
-            return System.Convert.ToSByte(ReadValue(stream, System.Convert.ToChar(defaultValue)));
+            return unchecked((sbyte)ReadValue(stream, (char)(byte)defaultValue));
             }
 
         public static sbyte ReadSByte(Stream stream)
@@ -1553,7 +1553,7 @@ namespace Dorsavo.Serializers
 
         public static void WriteValue(Stream stream, sbyte value)
             {
-            WriteValue(stream, System.Convert.ToChar(value));
+            WriteValue(stream, unchecked((char)(byte)value));
             }
 
         public static void WriteSByte(Stream stream, sbyte value)
