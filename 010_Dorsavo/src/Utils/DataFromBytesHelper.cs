@@ -128,7 +128,7 @@ namespace Dorsavo.Utils
                 if (valueExist)
                 {
                     // The value's type comes from the column, not from the stream.
-                    var valueType = SystemTypeConvert.ToGeneralDbType(col.DataType);
+                    var valueType = col.DataType == typeof(object) ? GeneralDbType.String : SystemTypeConvert.ToGeneralDbType(col.DataType);
                     object rowValue = DBNull.Value;
                     if (isFullType)
                         rowValue = ReadRowValue_V2(valueType, stream, dateIsStr);
