@@ -17,13 +17,13 @@ namespace Dorsavo.Utils
     public static class DataFromXmlHelper
     {
         /// <summary>
-        /// Only direct DataTable children of the root are read. The same encoding also decodes the
-        /// base64 text of the columns listed in ToMimeColumns.
+        /// Only direct DataTable children of the root are read. The encoding decodes only the base64
+        /// text of the columns listed in ToMimeColumns; the document is read from the string as is.
         /// </summary>
         public static TelleraDataSet XmlToDataSet(string xmlDataStr, Encoding encoding)
         {
 
-            using (var reader = new MemoryStream(encoding.GetBytes(xmlDataStr)))
+            using (var reader = new StringReader(xmlDataStr))
             {
                 var xml = LoadXml(reader);
                 var tables = xml.Elements("DataTable");
@@ -42,7 +42,7 @@ namespace Dorsavo.Utils
 
         public static TelleraDataTable XmlToDataTable(string xmlDataStr, Encoding encoding)
         {
-            using (var reader = new MemoryStream(encoding.GetBytes(xmlDataStr)))
+            using (var reader = new StringReader(xmlDataStr))
             {
                 var xml = LoadXml(reader);
                 // The root may be a single DataTable, or a DataSet whose first DataTable is used.
@@ -58,7 +58,7 @@ namespace Dorsavo.Utils
         }
 
 
-        private static XElement LoadXml(Stream stream)
+        private static XElement LoadXml(TextReader reader)
         {
             var settings = new XmlReaderSettings();
             // With DTDs prohibited and no resolver, a document that contains a DOCTYPE throws, and
@@ -68,7 +68,7 @@ namespace Dorsavo.Utils
             // Whitespace between elements is dropped, so formatted documents load the same as
             // compact ones.
             settings.IgnoreWhitespace = true;
-            using (var xmlReader = XmlReader.Create(stream, settings))
+            using (var xmlReader = XmlReader.Create(reader, settings))
             {
                 return XElement.Load(xmlReader);
             }
