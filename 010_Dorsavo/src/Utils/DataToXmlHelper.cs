@@ -82,7 +82,7 @@ namespace Dorsavo.Utils
                     // stream.
                     ms.Close();
                 }
-                return encoding.GetString(writer.ToArray());
+                return encoding.GetString(writer.ToArray()).TrimStart('\uFEFF');
             }
 
         }
@@ -109,7 +109,7 @@ namespace Dorsavo.Utils
                     DataTableToXml(ms, dataTable, toMimeColumns);
                     ms.Close();
                 }
-                return encoding.GetString(writer.ToArray());
+                return encoding.GetString(writer.ToArray()).TrimStart('\uFEFF');
             }
 
         }
