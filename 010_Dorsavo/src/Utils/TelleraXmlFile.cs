@@ -351,7 +351,8 @@ namespace Dorsavo.Utils
 					XmlNode newNode = xmlDoc.CreateTextNode(childValue);
 					childNode.AppendChild(newNode);
 				}
-				childNode.FirstChild.Value = childValue;
+				if(childNode.FirstChild.NodeType == XmlNodeType.Text)
+					childNode.FirstChild.Value = childValue;
 			}
 		}
 
