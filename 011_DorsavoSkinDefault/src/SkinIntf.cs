@@ -47,7 +47,7 @@ namespace Dorsavo.Skin.Default
 
         public Uri GetXamlUri(string xamlName)
         {
-            return new Uri("/Dorsavo.Skin.Default;component/Xamls/LoginPage.xaml", UriKind.RelativeOrAbsolute);
+            return new Uri("/Dorsavo.Skin.Default;component/Xamls/" + xamlName, UriKind.RelativeOrAbsolute);
         }
 
         public UIElement GetXamlObject(string xamlName)
