@@ -89,7 +89,11 @@ namespace Dorsavo.Client.Restar
                             si.WindowStyle = ProcessWindowStyle.Hidden;
                             try
                             {
-                                Process.Start(si);
+                                using (Process script = Process.Start(si))
+                                {
+                                    if (script != null)
+                                        script.WaitForExit();
+                                }
                             }
                             catch
                             {
