@@ -34,8 +34,8 @@ namespace Dorsavo.Client.Entry.Pages
 
                 // Centers on the primary screen's working area using the window's design size,
                 // before it is shown.
-                w.Left = (System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width - w.Width) / 2;
-                w.Top = (System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Height - w.Height) / 2;
+                w.Left = SystemParameters.WorkArea.Left + (SystemParameters.WorkArea.Width - w.Width) / 2;
+                w.Top = SystemParameters.WorkArea.Top + (SystemParameters.WorkArea.Height - w.Height) / 2;
 
                 // Registered before Show so a re-entrant call for the same address finds this
                 // window.
