@@ -31,8 +31,8 @@ namespace Dorsavo.Client.Entry.Windows
                 _current = new HelpShowWindow();
                 // The window is centred on the primary screen's working area before Show. For
                 // example, (1920 - 800) / 2 = 560.
-                _current.Left = (Screen.PrimaryScreen.WorkingArea.Width - _current.Width) / 2;
-                _current.Top = (Screen.PrimaryScreen.WorkingArea.Height - _current.Height) / 2;
+                _current.Left = SystemParameters.WorkArea.Left + (SystemParameters.WorkArea.Width - _current.Width) / 2;
+                _current.Top = SystemParameters.WorkArea.Top + (SystemParameters.WorkArea.Height - _current.Height) / 2;
                 _current.Show(null);
             }
             else
