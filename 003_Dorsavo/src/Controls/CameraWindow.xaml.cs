@@ -63,8 +63,8 @@ namespace Dorsavo.Controls
             // working area.
             this.Topmost = true;
             this.WindowStartupLocation=WindowStartupLocation.Manual;
-            Left = (System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width - Width) - 5;
-            Top = 5;
+            Left = SystemParameters.WorkArea.Right - Width - 5;
+            Top = SystemParameters.WorkArea.Top + 5;
 		}
         
         protected override void OnStateChanged(EventArgs e)
