@@ -2,6 +2,8 @@ using System;
 using System.Data;
 using System.IO;
 using Dorsavo.Business;
+using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
 using Xunit;
 
 namespace Dorsavo.Tests.ClientLibrary2
@@ -52,6 +54,22 @@ namespace Dorsavo.Tests.ClientLibrary2
             Assert.Equal(2, target.Rows.Count);
             for (int r = 0; r < 2; r++)
                 Assert.Equal(source.Rows[r].ItemArray, target.Rows[r].ItemArray);
+        }
+
+        [Fact]
+        public void ExcelExportOfAnUnnamedTableKeepsNumbersAsNumbers()
+        {
+            var source = NewTable(typeof(int));
+            source.TableName = "";
+            source.Rows.Add("A", 12, true, new DateTime(2024, 1, 2));
+            string path = Export(source, "unnamed.xls", ExportFileType.Excel);
+
+            using (var stream = File.OpenRead(path))
+            {
+                var cell = new HSSFWorkbook(stream).GetSheetAt(0).GetRow(1).GetCell(1);
+                Assert.Equal(CellType.Numeric, cell.CellType);
+                Assert.Equal(12d, cell.NumericCellValue);
+            }
         }
 
         [Fact]
