@@ -231,8 +231,8 @@ namespace Dorsavo.Controls.DataGridPrinters
 
             // Relies on a selected font item; PageLoaded sets index 0 first.
             _printer.FontFamily = new FontFamily(((TextValueItem<string>)this.cmbFontFamily.SelectedItem).Value);
-            // The size box is editable, and Int32.Parse throws unless its text is an integer.
-            _printer.FontSize = Int32.Parse(this.cmbFontSize.Text);
+            // The size box is editable, and Double.Parse throws unless its text is a number.
+            _printer.FontSize = Double.Parse(this.cmbFontSize.Text);
 
             if (!string.IsNullOrWhiteSpace(this.edtTitleHeight.Text))
             {
