@@ -112,8 +112,8 @@ namespace Dorsavo.Controls
         protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
         {
             base.OnItemsChanged(e);
-            // Top-level items get this tree and no parent; -1 and "" mark Level and TreeIdPath for
-            // recomputation on next read.
+            // Top-level items get this tree and no parent; -1 and "" mark Level and TreeIdPath of
+            // them and their descendants for recomputation on next read.
             if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Replace)
             {
                 foreach (var newItem in e.NewItems)
@@ -123,8 +123,7 @@ namespace Dorsavo.Controls
                     {
                         item.TreeView = this;
                         item.ParentItem = null;
-                        item._level = -1;
-                        item._treeIdPath = "";
+                        TelleraTreeViewItem.ResetSubTreeCache(item);
                     }
                 }
             }

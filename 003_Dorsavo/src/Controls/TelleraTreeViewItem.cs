@@ -347,7 +347,7 @@ namespace Dorsavo.Controls
             return nodeCount;
         }
 
-        private static void ResetSubTreeCache(TelleraTreeViewItem item)
+        internal static void ResetSubTreeCache(TelleraTreeViewItem item)
         {
             item._level = -1;
             item._treeIdPath = "";
