@@ -234,9 +234,8 @@ namespace Dorsavo.Platform.SysMng
                     {
                         if (values[i] == configValue)
                         {
-                            // This assumes VALUE_DESC has at least as many entries as VALUE_RANGE.
-                            // A shorter list throws here.
-                            row["_TAG"] = descs[i];
+                            // A missing description falls back to the value itself.
+                            row["_TAG"] = i < descs.Length ? descs[i] : values[i];
                             return;
                         }
                     }
