@@ -32,13 +32,15 @@ namespace Dorsavo.Platform.Designer.HomeModule
         {
             this._parentPage = parentPage;
             this._parentPage.IsShowWait = isShowWait;
+            DataTable workTable = this.BulletinTable != null ? this.BulletinTable.Copy() : null;
             this._parentPage.ShowWaitPromptAsync("正在加载公告通知...",
                 (args) =>
                 {
                     List<Object> datas = PlatformDesingerService.Public_Bulletin_List_DataLoad(LoginUserInfo.Current.UserId, whereSql, currPageNo, pageSize);
                     DataTable table = datas[0] as DataTable;
-                    if (this.BulletinTable != null && !isShowWait)
+                    if (workTable != null && !isShowWait)
                     {
+                        this.BulletinTable = workTable;
                         if (this.BulletinTable.PrimaryKey == null || this.BulletinTable.PrimaryKey.Length == 0)
                         {
                             this.BulletinTable.SetPrimaryKey("BI_ID");
@@ -47,7 +49,7 @@ namespace Dorsavo.Platform.Designer.HomeModule
                         {
                             DataRow dataRow = table.Rows[i];
                             Boolean alter = false;
-                            foreach (DataRow dataRow2 in this.BulletinTable.Rows)
+                            foreach (DataRow dataRow2 in this.BulletinTable.Select())
                             {
                                 if (Object.Equals(dataRow["BI_ID"], dataRow2["BI_ID"]))
                                 {
@@ -90,7 +92,7 @@ namespace Dorsavo.Platform.Designer.HomeModule
                     if (String.IsNullOrWhiteSpace(whereSql))
                     {
                         //页面首次加载时，检查公告未读数量 & 当弹出次数小于设定次数时弹出公告界面
-                        foreach (DataRow dataRow in this.BulletinTable.Rows)
+                        foreach (DataRow dataRow in this.BulletinTable.Select())
                         {
                             if ((Boolean)dataRow["BC_LOOKED"] == false && (Boolean)dataRow["IS_AUTO_POPUP"] == true && (int)dataRow["CURR_DAYCOUNT"] < (int)dataRow["VALID_DAYCOUNT"])
                             {
