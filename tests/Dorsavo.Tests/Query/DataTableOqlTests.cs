@@ -95,6 +95,21 @@ namespace Dorsavo.Tests.Query
         }
 
         [Fact]
+        public void KeyConditionsUseTheSavedKeyOfAnEditedOrDeletedRow()
+        {
+            DataRow row;
+            var table = OrderLines(out row);
+            row["LINE_NO"] = 3;
+            Assert.Equal(new object[] { "A01", 2 }, table.GetKeyParameters(row).Select(p => p.Value).ToArray());
+
+            row.Delete();
+            var delete = (WhereNode)table.GetDeleteNodeByValue(row);
+            var keys = new[] { delete.Conditions.Left, delete.Conditions.Right }
+                .Select(c => ((ConstantQueryProperty)((QueryCondition)c).Right).Value).ToArray();
+            Assert.Equal(new object[] { "A01", 2 }, keys);
+        }
+
+        [Fact]
         public void RefusesATableWithoutKeyAndAnUpdateWithoutChanges()
         {
             DataRow row;
