@@ -33,6 +33,12 @@ namespace Dorsavo.Tests.Core
             Assert.True(back.KeyAllowZeroValue);
         }
 
+        [Fact]
+        public void NegativeSByteRoundTrips()
+        {
+            Assert.Equal((sbyte)-5, StoreBase.FromBytes(StoreBase.ToBytes((sbyte)-5, false)));
+        }
+
         class Setting : StoreBase
         {
             public string Name { get; set; }
