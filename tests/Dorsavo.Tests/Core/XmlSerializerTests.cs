@@ -22,6 +22,7 @@ namespace Dorsavo.Tests.Core
             public int Timeout { get; set; }
             public bool AutoLogin { get; set; }
             public List<ServerItem> Servers { get; set; }
+            public string[] Tags { get; set; }
             [XmlIgnore]
             public string Password { get; set; }
         }
@@ -74,6 +75,7 @@ namespace Dorsavo.Tests.Core
             Assert.Equal("ClientConfig", root.Name);
             Assert.Contains("Title", names);
             Assert.Contains("Servers", names);
+            Assert.Contains("Tags", names);
         }
     }
 }
