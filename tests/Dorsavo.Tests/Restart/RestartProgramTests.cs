@@ -31,6 +31,29 @@ namespace Dorsavo.Tests.Restart
         }
 
         [Fact]
+        public void RunsEachCleanupScriptOnceBeforeStartingTheProgram()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "restart-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string program = Path.Combine(dir, "client.sh");
+            string runs = Path.Combine(dir, "runs.txt");
+            File.WriteAllText(program, "#!/bin/sh\necho started >> \"" + runs + "\"\n");
+            ProcessRunner.MakeExecutable(program);
+            string script = Path.Combine(dir, "$$cleanup.bat");
+            File.WriteAllText(script, "#!/bin/sh\necho cleanup >> \"" + runs + "\"\nsleep 3\nrm -f \"$0\"\n");
+            ProcessRunner.MakeExecutable(script);
+
+            using (Process restart = ProcessRunner.StartProgram("Dorsavo.Client.Restart.exe", "none \"" + program + "\""))
+            {
+                Assert.True(restart.WaitForExit(60000));
+            }
+
+            for (int i = 0; i < 50 && !File.ReadAllText(runs).Contains("started"); i++)
+                System.Threading.Thread.Sleep(100);
+            Assert.Equal(new[] { "cleanup", "started" }, File.ReadAllLines(runs));
+        }
+
+        [Fact]
         public void WithoutArgumentsStartsNothing()
         {
             using (Process restart = ProcessRunner.StartProgram("Dorsavo.Client.Restart.exe", ""))
