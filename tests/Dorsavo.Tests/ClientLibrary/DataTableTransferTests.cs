@@ -6,11 +6,11 @@ using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using Xunit;
 
-namespace Dorsavo.Tests.ClientLibrary2
+namespace Dorsavo.Tests.ClientLibrary
 {
     public class DataTableTransferTests : IDisposable
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "lib2-" + Guid.NewGuid().ToString("N"));
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "transfer-" + Guid.NewGuid().ToString("N"));
 
         public DataTableTransferTests()
         {

@@ -4,7 +4,7 @@ using Dorsavo.Collections;
 using Dorsavo.DynamicConfigs;
 using Xunit;
 
-namespace Dorsavo.Tests.ClientLibrary2
+namespace Dorsavo.Tests.ClientLibrary
 {
     public class ConfigContextTests
     {
