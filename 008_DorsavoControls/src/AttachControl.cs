@@ -783,7 +783,7 @@ namespace Dorsavo.Controls
 
 			// This is called before EndEdit so that FILENAME_SMALL is written in the same edit as
 			// FILENAME.
-			GeneralSmallImage(rowView, tag, true);
+			GenerateSmallImage(rowView, tag, true);
 
             rowView.EndEdit();
 
@@ -802,7 +802,7 @@ namespace Dorsavo.Controls
             }
         }
 
-		private void GeneralSmallImage(DataRowView rowView, TagImgInfo tag, bool isImage)
+		private void GenerateSmallImage(DataRowView rowView, TagImgInfo tag, bool isImage)
 		{
 			if (rowView.DataView.Table.Columns.Contains("FILENAME_SMALL"))
 			{
@@ -1033,7 +1033,7 @@ namespace Dorsavo.Controls
 					rowView["FILE_SIZE"] = tag.ImgContent.Length;
 				}
 
-				GeneralSmallImage(rowView, tag, ofd.FilterIndex==1);
+				GenerateSmallImage(rowView, tag, ofd.FilterIndex==1);
 
 				rowView.EndEdit();
 
@@ -1261,7 +1261,7 @@ namespace Dorsavo.Controls
                     rowView["FILE_SIZE"] = tag.ImgContent.Length;
                 }
 
-				GeneralSmallImage(rowView, tag, ofd.FilterIndex == 1);
+				GenerateSmallImage(rowView, tag, ofd.FilterIndex == 1);
 
                 rowView.EndEdit();
 

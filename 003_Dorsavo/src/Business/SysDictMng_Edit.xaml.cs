@@ -72,10 +72,10 @@ namespace Dorsavo.Business
                 // and the second feeds DICT_VALUE2 in grid row 3. Entries past the second are
                 // ignored.
                 string[] types = nameAndType.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
-                _value1Control = CreateAnsShow(types[0], lblDictValue1, "DICT_VALUE1", 2 );
+                _value1Control = CreateValueControl(types[0], lblDictValue1, "DICT_VALUE1", 2 );
                 if (types.Length > 1)
                 {
-                    _value2Control = CreateAnsShow(types[1], lblDictValue2, "DICT_VALUE2", 3);
+                    _value2Control = CreateValueControl(types[1], lblDictValue2, "DICT_VALUE2", 3);
                 }
                 else
                 {
@@ -89,7 +89,7 @@ namespace Dorsavo.Business
             }
         }
 
-        private Control CreateAnsShow(string nameTypeStr, TextBlock label, string fieldName, int row)
+        private Control CreateValueControl(string nameTypeStr, TextBlock label, string fieldName, int row)
         {
             Control valueControl;
             // The entry is split on '='. Index 0 is the label, 1 is the type name, 2 is an

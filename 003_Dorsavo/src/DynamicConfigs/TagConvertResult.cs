@@ -42,11 +42,11 @@ namespace Dorsavo.DynamicConfigs
         }
 
         /// <summary>
-        /// Flattens other at once; other must not be null, since ToSelf reads its type.
+        /// Flattens other at once; other must not be null, since CopyPropertiesFrom reads its type.
         /// </summary>
         public TagConvertResult(object other) : this()
         {
-            ToSelf(other);
+            CopyPropertiesFrom(other);
         }
 
         /// <summary>
@@ -105,7 +105,7 @@ namespace Dorsavo.DynamicConfigs
         /// into this store under its own keys, not under the property name, so its keys can
         /// overwrite property entries or be overwritten by later ones.
         /// </summary>
-        internal void ToSelf(object other)
+        internal void CopyPropertiesFrom(object other)
         {
             PropertyInfo[] propertyInfos = other.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             foreach (PropertyInfo pro in propertyInfos)

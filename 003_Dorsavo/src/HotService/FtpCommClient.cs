@@ -16,7 +16,7 @@ namespace Dorsavo.HotService
         {
             FtpUsername = "";
             FtpPassword = "";
-            GetServerAdder();
+            LoadFtpServerAddr();
         }
 
         static bool FtpAddressParsed;
@@ -27,12 +27,12 @@ namespace Dorsavo.HotService
         /// <summary>
         /// 获取服务器地址
         /// </summary>
-        private static void GetServerAdder()
+        private static void LoadFtpServerAddr()
         {
-            string LocationIP = DbValueConvert.ToString(Dorsavo.AppService.GlobalService.GetSysParam(12, "127.0.0.1:8000")[1], "");
+            string serverAddr = DbValueConvert.ToString(Dorsavo.AppService.GlobalService.GetSysParam(12, "127.0.0.1:8000")[1], "");
             // A blank setting leaves FtpServerAddr null, so instances keep the base class address.
-            if (string.IsNullOrWhiteSpace(LocationIP)) return;
-            string[] list = LocationIP.Split(':');
+            if (string.IsNullOrWhiteSpace(serverAddr)) return;
+            string[] list = serverAddr.Split(':');
             FtpServerAddr = list[0];
             if (list.Length > 1)
                 FtpServerPort = DbValueConvert.ToInt32(list[1], 0);

@@ -94,10 +94,10 @@ namespace Dorsavo.Scripts
             PythonAst ast = Parser.CreateParser(new Microsoft.Scripting.Runtime.CompilerContext(DefaultContext.Default.LanguageContext.CreateSnippet(lambdaExpression, Microsoft.Scripting.SourceCodeKind.Expression), new PythonCompilerOptions(), Microsoft.Scripting.ErrorSink.Default), new PythonOptions()).ParseTopExpression();
             // Collects dotted paths rooted at ActiveObject, in the order they appear in the
             // expression.
-            MyWalker myWalker = new MyWalker(lambdaExpression);
-            ast.Walk(myWalker);
+            DependencyWalker dependencyWalker = new DependencyWalker(lambdaExpression);
+            ast.Walk(dependencyWalker);
 
-            return myWalker.Expressions.ToArray();
+            return dependencyWalker.Expressions.ToArray();
         }
         /// <summary>
         /// 创建Lambda表达式
@@ -237,12 +237,12 @@ namespace Dorsavo.Scripts
         /// Rebuilds member chains such as ActiveObject.A.B from the AST; the stack holds member
         /// names from the outermost inward, popped back into source order.
         /// </summary>
-        class MyWalker : PythonWalker
+        class DependencyWalker : PythonWalker
         {
             private Stack<string> _stack;
             private string _orignalExpression;
             public List<string> Expressions;
-            public MyWalker(string expression)
+            public DependencyWalker(string expression)
             {
                 this._orignalExpression = expression;
                 this._stack = new Stack<string>();
