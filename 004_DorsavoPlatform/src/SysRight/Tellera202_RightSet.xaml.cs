@@ -782,7 +782,7 @@ namespace Dorsavo.Platform.SysRight
         {
             if (_lastMenuItem != null)
             {
-                var data = CheckGetNodeData(_lastMenuItem);
+                var data = GetNodeDataWithRightRow(_lastMenuItem);
                 string menuRights = string.Empty;
                 for (int i = 0; i < this.clbFuncList.Items.Count; i++)
                 {
@@ -809,7 +809,7 @@ namespace Dorsavo.Platform.SysRight
                 return;
             }
 
-            var nodeData = CheckGetNodeData(tvMenuTree.SelectedItem);
+            var nodeData = GetNodeDataWithRightRow(tvMenuTree.SelectedItem);
             string rights = DbValueConvert.ToString(nodeData.RightRow["RIGHTS"], "");
             var desc = nodeData.RightDesc.Split('|');
             // One checkbox per character of the menu's available RIGHTS. The label comes from the
@@ -844,7 +844,7 @@ namespace Dorsavo.Platform.SysRight
         /// is added, starting from the menu's full RIGHTS string. Callers may therefore index
         /// RightRow without a null check.
         /// </summary>
-        private MenuNodeData CheckGetNodeData(TelleraTreeViewItem node)
+        private MenuNodeData GetNodeDataWithRightRow(TelleraTreeViewItem node)
         {
             MenuNodeData data = node.Tag as MenuNodeData;
             if (data.RightRow == null)
@@ -866,7 +866,7 @@ namespace Dorsavo.Platform.SysRight
         /// </summary>
         private void tvMenuTree_ItemCheckChanged(TelleraTreeViewItem sender, EventArgs e)
         {
-            MenuNodeData data = CheckGetNodeData(sender);
+            MenuNodeData data = GetNodeDataWithRightRow(sender);
             int oldRight = DbValueConvert.ToInt32(data.RightRow["RIGHT"], 0);
             int newRight = BoolToInt(sender.IsChecked);
             if (oldRight != newRight)
@@ -909,7 +909,7 @@ namespace Dorsavo.Platform.SysRight
                         cnt++;
                     }
                 }
-                var data = CheckGetNodeData(parentItem);
+                var data = GetNodeDataWithRightRow(parentItem);
                 parentItem.IsChecked = (cnt > 0);
                 if (cnt == 0)
                 {
@@ -940,7 +940,7 @@ namespace Dorsavo.Platform.SysRight
             {
                 var node = nd as TelleraTreeViewItem;
                 node.IsChecked = hasRight;
-                var data = CheckGetNodeData(node);
+                var data = GetNodeDataWithRightRow(node);
                 string menuRights = string.Empty;
                 for (int i = 0; i < data.MenuRights.Length; i++)
                 {

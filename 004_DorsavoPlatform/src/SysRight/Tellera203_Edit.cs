@@ -25,7 +25,7 @@ namespace Dorsavo.Platform.SysRight
         /// the box still equal to it means the password was not touched and USER_PSWD is left
         /// alone.
         /// </summary>
-        private String DumycPswd = Dorsavo.Utils.StringUtils.GetRandomString(16);
+        private String _dummyPassword = Dorsavo.Utils.StringUtils.GetRandomString(16);
         private Int32 _editType;
         private DynamicData _userEntity;
 
@@ -134,7 +134,7 @@ namespace Dorsavo.Platform.SysRight
                 cbAuthorizeHandon.Visibility = Visibility.Collapsed;   // 只有系统管理员才允许修改
             }
 
-            ShowWaitPrompt(String.Empty, ThreadMethod);
+            ShowWaitPrompt(String.Empty, LoadUserData);
         }
         /// <summary>
         /// 选择图片事件
@@ -282,7 +282,7 @@ namespace Dorsavo.Platform.SysRight
             if (_editType == (Int32)DataEntity.EnumDataEntityOper.ADD ||
                 _editType == (Int32)DataEntity.EnumDataEntityOper.MODIFY)
             {
-                if (edtUserPswd.Password != DumycPswd)  // 新的密码内容
+                if (edtUserPswd.Password != _dummyPassword)  // 新的密码内容
                 {
                     // The box's MaxLength is 24 too; this check also covers pasted text.
                     if (edtUserPswd.Password.Length > 24)
@@ -346,7 +346,7 @@ namespace Dorsavo.Platform.SysRight
         /// <summary>
         /// I: 工作线程
         /// </summary>
-        private void ThreadMethod()
+        private void LoadUserData()
         {
             // 工作线程装载数据
             if (_editType == (Int32)DataEntity.EnumDataEntityOper.SELF)
@@ -431,7 +431,7 @@ namespace Dorsavo.Platform.SysRight
             grdBaseData.DataContext = _userEntity;
             grdLinkData.DataContext = _userEntity;
 
-            edtUserPswd.Password = DumycPswd;   // 显示虚拟密码
+            edtUserPswd.Password = _dummyPassword;   // 显示虚拟密码
             DataEntities.Add(_userEntity);
             // The ID is editable only when adding with manual IDs (config value not 0).
             edtUserId.IsReadOnly = (_editType != (Int32)DataEntity.EnumDataEntityOper.ADD || _userIdNewType == 0);
