@@ -301,8 +301,8 @@ namespace Dorsavo.HotService
         /// </summary>
         public int Send(byte[] bodyData)
         {
-            NameValueCollection stmp = IsIncludeParam ? _sendParam : null;
-            return Send(stmp, bodyData, 0, bodyData == null ? 0 : bodyData.Length);
+            NameValueCollection sendParam = IsIncludeParam ? _sendParam : null;
+            return Send(sendParam, bodyData, 0, bodyData == null ? 0 : bodyData.Length);
         }
 
         /// <summary>
@@ -310,9 +310,9 @@ namespace Dorsavo.HotService
         /// </summary>
         public int Send(string bodyString)
         {
-            NameValueCollection stmp = IsIncludeParam ? _sendParam : null;
+            NameValueCollection sendParam = IsIncludeParam ? _sendParam : null;
             byte[] bodyData = Encoding.GetBytes(bodyString ?? string.Empty);
-            return Send(stmp, bodyData, 0, bodyData.Length);
+            return Send(sendParam, bodyData, 0, bodyData.Length);
         }
 
         /// <summary>

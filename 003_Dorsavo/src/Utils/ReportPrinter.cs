@@ -144,9 +144,9 @@ namespace Dorsavo.Utils
             // with "|".
             string sFilePath = string.Join("\n", localPaths);
 
-            WindowInteropHelper win36 = new WindowInteropHelper(WindowBase.MainWindow);
+            WindowInteropHelper mainWindowHelper = new WindowInteropHelper(WindowBase.MainWindow);
             // Handle of the main WPF window, passed so the engine has a parent window.
-            int appHandle = win36.Handle.ToInt32();
+            int appHandle = mainWindowHelper.Handle.ToInt32();
             IntPtr retPointer = IntPtr.Zero;
             Int32 retLength = 0;
 

@@ -434,10 +434,10 @@ namespace Dorsavo.DataEntity
         /// <returns>放弃修改属性</returns>
         protected virtual bool OnPropertyChanging(string propertyName, object oldValue, object newValue)
         {
-            bool flag = false;
+            bool isCancelled = false;
             if (this.IsReadOnly)
             {
-                flag = true;
+                isCancelled = true;
                 this.OnInternalPropertyChanged(propertyName);
             }
             else if (System.Object.Equals(oldValue, newValue))
@@ -445,7 +445,7 @@ namespace Dorsavo.DataEntity
                 // Equal values are dropped silently: no events, no origin entry, no state change.
                 // Boxed values of different types are unequal, so int 1 and long 1 still count as
                 // a change.
-                flag = true;
+                isCancelled = true;
             }
             else
             {
@@ -456,14 +456,14 @@ namespace Dorsavo.DataEntity
                     this.PropertyChanging(this, e);
                     // A handler that sets IsCancel stops the write. PropertyChanged is then raised
                     // so listeners re-read the kept value.
-                    flag = e.IsCancel;
-                    if (flag)
+                    isCancelled = e.IsCancel;
+                    if (isCancelled)
                     {
                         this.OnInternalPropertyChanged(propertyName);
                     }
                 }
             }
-            return flag;
+            return isCancelled;
         }
 
         /// <summary>

@@ -36,7 +36,7 @@ namespace Dorsavo.DataSource
                 // Each parameter is named after its column, matching the names GetKeyParameters
                 // emits for the same row.
                 ParameterQueryProperty p = OQL.Parameter(item.ColumnName);
-                QueryCondition where1 = new QueryCondition(OQL.Property(item.ColumnName), p, CompareOperator.Equal);
+                QueryCondition keyCondition = new QueryCondition(OQL.Property(item.ColumnName), p, CompareOperator.Equal);
                 if (c != null)
                 {
                     if (gp == null)
@@ -46,16 +46,16 @@ namespace Dorsavo.DataSource
                         gp = new QueryConditionGroup();
                         // The first two conditions are combined here; later key columns are
                         // appended to this group.
-                        gp = c & where1;
+                        gp = c & keyCondition;
                     }
                     else
                     {
-                        gp &= where1;
+                        gp &= keyCondition;
                     }
                 }
                 else
                 {
-                    c = where1;
+                    c = keyCondition;
                 }
             }
             if(gp != null)
@@ -84,7 +84,7 @@ namespace Dorsavo.DataSource
             {
                 // A DBNull key value becomes OQL.Null rather than a typed constant.
                 ConstantQueryProperty p = GetKeyValue(item, row);
-                QueryCondition where1 = new QueryCondition(OQL.Property(item.ColumnName), p, CompareOperator.Equal);
+                QueryCondition keyCondition = new QueryCondition(OQL.Property(item.ColumnName), p, CompareOperator.Equal);
                 if (c != null)
                 {
                     if (gp == null)
@@ -92,16 +92,16 @@ namespace Dorsavo.DataSource
                         gp = new QueryConditionGroup();
                         // The first two key conditions are paired here; for a key (A, B, C) the
                         // result is A = a AND B = b AND C = c.
-                        gp = c & where1;
+                        gp = c & keyCondition;
                     }
                     else
                     {
-                        gp &= where1;
+                        gp &= keyCondition;
                     }
                 }
                 else
                 {
-                    c = where1;
+                    c = keyCondition;
                 }
             }
             if (gp != null)

@@ -596,32 +596,32 @@ namespace Dorsavo.Utils
 		public static string NumberToRMB(double dValue)
 		{
 			//100亿到1亿之间的处理位数有相同的金额形式
-			string d1 = "零壹贰叁肆伍陆柒捌玖";//大写汉字金额
-			string d2 = "万仟佰拾亿仟佰拾万仟佰拾元角分";
+			string digitChars = "零壹贰叁肆伍陆柒捌玖";//大写汉字金额
+			string unitChars = "万仟佰拾亿仟佰拾万仟佰拾元角分";
 			//拆分位数
-			string str1 = string.Empty;
-			string str2 = string.Empty;
-			string str3 = string.Empty;
+			string digitText = string.Empty;
+			string centsText = string.Empty;
+			string result = string.Empty;
 			int len; //位数
 			string strDX = string.Empty;
 			string strWX = string.Empty;
 			int t = 0;
 			//将小写金额转换为大写金额
-			str2 = ((long)(Math.Round(Math.Abs((decimal)(dValue)), 2) * 100)).ToString();
-			len = str2.Length;
-			// d2 holds 15 units, so the number of cents can have at most 15 digits; anything
+			centsText = ((long)(Math.Round(Math.Abs((decimal)(dValue)), 2) * 100)).ToString();
+			len = centsText.Length;
+			// unitChars holds 15 units, so the number of cents can have at most 15 digits; anything
 			// longer has no unit to use.
 			if (len > 15)
 			{
 				throw new TelleraException("溢出");
 			}
-			// The last len units are kept so that digit i lines up with d2[i]; e.g. len 4 keeps
+			// The last len units are kept so that digit i lines up with unitChars[i]; e.g. len 4 keeps
 			// "拾元角分".
-			d2 = d2.Substring(15 - len);
+			unitChars = unitChars.Substring(15 - len);
 			for (int i = 0; i < len; i++)
 			{
-				str1 = str2.Substring(i, 1);
-				int digit = Convert.ToInt32(str1);
+				digitText = centsText.Substring(i, 1);
+				int digit = Convert.ToInt32(digitText);
 				// Positions len-3, len-7, len-11 and len-15 are the 元, 万, 亿 and top 万 units, which
 				// can still be needed when their digit is zero.
 				if (i != len - 3 && i != len - 7 && i != len - 11 && i != len - 15)
@@ -629,7 +629,7 @@ namespace Dorsavo.Utils
 
 
 
-					if (str1 == "0")
+					if (digitText == "0")
 					{
 						strDX = string.Empty;
 						strWX = string.Empty;
@@ -637,16 +637,16 @@ namespace Dorsavo.Utils
 						// with a single leading "零".
 						t++;
 					}
-					else if (str1 != "0" && t != 0)
+					else if (digitText != "0" && t != 0)
 					{
-						strDX = "零" + d1.Substring(digit, 1);
-						strWX = d2.Substring(i, 1);
+						strDX = "零" + digitChars.Substring(digit, 1);
+						strWX = unitChars.Substring(i, 1);
 						t = 0;
 					}
 					else
 					{
-						strDX = d1.Substring(digit, 1);
-						strWX = d2.Substring(i, 1);
+						strDX = digitChars.Substring(digit, 1);
+						strWX = unitChars.Substring(i, 1);
 						t = 0;
 					}
 				}
@@ -654,19 +654,19 @@ namespace Dorsavo.Utils
 				else
 				{
 
-					if (str1 != "0" && t != 0)
+					if (digitText != "0" && t != 0)
 					{
-						strDX = "零" + d1.Substring(digit, 1);
-						strWX = d2.Substring(i, 1);
+						strDX = "零" + digitChars.Substring(digit, 1);
+						strWX = unitChars.Substring(i, 1);
 						t = 0;
 					}
-					else if (str1 != "0" && t == 0)
+					else if (digitText != "0" && t == 0)
 					{
-						strDX = d1.Substring(digit, 1);
-						strWX = d2.Substring(i, 1);
+						strDX = digitChars.Substring(digit, 1);
+						strWX = unitChars.Substring(i, 1);
 						t = 0;
 					}
-					else if (str1 == "0" && t >= 3)//修改大写金额出现十万零三百这类问题， 无十万零三，十万零三百，无十万零三千，十万零三千万，无十万零三万，十一万零三百，无十一万零三千，十一万零三千万，无十一万零三万
+					else if (digitText == "0" && t >= 3)//修改大写金额出现十万零三百这类问题， 无十万零三，十万零三百，无十万零三千，十万零三千万，无十万零三万，十一万零三百，无十一万零三千，十一万零三千万，无十一万零三万
 					{
 						//上一位为0万,千,十 
 						strDX = string.Empty;
@@ -682,7 +682,7 @@ namespace Dorsavo.Utils
 					else
 					{
 						strDX = string.Empty;
-						strWX = d2.Substring(i, 1);
+						strWX = unitChars.Substring(i, 1);
 						t++;
 					}
 
@@ -692,14 +692,14 @@ namespace Dorsavo.Utils
 				if (i == len - 11 || i == len - 3)
 				{
 					//倒数8或者是9位时要填上单位
-					strWX = d2.Substring(i, 1);
+					strWX = unitChars.Substring(i, 1);
 				}
-				str3 = str3 + strDX + strWX;
+				result = result + strDX + strWX;
 				// A zero in the last (分) position adds "整"; e.g. 12.30 gives "壹拾贰元叁角整".
-				if (i == len - 1 && str1 == "0")
+				if (i == len - 1 && digitText == "0")
 				{
 					//一个单位的最后一位要写上整
-					str3 = str3 + '整';
+					result = result + '整';
 				}
 			}
 			// An input of zero would otherwise build nothing but "整", so the whole text is
@@ -707,9 +707,9 @@ namespace Dorsavo.Utils
 			if (dValue == 0)
 			{
 				//零元整
-				str3 = "零元整";
+				result = "零元整";
 			}
-			return str3;
+			return result;
 		}
 		#region 路径相关函数
 		/// <summary>
