@@ -289,16 +289,16 @@ namespace Dorsavo.CarSteward.Business
         private void ShowDriverCount(DataTable dataTable)
         {
             this.lblTotalCount.Text = dataTable.Rows.Count.ToString();
-            int num = 0;
+            int useCount = 0;
             foreach (DataRow row in dataTable.Rows)
             {
                 if (DbValueConvert.ToInt32(row["GOOUT_STATE"], 0) == 3)
                 {
-                    num++;
+                    useCount++;
                 }
             }
-            this.lblUseCount.Text = num.ToString();
-            this.lblUnuseCount.Text = (dataTable.Rows.Count - num).ToString();
+            this.lblUseCount.Text = useCount.ToString();
+            this.lblUnuseCount.Text = (dataTable.Rows.Count - useCount).ToString();
         }
     }
 }

@@ -220,7 +220,7 @@ namespace Dorsavo.Platform.SysMng
             }
 
             //第二步：检查是否有未录入的项，而且流水号的长度必须大于零
-            bool flag = false;
+            bool hasSerialItem = false;
             for (int count = 0; count < AssortTable.Rows.Count; count++)
             {
                 if ((AssortTable.Rows[count].RowState & DataRowState.Deleted) == DataRowState.Deleted)
@@ -236,7 +236,7 @@ namespace Dorsavo.Platform.SysMng
                         this.ShowWarning("流水号长度必须大于零！", "", MessageBoxButton.OK);
                        return false;
                     }
-                    flag = true;
+                    hasSerialItem = true;
                     continue;
                 }
 
@@ -269,7 +269,7 @@ namespace Dorsavo.Platform.SysMng
                 }
             }
 
-            if (!flag)
+            if (!hasSerialItem)
             {
                 this.ShowWarning("组合项中必须要有流水号项！", "", MessageBoxButton.OK);
                 return false;

@@ -124,8 +124,8 @@ namespace Dorsavo.CarSteward.Business.Pages.OAFlow
             edtEndTime.Value = DateTime.Now;
 
             //所属机构
-            TelleraDataTable dtOrganId = GlobalService.GetOrganTable(LoginUserInfo.Current.EntCode);
-            DbUtils.AddOrganTreeToItems(cmbOrgan.Items, dtOrganId, 0, true);
+            TelleraDataTable organTable = GlobalService.GetOrganTable(LoginUserInfo.Current.EntCode);
+            DbUtils.AddOrganTreeToItems(cmbOrgan.Items, organTable, 0, true);
             cmbOrgan.SelectedIndex = 0;
             // An empty Tag means no applicant is selected in the selector.
             edtUserId.Tag = "";
