@@ -88,17 +88,17 @@ namespace Dorsavo.CarSteward.StandingBook
 
             #region  司机数据 初始化
 
-            DataTable dt22 = ECS_AppService.QueryDriveInfoForAudit(LoginUserInfo.Current.EntCode);
-            foreach (DataRow row in dt22.Rows)
+            DataTable driverTable = ECS_AppService.QueryDriveInfoForAudit(LoginUserInfo.Current.EntCode);
+            foreach (DataRow row in driverTable.Rows)
             {
                 string text = string.Format("{0}", row["PRIMITIVE_NAME"]);
                 string value = DbValueConvert.ToString(row["DRIVER_PHONE"]);
 
                 // Each item carries the display name, the phone as Value and DRIVER_ID as Tag.
                 // CmbDriverInfo_SelectionChanged copies all three into the row.
-                var item1 = new TextValueItem(text, value);
-                item1.Tag = DbValueConvert.ToInt64(row["DRIVER_ID"]);
-                this.cmbDriverInfo.Items.Add(item1);
+                var driverItem = new TextValueItem(text, value);
+                driverItem.Tag = DbValueConvert.ToInt64(row["DRIVER_ID"]);
+                this.cmbDriverInfo.Items.Add(driverItem);
             }
 
             // Removing before adding guarantees each handler is attached only once.
@@ -444,11 +444,11 @@ namespace Dorsavo.CarSteward.StandingBook
         protected override int GetSaveType(DataRow row)
         {
             // 司机出车、收车照片处理
-            string filePath1 = DbValueConvert.ToString(_entityRow["BEGIN_PIC_PATH"]);
-            TagImgInfo tagInfo1 = _entityRow.LocalTag as TagImgInfo;
-            if (tagInfo1 != null && tagInfo1.HasSelected)
+            string beginPicPath = DbValueConvert.ToString(_entityRow["BEGIN_PIC_PATH"]);
+            TagImgInfo beginPicInfo = _entityRow.LocalTag as TagImgInfo;
+            if (beginPicInfo != null && beginPicInfo.HasSelected)
             {
-                FileFtpService.UploadToServer(filePath1, tagInfo1.ImgContent);
+                FileFtpService.UploadToServer(beginPicPath, beginPicInfo.ImgContent);
             }
 
             string filePath = DbValueConvert.ToString(_entityRow["END_PIC_PATH"]);

@@ -200,15 +200,15 @@ namespace Dorsavo.CarSteward.StandingBook.Controls
             _carNumOrPlateNumber = _carDataRow == null ? "" : DbValueConvert.ToString(_carDataRow["CAR_NUM"]);
             if (string.IsNullOrEmpty(_carNumOrPlateNumber))
             {
-                string num = pnlPlateNumber.CarNum;
-                if (string.IsNullOrEmpty(num))
+                string carNumOrPlate = pnlPlateNumber.CarNum;
+                if (string.IsNullOrEmpty(carNumOrPlate))
                 {
                     // Lookup falls back from car number (_paramType 0) to plate number (1). If
                     // both are empty, the query runs by plate number with an empty value.
                     _paramType = 1; //如果车辆编号为空则按车牌号查询
-                    num = pnlPlateNumber.PlateNumber;
+                    carNumOrPlate = pnlPlateNumber.PlateNumber;
                 }
-                _carNumOrPlateNumber = num;
+                _carNumOrPlateNumber = carNumOrPlate;
             }
             _stateStr = DbValueConvert.ToString(cmbState.SelectedValue);
             // A cleared date picker sends DbMinValue in place of a date.

@@ -33,8 +33,8 @@ namespace Dorsavo.CarSteward.StandingBook.Controls
 
 		private void lblImportRecord_Click(object sender, RoutedEventArgs e)
 		{
-			MessageBoxResult mRes1 = this._parent._page.ShowWarning("确定要导入用车申请记录到台账模块吗？", "", MessageBoxButton.YesNo);
-			if (mRes1 == MessageBoxResult.No)
+			MessageBoxResult answer = this._parent._page.ShowWarning("确定要导入用车申请记录到台账模块吗？", "", MessageBoxButton.YesNo);
+			if (answer == MessageBoxResult.No)
 			{
 				return;
 			}
@@ -180,25 +180,25 @@ namespace Dorsavo.CarSteward.StandingBook.Controls
 		//打印
 		private void PrintItem_Click(object sender, RoutedEventArgs e)
 		{
-			DataRowView row1 = this.dgList.SelectedItem as DataRowView;
-			if (row1 == null) return;
+			DataRowView row = this.dgList.SelectedItem as DataRowView;
+			if (row == null) return;
 
 			// Tag 1 prints the dispatch slip; every other tag falls through to the return slip.
-			int tag1 = DbValueConvert.ToInt32((sender as MenuItem).Tag, 0);
-			string fileName1 = (tag1 == 1) ? "出车单" : "收车单";
-			string reportId1 = string.Format("ecs\\{0}.ert", fileName1);
+			int slipKind = DbValueConvert.ToInt32((sender as MenuItem).Tag, 0);
+			string reportName = (slipKind == 1) ? "出车单" : "收车单";
+			string templatePath = string.Format("ecs\\{0}.ert", reportName);
 
 			Dictionary<string, object> dictParList = new Dictionary<string, object>();
 			dictParList["LIC_TYPE"] = LoginUserInfo.Current.EntInfo.LicType;
 			dictParList["ENT_CODE"] = LoginUserInfo.Current.EntCode;
 			dictParList["ENT_NAME"] = LoginUserInfo.Current.EntInfo.EntName;
 
-			dictParList["RECORD_ID"] = DbValueConvert.ToInt64(row1["RECORD_ID"], 0);
+			dictParList["RECORD_ID"] = DbValueConvert.ToInt64(row["RECORD_ID"], 0);
 
 			dictParList["CURR_USERNAME"] = LoginUserInfo.Current.UserName;  //当前登录用户名
 
 			// The report is keyed by RECORD_ID of the selected row; a missing id becomes 0.
-			ReportPrinter.PreviewReport(this._page, fileName1, 4, reportId1, dictParList, true, false, true);
+			ReportPrinter.PreviewReport(this._page, reportName, 4, templatePath, dictParList, true, false, true);
 
 		}
 
@@ -208,18 +208,18 @@ namespace Dorsavo.CarSteward.StandingBook.Controls
 		protected override void dgList_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
 			DataRowView curr = this.dgList.SelectedItem as DataRowView;
-			string operator1 = curr != null ? DbValueConvert.ToString(curr["OPER_USERID"], "") : "";
+			string operUserId = curr != null ? DbValueConvert.ToString(curr["OPER_USERID"], "") : "";
 			// State 0 means out on a trip, 1 returned, 10 archived; -1 stands for no selection, so
 			// every button ends up disabled.
-			int state1 = curr != null ? DbValueConvert.ToInt32(curr["STATE"], 0) : -1;
+			int state = curr != null ? DbValueConvert.ToInt32(curr["STATE"], 0) : -1;
 
 			// Edit and delete require a non-archived record owned by the current user.
-			this.btnEdit.IsEnabled = state1 != 10 && operator1 == LoginUserInfo.Current.UserId;
+			this.btnEdit.IsEnabled = state != 10 && operUserId == LoginUserInfo.Current.UserId;
 			this.btnDelete.IsEnabled = this.btnEdit.IsEnabled;
 			// Archiving is offered only for returned records, and returning only for records still
 			// out.
-			this.btnArchive.IsEnabled = state1 == 1 && operator1 == LoginUserInfo.Current.UserId;
-			this.btnSubmit.IsEnabled = state1 == 0 && operator1 == LoginUserInfo.Current.UserId;
+			this.btnArchive.IsEnabled = state == 1 && operUserId == LoginUserInfo.Current.UserId;
+			this.btnSubmit.IsEnabled = state == 0 && operUserId == LoginUserInfo.Current.UserId;
 
 			this.btnAudit.Visibility = Visibility.Collapsed;
 		}
@@ -242,17 +242,17 @@ namespace Dorsavo.CarSteward.StandingBook.Controls
 		{
 			DataRowView row = this.dgList.SelectedItem as DataRowView;
 			if (row == null) return;
-			int state1 = DbValueConvert.ToInt32(row["STATE"], 0);
-			string operator1 = DbValueConvert.ToString(row["OPER_USERID"], "");
+			int state = DbValueConvert.ToInt32(row["STATE"], 0);
+			string operUserId = DbValueConvert.ToString(row["OPER_USERID"], "");
 
 			// The button state rules are rechecked here because this handler can be reached while
 			// the buttons are out of sync.
-			if (state1 == 10)
+			if (state == 10)
 			{
 				this._page.ShowWarning("只能对出车中或收车中记录进行修改！", "", MessageBoxButton.OK);
 				return;
 			}
-			if (operator1 != LoginUserInfo.Current.UserId)
+			if (operUserId != LoginUserInfo.Current.UserId)
 			{
 				this._page.ShowWarning("只能对自己操作的记录进行修改！", "", MessageBoxButton.OK);
 				return;
@@ -275,14 +275,14 @@ namespace Dorsavo.CarSteward.StandingBook.Controls
 			DataRowView row = this.dgList.SelectedItem as DataRowView;
 			if (row == null) return;
 
-			int state1 = DbValueConvert.ToInt32(row["STATE"], 0);
-			string operator1 = DbValueConvert.ToString(row["OPER_USERID"], "");
-			if (state1 == 10)
+			int state = DbValueConvert.ToInt32(row["STATE"], 0);
+			string operUserId = DbValueConvert.ToString(row["OPER_USERID"], "");
+			if (state == 10)
 			{
 				this._page.ShowWarning("已存档记录不能删除！", "", MessageBoxButton.OK);
 				return;
 			}
-			if (operator1 != LoginUserInfo.Current.UserId)
+			if (operUserId != LoginUserInfo.Current.UserId)
 			{
 				this._page.ShowWarning("只能删除自己添加的记录！", "", MessageBoxButton.OK);
 				return;
@@ -319,15 +319,15 @@ namespace Dorsavo.CarSteward.StandingBook.Controls
 		{
 			DataRowView row = this.dgList.SelectedItem as DataRowView;
 			if (row == null) return;
-			int state1 = DbValueConvert.ToInt32(row["STATE"], 0);
-			string operator1 = DbValueConvert.ToString(row["OPER_USERID"], "");
+			int state = DbValueConvert.ToInt32(row["STATE"], 0);
+			string operUserId = DbValueConvert.ToString(row["OPER_USERID"], "");
 
-			if (state1 != 0)
+			if (state != 0)
 			{
 				this._page.ShowWarning("只能对出车中记录进行收车操作！", "", MessageBoxButton.OK);
 				return;
 			}
-			if (operator1 != LoginUserInfo.Current.UserId)
+			if (operUserId != LoginUserInfo.Current.UserId)
 			{
 				this._page.ShowWarning("只能对自己操作的出车记录进行收车操作！", "", MessageBoxButton.OK);
 				return;
@@ -337,9 +337,9 @@ namespace Dorsavo.CarSteward.StandingBook.Controls
 			row.Row["STATE"] = 1;
 
 			// Edit type 1 is used even though the row already exists.
-			Dorsavo.Windows.DialogWindow editWindow1 = this.CreateEditWindow(1, row.Row);
+			Dorsavo.Windows.DialogWindow editWindow = this.CreateEditWindow(1, row.Row);
 
-			bool? bRes = editWindow1.ShowDialog();
+			bool? bRes = editWindow.ShowDialog();
 			if (bRes == true)
 			{
 				row.Row.AcceptChanges();
