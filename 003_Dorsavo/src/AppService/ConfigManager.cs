@@ -448,11 +448,11 @@ namespace Dorsavo.AppService
                 for (int j = 0; j < ValueCount; j++)
                 {
                     // Each value is parented to the info object, not to the setting that holds it.
-                    ConfigManager_AppValue item2 = new ConfigManager_AppValue(info);
-                    item2.Name = StoreBase.ReadString(stream);
-                    item2.Value = StoreBase.ReadString(stream);
-                    item2.Desc = StoreBase.ReadString(stream);
-                    item.Values.Add(item2);
+                    ConfigManager_AppValue appValue = new ConfigManager_AppValue(info);
+                    appValue.Name = StoreBase.ReadString(stream);
+                    appValue.Value = StoreBase.ReadString(stream);
+                    appValue.Desc = StoreBase.ReadString(stream);
+                    item.Values.Add(appValue);
                 }
 
                 info.AppSettings.Add(item);
@@ -498,14 +498,14 @@ namespace Dorsavo.AppService
                 // Key and value count come first, then the triples, matching the nested read loop.
                 StoreBase.WriteString(stream, item.Key);
                 StoreBase.WriteInt(stream, item.Values.Count);
-                foreach (var item2 in item.Values)
+                foreach (var appValue in item.Values)
                 {
                     //Name
-                    StoreBase.WriteString(stream, item2.Name);
+                    StoreBase.WriteString(stream, appValue.Name);
                     //Value
-                    StoreBase.WriteString(stream, item2.Value);
+                    StoreBase.WriteString(stream, appValue.Value);
                     //Desc
-                    StoreBase.WriteString(stream, item2.Desc);
+                    StoreBase.WriteString(stream, appValue.Desc);
                 }
             }
 

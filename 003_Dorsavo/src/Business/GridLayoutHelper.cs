@@ -211,7 +211,7 @@ namespace Dorsavo.Business
             // appended to it, instead of replacing that menu.
             if (DataGrid.ContextMenu == null || DataGrid.ContextMenu == _contextMenu)
             {
-                foreach (Control item2 in _menuItemList) { _contextMenu.Items.Add(item2); }
+                foreach (Control menuItem in _menuItemList) { _contextMenu.Items.Add(menuItem); }
                 DataGrid.ContextMenu = _contextMenu;
             }
             else
@@ -236,7 +236,7 @@ namespace Dorsavo.Business
                 else { _gridLayoutMenuItem = (MenuItem)gmd; }
 
                 _gridLayoutMenuItem.Items.Clear();
-                foreach (Control item2 in _menuItemList) { _gridLayoutMenuItem.Items.Add(item2); }
+                foreach (Control menuItem in _menuItemList) { _gridLayoutMenuItem.Items.Add(menuItem); }
             }
         }
 

@@ -532,12 +532,12 @@ namespace Dorsavo.Serializers
                         var property = ReflectUtils.GetProperty(pType, propertyName, this.BindingFlags);
                         if (property != null)
                         {
-                            var pType2 = property.PropertyType;
-                            if (IsSimpleProperty(pType2, out TypeCode typeCode, out bool isGenericType))
+                            var propertyType = property.PropertyType;
+                            if (IsSimpleProperty(propertyType, out TypeCode typeCode, out bool isGenericType))
                             {
                                 ReadSimpleValue(property, typeCode, pObject, pXmlReader);
                             }
-                            else if (typeof(IList).IsAssignableFrom(pType2))
+                            else if (typeof(IList).IsAssignableFrom(propertyType))
                             {
                                 ReadCollectionValue(property, pObject, pXmlReader);
                             }

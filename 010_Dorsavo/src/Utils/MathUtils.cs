@@ -66,7 +66,7 @@ namespace Dorsavo.Utils
         /// <returns></returns>
         public static string Format(double value, int digits, int round)
         {
-            Double tmp;
+            Double rounded;
             // round 2 moves to the nearest multiple of 2 in the last kept digit, and round 5 to
             // the nearest multiple of 5, i.e. steps of 2·10^-digits and 5·10^-digits. With digits
             // 1, 12.37 becomes 12.4 under round 2 (61.85 rounds to 62, then /5) and 12.5 under
@@ -74,11 +74,11 @@ namespace Dorsavo.Utils
             if (round == 2)
             {
                 // Math.Round without a mode rounds exact halves to even.
-                tmp = Math.Round(value * Math.Pow(10, digits - 1) * (10.0 / 2.0)) / (10.0 / 2.0) / Math.Pow(10, digits - 1);
+                rounded = Math.Round(value * Math.Pow(10, digits - 1) * (10.0 / 2.0)) / (10.0 / 2.0) / Math.Pow(10, digits - 1);
             }
             else if (round == 5)
             {
-                tmp = Math.Round(value * Math.Pow(10, digits - 1) * (10.0 / 5.0)) / (10.0 / 5.0) / Math.Pow(10, digits - 1);
+                rounded = Math.Round(value * Math.Pow(10, digits - 1) * (10.0 / 5.0)) / (10.0 / 5.0) / Math.Pow(10, digits - 1);
             }
             else
             {
@@ -86,22 +86,22 @@ namespace Dorsavo.Utils
                 // scaled by hand: 1234 with -2 gives 12.34, which rounds to 12 and becomes 1200.
                 if (digits >= 0)
                 {
-                    tmp = Math.Round(value, digits);
+                    rounded = Math.Round(value, digits);
                 }
                 else
                 {
-                    tmp = Math.Round(value * Math.Pow(10, digits), 0) / Math.Pow(10, digits);
+                    rounded = Math.Round(value * Math.Pow(10, digits), 0) / Math.Pow(10, digits);
                 }
             }
             string retStr;
             // Zero or negative digits print with no decimal part.
             if (digits <= 0)
             {
-                retStr = tmp.ToString("F0");
+                retStr = rounded.ToString("F0");
             }
             else
             {
-                retStr = tmp.ToString("F" + digits);
+                retStr = rounded.ToString("F" + digits);
                 int lst = retStr.IndexOf(".");
                 if (lst == -1)
                 {
@@ -282,12 +282,12 @@ namespace Dorsavo.Utils
                 return iCollection.Count;
             }
 
-            int num = 0;
+            int itemCount = 0;
             foreach (object obj in collection)
             {
-                num++;
+                itemCount++;
             }
-            return num;
+            return itemCount;
         }
 
         #region 具体计算方法

@@ -67,9 +67,9 @@ namespace Dorsavo.Utils
 			var returnStr = new StringBuilder();
 			// inLen can be smaller than the array to convert only a prefix. A larger inLen throws
 			// when the index runs past the end.
-			for (var num = 0; num < inLen; num++)
+			for (var index = 0; index < inLen; index++)
 			{
-				var str = string.Format("{0:X2}", inBytes[num]);
+				var str = string.Format("{0:X2}", inBytes[index]);
 				returnStr.Append(str);
 			}
 			return returnStr.ToString();
@@ -84,14 +84,14 @@ namespace Dorsavo.Utils
 		{
 			// An odd-length string leaves its last character unread. Any non-hex pair makes
 			// Convert.ToByte throw.
-			var numArray = new byte[inHexStr.Length / 2];
-			var num = 0;
-			for (var index = 0; index < numArray.Length; ++index)
+			var bytes = new byte[inHexStr.Length / 2];
+			var hexIndex = 0;
+			for (var index = 0; index < bytes.Length; ++index)
 			{
-				numArray[index] = Convert.ToByte(inHexStr.Substring(num, 2), 16);
-				num += 2;
+				bytes[index] = Convert.ToByte(inHexStr.Substring(hexIndex, 2), 16);
+				hexIndex += 2;
 			}
-			return numArray;
+			return bytes;
 		}
 
 		/// <summary>
