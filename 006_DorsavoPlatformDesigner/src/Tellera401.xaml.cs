@@ -691,8 +691,8 @@ namespace Dorsavo.Platform.Designer
         private void dgQueryParams_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             //需要首先更新，以确定当前行的变更状态一致
-            var b0 = edtChangedScript.GetBindingExpression(TextBox.TextProperty);
-            if (b0 != null) { b0.UpdateSource(); };
+            var scriptBinding = edtChangedScript.GetBindingExpression(TextBox.TextProperty);
+            if (scriptBinding != null) { scriptBinding.UpdateSource(); };
 
             DataRowView currParam = dgQueryParams.SelectedItem as DataRowView;
             // Control, input and button type changes of the shown row are followed by
@@ -706,10 +706,10 @@ namespace Dorsavo.Platform.Designer
 
             // The pinyin-code fields are committed to the previous row before their panel switches
             // rows, for the same reason.
-            var b1 = cbTextIsPinyinCode.GetBindingExpression(CheckBox.IsCheckedProperty);
-            if (b1 != null) { b1.UpdateSource(); };
-            var b2 = edtPinyinCodeSql.GetBindingExpression(TextBox.TextProperty);
-            if (b2 != null) { b2.UpdateSource(); };
+            var pinyinCodeBinding = cbTextIsPinyinCode.GetBindingExpression(CheckBox.IsCheckedProperty);
+            if (pinyinCodeBinding != null) { pinyinCodeBinding.UpdateSource(); };
+            var pinyinSqlBinding = edtPinyinCodeSql.GetBindingExpression(TextBox.TextProperty);
+            if (pinyinSqlBinding != null) { pinyinSqlBinding.UpdateSource(); };
 
             grdPinyinCode.DataContext = currParam;
         }

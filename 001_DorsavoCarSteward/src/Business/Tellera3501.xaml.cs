@@ -845,7 +845,7 @@ namespace Dorsavo.CarSteward.Business
                     string orderTag = DbValueConvert.ToString(img.Tag, "");
 
                     BindingList<FileRemoteInfo> list = this.lvFileList.ItemsSource as BindingList<FileRemoteInfo>;
-                    List<FileRemoteInfo> list2;
+                    List<FileRemoteInfo> sortedList;
                     // The sort direction alternates on each click, and the current state is kept
                     // in the arrow image's Tag. Ascending sorts by IsDir ascending first, which
                     // puts files ahead of folders. Descending puts folders first.
@@ -853,21 +853,21 @@ namespace Dorsavo.CarSteward.Business
                     {
                         img.Tag = "desc";
                         if (string.Compare(colTag, "Name", true) == 0)
-                            list2 = list.OrderByDescending(ee => ee.IsDir).ThenByDescending(ee => ee.Name).ToList();
+                            sortedList = list.OrderByDescending(ee => ee.IsDir).ThenByDescending(ee => ee.Name).ToList();
                         else if (string.Compare(colTag, "Size", true) == 0)
-                            list2 = list.OrderByDescending(ee => ee.IsDir).ThenByDescending(ee => ee.Size).ToList();
+                            sortedList = list.OrderByDescending(ee => ee.IsDir).ThenByDescending(ee => ee.Size).ToList();
                         else
-                            list2 = list.OrderByDescending(ee => ee.IsDir).ThenByDescending(ee => ee.LastWriteTime).ToList();
+                            sortedList = list.OrderByDescending(ee => ee.IsDir).ThenByDescending(ee => ee.LastWriteTime).ToList();
                     }
                     else
                     {
                         img.Tag = "asc";
                         if (string.Compare(colTag, "Name", true) == 0)
-                            list2 = list.OrderBy(ee => ee.IsDir).ThenBy(ee => ee.Name).ToList();
+                            sortedList = list.OrderBy(ee => ee.IsDir).ThenBy(ee => ee.Name).ToList();
                         else if (string.Compare(colTag, "Size", true) == 0)
-                            list2 = list.OrderBy(ee => ee.IsDir).ThenBy(ee => ee.Size).ToList();
+                            sortedList = list.OrderBy(ee => ee.IsDir).ThenBy(ee => ee.Size).ToList();
                         else
-                            list2 = list.OrderBy(ee => ee.IsDir).ThenBy(ee => ee.LastWriteTime).ToList();
+                            sortedList = list.OrderBy(ee => ee.IsDir).ThenBy(ee => ee.LastWriteTime).ToList();
                     }
 
                     //设置外观
@@ -876,7 +876,7 @@ namespace Dorsavo.CarSteward.Business
                     img.Visibility = Visibility.Visible;
 
                     //绑定数据
-                    this.lvFileList.ItemsSource = new BindingList<FileRemoteInfo>(list2);
+                    this.lvFileList.ItemsSource = new BindingList<FileRemoteInfo>(sortedList);
                     this.lvFileList_SelectionChanged(null, null);
                 }
             }
@@ -1144,8 +1144,8 @@ namespace Dorsavo.CarSteward.Business
         {
             Tellera3501_Option win = new Tellera3501_Option();
 
-            bool? flag = win.ShowDialog();
-            if (flag == true)
+            bool? dialogResult = win.ShowDialog();
+            if (dialogResult == true)
             {
                 // A new thread limit from the options dialog applies to both transfer lists.
                 this._uploadFiles.MaxTransferCount = win.MaxTransferCount;

@@ -51,16 +51,16 @@ namespace Dorsavo.CarSteward.Business
             DbUtils.AddOrganTreeToItems(cmbOrgan.Items, dtOrgan, 0, true);
             cmbOrgan.SelectedIndex = 0;   
             //加载车辆级别
-            TelleraDataTable dt2 = ECS_AppService.QueryCarLevel(LoginUserInfo.Current.EntCode);
+            TelleraDataTable dtLevel = ECS_AppService.QueryCarLevel(LoginUserInfo.Current.EntCode);
             // An "all" row with LEVEL_ID 0 is put first; a level id of 0 is passed to the query as
             // no level filter.
-            DataRow drAll = dt2.NewRow();
+            DataRow drAll = dtLevel.NewRow();
             drAll["LEVEL_ID"] = 0;
             drAll["LEVEL_NAME"] = "<全部>";
-            dt2.Rows.InsertAt(drAll, 0);
+            dtLevel.Rows.InsertAt(drAll, 0);
             cmbLevleId.SelectedValuePath = "LEVEL_ID";
             cmbLevleId.DisplayMemberPath = "LEVEL_NAME";
-            cmbLevleId.ItemsSource = dt2.DefaultView;
+            cmbLevleId.ItemsSource = dtLevel.DefaultView;
             cmbLevleId.SelectedIndex = 0;
             edtStartTime.Value = DateTime.Now.AddMonths(-1);
             edtEndTime.Value = DateTime.Now;

@@ -109,14 +109,14 @@ namespace Dorsavo.Platform.SysMng
         /// <summary>
         /// 选择Logo
         /// </summary>
-        /// <param name="flag"></param>
+        /// <param name="isSelected"></param>
         /// <param name="fileName"></param>
         /// <param name="bytes"></param>
-        private void ImgLogo_OnImageSelected(bool flag, string fileName, byte[] bytes)
+        private void ImgLogo_OnImageSelected(bool isSelected, string fileName, byte[] bytes)
         {
-            if (flag)
+            if (isSelected)
             {
-                // A picked logo is held in Tag until submit; a cancelled pick (flag false) keeps
+                // A picked logo is held in Tag until submit; a cancelled pick (isSelected false) keeps
                 // the previous bytes.
                 imgLogo.Tag = bytes;
             }

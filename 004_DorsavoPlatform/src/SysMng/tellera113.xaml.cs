@@ -190,9 +190,9 @@ namespace Dorsavo.Platform.SysMng
         {
             DataRowView drSequence = dgSequence.SelectedItem as DataRowView;
             if (drSequence == null) { return; }
-            var flag = DbValueConvert.ToInt32(drSequence["MANAGE_FLAG"], 0);
+            var manageFlag = DbValueConvert.ToInt32(drSequence["MANAGE_FLAG"], 0);
             // A MANAGE_FLAG above 1 blocks editing; a missing value counts as 0.
-            if (flag > 1)
+            if (manageFlag > 1)
             {
                 ShowWarning("当前流水号设置不可修改！", "", MessageBoxButton.OK);
                 return;

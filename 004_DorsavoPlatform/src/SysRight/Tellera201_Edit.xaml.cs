@@ -96,13 +96,13 @@ namespace Dorsavo.Platform.SysRight
                 _cityTable = GlobalService.GetCityTable(LoginUserInfo.Current.EntCode, userId);
             }
 
-            DataRow row2;
+            DataRow cityRow;
             var cityId = DbValueConvert.ToString(_dataRow["CITY_ID"], "");
-            if (DataTreeSelecter.SelectCity(this, "选择所在行政区域", _cityTable, cityId, out row2))
+            if (DataTreeSelecter.SelectCity(this, "选择所在行政区域", _cityTable, cityId, out cityRow))
             {
                 // CITY_ID changes only when the selector returns true; cancelling keeps the
                 // previous value.
-                _dataRow["CITY_ID"] = row2["CITY_ID"];
+                _dataRow["CITY_ID"] = cityRow["CITY_ID"];
             }
         }
 

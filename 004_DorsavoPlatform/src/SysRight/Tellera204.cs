@@ -62,11 +62,11 @@ namespace Dorsavo.Platform.SysRight
 
                     // The filter string puts TreeId in unquoted, so SYS_ID must be numeric for
                     // this DataTable.Select expression to match.
-                    foreach (DataRow row1 in typeTable.Select(string.Format("SYS_ID={0}", item.TreeId)))
+                    foreach (DataRow typeRow in typeTable.Select(string.Format("SYS_ID={0}", item.TreeId)))
                     {
-                        TelleraTreeViewItem item1 = new TelleraTreeViewItem(string.Format("{0}({1})", row1["TYPE_NAME"], row1["TYPE_ID"]));
-                        item1.TreeId = DbValueConvert.ToString(row1["TYPE_ID"], "");
-                        item.Items.Add(item1);
+                        TelleraTreeViewItem typeItem = new TelleraTreeViewItem(string.Format("{0}({1})", typeRow["TYPE_NAME"], typeRow["TYPE_ID"]));
+                        typeItem.TreeId = DbValueConvert.ToString(typeRow["TYPE_ID"], "");
+                        item.Items.Add(typeItem);
                     }
                 }
                 // Selects the first type under the first system, or the system node itself when it

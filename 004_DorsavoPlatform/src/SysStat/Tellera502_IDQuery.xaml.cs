@@ -80,10 +80,10 @@ namespace Dorsavo.Platform.SysStat
             }
 
             // 绑定角色树
-            TelleraDataTable dt2 = GlobalService.GetRoleTable(LoginUserInfo.Current.EntCode, strUserId);
+            TelleraDataTable dtRole = GlobalService.GetRoleTable(LoginUserInfo.Current.EntCode, strUserId);
             // The variable is reused here to hold the role id, not an organ id.
             lUserOrganId = bIsAdmin ? 0 : LoginUserInfo.Current.RoleId;
-            DbUtils.AddRoleTreeToItems(cmbRole.Items, dt2, lUserOrganId, bIsAdmin);
+            DbUtils.AddRoleTreeToItems(cmbRole.Items, dtRole, lUserOrganId, bIsAdmin);
             if (cmbRole.Items.Count > 0)
             {
                 cmbRole.SelectedIndex = 0;

@@ -56,13 +56,13 @@ namespace Dorsavo.Platform.Designer.HomeModule
                     {
                         List<QueryNode> selectNodeList = new List<QueryNode>();
                         //更新本人看到时间
-                        var node2 =
+                        var updateNode =
                             OQL.Update("SYS_BULLETINACCEPTER",
                                        new SetItem(OQL.Property("BC_LOOKED"), OQL.Constant(1)),
                                        new SetItem(OQL.Property("BC_DATETIME"), Formulas.GetDate()))
                                .Where(OQL.Property("BI_ID") == OQL.Constant(_bi_id) &
                                       (OQL.Property("USER_ID") == OQL.Constant(LoginUserInfo.Current.UserId)));
-                        selectNodeList.Add(node2);
+                        selectNodeList.Add(updateNode);
 
 
                         var node =

@@ -166,9 +166,9 @@ namespace Dorsavo.CarSteward.Business.Pages
             {
                 // The first argument 2 asks for detail rather than the period list. The second
                 // picks department (1) or vehicle (2) rows for the chosen STAT_DATE.
-                TelleraDataTable dt1 = ECS_AppService.CarUseStatistic_V2(LoginUserInfo.Current.EntCode, 2, 1, _beginTime, _endTime, statDate);
-                TelleraDataTable dt2 = ECS_AppService.CarUseStatistic_V2(LoginUserInfo.Current.EntCode, 2, 2, _beginTime, _endTime, statDate);
-                ee.Result = new List<DataTable> { dt1, dt2 };
+                TelleraDataTable dtOrganStat = ECS_AppService.CarUseStatistic_V2(LoginUserInfo.Current.EntCode, 2, 1, _beginTime, _endTime, statDate);
+                TelleraDataTable dtCarStat = ECS_AppService.CarUseStatistic_V2(LoginUserInfo.Current.EntCode, 2, 2, _beginTime, _endTime, statDate);
+                ee.Result = new List<DataTable> { dtOrganStat, dtCarStat };
 
             }, ee =>
             {
