@@ -12,7 +12,6 @@ using Dorsavo.Query;
 using Dorsavo.DataSource;
 using Dorsavo.DataEntity;
 using Dorsavo.DynamicExprs;
-using MY = Dorsavo.Query.OQL;
 
 namespace Dorsavo.Platform.FlowMng
 {
@@ -95,14 +94,14 @@ namespace Dorsavo.Platform.FlowMng
             // then filtered by the user's data rights.
             if (LoginUserInfo.Current.IsAdmin || sysId == 0)
             {
-                var s1 = MY.Select(true, MY.Property("SYS_ID")).From("WF_WORKFLOW");
-                sql = MY.Select(MY.AllProperty("SYS_SYSTEM")).From("SYS_SYSTEM")
-                    .Where(MY.Property("SYS_ID").In(s1));
+                var s1 = OQL.Select(true, OQL.Property("SYS_ID")).From("WF_WORKFLOW");
+                sql = OQL.Select(OQL.AllProperty("SYS_SYSTEM")).From("SYS_SYSTEM")
+                    .Where(OQL.Property("SYS_ID").In(s1));
             }
             else
             {
-                sql = MY.Select(MY.AllProperty("SYS_SYSTEM")).From("SYS_SYSTEM")
-                    .Where(MY.Property("SYS_ID") == MY.Constant(sysId));
+                sql = OQL.Select(OQL.AllProperty("SYS_SYSTEM")).From("SYS_SYSTEM")
+                    .Where(OQL.Property("SYS_ID") == OQL.Constant(sysId));
             }
             var sysTable = QueryService.DataQueryByRight(
                 1, LoginUserInfo.Current.UserId,
@@ -172,8 +171,8 @@ namespace Dorsavo.Platform.FlowMng
             var sysId = DbValueConvert.ToInt32(cmbSystem.SelectedValue, 0);
             ShowWaitPrompt(string.Empty, () =>
             {
-                QueryNode sql = MY.Select(MY.AllProperty("WF_WORKFLOW")).From(
-                        "WF_WORKFLOW").Where(MY.Property("SYS_ID") == MY.Constant(sysId));
+                QueryNode sql = OQL.Select(OQL.AllProperty("WF_WORKFLOW")).From(
+                        "WF_WORKFLOW").Where(OQL.Property("SYS_ID") == OQL.Constant(sysId));
                 _workTable = QueryService.ExecuteSelect(sql);
                 _workTable.TableName = "WF_WORKFLOW";
                 _workTable.PrimaryKey = new DataColumn[] { _workTable.Columns["WF_ID"] };
@@ -184,8 +183,8 @@ namespace Dorsavo.Platform.FlowMng
                     {
                         if (DbValueConvert.ToBoolean(wRow["HAS_SUB_MENU"], false) == true)
                         {
-                            sql = MY.Select("A.IS_ENABLED", "A.MENU_ID", "A.NODE_NAME", "A.WF_ID", "A.NODE_ID").From("WF_NODEDEFINE", "A")
-                                    .Where(MY.Property("A.WF_ID") == MY.Constant(wRow["WF_ID"]));
+                            sql = OQL.Select("A.IS_ENABLED", "A.MENU_ID", "A.NODE_NAME", "A.WF_ID", "A.NODE_ID").From("WF_NODEDEFINE", "A")
+                                    .Where(OQL.Property("A.WF_ID") == OQL.Constant(wRow["WF_ID"]));
                             var nodeTable = QueryService.ExecuteSelect(sql);
                             CreateNodeMenus(wRow, nodeTable);
                         }
@@ -235,8 +234,8 @@ namespace Dorsavo.Platform.FlowMng
         /// </summary>
         private void CreateNodeMenus(DataRow workRow, TelleraDataTable nodeTable)
         {
-            QueryNode sql = MY.Select("MENU_SITE", "URL_ADDRESS", "HAS_SUB_MENU").From("SYS_MENUS")
-                    .Where(MY.Property("MENU_ID") == MY.Constant(workRow["MENU_ID"]) & MY.Property("MENU_TYPE") == MY.Constant(2));
+            QueryNode sql = OQL.Select("MENU_SITE", "URL_ADDRESS", "HAS_SUB_MENU").From("SYS_MENUS")
+                    .Where(OQL.Property("MENU_ID") == OQL.Constant(workRow["MENU_ID"]) & OQL.Property("MENU_TYPE") == OQL.Constant(2));
             var mDt = QueryService.ExecuteSelect(sql);
             // A workflow marked as having sub-menus must have a matching menu row of type 2.
             // Without one, there is no site to build child menus under, so this stops with a
@@ -251,8 +250,8 @@ namespace Dorsavo.Platform.FlowMng
             if (string.IsNullOrWhiteSpace(urlAddress))
             {
                 urlAddress = string.Format(FlowMainPage.MAIN_URLADDRESS, workRow["WF_ID"]);
-                sql = MY.Update("SYS_MENUS", new SetItem("URL_ADDRESS", MY.Constant(urlAddress)))
-                        .Where(MY.Property("MENU_ID") == MY.Constant(workRow["MENU_ID"]));
+                sql = OQL.Update("SYS_MENUS", new SetItem("URL_ADDRESS", OQL.Constant(urlAddress)))
+                        .Where(OQL.Property("MENU_ID") == OQL.Constant(workRow["MENU_ID"]));
                 QueryService.ExecuteNonQuery(sql);
             }
             var sqlList = new List<QueryNode>();
@@ -267,8 +266,8 @@ namespace Dorsavo.Platform.FlowMng
             // All existing node menus whose IDs appear in the node table are deleted first. Menus
             // are then re-inserted only for nodes that are enabled and bound, so turning a node
             // off removes its menu on the next run.
-            var delSql = MY.Delete("SYS_MENUS")
-                .Where(MY.Property("MENU_ID").In(nodeIdList.ToArray()));
+            var delSql = OQL.Delete("SYS_MENUS")
+                .Where(OQL.Property("MENU_ID").In(nodeIdList.ToArray()));
             sqlList.Add(delSql);
             //创建节点菜单
             var hasSubMenu = DbValueConvert.ToBoolean(mDt.Rows[0]["HAS_SUB_MENU"], false);
@@ -288,9 +287,9 @@ namespace Dorsavo.Platform.FlowMng
                         var menuSite = parentSite + ((char)(44 + childIndex));
                         childIndex++;
                         urlAddress = string.Format(FlowMainPage.NODE_URLADDRESS, nRow["WF_ID"], nRow["NODE_ID"]);
-                        var iSql = MY.Insert("SYS_MENUS", "SYS_ID", "MENU_ID", "MENU_SITE", "MENU_NAME", "DLL_NAME", "URL_ADDRESS", "MENU_TYPE")
-                                .Values(MY.Constant(workRow["SYS_ID"]), MY.Constant(nRow["MENU_ID"]), MY.Constant(menuSite), MY.Constant(nRow["NODE_NAME"]),
-                                    MY.Constant(""), MY.Constant(urlAddress), MY.Constant(3));
+                        var iSql = OQL.Insert("SYS_MENUS", "SYS_ID", "MENU_ID", "MENU_SITE", "MENU_NAME", "DLL_NAME", "URL_ADDRESS", "MENU_TYPE")
+                                .Values(OQL.Constant(workRow["SYS_ID"]), OQL.Constant(nRow["MENU_ID"]), OQL.Constant(menuSite), OQL.Constant(nRow["NODE_NAME"]),
+                                    OQL.Constant(""), OQL.Constant(urlAddress), OQL.Constant(3));
                         sqlList.Add(iSql);
                     }
                 }
@@ -348,8 +347,8 @@ namespace Dorsavo.Platform.FlowMng
             //查询详细数据
             ShowWaitPrompt(string.Empty, () =>
             {
-                QueryNode sql = MY.Select(MY.AllProperty("WF_BUSIFLOW")).From(
-                        "WF_BUSIFLOW").Where(MY.Property("WF_ID") == MY.Constant(_currWFRow["WF_ID"]));
+                QueryNode sql = OQL.Select(OQL.AllProperty("WF_BUSIFLOW")).From(
+                        "WF_BUSIFLOW").Where(OQL.Property("WF_ID") == OQL.Constant(_currWFRow["WF_ID"]));
                 _busiTable = QueryService.ExecuteSelect(sql);
                 _busiTable.TableName = "WF_BUSIFLOW";
                 _busiTable.PrimaryKey = new DataColumn[] { _busiTable.Columns["BUSI_ID"] };
