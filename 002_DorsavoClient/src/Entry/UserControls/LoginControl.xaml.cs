@@ -13,9 +13,6 @@ using Dorsavo.DataSource;
 using Dorsavo.Common;
 using Dorsavo.AppService;
 using Dorsavo.Client.Entry.Pages;
-using Ctrls = Dorsavo.Controls;
-using SysTray = System.Windows.Forms;
-using Env = System.Environment;
 
 namespace Dorsavo.Client.Entry.UserControls
 {
