@@ -148,7 +148,7 @@ namespace Dorsavo.CarSteward.Business
                 frm.ShowDialog();
                 if (frm.HasSaved)
                 {
-                    ((TelleraDataTable)frm.DataSet[0]).Rows[0].CopyTo(row);
+                    frm.DataSet[0].Rows[0].CopyTo(row);
                     dgList_SelectionChanged(null, null);
                 }
             });
@@ -170,7 +170,7 @@ namespace Dorsavo.CarSteward.Business
             frm.ShowDialog();
             if (frm.HasSaved)
             {
-                ((TelleraDataTable)frm.DataSet[0]).Rows[0].CopyTo(rowView.Row);
+                frm.DataSet[0].Rows[0].CopyTo(rowView.Row);
                 dgList_SelectionChanged(null, null);
             }
         }
@@ -411,10 +411,10 @@ namespace Dorsavo.CarSteward.Business
                 var dataset = ee.Result as TelleraDataSet;
 
                 //Title 发布时间
-                grdMaster.DataContext = ((TelleraDataTable)dataset[0]).DefaultView[0];
+                grdMaster.DataContext = dataset[0].DefaultView[0];
 
                 //封面图
-                var coverFilename = DbValueConvert.ToString(((TelleraDataTable)dataset[0]).Rows[0]["COVER_FILENAME"], "");
+                var coverFilename = DbValueConvert.ToString(dataset[0].Rows[0]["COVER_FILENAME"], "");
                 // An empty file name means there is no cover, and the image stays hidden. A
                 // download that yields no bytes also leaves it hidden.
                 if (!string.IsNullOrEmpty(coverFilename))
@@ -445,14 +445,14 @@ namespace Dorsavo.CarSteward.Business
                 }
 
                 // 文章内容
-                lblContent.DataContext = ((TelleraDataTable)dataset[0]).DefaultView[0];
+                lblContent.DataContext = dataset[0].DefaultView[0];
 
                 //附件
                 int index = 0;
                 // Each attachment gets its own grid row, in the order the server returns them.
                 // Type 1 is text with an Auto height; any other type is a picture URL with a star
                 // height and a 40-pixel minimum, which can be opened in the shared image viewer.
-                foreach (DataRow row in ((TelleraDataTable)dataset[1]).Rows)
+                foreach (DataRow row in dataset[1].Rows)
                 {
                     var type = DbValueConvert.ToInt32(row["ATTACH_TYPE"], 0);
                     if (type == 1)

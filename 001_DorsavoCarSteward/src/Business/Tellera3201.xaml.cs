@@ -170,7 +170,7 @@ namespace Dorsavo.CarSteward.Business
             {
                 if (_hasUseRight == null)
                 {
-                    _hasUseRight = ECS_UserRightService.HasUseRight(LoginUserInfo.Current.UserId, LoginUserInfo.Current.EntCode, (int)ECS_RIGHT_TYPE.CAR_EDIT_RIGHT);
+                    _hasUseRight = ECS_UserRightService.HasUseRight(LoginUserInfo.Current.UserId, LoginUserInfo.Current.EntCode, ECS_RIGHT_TYPE.CAR_EDIT_RIGHT);
                 }
                 if (!_hasUseRight.Value)
                 {
@@ -194,8 +194,8 @@ namespace Dorsavo.CarSteward.Business
                 Record["CAR_ORDERNUM"] = "";
                 Record["SEAT_COUNT"] = 5;
                 Record["BUY_DATE"] = DateTime.Now;
-                Record["CAR_STATE"] = (int)ECS_CAR_STATE.USE_NORMALL;
-                Record["USE_STATE"] = (int)ECS_USE_STATE.NOT_IN_USE;
+                Record["CAR_STATE"] = ECS_CAR_STATE.USE_NORMALL;
+                Record["USE_STATE"] = ECS_USE_STATE.NOT_IN_USE;
                 Record["MEMO"] = "";
 
                 Tellera3201_Edit editWin = new Tellera3201_Edit(this, 1, Record, _categoryTable, _levelTable);
@@ -219,7 +219,7 @@ namespace Dorsavo.CarSteward.Business
 
             // Any state above NOT_IN_USE means the car is out, and it may then be neither edited
             // nor deleted.
-            if (DbValueConvert.ToInt32(record["USE_STATE"]) > (int)ECS_USE_STATE.NOT_IN_USE)
+            if (DbValueConvert.ToInt32(record["USE_STATE"]) > ECS_USE_STATE.NOT_IN_USE)
             {
                 this.ShowWarning("当前车辆正在出车中，不能修改！");
                 return;
@@ -243,7 +243,7 @@ namespace Dorsavo.CarSteward.Business
 
             if (!HasUseRight()) return;
 
-            if (DbValueConvert.ToInt32(rowView["USE_STATE"]) > (int)ECS_USE_STATE.NOT_IN_USE)
+            if (DbValueConvert.ToInt32(rowView["USE_STATE"]) > ECS_USE_STATE.NOT_IN_USE)
             {
                 this.ShowWarning("当前车辆正在出车中，不能删除！");
                 return;
@@ -403,7 +403,7 @@ namespace Dorsavo.CarSteward.Business
             // the n-th spreadsheet column. Reordering, adding or removing list columns therefore
             // changes the import layout and must match the template. Plate type, use state, driver
             // and device number are skipped and do not use up an index.
-            foreach (GridViewColumn col in (((ListView)lvList).Resources["ViewList"] as GridView).Columns)
+            foreach (GridViewColumn col in (lvList.Resources["ViewList"] as GridView).Columns)
             {
                 string CName;
                 // The memo column uses a cell template and has no DisplayMemberBinding, so it is

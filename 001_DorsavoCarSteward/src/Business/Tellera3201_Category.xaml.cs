@@ -93,7 +93,7 @@ namespace Dorsavo.CarSteward.Business
                 }, 
                 ee =>
                 {
-                    ((System.Data.DataTable)this._categoryTable).Rows.Remove(dgRowView.Row);
+                    this._categoryTable.Rows.Remove(dgRowView.Row);
                 }, null);
         }
         /// <summary>
@@ -113,7 +113,7 @@ namespace Dorsavo.CarSteward.Business
                 },
                 ee =>
                 {
-                    ((System.Data.DataTable)this._categoryTable).AcceptChanges();
+                    this._categoryTable.AcceptChanges();
                     _isModified = true;
                 }, null);
         }

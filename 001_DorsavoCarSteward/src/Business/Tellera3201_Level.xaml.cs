@@ -88,7 +88,7 @@ namespace Dorsavo.CarSteward.Business
             }, ee =>
             {
                 dgRowView.Row.AcceptChanges();
-                ((System.Data.DataTable)this._levelTable).Rows.Remove(dgRowView.Row);
+                this._levelTable.Rows.Remove(dgRowView.Row);
             }, null);
         }
         /// <summary>
@@ -108,7 +108,7 @@ namespace Dorsavo.CarSteward.Business
                 DataSaves(0, "", "", null);
             }, ee =>
             {
-                ((System.Data.DataTable)this._levelTable).AcceptChanges();
+                this._levelTable.AcceptChanges();
                 // Any save, even one with no edits, marks the dialog as changed.
                 _isModified = true;
             }, null);

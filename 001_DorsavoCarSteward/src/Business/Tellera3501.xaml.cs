@@ -72,7 +72,7 @@ namespace Dorsavo.CarSteward.Business
             this._lastDirInfo = ClientStorage.GetUserOptionValue<string>("CLOUDDISK_LASTDIR", string.Empty);
 
             //设置参数
-            System.Data.DataTable dt = (System.Data.DataTable)ECS_CloudFileService.GetPrivateOptions(LoginUserInfo.Current.UserId);
+            System.Data.DataTable dt = ECS_CloudFileService.GetPrivateOptions(LoginUserInfo.Current.UserId);
             // Options come from the first row only; a missing value falls back to false (no
             // password) and 0 threads.
             bool hasPswd = DbValueConvert.ToBoolean(dt.Rows[0]["HASENTRYPSWD"], false);
@@ -750,7 +750,7 @@ namespace Dorsavo.CarSteward.Business
 
         private void miTreeExpand_Click(object sender, RoutedEventArgs e)
         {
-            TelleraTreeViewItem item = (TelleraTreeViewItem)this.tvFolderTree.SelectedItem;
+            TelleraTreeViewItem item = this.tvFolderTree.SelectedItem;
             item.IsExpanded = !item.IsExpanded;
         }
 

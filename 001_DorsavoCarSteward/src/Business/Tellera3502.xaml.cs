@@ -56,7 +56,7 @@ namespace Dorsavo.CarSteward.Business
         protected override void PageLoaded(RoutedEventArgs e)
         {
             //基本设置
-            DataTable publicOptions = (DataTable)ECS_CloudFileService.GetPublicOptions();
+            DataTable publicOptions = ECS_CloudFileService.GetPublicOptions();
             int transferThreadCount = publicOptions.Rows[0]["TRANSFERTHREADCOUNT"].ToInt32(0);
             string[] lastDirInfo = DbValueConvert.ToString(publicOptions.Rows[0]["LASTDIRINFO"], string.Empty).Split('\\');
             _currDirName = lastDirInfo[0].Length > 0 ? lastDirInfo[0].ToInt32(0) : 0;
@@ -591,7 +591,7 @@ namespace Dorsavo.CarSteward.Business
         }
         private void miTreeExpand_Click(object sender, RoutedEventArgs e)
         {
-            TreeViewItem treeItem = (TreeViewItem)tvFolderTree.SelectedItem;
+            TreeViewItem treeItem = tvFolderTree.SelectedItem;
             treeItem.IsExpanded = !treeItem.IsExpanded;
         }
         private void miTreeDelete_Click(object sender, RoutedEventArgs e)

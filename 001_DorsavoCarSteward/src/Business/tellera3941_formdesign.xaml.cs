@@ -272,8 +272,8 @@ namespace Dorsavo.CarSteward.Business
 
             // The row just added is expected to be the last item of DefaultView, which is the same
             // position the new list item takes.
-            CtrlAddToIntf(((TelleraDataTable)_formTable).DefaultView[((TelleraDataTable)_formTable).DefaultView.Count - 1]);
-            lbCtrlArea.SelectedIndex = ((TelleraDataTable)_formTable).DefaultView.Count - 1;
+            CtrlAddToIntf(_formTable.DefaultView[_formTable.DefaultView.Count - 1]);
+            lbCtrlArea.SelectedIndex = _formTable.DefaultView.Count - 1;
 
             pnlCtrlPanel.Visibility = System.Windows.Visibility.Collapsed;
         }

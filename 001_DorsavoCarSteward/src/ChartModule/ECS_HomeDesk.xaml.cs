@@ -56,7 +56,7 @@ namespace Dorsavo.CarSteward.ChartModule
             foreach (var item in buttons)
             {
                 // A missing or non-numeric Tag becomes id 0.
-                var menuNode = PageBase.GetNodeByMenuId(((FrameworkElement)item).Tag.ToInt32(0));
+                var menuNode = PageBase.GetNodeByMenuId(item.Tag.ToInt32(0));
                 if (menuNode == null)
                 {
                     item.Visibility = Visibility.Collapsed;
@@ -92,7 +92,7 @@ namespace Dorsavo.CarSteward.ChartModule
         {
             try
             {
-                var tag = ((FrameworkElement)(sender as ECS_HomeButton)).Tag.ToInt32(0);
+                var tag = (sender as ECS_HomeButton).Tag.ToInt32(0);
                 var node = PageBase.GetNodeByMenuId(tag);
                 if (node == null)
                 {

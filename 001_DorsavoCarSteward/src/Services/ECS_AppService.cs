@@ -39,7 +39,7 @@ namespace Dorsavo.CarSteward.Services {
         /// InvalidCastException at the caller, not at the server.
         /// </summary>
         private static T Invoke<T>(string methodName, string[] argumentTypes, object[] arguments) {
-            return (T)_connector.Invoke<T>(string.Empty, "ECS_AppService", methodName, argumentTypes, arguments);
+            return _connector.Invoke<T>(string.Empty, "ECS_AppService", methodName, argumentTypes, arguments);
         }        
 
         #region 车辆调度

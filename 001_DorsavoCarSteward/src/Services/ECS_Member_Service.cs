@@ -33,7 +33,7 @@ namespace Dorsavo.CarSteward.Services {
         private static T Invoke<T>(string methodName, string[] argumentTypes, object[] arguments) {
             // The cast assumes the remote result converts to T; otherwise the caller gets an
             // InvalidCastException.
-            return (T)_connector.Invoke<T>(string.Empty, "ECS_Member_Service", methodName, argumentTypes, arguments);
+            return _connector.Invoke<T>(string.Empty, "ECS_Member_Service", methodName, argumentTypes, arguments);
         }
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace Dorsavo.CarSteward.Services {
 
         private static T Invoke<T>(string methodName, string[] argumentTypes, object[] arguments) {
             // The result is cast to T; the caller sees any mismatch.
-            return (T)_connector.Invoke<T>(string.Empty, "ECS_UseDict_Service", methodName, argumentTypes, arguments);
+            return _connector.Invoke<T>(string.Empty, "ECS_UseDict_Service", methodName, argumentTypes, arguments);
         }
 
         /// <summary>

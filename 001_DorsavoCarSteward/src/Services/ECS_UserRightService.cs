@@ -31,7 +31,7 @@ namespace Dorsavo.CarSteward.Services {
 
         private static T Invoke<T>(string methodName, string[] argumentTypes, object[] arguments) {
             // The result is cast to T; a mismatch shows up at the caller.
-            return (T)_connector.Invoke<T>(string.Empty, "ECS_UserRightService", methodName, argumentTypes, arguments);
+            return _connector.Invoke<T>(string.Empty, "ECS_UserRightService", methodName, argumentTypes, arguments);
         }
 
         #region 用户权限

@@ -23,7 +23,7 @@ namespace Dorsavo.CarSteward.Services {
 
 
         private static T Invoke<T>(string methodName, string[] argumentTypes, object[] arguments) {
-            return (T)_connector.Invoke<T>(string.Empty, "ECS_WorkflowService", methodName, argumentTypes, arguments);
+            return _connector.Invoke<T>(string.Empty, "ECS_WorkflowService", methodName, argumentTypes, arguments);
         }
 
         /// <summary>

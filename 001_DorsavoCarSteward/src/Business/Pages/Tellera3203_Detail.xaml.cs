@@ -44,7 +44,7 @@ namespace Dorsavo.CarSteward.Business.Pages  {
 			try {
 				// DateTime.MinValue for both dates is passed as the "no date range" value, so only
 				// the text filter narrows the result.
-				TelleraDataTable dt = (TelleraDataTable)ECS_CarIntf_Service.YKCZ_QueryCashRecords(find, DateTime.MinValue, DateTime.MinValue);
+				TelleraDataTable dt = ECS_CarIntf_Service.YKCZ_QueryCashRecords(find, DateTime.MinValue, DateTime.MinValue);
 				this.dgRecharges.ItemsSource = dt.DefaultView;
 			}
 			catch (Exception exp) {
