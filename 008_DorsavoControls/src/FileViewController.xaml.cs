@@ -149,7 +149,7 @@ namespace Dorsavo.Controls
             }
             this.officeViewer.Visibility = showOffice ? Visibility.Visible : Visibility.Collapsed;
             this.pdfViewer.Visibility = showPdf ? Visibility.Visible : Visibility.Collapsed;
-            ((UIElement)this.imgViewer).Visibility = showImage ? Visibility.Visible : Visibility.Collapsed;
+            this.imgViewer.Visibility = showImage ? Visibility.Visible : Visibility.Collapsed;
 
             // Runs after visibility is set, so the callback loads into the viewer already shown;
             // it receives the derived type, not the format.
