@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
+using Dorsavo.CarSteward.Business;
 using Dorsavo.CarSteward.Services;
 using Dorsavo.CarSteward.Utils;
 using Dorsavo.Common;
@@ -113,7 +114,7 @@ namespace Dorsavo.CarSteward.StandingBook
             row["IS_STOP"] = false;
             row["BUSI_TYPE"] = 1;
 
-            Tellera3902_Edit dlg = new Tellera3902_Edit(1, row);
+            Tellera3902_Edit dlg = new Tellera3902_Edit(EDIT_TYPE.INSERT, row);
             if (dlg.ShowDialog() == true)
             {
                 dv.Table.Rows.Add(row);
@@ -131,7 +132,7 @@ namespace Dorsavo.CarSteward.StandingBook
                 return;
             }
 
-            Tellera3902_Edit dlg = new Tellera3902_Edit(2, row.Row);
+            Tellera3902_Edit dlg = new Tellera3902_Edit(EDIT_TYPE.UPDATE, row.Row);
             if (dlg.ShowDialog() == true)
             {
                 // The dialog has written the saved values into this row; AcceptChanges clears its

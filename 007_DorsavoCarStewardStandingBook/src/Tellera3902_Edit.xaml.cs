@@ -5,6 +5,7 @@ using System.Data;
 using System.Windows;
 using System.Windows.Controls;
 
+using Dorsavo.CarSteward.Business;
 using Dorsavo.CarSteward.Services;
 using Dorsavo.Common;
 using Dorsavo.Controls;
@@ -39,11 +40,11 @@ namespace Dorsavo.CarSteward.StandingBook
             _editType = editType;
             _dataRow = dataRow;
 
-            if (editType == 1)
+            if (editType == EDIT_TYPE.INSERT)
             {
                 this.Title += " - 增加";
             }
-            else if (editType == 2)
+            else if (editType == EDIT_TYPE.UPDATE)
             {
                 this.Title += " - 修改";
             }
@@ -62,7 +63,7 @@ namespace Dorsavo.CarSteward.StandingBook
             _entityRow = DynamicBuilder.ToDynamicEntity<DynamicData>(_dataRow);
             this.grdData.DataContext = _entityRow;
 
-            if (_editType == 1 || _editType == 2)
+            if (_editType == EDIT_TYPE.INSERT || _editType == EDIT_TYPE.UPDATE)
             {
                 _entityRow.PropertyChanged += new PropertyChangedEventHandler(DataRow_PropertyChanged);
             }
@@ -115,7 +116,7 @@ namespace Dorsavo.CarSteward.StandingBook
             ShowWaitPromptAsync("",
                 (ee) =>
                 {
-                    if (_editType == 1)
+                    if (_editType == EDIT_TYPE.INSERT)
                     {
                         ee.Result = ECS_StandingBook_Service.BusinessEntInsert(LoginUserInfo.Current.EntCode,
                             busiName, busiType, busiAddr, linkman, linkphone, memo);
@@ -129,7 +130,7 @@ namespace Dorsavo.CarSteward.StandingBook
                 {
                     // A new partner takes the key the insert returned, so later edits, deletes and
                     // state changes find it.
-                    if (_editType == 1)
+                    if (_editType == EDIT_TYPE.INSERT)
                     {
                         _entityRow["KEY_ID"] = ee.Result;
                     }

@@ -198,7 +198,7 @@ namespace Dorsavo.CarSteward.Business
                 Record["USE_STATE"] = ECS_USE_STATE.NOT_IN_USE;
                 Record["MEMO"] = "";
 
-                Tellera3201_Edit editWin = new Tellera3201_Edit(this, 1, Record, _categoryTable, _levelTable);
+                Tellera3201_Edit editWin = new Tellera3201_Edit(this, EDIT_TYPE.INSERT, Record, _categoryTable, _levelTable);
                 if (true == editWin.ShowDialog())
                 {
                     LoadDictTables();
@@ -224,7 +224,7 @@ namespace Dorsavo.CarSteward.Business
                 this.ShowWarning("当前车辆正在出车中，不能修改！");
                 return;
             }
-            Tellera3201_Edit editWin = new Tellera3201_Edit(this, 2, record, _categoryTable, _levelTable);
+            Tellera3201_Edit editWin = new Tellera3201_Edit(this, EDIT_TYPE.UPDATE, record, _categoryTable, _levelTable);
             if (true == editWin.ShowDialog())
             {
                 // The dictionaries are reloaded after saving so the converters can show names for

@@ -30,7 +30,7 @@ namespace Dorsavo.CarSteward.Business
         /// 1 adds, 2 edits, and any other value opens the record read-only; the title suffix, the
         /// change hook and the insert-or-update branch all key off this.
         /// </summary>
-        private int _editType = 1;
+        private int _editType = EDIT_TYPE.INSERT;
         private DataRowView _dataRow;
 
         private DynamicData _entityRow = null;
@@ -55,11 +55,11 @@ namespace Dorsavo.CarSteward.Business
             _categoryTable = categoryTable;
             _levelTable = levelTable;
 
-            if (_editType == 1)
+            if (_editType == EDIT_TYPE.INSERT)
             {
                 this.Title = this.Title + " - 增加";
             }
-            else if (_editType == 2)
+            else if (_editType == EDIT_TYPE.UPDATE)
             {
                 this.Title = this.Title + " - 修改";
             }
@@ -103,7 +103,7 @@ namespace Dorsavo.CarSteward.Business
             this.moreInfoStacck.DataContext = _entityRow;
             // Only add and edit hook property changes; in view mode IsDataModified stays false, so
             // closing never rejects anything.
-            if ((_editType == 1) || (_editType == 2))
+            if ((_editType == EDIT_TYPE.INSERT) || (_editType == EDIT_TYPE.UPDATE))
             {
                 _entityRow.PropertyChanged += this.DataRow_PropertyChanged;
             }
@@ -257,7 +257,7 @@ namespace Dorsavo.CarSteward.Business
 
                     string memo = DbValueConvert.ToString(_entityRow["MEMO"], "");
 
-                    if (_editType == 1)
+                    if (_editType == EDIT_TYPE.INSERT)
                     {
                         // Only inserts stamp CREATE_TIME, using server time rather than the local
                         // clock.
@@ -288,7 +288,7 @@ namespace Dorsavo.CarSteward.Business
                 {
                     // The completion handler runs back on the UI thread, so it can change the
                     // entity and close the dialog.
-                    if (_editType == 1)
+                    if (_editType == EDIT_TYPE.INSERT)
                     {
                         _entityRow["CAR_NUM"] = ee.Result;
                     }

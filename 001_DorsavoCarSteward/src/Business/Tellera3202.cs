@@ -47,7 +47,7 @@ namespace Dorsavo.CarSteward.Business
                     // block values above 1.
                     newRow["GOOUT_STATE"] = 1;
                     newRow["LICENSE_TIME"] = DbUtils.GetServerDateTime(1);
-                    bool? nullable = new Tellera3202_Edit(1, newRow).ShowDialog();
+                    bool? nullable = new Tellera3202_Edit(EDIT_TYPE.INSERT, newRow).ShowDialog();
                     // Cancel or close leaves a half-made row in the view, so it is removed; on
                     // success the whole list is reloaded from the server instead.
                     if ((nullable.GetValueOrDefault() == true) && nullable.HasValue)
@@ -137,7 +137,7 @@ namespace Dorsavo.CarSteward.Business
                     }
                     else
                     {
-                        bool? nullable = new Tellera3202_Edit(2, selectedItem).ShowDialog();
+                        bool? nullable = new Tellera3202_Edit(EDIT_TYPE.UPDATE, selectedItem).ShowDialog();
                         if ((nullable.GetValueOrDefault() == true) && nullable.HasValue)
                         {
                             // The dialog already wrote the changes into this row, so only the

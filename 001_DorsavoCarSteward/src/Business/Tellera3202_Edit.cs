@@ -75,7 +75,7 @@ namespace Dorsavo.CarSteward.Business
                     // Only an insert sends the file names; an update leaves the stored file names
                     // as they are, so a new picture on edit reuses the existing path and
                     // overwrites that file.
-                    if (this._editType == 1)
+                    if (this._editType == EDIT_TYPE.INSERT)
                     {
                         long newDriverId = ECS_AppService.InsertDriver_V2(LoginUserInfo.Current.EntCode, name, phone, shortPhone, sex, birthday, driverState, licenseType, licenseTime, licenseFilename, headPic);
                         // Writing the new key back lets the caller's row hold the real ID instead
@@ -189,7 +189,7 @@ namespace Dorsavo.CarSteward.Business
             this.grdData.DataContext = this._entityRow;
             // Change tracking and image handlers are wired only for add and edit; in view mode
             // nothing can mark the data as modified.
-            if ((this._editType == 1) || (this._editType == 2))
+            if ((this._editType == EDIT_TYPE.INSERT) || (this._editType == EDIT_TYPE.UPDATE))
             {
                 this._entityRow.PropertyChanged += new PropertyChangedEventHandler(this.DataRow_PropertyChanged);
                 this.imgLicensePic.OnImageSelected += new Action<bool, string, byte[]>(this.imgLicensePic_OnImageSelected);
@@ -218,11 +218,11 @@ namespace Dorsavo.CarSteward.Business
             this._dataRow = dataRow;
             switch (editType)
             {
-                case 1:
+                case EDIT_TYPE.INSERT:
                     base.Title = base.Title + " - 增加";
                     return;
 
-                case 2:
+                case EDIT_TYPE.UPDATE:
                     base.Title = base.Title + " - 修改";
                     return;
             }

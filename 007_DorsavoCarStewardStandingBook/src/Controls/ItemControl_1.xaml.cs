@@ -381,7 +381,7 @@ namespace Dorsavo.CarSteward.StandingBook.Controls
             {
                 TelleraDataTable carTable = ee.Result as TelleraDataTable;
 
-                Tellera3201_Edit dlg = new Tellera3201_Edit(null, 1, carTable.DefaultView[0], _dictDataSet[0], _dictDataSet[1]);
+                Tellera3201_Edit dlg = new Tellera3201_Edit(null, EDIT_TYPE.INSERT, carTable.DefaultView[0], _dictDataSet[0], _dictDataSet[1]);
                 if (dlg.ShowDialog() == true)
                 {
                     LoadDictTables();
@@ -455,7 +455,7 @@ namespace Dorsavo.CarSteward.StandingBook.Controls
             string carNum = DbValueConvert.ToString(row["CAR_NUM"], "");
             TelleraDataTable carTable = ECS_AppService.Tellera3201_QueryCarTableV2(LoginUserInfo.Current.EntCode, carNum);
 
-            Tellera3201_Edit dlg = new Tellera3201_Edit(null, 2, carTable.DefaultView[0], _dictDataSet[0], _dictDataSet[1]);
+            Tellera3201_Edit dlg = new Tellera3201_Edit(null, EDIT_TYPE.UPDATE, carTable.DefaultView[0], _dictDataSet[0], _dictDataSet[1]);
             if (dlg.ShowDialog() == true)
             {
                 LoadDictTables();

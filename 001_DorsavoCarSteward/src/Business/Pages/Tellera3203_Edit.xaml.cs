@@ -39,9 +39,9 @@ namespace Dorsavo.CarSteward.Business.Pages {
 			_dataRow = dataRow;
 
 			//标题加一个后缀
-			if (editType == 1) { //添加
+			if (editType == EDIT_TYPE.INSERT) { //添加
 				this.Title += " - 增加";
-			} else if (editType == 2) { //修改
+			} else if (editType == EDIT_TYPE.UPDATE) { //修改
 				this.Title += " - 修改";
 			} else { //查看
 				this.Title += " - 查看";
@@ -54,7 +54,7 @@ namespace Dorsavo.CarSteward.Business.Pages {
 			_entityRow = DynamicBuilder.ToDynamicEntity<DynamicData>(_dataRow);
 			this.grdData.DataContext = _entityRow;
 			//有一个事件通知数据变化
-			if (_editType == 1 || _editType == 2) {
+			if (_editType == EDIT_TYPE.INSERT || _editType == EDIT_TYPE.UPDATE) {
 				// Only add and edit track changes; view mode never sets IsDataModified.
 				_entityRow.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(DataRow_PropertyChanged);
 			} else {
@@ -128,7 +128,7 @@ namespace Dorsavo.CarSteward.Business.Pages {
 				double curToUp = DbValueConvert.ToDouble(_entityRow["CURRENT_AMOUNT"], 0);
 
 				//添加
-				if (_editType == 1) {
+				if (_editType == EDIT_TYPE.INSERT) {
 					// The new id is written back so the caller's row holds the server key after
 					// the dialog closes.
 					long cardId = ECS_AppService.AddOilCard_V4(LoginUserInfo.Current.EntCode, cardTel, cardName, cardNum,
