@@ -458,8 +458,8 @@ namespace Dorsavo.CarSteward.Business
             row["CATEGORY_ID"] = 0;
             row["LEVEL_ID"] = 0;
             row["BUY_DATE"] = DateTime.Now;
-            row["CAR_STATE"] = 1;
-            row["USE_STATE"] = 1;
+            row["CAR_STATE"] = ECS_CAR_STATE.USE_NORMALL;
+            row["USE_STATE"] = ECS_USE_STATE.NOT_IN_USE;
             row["MEMO"] = "";
         }
 
@@ -495,7 +495,7 @@ namespace Dorsavo.CarSteward.Business
                 {
                     e.Value = DbValueConvert.ToInt64(rows[0]["DICT_ID"]);
                 }
-                else e.Value = 1;
+                else e.Value = ECS_CAR_STATE.USE_NORMALL;
             }
             else if (string.Compare(e.Column.ColumnName, "USE_STATE", true) == 0)
             {
@@ -504,7 +504,7 @@ namespace Dorsavo.CarSteward.Business
                 {
                     e.Value = DbValueConvert.ToInt64(rows[0]["DICT_ID"]);
                 }
-                else e.Value = 1;
+                else e.Value = ECS_USE_STATE.NOT_IN_USE;
             }
         }
 

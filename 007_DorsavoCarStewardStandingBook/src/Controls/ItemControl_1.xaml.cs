@@ -431,8 +431,8 @@ namespace Dorsavo.CarSteward.StandingBook.Controls
             row["CAR_NUM"] = "";
             row["SEAT_COUNT"] = 5;//默认5座
             row["BUY_DATE"] = DateTime.Now;
-            row["CAR_STATE"] = 1;
-            row["USE_STATE"] = 1;
+            row["CAR_STATE"] = ECS_CAR_STATE.USE_NORMALL;
+            row["USE_STATE"] = ECS_USE_STATE.NOT_IN_USE;
             row["MEMO"] = "";
             carTable.Rows.Add(row);
 
