@@ -37,7 +37,7 @@ namespace Dorsavo.CarSteward.StandingBook
 
             // Only a new record (edit type 1) gets an end date defaulted to one year from now;
             // edits keep the stored value.
-            if (window._editType == 1)
+            if (window._editType == ItemControlBase_Edit.Const_EditType_New)
             {
                 window._entityRow["END_DATE"] = DateTime.Now.AddYears(1);
             }

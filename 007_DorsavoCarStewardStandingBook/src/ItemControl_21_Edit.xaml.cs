@@ -37,7 +37,7 @@ namespace Dorsavo.CarSteward.StandingBook
 
             // Edit type 1 is a new record; it gets an end date one year from now, written to the
             // window's entity row before any binding reads it.
-            if (window._editType == 1)
+            if (window._editType == ItemControlBase_Edit.Const_EditType_New)
             {
                 window._entityRow["END_DATE"] = DateTime.Now.AddYears(1);
             }

@@ -350,7 +350,7 @@ namespace Dorsavo.CarSteward.StandingBook.Controls
             row["BEGIN_DATE"] = DateTime.Now;
             // Edit window modes used here are 0 for view (double-click), 1 for add, and 2 for
             // edit.
-            if (CreateEditWindow(1, row).ShowDialog() == true)
+            if (CreateEditWindow(ItemControlBase_Edit.Const_EditType_New, row).ShowDialog() == true)
             {
                 dv.Table.Rows.InsertAt(row, 0);
                 row.AcceptChanges();
@@ -379,7 +379,7 @@ namespace Dorsavo.CarSteward.StandingBook.Controls
 
             }
             // A cancelled dialog leaves any changes on the row unaccepted.
-            if (CreateEditWindow(2, dataRowView.Row).ShowDialog() == true)
+            if (CreateEditWindow(ItemControlBase_Edit.Const_EditType_Update, dataRowView.Row).ShowDialog() == true)
             {
                 dataRowView.Row.AcceptChanges();
             }
@@ -595,7 +595,7 @@ namespace Dorsavo.CarSteward.StandingBook.Controls
             {
                 return;
             }
-            CreateEditWindow(0, dataRowView.Row).ShowDialog();
+            CreateEditWindow(ItemControlBase_Edit.Const_EditType_View, dataRowView.Row).ShowDialog();
         }
     }
 }

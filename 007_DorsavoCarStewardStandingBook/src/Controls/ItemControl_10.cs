@@ -258,7 +258,7 @@ namespace Dorsavo.CarSteward.StandingBook.Controls
 				return;
 			}
 
-			bool? bRes = this.CreateEditWindow(2, row.Row).ShowDialog();
+			bool? bRes = this.CreateEditWindow(ItemControlBase_Edit.Const_EditType_Update, row.Row).ShowDialog();
 			if (bRes == true)
 			{
 				// Accepting the dialog's changes marks the row unmodified so the grid does not
@@ -337,7 +337,7 @@ namespace Dorsavo.CarSteward.StandingBook.Controls
 			row.Row["STATE"] = 1;
 
 			// Edit type 1 is used even though the row already exists.
-			Dorsavo.Windows.DialogWindow editWindow = this.CreateEditWindow(1, row.Row);
+			Dorsavo.Windows.DialogWindow editWindow = this.CreateEditWindow(ItemControlBase_Edit.Const_EditType_New, row.Row);
 
 			bool? bRes = editWindow.ShowDialog();
 			if (bRes == true)

@@ -157,26 +157,26 @@ namespace Dorsavo.CarSteward.StandingBook.Controls
             switch (itemId)
             {
                 case 11://保险单
-                    // The first argument is 0 for every type here.
-                    edit = new ItemControl_11_Edit(0, row);
+                    // The first argument is Const_EditType_View for every type here.
+                    edit = new ItemControl_11_Edit(ItemControlBase_Edit.Const_EditType_View, row);
                     break;
                 case 12://年审单
-                    edit = new ItemControl_12_Edit(0, row);
+                    edit = new ItemControl_12_Edit(ItemControlBase_Edit.Const_EditType_View, row);
                     break;
                 case 20://二级维护记录单
-                    edit = new ItemControl_20_Edit(0, row);
+                    edit = new ItemControl_20_Edit(ItemControlBase_Edit.Const_EditType_View, row);
                     break;
                 case 21://其他维修记录单
-                    edit = new ItemControl_21_Edit(0, row);
+                    edit = new ItemControl_21_Edit(ItemControlBase_Edit.Const_EditType_View, row);
                     break;
                 case 22://大修记录单
-                    edit = new ItemControl_22_Edit(0, row);
+                    edit = new ItemControl_22_Edit(ItemControlBase_Edit.Const_EditType_View, row);
                     break;
                 case 30://违章处理记录单
-                    edit = new ItemControl_30_Edit(0, row);
+                    edit = new ItemControl_30_Edit(ItemControlBase_Edit.Const_EditType_View, row);
                     break;
                 case 31://保险出险记录单
-                    edit = new ItemControl_31_Edit(0, row);
+                    edit = new ItemControl_31_Edit(ItemControlBase_Edit.Const_EditType_View, row);
                     break;
             }
 
