@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Data;
+using Dorsavo.CarSteward.Flows;
 using Dorsavo.DataEntity;
 using Dorsavo.DataSource;
 
@@ -16,10 +17,10 @@ namespace Dorsavo.CarSteward.Converter
         public static string ConvertToName(int state)
         {
             // Only 0, 10, 20 and 30 have names; null also converts to 0 and shows as draft.
-            if (state == 0) return "草稿";
-            if (state == 10) return "正常";
-            if (state == 20) return "完成";
-            if (state == 30) return "作废";
+            if (state == (int)ECSDataStateType.Draft) return "草稿";
+            if (state == (int)ECSDataStateType.Normal) return "正常";
+            if (state == (int)ECSDataStateType.Complete) return "完成";
+            if (state == (int)ECSDataStateType.Cancel) return "作废";
             return "";
         }
 

@@ -213,7 +213,7 @@ namespace Dorsavo.CarSteward.Flows
             //获取实体数据标识
             args.EntityId = args.InstId;
             // State 0 is draft; FlowRouting sets 10, FlowCompleting 20 and FlowCancelling 30.
-            args.EntityState = 0;
+            args.EntityState = (int)ECSDataStateType.Draft;
             args.EntityStateDesc = ReflectUtils.GetEnumDescription(ECSDataStateType.Draft);
 
             // Only used to get the table's column schema; the selected rows are ignored and a
@@ -234,7 +234,7 @@ namespace Dorsavo.CarSteward.Flows
             masterRow[MasterPrimaryKey] = args.EntityId;
             masterRow["ENT_CODE"] = LoginUserInfo.Current.EntCode;
             masterRow["OPER_USERID"] = LoginUserInfo.Current.UserId;
-            masterRow["DATASTATE"] = 0;
+            masterRow["DATASTATE"] = (int)ECSDataStateType.Draft;
             masterRow["CREATE_TIME"] = DbUtils.GetServerDateTime(1);
         }
 
@@ -249,7 +249,7 @@ namespace Dorsavo.CarSteward.Flows
         {
             //获取实体数据标识
             args.EntityId = args.InstId;
-            args.EntityState = 0;
+            args.EntityState = (int)ECSDataStateType.Draft;
             args.EntityStateDesc = ReflectUtils.GetEnumDescription(ECSDataStateType.Draft);
 
             //master to insert
@@ -443,9 +443,9 @@ namespace Dorsavo.CarSteward.Flows
                 return;
             }
             // A draft is stamped as DATASTATE 10 on its first save, even before it is routed.
-            if (args.EntityState == 0)
+            if (args.EntityState == (int)ECSDataStateType.Draft)
             {
-                _masterEntity["DATASTATE"] = 10;
+                _masterEntity["DATASTATE"] = (int)ECSDataStateType.Normal;
             }
             
 
@@ -622,7 +622,7 @@ namespace Dorsavo.CarSteward.Flows
         /// <param name="ps"></param>
         public override void FlowRouting(FlowRoutingEventArgs args, List<QueryNode> sqls, ParameterCollection ps)
         {
-            args.EntityState = 10;
+            args.EntityState = (int)ECSDataStateType.Normal;
             args.EntityStateDesc = ReflectUtils.GetEnumDescription(ECSDataStateType.Normal);
         }
 
@@ -634,7 +634,7 @@ namespace Dorsavo.CarSteward.Flows
         /// <param name="ps"></param>
         public override void FlowCompleting(FlowRoutingEventArgs args, List<QueryNode> sqls, ParameterCollection ps)
         {
-            args.EntityState = 20;
+            args.EntityState = (int)ECSDataStateType.Complete;
             args.EntityStateDesc = ReflectUtils.GetEnumDescription(ECSDataStateType.Complete);
         }
 
@@ -646,7 +646,7 @@ namespace Dorsavo.CarSteward.Flows
         /// <param name="ps"></param>
         public override void FlowCancelling(FlowRoutingEventArgs args, List<QueryNode> sqls, ParameterCollection ps)
         {
-            args.EntityState = 30;
+            args.EntityState = (int)ECSDataStateType.Cancel;
             args.EntityStateDesc = ReflectUtils.GetEnumDescription(ECSDataStateType.Cancel);
         }
         #endregion
