@@ -101,8 +101,7 @@ namespace Dorsavo.Client.Entry
         {
             try
             {
-                string v = config.AppSettings.Settings[key].Value;
-                return v;
+                return config.AppSettings.Settings[key].Value;
             }
             catch
             {

@@ -1007,8 +1007,7 @@ namespace Dorsavo.Client.Entry
 
         public TelleraTreeViewItem GetNodeByMenuId(int menu_id)
         {
-            TelleraTreeViewItem node = this.tvMenuTree.GetNodeByTreeId(menu_id.ToString()) as TelleraTreeViewItem;
-            return node;
+            return this.tvMenuTree.GetNodeByTreeId(menu_id.ToString());
         }
 
         public int GetMenuNodeType(TelleraTreeViewItem node)

@@ -276,8 +276,7 @@ namespace Dorsavo.Client.Upgrade
         private static string GetSizeStr(long byteSize)
         {
             double kBSize = Math.Ceiling(byteSize / 1024.0);
-            string sizeStr = kBSize.ToString("N0") + " KB";
-            return sizeStr;
+            return kBSize.ToString("N0") + " KB";
         }
 
         private void BeginDownloadFile(UpgradeFile file)

@@ -219,8 +219,7 @@ namespace Dorsavo.Client.Upgrade
         private static string GetSizeStr(long byteSize)
         {
             double kSize = Math.Ceiling(byteSize / 1024.0);
-            string sizeStr = kSize.ToString("N0") + " KB";
-            return sizeStr;
+            return kSize.ToString("N0") + " KB";
         }
 
         private void BeginDownloadFile(UpgradeFile file)

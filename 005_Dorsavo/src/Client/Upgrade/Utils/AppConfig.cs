@@ -72,8 +72,7 @@ namespace Dorsavo.Client.Upgrade.Utils {
         [System.Diagnostics.DebuggerHidden]
         private static string GetAppSettingValue(Configuration config, string key, string defValue) {
             try {
-                string v = config.AppSettings.Settings[key].Value;
-                return v;
+                return config.AppSettings.Settings[key].Value;
             }
             catch {
                 return defValue;
