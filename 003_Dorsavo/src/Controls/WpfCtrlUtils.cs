@@ -241,8 +241,7 @@ namespace Dorsavo.Controls
 			// This reads a private field of Window through reflection. If the field is not
 			// present, the result is false.
 			var fieldInfo = typeof(Window).GetField("_showingAsDialog", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-			bool modal = fieldInfo != null && (bool)fieldInfo.GetValue(window);
-			return modal;
+			return fieldInfo != null && (bool)fieldInfo.GetValue(window);
 		}
 
 		/// <summary>

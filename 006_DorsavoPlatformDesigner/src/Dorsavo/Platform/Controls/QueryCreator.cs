@@ -2250,8 +2250,7 @@ namespace Dorsavo.Platform.Controls
     xmlns:ctrl=""http://www.dorsavo.net/ctrl"">
 <ctrl:TelleraCheckBox IsChecked=""{Binding Tag, Mode=TwoWay}"" HorizontalAlignment=""Center"" VerticalAlignment=""Center"" />
 </DataTemplate>");
-            var col = new DataGridTemplateColumn() { CellTemplate = template };
-            return col;
+            return new DataGridTemplateColumn() { CellTemplate = template };
         }
 
         private DataGridTextColumn CreateTextColumn(DataRow row)
@@ -2324,8 +2323,7 @@ string.Format(
     xmlns:ctrl=""http://www.dorsavo.net/ctrl"">
 " + DbValueConvert.ToString(row["template"]) + @"
 </DataTemplate>");
-            var col = new DataGridTemplateColumn() { CellTemplate = template };
-            return col;
+            return new DataGridTemplateColumn() { CellTemplate = template };
         }
 
         private DataGridLengthConverter _DataGridLengthConverter = new DataGridLengthConverter();
