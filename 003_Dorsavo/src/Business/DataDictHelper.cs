@@ -22,7 +22,7 @@ namespace Dorsavo.Business
             QueryNode query = OQL.Select(OQL.AllProperty("SYS_DICTMASTER")).From("SYS_DICTMASTER")
                                  .Where(OQL.Property("TYPE_ID") == dictType);
             // Rows[0] throws if no master row exists for dictType; only the first row is used.
-            DataRow dictInfo = ((DataTable)AppService.QueryService.ExecuteSelect(query)).Rows[0];
+            DataRow dictInfo = AppService.QueryService.ExecuteSelect(query).Rows[0];
 
             WindowDictEditor wnd = new WindowDictEditor(dictInfo, dictTable);
             // Returns true only when the editor dialog reports success.

@@ -364,7 +364,7 @@ namespace Dorsavo.Controls
             if (_hasFontStretch) dest.FontStretch = FontStretch;
             if (_hasFontStyle) dest.FontStyle = FontStyle;
             if (_hasFontWeight) dest.FontWeight = FontWeight;
-            if (_hasForeground && _foreground != null) dest.Foreground = (Brush)Foreground;
+            if (_hasForeground && _foreground != null) dest.Foreground = Foreground;
             if (_hasTextTrimming) dest.TextTrimming = TextTrimming;
             if (_hasTextWrapping) dest.TextWrapping = TextWrapping;
             if (_hasHorizontal) dest.HorizontalAlignment = HorizontalAlignment;

@@ -81,7 +81,7 @@ namespace Dorsavo.Controls
                 T item = (T)Activator.CreateInstance(typeof(T), e.Row);
                 e.Node = item;
                 e.Items = item.Children;
-                if (currentId == (string)e.Id) CurrentEntity = item;
+                if (currentId == e.Id) CurrentEntity = item;
             }, true);
         }
 
@@ -123,7 +123,7 @@ namespace Dorsavo.Controls
         public IEnumerable GetChildren(IDynamicEntity parent)
         {
             // Null stands for the top level, held in Root's Children.
-            if (parent == null) parent = (IDynamicEntity)Root;
+            if (parent == null) parent = Root;
             return parent.Children;
         }
 

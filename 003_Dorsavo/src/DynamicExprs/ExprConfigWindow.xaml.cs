@@ -179,7 +179,7 @@ namespace Dorsavo.DynamicExprs
         private void ConditionRow_OnInsert(object sender, EventArgs e)
         {
             ExprAddWindow dlg = new ExprAddWindow();
-            if (dlg.ShowDialog((Window)this))
+            if (dlg.ShowDialog(this))
             {
                 int addType = dlg.AddType;
                 ExprGroup exprGroup = new ExprGroup(_exprModel);

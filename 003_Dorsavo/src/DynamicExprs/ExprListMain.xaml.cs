@@ -137,7 +137,7 @@ namespace Dorsavo.DynamicExprs
             _allExprTable.AcceptChanges();
 
             ExprConfigWindow dlg = new ExprConfigWindow(_sysId, (string)ret[1], true, _leftConditionTags, _allExprTable, CustomResults, CustomName, ResultShowItems);
-            if (dlg.ShowDialog((Window)this))
+            if (dlg.ShowDialog(this))
             {                
                 newRow["EXPR_NAME"] = dlg.ExprModel.ExprName;
                 newRow["REMARK"] = dlg.ExprModel.Remark;
@@ -167,7 +167,7 @@ namespace Dorsavo.DynamicExprs
             // The shared table is passed in so the editor can list other expressions as
             // sub-conditions.
             ExprConfigWindow dlg = new ExprConfigWindow(_sysId, (string)selRow["EXPR_ID"], false, _leftConditionTags, _allExprTable, CustomResults, CustomName, ResultShowItems);
-            if (dlg.ShowDialog((Window)this))
+            if (dlg.ShowDialog(this))
             {
                 selRow["EXPR_NAME"] = dlg.ExprModel.ExprName;
                 selRow["REMARK"] = dlg.ExprModel.Remark;

@@ -131,7 +131,7 @@ namespace Dorsavo.DynamicExprs
         {
             if (_exprResult.ResultType == ResultTypes.PythonScript)
             {
-                string script = _exprResult.ResultValue as string;
+                string script = _exprResult.ResultValue;
                 ScriptEditor dlg = new ScriptEditor(script);
                 if (dlg.ShowDialog() == true)
                 {

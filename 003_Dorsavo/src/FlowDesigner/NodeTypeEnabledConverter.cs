@@ -11,7 +11,7 @@ namespace Dorsavo.FlowDesigner {
             int type = value.ToInt32(0);
             return (
                    !((type & (int)FlowNodeType.First) == (int)FlowNodeType.First
-                    || (type & (int)FlowNodeType.Last) == (int)(int)FlowNodeType.Last
+                    || (type & (int)FlowNodeType.Last) == (int)FlowNodeType.Last
                     || (type & (int)FlowNodeType.IsMust) == (int)FlowNodeType.IsMust)
             );
         }

@@ -65,7 +65,7 @@ namespace Dorsavo.Controls.DataGridPrinters
             {
                 // The cast assumes a SolidColorBrush; any other brush type makes this null and the
                 // Color read throws.
-                Color c = (setting.Foreground as SolidColorBrush).Color;
+                Color c = setting.Foreground.Color;
                 if (c == Colors.Red)
                     cmbForeground.SelectedIndex = 1;
                 else if (c == Colors.Yellow)
