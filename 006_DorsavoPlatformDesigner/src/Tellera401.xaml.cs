@@ -858,7 +858,7 @@ namespace Dorsavo.Platform.Designer
                 {
                     TelleraTreeViewItem x = _currentNode;
                     tvSystem.SetSelectedItem(x.ParentItem);
-                    (x.ParentItem as ItemsControl).Items.Remove(x);
+                    x.ParentItem.Items.Remove(x);
                 });
             }
         }
@@ -903,7 +903,7 @@ namespace Dorsavo.Platform.Designer
                 {
                     TelleraTreeViewItem x = _currentNode;
                     tvSystem.SetSelectedItem(x.ParentItem);
-                    (x.ParentItem as ItemsControl).Items.Remove(x);
+                    x.ParentItem.Items.Remove(x);
                 });
             }
         }
@@ -1773,7 +1773,7 @@ namespace Dorsavo.Platform.Designer
         /// <param name="e">事件</param>
         private void tvSystem_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            TelleraTreeViewItem item = tvSystem.SelectedItem as TelleraTreeViewItem;
+            TelleraTreeViewItem item = tvSystem.SelectedItem;
             if (item == null)
             {
                 return;

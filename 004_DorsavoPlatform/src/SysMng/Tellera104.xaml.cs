@@ -110,7 +110,7 @@ namespace Dorsavo.Platform.SysMng
 					}
 				}
 				// 添加事件
-				((TreeView)tvSystem).SelectedItemChanged += new RoutedPropertyChangedEventHandler<object>(tvSystem_SelectedItemChanged);
+				tvSystem.SelectedItemChanged += new RoutedPropertyChangedEventHandler<object>(tvSystem_SelectedItemChanged);
 				if (firstItem != null)
 				{
 					tvSystem.SetSelectedItem(firstItem.TreeId);

@@ -52,7 +52,7 @@ namespace Dorsavo.Platform.SysMng
 			if (item.ParentItem != null)
 			{
 				_parentId = item.ParentItem.TreeId;
-				(item.ParentItem as TreeViewItem).IsExpanded = true;
+				item.ParentItem.IsExpanded = true;
 				tvParentCity.SetSelectedItem(_parentId);
 			}
 

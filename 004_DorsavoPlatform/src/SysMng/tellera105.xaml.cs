@@ -121,7 +121,7 @@ namespace Dorsavo.Platform.SysMng
                             .Where(
                                 Formulas.IsNull(OQL.Property("ENT_TYPE"), 0) == OQL.Constant(selectedItemId)
                                 & OQL.Property("LIC_TYPE") == OQL.Constant(licType)
-                            ) as QueryNode;
+                            );
                     }
                     else
                     {
@@ -129,7 +129,7 @@ namespace Dorsavo.Platform.SysMng
                             .From("SYS_ENTERPRISEINFO")
                             .Where(
                                 Formulas.IsNull(OQL.Property("ENT_TYPE"), 0) == OQL.Constant(selectedItemId)
-                            ) as QueryNode;
+                            );
                     }
                 }
                 else
@@ -143,7 +143,7 @@ namespace Dorsavo.Platform.SysMng
                             .Where(
                                 Formulas.IsNull(OQL.Property("CITY_ID"), 0) == OQL.Constant(selectedItemId)
                                 & OQL.Property("LIC_TYPE") == OQL.Constant(licType)
-                            ) as QueryNode;
+                            );
                     }
                     else
                     {
@@ -151,7 +151,7 @@ namespace Dorsavo.Platform.SysMng
                             .From("SYS_ENTERPRISEINFO")
                             .Where(
                                 Formulas.IsNull(OQL.Property("CITY_ID"), 0) == OQL.Constant(selectedItemId)
-                            ) as QueryNode;
+                            );
                     }
                 }
             }
@@ -159,7 +159,7 @@ namespace Dorsavo.Platform.SysMng
             {
                 args.QueryNode = OQL.Select(OQL.AllProperty("SYS_ENTERPRISEINFO"))
                     .From("SYS_ENTERPRISEINFO")
-                    .Where(OQL.Property("ENT_CODE") == OQL.Constant(LoginUserInfo.Current.EntCode)) as QueryNode;
+                    .Where(OQL.Property("ENT_CODE") == OQL.Constant(LoginUserInfo.Current.EntCode));
             }
             args.PrimaryKey = "ENT_CODE";
             args.OrderStr = "CREATETIME";
@@ -407,7 +407,7 @@ namespace Dorsavo.Platform.SysMng
                 .OrderBy(
                     new OrderByItem("a.CITY_ID", QuerySortType.Desc),
                     new OrderByItem("a.CREATETIME", QuerySortType.Desc)
-                ) as QueryNode
+                )
             );
             this.dgEnterprises.ItemsSource = entTable.DefaultView;
 
@@ -434,7 +434,7 @@ namespace Dorsavo.Platform.SysMng
             {
                 QueryService.ExecuteNonQuery(
                     OQL.Update("SYS_ENTERPRISEINFO", new SetItem(OQL.Property("CITY_ID"), OQL.Constant(newCityId)))
-                    .Where(OQL.Property("ENT_CODE").In(entCodeArr)) as QueryNode
+                    .Where(OQL.Property("ENT_CODE").In(entCodeArr))
                 );
             }, (ee) =>
             {

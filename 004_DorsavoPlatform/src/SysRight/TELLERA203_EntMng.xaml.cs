@@ -897,7 +897,7 @@ namespace Dorsavo.Platform.SysRight
             row["PASSDATE"] = DateTime.Now;
             row["MOBILEPHONE"] = "";
             row["EMAIL"] = "";
-            row["SEX"] = (int)1;
+            row["SEX"] = 1;
             row["ADDRESS"] = "";
             row["HEADPIC_FILENAME"] = "";
         }
@@ -936,7 +936,7 @@ namespace Dorsavo.Platform.SysRight
                 }
                 else
                 {
-                    e.Value = (int)0;
+                    e.Value = 0;
                 }
             }
             else if (string.Compare(e.Column.ColumnName, "ORGAN_ID", true) == 0)
@@ -949,7 +949,7 @@ namespace Dorsavo.Platform.SysRight
                 }
                 else
                 {
-                    e.Value = (int)0;
+                    e.Value = 0;
                 }
             }
             else if (string.Compare(e.Column.ColumnName, "ROLE_ID", true) == 0)
@@ -961,7 +961,7 @@ namespace Dorsavo.Platform.SysRight
                 }
                 else
                 {
-                    e.Value = (int)0;
+                    e.Value = 0;
                 }
             }
             else if (string.Compare(e.Column.ColumnName, "HEADSHIP", true) == 0)
@@ -973,7 +973,7 @@ namespace Dorsavo.Platform.SysRight
                 }
                 else
                 {
-                    e.Value = (int)0;
+                    e.Value = 0;
                 }
             }
             else if (string.Compare(e.Column.ColumnName, "STATE", true) == 0)
@@ -982,11 +982,11 @@ namespace Dorsavo.Platform.SysRight
                 // the export, which writes "正常" or "禁止登录".
                 if (DbValueConvert.ToString(e.Value) == "正常")
                 {
-                    e.Value = (int)0;
+                    e.Value = 0;
                 }
                 else
                 {
-                    e.Value = (int)1;
+                    e.Value = 1;
                 }
             }
             else if (e.Column.DataType == typeof(Boolean))

@@ -317,7 +317,7 @@ namespace Dorsavo.Platform.SysRight
             }, e1 =>
             {
                 //删除数据行.
-                ((DynamicEntity)dataItem).DataRow.Delete();
+                dataItem.DataRow.Delete();
                 _treeModel.DataTable.AcceptChanges();
                 // The selection moves to the parent before the node is removed, so it never points
                 // at a node that no longer exists. A top-level department is removed from the root.
@@ -543,7 +543,7 @@ namespace Dorsavo.Platform.SysRight
         {
             // Missing or null column values read back as 0 or as an empty string, so the getters
             // never return null.
-            get { return ((object)this["ORGAN_ID"]).ToInt64(0); }
+            get { return this["ORGAN_ID"].ToInt64(0); }
             set { this["ORGAN_ID"] = value; }
         }
 
@@ -552,7 +552,7 @@ namespace Dorsavo.Platform.SysRight
         /// </summary>
         public string ENT_CODE
         {
-            get { return ((object)this["ENT_CODE"]).ToString(""); }
+            get { return this["ENT_CODE"].ToString(""); }
             set { this["ENT_CODE"] = value; }
         }
 
@@ -561,7 +561,7 @@ namespace Dorsavo.Platform.SysRight
         /// </summary>
         public string ORGAN_CODE
         {
-            get { return ((object)this["ORGAN_CODE"]).ToString(""); }
+            get { return this["ORGAN_CODE"].ToString(""); }
             set { this["ORGAN_CODE"] = value; }
         }
 
@@ -570,7 +570,7 @@ namespace Dorsavo.Platform.SysRight
         /// </summary>
         public string ORGAN_NAME
         {
-            get { return ((object)this["ORGAN_NAME"]).ToString(""); }
+            get { return this["ORGAN_NAME"].ToString(""); }
             set { this["ORGAN_NAME"] = value; }
         }
 
@@ -579,7 +579,7 @@ namespace Dorsavo.Platform.SysRight
         /// </summary>
         public int ORGAN_TYPE
         {
-            get { return ((object)this["ORGAN_TYPE"]).ToInt32(0); }
+            get { return this["ORGAN_TYPE"].ToInt32(0); }
             set { this["ORGAN_TYPE"] = value; }
         }
 
@@ -588,7 +588,7 @@ namespace Dorsavo.Platform.SysRight
         /// </summary>
         public string ORGAN_MAN
         {
-            get { return ((object)this["ORGAN_MAN"]).ToString(""); }
+            get { return this["ORGAN_MAN"].ToString(""); }
             set { this["ORGAN_MAN"] = value; }
         }
 
@@ -597,7 +597,7 @@ namespace Dorsavo.Platform.SysRight
         /// </summary>
         public string ORGAN_PHONE
         {
-            get { return ((object)this["ORGAN_PHONE"]).ToString(""); }
+            get { return this["ORGAN_PHONE"].ToString(""); }
             set { this["ORGAN_PHONE"] = value; }
         }
 
@@ -606,7 +606,7 @@ namespace Dorsavo.Platform.SysRight
         /// </summary>
         public string ORGAN_ADDR
         {
-            get { return ((object)this["ORGAN_ADDR"]).ToString(""); }
+            get { return this["ORGAN_ADDR"].ToString(""); }
             set { this["ORGAN_ADDR"] = value; }
         }
 
@@ -615,7 +615,7 @@ namespace Dorsavo.Platform.SysRight
         /// </summary>
         public long CITY_ID
         {
-            get { return ((object)this["CITY_ID"]).ToInt64(0); }
+            get { return this["CITY_ID"].ToInt64(0); }
             set { this["CITY_ID"] = value; }
         }
 
@@ -624,7 +624,7 @@ namespace Dorsavo.Platform.SysRight
         /// </summary>
         public string ORGAN_DESC
         {
-            get { return ((object)this["ORGAN_DESC"]).ToString(""); }
+            get { return this["ORGAN_DESC"].ToString(""); }
             set { this["ORGAN_DESC"] = value; }
         }
     }

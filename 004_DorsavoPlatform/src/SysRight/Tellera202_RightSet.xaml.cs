@@ -977,7 +977,7 @@ namespace Dorsavo.Platform.SysRight
                 return;
             }
 
-            var nodeData = (tvDataTree.SelectedItem as TelleraTreeViewItem).Tag as DataRightData;
+            var nodeData = tvDataTree.SelectedItem.Tag as DataRightData;
             for (int i = 0; i < nodeData.Rights.Length; i++)
             {
                 bool ok = (nodeData.Rights[i] == '1');

@@ -83,7 +83,7 @@ namespace Dorsavo.Platform.SysRight
             // empty.
             if (selectedRoleItem != null)
             {
-                ((TreeViewItem)selectedRoleItem).IsExpanded = true;
+                selectedRoleItem.IsExpanded = true;
                 tvRoleTree.SetSelectedItem(this._roleId.ToString());
             }
         }

@@ -28,7 +28,7 @@ namespace Dorsavo.Platform.SysRight
             // DataTables, so the name and key set here must match the database table.
             var sql = OQL.Select(OQL.AllProperty("SYS_USERSTATION")).From("SYS_USERSTATION")
                 .Where(OQL.Property("USER_ID") == OQL.Constant(UserId));
-            _operStationTable = (TelleraDataTable)QueryService.ExecuteSelect(sql);
+            _operStationTable = QueryService.ExecuteSelect(sql);
             _operStationTable.TableName = "SYS_USERSTATION";
             // INTERNAL_ID is the key used to find rows on save and to compute the next detail key
             // when adding.

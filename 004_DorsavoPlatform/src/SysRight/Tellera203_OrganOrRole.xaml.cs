@@ -60,7 +60,7 @@ namespace Dorsavo.Platform.SysRight
             var sql = OQL.Select("USER_ID", "USER_NAME", "ORGAN_ID", "ROLE_ID")
                 .From("SYS_USER")
                 .Where(OQL.Property("USER_ID").In(userIds));
-            this._operTable = (TelleraDataTable)QueryService.ExecuteSelect(sql);
+            this._operTable = QueryService.ExecuteSelect(sql);
             this._operTable.TableName = "SYS_USER";
             // USER_ID is the key used to match these rows when the changes are written back.
             this._operTable.SetPrimaryKey(new string[] { "USER_ID" });

@@ -145,15 +145,15 @@ namespace Dorsavo.Platform.Designer.HomeModule {
                             Dorsavo.Query.OQL.Property("PUB_STATE")}), "SYS_BULLETININFO");
             Dorsavo.Query.QueryNode queryNode;
             if ((this.cmbFilterMy.SelectedIndex == 1)) {
-                queryNode = Dorsavo.Query.QueryNodeExtend.Where(nodeFrom, ((Dorsavo.Query.QueryProperty)(Dorsavo.Query.OQL.Property("USER_ID")) == Dorsavo.Query.OQL.Constant(Dorsavo.Common.LoginUserInfo.Current.UserId)) 
-                                & ((Dorsavo.Query.QueryProperty)(Dorsavo.Query.OQL.Property("EXPIRE_CANVIEW")) == Dorsavo.Query.OQL.Constant(1)));
+                queryNode = Dorsavo.Query.QueryNodeExtend.Where(nodeFrom, (Dorsavo.Query.OQL.Property("USER_ID") == Dorsavo.Query.OQL.Constant(Dorsavo.Common.LoginUserInfo.Current.UserId)) 
+                                & (Dorsavo.Query.OQL.Property("EXPIRE_CANVIEW") == Dorsavo.Query.OQL.Constant(1)));
             }
             else if ((this.cmbFilterMy.SelectedIndex == 2)) {
-                queryNode = Dorsavo.Query.QueryNodeExtend.Where(nodeFrom, ((Dorsavo.Query.QueryProperty)(Dorsavo.Query.OQL.Property("USER_ID")) == Dorsavo.Query.OQL.Constant(Dorsavo.Common.LoginUserInfo.Current.UserId)) 
-                                & ((Dorsavo.Query.QueryProperty)(Dorsavo.Query.OQL.Property("EXPIRE_CANVIEW")) == Dorsavo.Query.OQL.Constant(0)));
+                queryNode = Dorsavo.Query.QueryNodeExtend.Where(nodeFrom, (Dorsavo.Query.OQL.Property("USER_ID") == Dorsavo.Query.OQL.Constant(Dorsavo.Common.LoginUserInfo.Current.UserId)) 
+                                & (Dorsavo.Query.OQL.Property("EXPIRE_CANVIEW") == Dorsavo.Query.OQL.Constant(0)));
             }
             else {
-                queryNode = Dorsavo.Query.QueryNodeExtend.Where(nodeFrom, ((Dorsavo.Query.QueryProperty)(Dorsavo.Query.OQL.Property("USER_ID")) == Dorsavo.Query.OQL.Constant(Dorsavo.Common.LoginUserInfo.Current.UserId)));
+                queryNode = Dorsavo.Query.QueryNodeExtend.Where(nodeFrom, (Dorsavo.Query.OQL.Property("USER_ID") == Dorsavo.Query.OQL.Constant(Dorsavo.Common.LoginUserInfo.Current.UserId)));
             }
 
             try {

@@ -125,7 +125,7 @@ namespace Dorsavo.Platform.Designer.HomeModule
                 .Where(OQL.Property("ENT_CODE") == OQL.Constant(LoginUserInfo.Current.EntCode) & OQL.Property("STATE")==OQL.Constant(0));
             _userTable = QueryService.ExecuteSelect(query);
             ShowUserTree(tvAccepter.Items); //递归增加人员树节点
-            ((tvAccepter.Items[0] as TelleraTreeViewItem) as TreeViewItem).IsExpanded = true;
+            (tvAccepter.Items[0] as TelleraTreeViewItem).IsExpanded = true;
             SetHasCheckBox(tvAccepter.Items, true);
             // Removing the handler before adding it keeps a repeated tree build from subscribing
             // it twice.
