@@ -896,7 +896,7 @@ namespace Dorsavo.Utils
 
 			for (int i = 0; i < sourceChars.Length; i++)
 			{
-				if (sourceChars[i] == (char)' ')
+				if (sourceChars[i] == ' ')
 				{
 					// A space maps to the ideographic space 12288, not to the general offset.
 					sourceChars[i] = (char)12288;
