@@ -12,11 +12,11 @@ namespace Dorsavo.Tests.Entry
         [Fact]
         public void TheBuildLaysOutARunnableClientFolder()
         {
-            // tests/Dorsavo.Tests/bin/<configuration>/net48 -> 002_DorsavoClient/bin/<configuration>/net48
+            // tests/Dorsavo.Tests/bin/<configuration>/net48 -> Dorsavo.Client.Entry/bin/<configuration>/net48
             DirectoryInfo testDir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             string configuration = testDir.Parent.Name;
             string root = testDir.Parent.Parent.Parent.Parent.Parent.FullName;
-            string client = Path.Combine(root, "002_DorsavoClient", "bin", configuration, "net48");
+            string client = Path.Combine(root, "Dorsavo.Client.Entry", "bin", configuration, "net48");
 
             var settings = XDocument.Load(Path.Combine(client, "Dorsavo.Client.Entry.config")).Descendants("add")
                 .ToDictionary(e => (string)e.Attribute("key"), e => (string)e.Attribute("value"));
@@ -31,7 +31,7 @@ namespace Dorsavo.Tests.Entry
                 Assert.True(File.Exists(Path.Combine(client, "Business", plugin + ".dll")), plugin);
             }
 
-            // the restarter that an upgrade writes out is the one 012 builds, and it lies beside the exe too
+            // the restarter that an upgrade writes out is the one Dorsavo.Client.Restart builds, and it lies beside the exe too
             Assembly entry = Assembly.LoadFrom(Path.Combine(client, "Dorsavo.Client.Entry.exe"));
             PropertyInfo restarter = entry.GetType("Dorsavo.Client.Entry.Properties.Resources")
                 .GetProperty("Dorsavo_Client_Restart", BindingFlags.Static | BindingFlags.NonPublic);

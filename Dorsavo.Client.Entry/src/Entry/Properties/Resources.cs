@@ -5,7 +5,7 @@ namespace Dorsavo.Client.Entry.Properties
 {
     /// <summary>
     /// The resources embedded in the program: its logo and the restarter exe (Dorsavo.Client.Restart.exe,
-    /// built by 012_DorsavoClientRestar) that an upgrade writes out and starts.
+    /// built by Dorsavo.Client.Restart) that an upgrade writes out and starts.
     /// </summary>
     internal static class Resources
     {
