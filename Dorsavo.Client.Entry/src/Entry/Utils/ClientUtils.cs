@@ -254,8 +254,6 @@ namespace Dorsavo.Client.Entry.Utils
 
         public static void RefreshIESettings()
         {
-            WindowInteropHelper winHelper = new WindowInteropHelper(App.MainForm);
-            IntPtr handle = winHelper.Handle;
             // When no agent is used the proxy string stays empty.
             string strProxy = string.Empty;
             if (AppConfig.UseAgent)

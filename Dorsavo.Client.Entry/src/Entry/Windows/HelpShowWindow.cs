@@ -6,7 +6,6 @@ using System.Windows.Media.Animation;
 using Dorsavo.Utils;
 using Dorsavo.Windows;
 using Dorsavo.Controls;
-using System.Windows.Forms;
 
 namespace Dorsavo.Client.Entry.Windows
 {
