@@ -83,7 +83,7 @@ namespace Dorsavo.DataSource
             foreach (var item in table.PrimaryKey)
             {
                 // A DBNull key value becomes OQL.Null rather than a typed constant.
-                ConstantQueryProperty p = GetKeyValue(item, row);
+                ConstantQueryProperty p = GetValue(item, row, KeyVersion(row));
                 QueryCondition keyCondition = new QueryCondition(OQL.Property(item.ColumnName), p, CompareOperator.Equal);
                 if (c != null)
                 {
@@ -130,7 +130,7 @@ namespace Dorsavo.DataSource
             {
                 // Each parameter takes the row's original value when one exists, so a key edited
                 // in memory is matched by its original value.
-                PList.Add(new Parameter(item.ColumnName, row.HasVersion(DataRowVersion.Original) ? row[item, DataRowVersion.Original] : row[item]));
+                PList.Add(GetParameter(item, row, KeyVersion(row)));
             }
             return PList.ToArray();
         }
@@ -547,35 +547,34 @@ namespace Dorsavo.DataSource
 
         #region Utils-GetParameter/GetValue
 
-        private static Parameter GetParameter(DataColumn col, DataRow row)
+        private static Parameter GetParameter(DataColumn col, DataRow row, DataRowVersion version = DataRowVersion.Default)
         {
-            // Uses the row's current value and may pass DBNull.Value unchanged.
-            return new Parameter(col.ColumnName, row[col]);
+            // Uses the row's value of that version (its current one by default) and may pass
+            // DBNull.Value unchanged.
+            return new Parameter(col.ColumnName, row[col, version]);
         }
 
         /// <summary>
         /// The constant's database type comes from the column's .NET type, not from the value.
         /// </summary>
-        private static ConstantQueryProperty GetValue(DataColumn col, DataRow row)
+        private static ConstantQueryProperty GetValue(DataColumn col, DataRow row, DataRowVersion version = DataRowVersion.Default)
         {
             ConstantQueryProperty result = OQL.Null;
-            if (row[col] != DBNull.Value)
+            if (row[col, version] != DBNull.Value)
             {
                 GeneralDbType dbType = SystemTypeConvert.ToGeneralDbType(col.DataType);
-                result = OQL.Constant(row[col], dbType);
+                result = OQL.Constant(row[col, version], dbType);
             }
             return result;
         }
 
-        private static ConstantQueryProperty GetKeyValue(DataColumn col, DataRow row)
+        /// <summary>
+        /// A key is matched by its saved value: the original one when the row has it, so a key
+        /// edited in memory and a deleted row are still found.
+        /// </summary>
+        private static DataRowVersion KeyVersion(DataRow row)
         {
-            object value = row.HasVersion(DataRowVersion.Original) ? row[col, DataRowVersion.Original] : row[col];
-            ConstantQueryProperty result = OQL.Null;
-            if (value != DBNull.Value)
-            {
-                result = OQL.Constant(value, SystemTypeConvert.ToGeneralDbType(col.DataType));
-            }
-            return result;
+            return row.HasVersion(DataRowVersion.Original) ? DataRowVersion.Original : DataRowVersion.Default;
         }
 
         #endregion
