@@ -268,21 +268,11 @@ namespace Dorsavo.DataEntity
 
             String typeName = GetTypeName(baseType.Name, columns);
 
-            // This read also takes the lock. After a miss, the lookup is repeated under the
-            // lock so that two threads never emit the same type name twice.
-            Type objType;
+            // The lookup and the build both run under the lock, so two threads never emit the
+            // same type name twice.
             lock (_lockObject)
             {
-                objType = TryGetObjectType(typeName);
-            }
-            if (objType != null)
-            {
-                return objType;
-            }
-
-            lock (_lockObject)
-            {
-                objType = TryGetObjectType(typeName);
+                Type objType = TryGetObjectType(typeName);
                 if (null != objType)
                 {
                     return objType;
