@@ -1094,16 +1094,21 @@ namespace Dorsavo.Controls
         private static int GetDataRowCount(DataView source)
         {
             int count = 0;
-            // A row counts when its LocalTag is null or true; any other tag value leaves it out.
             foreach (DataRowView rowView in source)
             {
-                var firstRow = rowView.Row as DataEntity.TelleraDataRow;
-                if (firstRow.LocalTag == null)
-                    count++;
-                else if (firstRow.LocalTag is bool b && b)
+                if (IsRowPrinted(rowView))
                     count++;
             }
             return count;
+        }
+
+        /// <summary>
+        /// A row is printed when its LocalTag is null or true; any other tag value leaves it out.
+        /// </summary>
+        private static bool IsRowPrinted(DataRowView rowView)
+        {
+            var firstRow = rowView.Row as DataEntity.TelleraDataRow;
+            return firstRow.LocalTag == null || (firstRow.LocalTag is bool b && b);
         }
         /// <summary>
         /// 组织当前页面Grid。
@@ -1366,9 +1371,8 @@ namespace Dorsavo.Controls
                     if (row.Tag is bool b && !b)
                         continue;
                 }
-                // Same rule as GetDataRowCount: a LocalTag other than null or true leaves the row out.
-                var tagRow = rowView.Row as DataEntity.TelleraDataRow;
-                if (tagRow != null && tagRow.LocalTag != null && !(tagRow.LocalTag is bool kept && kept))
+                // The rows GetDataRowCount counts are the ones printed.
+                if (!IsRowPrinted(rowView))
                     continue;
                 // Skips rows already printed on earlier pages. pageRows counts every row that
                 // passed the tag filter, and _totalRowNum is how many rows were printed before
