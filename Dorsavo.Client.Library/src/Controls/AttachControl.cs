@@ -763,8 +763,7 @@ namespace Dorsavo.Controls
                 rowView["ATTACHNAME"] = "拍照图片";
             }
             rowView["FILETYPE"] = (int)TelleraFileFormat.Jpg;
-            if (DbValueConvert.IsNullOrDbNullOrStrEmpty(rowView["FILENAME"]) ||
-                !string.Equals(Path.GetExtension(DbValueConvert.ToString(rowView["FILENAME"], "")), ".jpg", StringComparison.OrdinalIgnoreCase))
+            if (DbValueConvert.IsNullOrDbNullOrStrEmpty(rowView["FILENAME"]) || !HasFileExtension(rowView, ".jpg"))
             {
 				// A new server path has the form "{FtpTargetName}\{NewUsableDir}\{32 hex
 				// digits}.jpg". A replaced capture keeps an existing .jpg FILENAME, so the upload
@@ -801,6 +800,15 @@ namespace Dorsavo.Controls
                 }
             }
         }
+
+		/// <summary>
+		/// Whether the row's server path FILENAME ends in the given extension; a file of another
+		/// type gets a new server path.
+		/// </summary>
+		private static bool HasFileExtension(DataRowView rowView, string extension)
+		{
+			return string.Equals(Path.GetExtension(DbValueConvert.ToString(rowView["FILENAME"], "")), extension, StringComparison.OrdinalIgnoreCase);
+		}
 
 		private void GenerateSmallImage(DataRowView rowView, TagImgInfo tag, bool isImage)
 		{
@@ -1018,8 +1026,7 @@ namespace Dorsavo.Controls
 				rowView["FILETYPE"] = (int)format;
 				// FILENAME is generated when it is empty or its extension differs, so replacing a
 				// file of the same type keeps the server path and the upload overwrites that file.
-				if (DbValueConvert.IsNullOrDbNullOrStrEmpty(rowView["FILENAME"]) ||
-					!string.Equals(Path.GetExtension(DbValueConvert.ToString(rowView["FILENAME"], "")), Path.GetExtension(strFile), StringComparison.OrdinalIgnoreCase))
+				if (DbValueConvert.IsNullOrDbNullOrStrEmpty(rowView["FILENAME"]) || !HasFileExtension(rowView, Path.GetExtension(strFile)))
 				{
 					string filePath = Guid.NewGuid().ToString("N") + Path.GetExtension(strFile);
 					filePath = string.Format("{0}\\{1}\\{2}", FtpTargetName, NewUsableDir, filePath);
@@ -1247,7 +1254,7 @@ namespace Dorsavo.Controls
                 {
                     rowView["ATTACHNAME"] = StringUtils.GetFileName(strFile);
                 }
-                if (flag == 1 || !string.Equals(Path.GetExtension(DbValueConvert.ToString(rowView["FILENAME"], "")), Path.GetExtension(strFile), StringComparison.OrdinalIgnoreCase))
+                if (flag == 1 || !HasFileExtension(rowView, Path.GetExtension(strFile)))
                 {
 					string filePath = Guid.NewGuid().ToString("N") + Path.GetExtension(strFile);
 					filePath = string.Format("{0}\\{1}\\{2}", FtpTargetName, NewUsableDir, filePath);
@@ -1390,8 +1397,6 @@ namespace Dorsavo.Controls
 			// ImgContent as well as the tag makes sure the full file is fetched.
 			if (tag == null || tag.ImgContent == null)
 			{
-				try
-				{
 				string strFilePath = DbValueConvert.ToString(rowView["FILENAME"], "");
 				byte[] attachContent;
 				if (!IsOnlySelectImage)
@@ -1410,12 +1415,6 @@ namespace Dorsavo.Controls
 					row.LocalTag = tag = new TagImgInfo();
 				}
 				tag.ImgContent = attachContent;
-				}
-				catch (Exception ex)
-				{
-					WpfCtrlUtils.ShowWarning(this, ex.Message);
-					return;
-				}
 			}
 
 			if (IsOnlySelectImage)
