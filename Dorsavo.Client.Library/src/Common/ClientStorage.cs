@@ -14,6 +14,17 @@ namespace Dorsavo.Common
         private static string StorageFile;
         private static DataTable StorageTable;
 
+        static ClientStorage()
+        {
+            StorageTable = new DataTable("CLIENT_STORAGE");
+            StorageTable.Columns.Add("USER_ID", typeof(string));
+            StorageTable.Columns.Add("OPTION_NAME", typeof(string));
+            StorageTable.Columns.Add("OPTION_VALUE", typeof(string));
+            StorageTable.PrimaryKey = new DataColumn[] { StorageTable.Columns["USER_ID"], StorageTable.Columns["OPTION_NAME"] };
+            StorageFile = StringUtils.PathCombine(ClientEntry.StartDir, "ClientStorage.dat");
+            ReadFromFile();
+        }
+
         private static void ReadFromFile()
         {
             if (File.Exists(StorageFile))
