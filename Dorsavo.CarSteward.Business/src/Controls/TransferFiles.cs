@@ -107,7 +107,6 @@ namespace Dorsavo.CarSteward.Controls
 
         internal void TransferCompleted(TransferFileInfo fileInfo)
         {
-            DecTransfingCount();
             //如果需要开始下一任务
             _page.Dispatcher.BeginInvoke(new Action(() =>
             {
