@@ -80,7 +80,6 @@ namespace Dorsavo.Business
 
             // 设置数据源
             grdData.DataContext = _dataRow;
-            DataEntities.Add(_dataRow);
         }
 
         /// <summary>
