@@ -384,7 +384,7 @@ namespace Dorsavo.Business
                         }
 
                         string title = GetTitleValue(col, cellIndex);
-                        sw.Write(title);
+                        sw.Write(ToCsvField(title));
                     }
 
                     // The line break after the title is written only when rows follow. Rows are
@@ -420,9 +420,8 @@ namespace Dorsavo.Business
                             }
 
                             object value = GetFieldValue(col, DataTable.Rows[i], cellIndex);
-                            // Values are written as their text form, unquoted. DBNull writes as
-                            // empty text.
-                            sw.Write(value);
+                            // Values are written as their text form. DBNull writes as empty text.
+                            sw.Write(ToCsvField(value));
                         }
 
                         // Stops after exportCount rows. For a count of 3, rows 0 to 2 are written.
@@ -435,6 +434,17 @@ namespace Dorsavo.Business
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// A field holding the separator, a quote or a line break is quoted, with its quotes
+        /// doubled, so that it stays one field; any other field is written as it is.
+        /// </summary>
+        private string ToCsvField(object value)
+        {
+            string text = Convert.ToString(value);
+            if (text.IndexOfAny(new char[] { CsvSeparator, '"', '\r', '\n' }) < 0) return text;
+            return "\"" + text.Replace("\"", "\"\"") + "\"";
         }
 
         /// <summary>

@@ -90,6 +90,19 @@ namespace Dorsavo.Tests.ClientLibrary
         }
 
         [Fact]
+        public void CsvExportQuotesAFieldThatHoldsTheSeparatorOrAQuote()
+        {
+            var source = NewTable(typeof(int));
+            source.Rows.Add("M8;M10", 3, true, new DateTime(2024, 1, 2));
+            source.Rows.Add("6\" nail", 4, false, new DateTime(2024, 1, 2));
+            string path = Export(source, "quoted.csv", ExportFileType.CSV);
+
+            string[] lines = File.ReadAllLines(path, new DataTableExporter(source).CsvEncoding);
+            Assert.StartsWith("\"M8;M10\";3;", lines[1]);
+            Assert.StartsWith("\"6\"\" nail\";4;", lines[2]);
+        }
+
+        [Fact]
         public void SheetWithOnlyTheTitleRowIsRefused()
         {
             string path = Export(NewTable(typeof(int)), "empty.xls", ExportFileType.Excel);
