@@ -580,7 +580,8 @@ namespace Dorsavo.Serializers
             var collection = ReflectUtils.GetPropertyValue(pObject, pProperty) as IList;
             if (collection == null)
             {
-                collection = (IList)Activator.CreateInstance(pProperty.PropertyType);
+                // An array has no parameterless constructor; it starts empty and grows by item.
+                collection = pProperty.PropertyType.IsArray ? Array.CreateInstance(pProperty.PropertyType.GetElementType(), 0) : (IList)Activator.CreateInstance(pProperty.PropertyType);
                 ReflectUtils.SetPropertyValue(pObject, pProperty, collection);
             }
             var listElementName = pXmlReader.Name;
@@ -609,7 +610,17 @@ namespace Dorsavo.Serializers
                         }
                         var item = Activator.CreateInstance(itemType);
                         this.ReadElement(itemType, item, templementName, pXmlReader);
-                        collection.Add(item);
+                        if (collection is Array array)
+                        {
+                            Array grown = Array.CreateInstance(array.GetType().GetElementType(), array.Length + 1);
+                            array.CopyTo(grown, 0);
+                            grown.SetValue(item, array.Length);
+                            ReflectUtils.SetPropertyValue(pObject, pProperty, collection = grown);
+                        }
+                        else
+                        {
+                            collection.Add(item);
+                        }
 
                         break;
                     case XmlNodeType.EndElement:
@@ -750,6 +761,7 @@ namespace Dorsavo.Serializers
 
         private static Type GetListArgumentType(Type pType)
         {
+            if (pType.IsArray) return pType.GetElementType();
             while (pType != typeof(object) && !pType.IsGenericType)
             {
                 pType = pType.BaseType;

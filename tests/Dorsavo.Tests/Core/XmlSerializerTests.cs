@@ -22,6 +22,7 @@ namespace Dorsavo.Tests.Core
             public int Timeout { get; set; }
             public bool AutoLogin { get; set; }
             public List<ServerItem> Servers { get; set; }
+            public ServerItem[] Backups { get; set; }
             public string[] Tags { get; set; }
             [XmlIgnore]
             public string Password { get; set; }
@@ -39,7 +40,8 @@ namespace Dorsavo.Tests.Core
                 {
                     new ServerItem { Host = "127.0.0.1", Port = 8001 },
                     new ServerItem { Host = "localhost", Port = 8002 }
-                }
+                },
+                Backups = new[] { new ServerItem { Host = "backup", Port = 8003 }, new ServerItem { Host = "backup", Port = 8004 } }
             };
         }
 
@@ -59,6 +61,7 @@ namespace Dorsavo.Tests.Core
             Assert.True(back.AutoLogin);
             Assert.Null(back.Password);
             Assert.Equal(new[] { "127.0.0.1:8001", "localhost:8002" }, back.Servers.Select(s => s.Host + ":" + s.Port));
+            Assert.Equal(new[] { "backup:8003", "backup:8004" }, back.Backups.Select(s => s.Host + ":" + s.Port));
         }
 
         [Fact]
