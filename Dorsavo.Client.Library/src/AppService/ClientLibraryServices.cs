@@ -24,11 +24,11 @@ namespace Dorsavo.AppService
             return _connector.Invoke<T>(string.Empty, "ClientLibraryServices", methodName, argumentTypes, arguments);
         }
 
-        public static int DataGridPrinter_WriteToDatabase(string gridId, string userId, byte[] value)
+        public static int DataGridPrinter_WriteToDatabase(string gridId, string userId, bool isDefault, byte[] value)
         {
             return Invoke<int>("DataGridPrinter_WriteToDatabase",
-                new string[] { "System.String", "System.String", typeof(byte[]).FullName },
-                new object[] { gridId, userId, value });
+                new string[] { "System.String", "System.String", "System.Boolean", typeof(byte[]).FullName },
+                new object[] { gridId, userId, isDefault, value });
         }
 
         public static byte[] DataGridPrinter_ReadFromDatabase(string gridId, string userId, bool isDefault)

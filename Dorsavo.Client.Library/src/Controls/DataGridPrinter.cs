@@ -769,7 +769,7 @@ namespace Dorsavo.Controls
             }
 
             // Stored per logged-in user. Success means the service returned more than zero.
-            return ClientLibraryServices.DataGridPrinter_WriteToDatabase(id, Common.LoginUserInfo.Current.UserId, buf) > 0;
+            return ClientLibraryServices.DataGridPrinter_WriteToDatabase(id, Common.LoginUserInfo.Current.UserId, isDefault, buf) > 0;
         }
         /// <summary>
         /// 从流读取打印设置。
