@@ -212,13 +212,12 @@ namespace Dorsavo.Controls.DataGridPrinters
 
             var w = DataGridPrinter.MMToXPixel(this.edtPageSizeWidth.AsDouble);
             var h = DataGridPrinter.MMToYPixel(this.edtPageSizeHeight.AsDouble);
-            var size = new Size(w, h);
-            if (size.Width <= 0 || size.Height <= 0)
+            if (w <= 0 || h <= 0)
             {
                 ShowWarning("页面大小不能小于 0，请重新输入！", "", MessageBoxButton.OK);
                 return false;
             }
-            _printer.PageSize = size;
+            _printer.PageSize = new Size(w, h);
 
             if (!string.IsNullOrWhiteSpace(this.edtPageMargin.Text))
             {
@@ -231,8 +230,8 @@ namespace Dorsavo.Controls.DataGridPrinters
 
             // Relies on a selected font item; PageLoaded sets index 0 first.
             _printer.FontFamily = new FontFamily(((TextValueItem<string>)this.cmbFontFamily.SelectedItem).Value);
-            // The size box is editable, and Double.Parse throws unless its text is a number.
-            _printer.FontSize = Double.Parse(this.cmbFontSize.Text);
+            // The size box is editable; text that is not a number keeps the current size.
+            if (Double.TryParse(this.cmbFontSize.Text, out double fontSize)) _printer.FontSize = fontSize;
 
             if (!string.IsNullOrWhiteSpace(this.edtTitleHeight.Text))
             {

@@ -106,9 +106,9 @@ namespace Dorsavo.Controls.DataGridPrinters
             else
                 setting.FontFamily = null;
 
-            //字体大小
+            //字体大小 (text that is not a number keeps the current size)
             if (!string.IsNullOrWhiteSpace(cmbFontSize.Text))
-                setting.FontSize = double.Parse(cmbFontSize.Text);
+                setting.FontSize = double.TryParse(cmbFontSize.Text, out double fontSize) ? fontSize : setting.FontSize;
             else
                 setting.FontSize = 0;
 
