@@ -472,9 +472,9 @@ namespace Dorsavo.HotService
             // Time and attributes are applied only after the stream is closed. Writing through the
             // open stream would otherwise change the last write time again.
             FileInfo fileInfo = new FileInfo(localFilePath);
-            fileInfo.LastWriteTime = fileTime;
-            // When the server reports the file as missing, the file is left empty, its time is set
-            // to DateTime.MinValue and its attributes to 0.
+            // When the server reports the file as missing, the file is left empty with its own
+            // time, as DateTime.MinValue is no file time, and its attributes are set to 0.
+            if (fileTime != DateTime.MinValue) fileInfo.LastWriteTime = fileTime;
             fileInfo.Attributes = fileAttr;
         }
 
