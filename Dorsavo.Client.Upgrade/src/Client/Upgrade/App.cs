@@ -8,13 +8,15 @@ namespace Dorsavo.Client.Upgrade {
     /// App.xaml 的交互逻辑
     /// </summary>
     public partial class App : Application {
+        private static Mutex _mutex;    //held while the updater runs, so a second start finds it
+
         public App()
             : base() {
             this.ShutdownMode = ShutdownMode.OnMainWindowClose;
         }
         protected override void OnStartup(StartupEventArgs e) {
             bool bIsNew = false;
-            Mutex mutex = new Mutex(true, "Dorsavo.Client.Upgrade", out bIsNew);
+            _mutex = new Mutex(true, "Dorsavo.Client.Upgrade", out bIsNew);
             try {
                 if (bIsNew) {
                     this.StartupUri = new Uri("MainWindow.xaml", UriKind.Relative);
