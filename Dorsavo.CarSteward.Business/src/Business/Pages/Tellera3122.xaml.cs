@@ -90,6 +90,10 @@ namespace Dorsavo.CarSteward.Business.Pages
             }, ee =>
             {
                 DataTable dt = ee.Result as DataTable;
+                // Stored only after results arrive, and before SelectedIndex below raises the
+                // drill-down that reads them.
+                _beginTime = beginTime;
+                _endTime = endTime;
                 lbStatList.ItemsSource = dt.DefaultView;
                 if (dt.Rows.Count > 0)
                 {
@@ -100,11 +104,6 @@ namespace Dorsavo.CarSteward.Business.Pages
                     dgOrganList.ItemsSource = null;
                     dgCarList.ItemsSource = null;
                 }
-
-                // Stored only after results arrive. Setting SelectedIndex above raises the
-                // drill-down before this point, but that drill-down runs asynchronously.
-                _beginTime = beginTime;
-                _endTime = endTime;
             }, null);
         }
 
