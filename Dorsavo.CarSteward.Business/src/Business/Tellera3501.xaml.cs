@@ -428,7 +428,7 @@ namespace Dorsavo.CarSteward.Business
             FileRemoteInfo curr = this.lvFileList.SelectedItem as FileRemoteInfo;
 
             //选择目标目录
-            Tellera3501_Move win = new Tellera3501_Move(Path.GetDirectoryName(curr.Name), curr.IsDir);
+            Tellera3501_Move win = new Tellera3501_Move(Path.GetDirectoryName(curr.Name), curr.IsDir, curr.Name);
             bool finished = win.ShowDialog() == true;
             if (finished)
             {

@@ -16,11 +16,13 @@ namespace Dorsavo.CarSteward.Business {
     public partial class Tellera3501_Move : DialogWindow {
         string _currParentDir;  //要移动的文件/目录的当前存储路径
         bool _isDir;            //是否移动一个目录
+        string _currName;       //要移动的文件/目录
 
-        internal Tellera3501_Move(string currParentDir, bool isDir) {
+        internal Tellera3501_Move(string currParentDir, bool isDir, string currName) {
             InitializeComponent();
             _currParentDir = currParentDir;
             _isDir = isDir;
+            _currName = currName;
 
             //新建子目录
             TelleraButton btnAddSubDir = base.AddBottomButton("新建子目录", TelleraIconType.FolderYellowOptions);
@@ -117,7 +119,7 @@ namespace Dorsavo.CarSteward.Business {
         private bool IsCurrentSubDir() {
             TelleraTreeViewItem tmp = tvFolderTree.SelectedItem;
             while (tmp != null) {
-                if (tmp.TreeId == _currParentDir) return true;
+                if (tmp.TreeId == _currName) return true;
                 tmp = tmp.ParentItem;
             }
             return false;
