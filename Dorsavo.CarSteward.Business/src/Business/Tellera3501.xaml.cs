@@ -342,7 +342,8 @@ namespace Dorsavo.CarSteward.Business
                 // The selected tree folder prefix is removed from the server path and the
                 // remainder is placed under the chosen local folder. For example, with svrRootDir
                 // "\a", name "\a\b\f.txt" and local folder "D:\dl", the result is "D:\dl\b\f.txt".
-                string localFilePath = StringUtils.PathCombine(localRootDir, name.Substring(svrRootDir.Length));
+                // A search result from another folder keeps its whole server path.
+                string localFilePath = StringUtils.PathCombine(localRootDir, name.StartsWith(svrRootDir + "\\", StringComparison.OrdinalIgnoreCase) ? name.Substring(svrRootDir.Length) : name);
                 TransferFileInfo finfo = new TransferFileInfo(this._downloadFiles, name, localFilePath, false);
                 this._downloadFiles.Add(finfo);
             }
