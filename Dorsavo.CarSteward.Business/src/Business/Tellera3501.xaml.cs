@@ -791,8 +791,10 @@ namespace Dorsavo.CarSteward.Business
                     //更改
                     newName = StringUtils.PathCombine(Path.GetDirectoryName(item.TreeId), newDirName);
                     UserFileService.RenameDirectory(item.TreeId, newName, false, "");
-                    // The node is updated in place without reloading the tree.
+                    // The node is updated in place, and its subfolders and files are reloaded
+                    // under the new path.
                     item.Header = newDirName; item.TreeId = newName;
+                    this.RefreshDirAndFiles();
                 }
                 catch (Exception ex)
                 {
