@@ -612,7 +612,7 @@ namespace Dorsavo.Serializers
                         this.ReadElement(itemType, item, templementName, pXmlReader);
                         if (collection is Array array)
                         {
-                            Array grown = Array.CreateInstance(array.GetType().GetElementType(), array.Length + 1);
+                            Array grown = Array.CreateInstance(listArgumentType, array.Length + 1);
                             array.CopyTo(grown, 0);
                             grown.SetValue(item, array.Length);
                             ReflectUtils.SetPropertyValue(pObject, pProperty, collection = grown);
