@@ -1,9 +1,11 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Xml;
+using System.Xml.Schema;
 using System.Xml.Serialization;
 using Dorsavo.Utils;
 
@@ -161,6 +163,10 @@ namespace Dorsavo.Serializers
             pXmlWriter.WriteStartElement(xmlElementName);    //写元素
 
             var properties = pType.GetProperties(this.BindingFlags); //获得所有属性
+            if (this.SerializeMode == PropertySerializeMode.ToXmlAttribute)   //Xml属性须写在子节点之前
+            {
+                properties = properties.OrderBy(p => !IsSimpleProperty(p.PropertyType, out _, out _)).ToArray();
+            }
             foreach (var property in properties)
             {
                 var propertyType = property.PropertyType;
@@ -188,7 +194,14 @@ namespace Dorsavo.Serializers
                             {
                                 itemType = item.GetType();
                                 templementName = itemType.Name;
-                                this.WriteElement(itemType, item, pXmlWriter, templementName);
+                                if (IsSimpleProperty(itemType, out TypeCode itemTypeCode, out _))   //简单类型的项写为节点值
+                                {
+                                    pXmlWriter.WriteElementString(templementName, ToXmlValue(itemType, itemTypeCode, true, item, pXmlWriter, templementName, PropertySerializeMode.ToXmlNode));
+                                }
+                                else
+                                {
+                                    this.WriteElement(itemType, item, pXmlWriter, templementName);
+                                }
                             }
                         }
                         pXmlWriter.WriteEndElement();
@@ -608,8 +621,16 @@ namespace Dorsavo.Serializers
 
                             templementName = itemType.Name;
                         }
-                        var item = Activator.CreateInstance(itemType);
-                        this.ReadElement(itemType, item, templementName, pXmlReader);
+                        object item;
+                        if (IsSimpleProperty(itemType, out _, out _))   //简单类型的项读取节点值
+                        {
+                            item = XmlSchemaType.GetBuiltInSimpleType(XmlTypeCode.UntypedAtomic).Datatype.ChangeType(pXmlReader.ReadString(), itemType);
+                        }
+                        else
+                        {
+                            item = Activator.CreateInstance(itemType);
+                            this.ReadElement(itemType, item, templementName, pXmlReader);
+                        }
                         if (collection is Array array)
                         {
                             Array grown = Array.CreateInstance(listArgumentType, array.Length + 1);
@@ -710,7 +731,7 @@ namespace Dorsavo.Serializers
                     ReflectUtils.SetPropertyValue(pObject, pProperty, strValue);
                     return;
                 case TypeCode.Object:
-                    if (pProperty.PropertyType == typeof(Guid))
+                    if (pProperty.PropertyType == typeof(Guid) || pProperty.PropertyType == typeof(Guid?))
                     {
                         ReflectUtils.SetPropertyValue(pObject, pProperty, XmlConvert.ToGuid(strValue));
                     }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Schema;
@@ -24,6 +25,8 @@ namespace Dorsavo.Tests.Core
             public List<ServerItem> Servers { get; set; }
             public ServerItem[] Backups { get; set; }
             public string[] Tags { get; set; }
+            public List<int> Ports { get; set; }
+            public Guid? Id { get; set; }
             [XmlIgnore]
             public string Password { get; set; }
         }
@@ -41,7 +44,10 @@ namespace Dorsavo.Tests.Core
                     new ServerItem { Host = "127.0.0.1", Port = 8001 },
                     new ServerItem { Host = "localhost", Port = 8002 }
                 },
-                Backups = new[] { new ServerItem { Host = "backup", Port = 8003 }, new ServerItem { Host = "backup", Port = 8004 } }
+                Backups = new[] { new ServerItem { Host = "backup", Port = 8003 }, new ServerItem { Host = "backup", Port = 8004 } },
+                Tags = new[] { "vip", "night" },
+                Ports = new List<int> { 8001, 0 },
+                Id = new Guid("6f9619ff-8b86-d011-b42d-00c04fc964ff")
             };
         }
 
@@ -62,6 +68,9 @@ namespace Dorsavo.Tests.Core
             Assert.Null(back.Password);
             Assert.Equal(new[] { "127.0.0.1:8001", "localhost:8002" }, back.Servers.Select(s => s.Host + ":" + s.Port));
             Assert.Equal(new[] { "backup:8003", "backup:8004" }, back.Backups.Select(s => s.Host + ":" + s.Port));
+            Assert.Equal(new[] { "vip", "night" }, back.Tags);
+            Assert.Equal(new[] { 8001, 0 }, back.Ports);
+            Assert.Equal(new Guid("6f9619ff-8b86-d011-b42d-00c04fc964ff"), back.Id);
         }
 
         [Fact]
