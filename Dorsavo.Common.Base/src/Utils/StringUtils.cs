@@ -866,7 +866,8 @@ namespace Dorsavo.Utils
 			}
 			else
 			{
-				res = string.Empty;
+				// The separators that start basePath (a root or a network share) are kept.
+				res = basePath.Substring(0, basePath.Length - basePath.TrimStart(Path.DirectorySeparatorChar).Length);
 				// 取basePaths的前n层
 				for (int i = 0; i < basePaths.Length - firstNotDotPathLayer; i++)
 				{
