@@ -627,10 +627,10 @@ namespace Dorsavo.Platform.Designer
                         // below shows the error.
                         DataTable dataTable = StoreBase.FromBytes(Convert.FromBase64String(srcData)) as DataTable;
                         if (dataTable == null) return;
-                        // The rows are copied out and then cleared from the deserialized table. A
-                        // DataRow can belong to only one table, so it has to leave that table
-                        // before it can be added here.
-                        DataRow[] drs = dataTable.Select();
+                        // A DataRow belongs to the table that made it, so each row's values are
+                        // copied into a new row of this table before the deserialized table is
+                        // cleared.
+                        DataRow[] drs = Array.ConvertAll(dataTable.Select(), srcRow => { DataRow newRow = dt.NewRow(); newRow.ItemArray = srcRow.ItemArray; return newRow; });
                         dataTable.Clear();
                         int index = dgQueryParams.SelectedIndex;
                         foreach (var dataRow in drs)
