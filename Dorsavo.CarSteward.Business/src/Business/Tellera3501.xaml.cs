@@ -989,7 +989,15 @@ namespace Dorsavo.CarSteward.Business
             {
                 if (MessageBox.Show("文件内容已修改，是否保存到云盘？", "保存提示", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.No)
                     return;
-                UserFileService.UploadFile(localPath, svrPath, false, "");
+                // This handler runs on a worker thread, where an uncaught failure ends the client.
+                try
+                {
+                    UserFileService.UploadFile(localPath, svrPath, false, "");
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message, "保存提示", MessageBoxButton.OK, MessageBoxImage.Warning);
+                }
             }
         }
 

@@ -828,7 +828,8 @@ namespace Dorsavo.CarSteward.Business
                 }
                 catch (Exception ex)
                 {
-                    this.ShowWarning(ex.Message);
+                    // A worker thread runs this handler, and the page's own warning needs its thread.
+                    System.Windows.MessageBox.Show(ex.Message, "保存提示", MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
             }
         }
